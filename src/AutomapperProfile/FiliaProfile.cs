@@ -1,0 +1,15 @@
+using AutoMapper;
+using SelroTro.Ogolne.Dto.Firmy;
+
+namespace SelroTro.MotoDB.AutomapperProfile
+{
+    /// <summary>
+    /// Registers no mappings.
+    /// </summary>
+    public class FiliaProfile : Profile
+    { 
+        public FiliaProfile()
+        {
+        }
+    }
+}

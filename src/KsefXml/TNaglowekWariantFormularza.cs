@@ -1,0 +1,15 @@
+namespace KsefXml
+{
+    using System.Xml.Serialization;
+
+    
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("XmlSchemaClassGenerator", "3.0.1188.0")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://crd.gov.pl/wzor/2025/06/25/13775/")]
+    public enum TNaglowekWariantFormularza
+    {
+        
+        [System.Xml.Serialization.XmlEnumAttribute("3")]
+        Item3,
+    }
+}

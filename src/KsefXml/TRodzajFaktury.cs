@@ -1,0 +1,26 @@
+namespace KsefXml
+{
+    using System.Xml.Serialization;
+
+    
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("XmlSchemaClassGenerator", "3.0.1188.0")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://crd.gov.pl/wzor/2025/06/25/13775/")]
+    public enum TRodzajFaktury
+    {
+        
+        VAT,
+        
+        KOR,
+        
+        ZAL,
+        
+        ROZ,
+        
+        UPR,
+        
+        KOR_ZAL,
+        
+        KOR_ROZ,
+    }
+}

@@ -1,0 +1,16 @@
+namespace KsefXml.Xml.Schematy.Dziedzinowe.Mf.Ed.DefinicjeTypy {
+    using System.Xml.Serialization;
+
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("XmlSchemaClassGenerator", "3.0.1188.0")]
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute("TIdentyfikatorOsobyNiefizycznej1", Namespace="http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2022/01/05/eD/DefinicjeTypy/")]
+    public class TIdentyfikatorOsobyNiefizycznej1 {
+        [System.Xml.Serialization.XmlElementAttribute("NIP")]
+        public string NIP { get; set; }
+        
+        [System.Xml.Serialization.XmlElementAttribute("PelnaNazwa")]
+        public string PelnaNazwa { get; set; }
+    }
+}

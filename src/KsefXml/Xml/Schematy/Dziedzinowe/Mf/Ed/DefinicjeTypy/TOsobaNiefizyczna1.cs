@@ -1,0 +1,36 @@
+namespace KsefXml.Xml.Schematy.Dziedzinowe.Mf.Ed.DefinicjeTypy {
+    using System.Xml.Serialization;
+
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("XmlSchemaClassGenerator", "3.0.1188.0")]
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute("TOsobaNiefizyczna1", Namespace="http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2022/01/05/eD/DefinicjeTypy/")]
+    public class TOsobaNiefizyczna1 {
+        [System.Xml.Serialization.XmlElementAttribute("OsobaNiefizyczna")]
+        public TIdentyfikatorOsobyNiefizycznej OsobaNiefizyczna { get; set; }
+        
+        [System.Xml.Serialization.XmlElementAttribute("AdresSiedziby")]
+        public TOsobaNiefizyczna1AdresSiedziby AdresSiedziby { get; set; }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("XmlSchemaClassGenerator", "3.0.1188.0")]
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute("TOsobaNiefizyczna1AdresSiedziby", Namespace="http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2022/01/05/eD/DefinicjeTypy/")]
+    public class TOsobaNiefizyczna1AdresSiedziby : TAdres1 {
+        
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        private string _rodzajAdresu = "RAD";
+        
+        [System.Xml.Serialization.XmlAttributeAttribute("rodzajAdresu")]
+        public string rodzajAdresu {
+            get {
+                return this._rodzajAdresu;
+            }
+            set {
+                this._rodzajAdresu = value;
+            }
+        }
+    }
+}

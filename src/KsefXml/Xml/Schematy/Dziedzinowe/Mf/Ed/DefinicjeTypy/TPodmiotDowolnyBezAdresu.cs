@@ -1,0 +1,18 @@
+namespace KsefXml.Xml.Schematy.Dziedzinowe.Mf.Ed.DefinicjeTypy {
+    using System.Xml.Serialization;
+
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("XmlSchemaClassGenerator", "3.0.1188.0")]
+    [System.SerializableAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute("TPodmiotDowolnyBezAdresu", Namespace="http://crd.gov.pl/xml/schematy/dziedzinowe/mf/2022/01/05/eD/DefinicjeTypy/")]
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(TPodmiotDowolny))]
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(TPodmiotDowolny1))]
+    public class TPodmiotDowolnyBezAdresu {
+        [System.Xml.Serialization.XmlElementAttribute("OsobaFizyczna")]
+        public TIdentyfikatorOsobyFizycznej OsobaFizyczna { get; set; }
+        
+        [System.Xml.Serialization.XmlElementAttribute("OsobaNiefizyczna")]
+        public TIdentyfikatorOsobyNiefizycznej OsobaNiefizyczna { get; set; }
+    }
+}

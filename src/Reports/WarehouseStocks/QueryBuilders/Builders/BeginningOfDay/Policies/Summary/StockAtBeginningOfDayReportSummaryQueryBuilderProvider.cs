@@ -1,0 +1,21 @@
+using SelroTro.MotoDB.Reports.WarehouseStocks.Builder.Abstracts;
+using SelroTro.MotoDB.Reports.WarehouseStocks.Builder.Select.Builders;
+using SelroTro.MotoDB.Reports.WarehouseStocks.Builder.Where.Policies;
+using SelroTro.MotoDB.Reports.WarehouseStocks.Builder.Where.Abstracts;
+using SelroTro.MotoDB.Reports.WarehouseStocks.Builder.Select.Abstracts;
+
+namespace SelroTro.MotoDB.Reports.WarehouseStocks.QueryBuilders.Builders.BeginningOfDay.Policies.Summary
+{
+    public class StockAtBeginningOfDayReportSummaryQueryBuilderProvider : IStockReportQueryBuilderFactory
+    {
+        public ISelectQueryBuilder CreateSelectBuilder()
+        {
+            return new SummarySelectQueryBuilder(TimeStockReport.BeginningOfDay);
+        }
+
+        public IStockReportWhereBuilderPolicy CreateWhereBuilder()
+        {
+            return new BasicWhereBuilder();
+        }
+    }
+}
