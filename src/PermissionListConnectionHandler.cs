@@ -215,14 +215,13 @@ namespace SelroTro.MotoDB
             RemoveUserPermission(transaction, conn, element);
         }
         /// <summary>
-        /// Deletes user rows for this permission number across all users and branches, not only
-        /// members of the group.
+        /// Deletes the user rows (all branches) for this permission number of the group's members.
         /// </summary>
         private static void RemoveUserPermission(PgSqlTransaction transaction, IDbConnection conn, ModifiedGroupPermissions element)
         {
             string query = @"DELETE FROM u_uprawnienie_uzytkownik u 
-                        WHERE nr_uprawnienia = :permissionID AND u.uzyt_id IN (SELECT uzyt_id FROM u_s_uprawnienie up WHERE up.nr_uprawnienia = u.nr_uprawnienia); ";
-            conn.Execute(query, new { permissionID = element.Number }, transaction);
+                        WHERE nr_uprawnienia = :permissionID AND u.uzyt_id IN (SELECT uzyt_id FROM uzytkownik up WHERE up.nr_profilu_uzyt = :profileID); ";
+            conn.Execute(query, new { permissionID = element.Number, profileID = element.GroupID }, transaction);
         }
 
         /// <summary>

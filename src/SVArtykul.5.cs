@@ -791,5 +791,97 @@ namespace SelroTro.MotoDB
 				return false;
 			}
 		}
+
+		/// <summary>Articles whose substitute (id_zastepnika) is the given article.</summary>
+		private List<int> ZwrocArtykulyZastepowane(PgSqlConnection polaczenie, int artId)
+		{
+			return polaczenie.Query<int>("select art_id from artykul where id_zastepnika = :artId", new { artId }).ToList();
+		}
+
+		/// <summary>"prefiks|indeks" of the article carrying the barcode; empty when none does.</summary>
+		public string ZwrocPrefiksIndeksKodKreskowy(string kodKreskowy)
+		{
+			using (var conn = GetConnectionPostG())
+			{
+				var art = conn.Query("select a.prefiks, a.indeks from artykul a join artykul_kodkreskowy k on k.art_id = a.art_id where k.kod_kreskowy = :kod",
+					new { kod = kodKreskowy }).FirstOrDefault();
+				return art == null ? "" : art.prefiks + "|" + art.indeks;
+			}
+		}
+
+		/// <summary>
+		/// Whether the article row is on clearance now: flagged wyprzedaz = 'T', today within
+		/// wyp_data_od..wyp_data_do (an empty bound is open) and free stock left in warehouse nrMag.
+		/// </summary>
+		public bool SprawdzWyprzedaz(System.Data.DataRow dr, int nrMag, PgSqlConnection conn)
+		{
+			if (dr["wyprzedaz"].ToString() != "T") return false;
+			var dzis = DateTime.Today;
+			if (!dr.IsNull("wyp_data_od") && Convert.ToDateTime(dr["wyp_data_od"]).Date > dzis) return false;
+			if (!dr.IsNull("wyp_data_do") && Convert.ToDateTime(dr["wyp_data_do"]).Date < dzis) return false;
+			decimal wolny = conn.QueryFirstOrDefault<decimal?>("select stan_calkowity - coalesce(stan_wz, 0) - coalesce(stan_rezerwacji, 0) from magazyn where art_id = :artId and nr_magazynu = :nrMag",
+				new { artId = Convert.ToInt32(dr["art_id"]), nrMag }) ?? 0;
+			return wolny > 0;
+		}
+
+		/// <summary>Fields of the article row, in order; '#' marks a field computed in StworzWierszArtykulu.</summary>
+		private static readonly string[] PolaWierszaArtykulu = {
+			"art_id", "prefiks", "indeks", "prefiks_indeks", "nazwa", "nr_jednostki_miary", "ilosc_sprzedazna", "id_dostawcy_wiodacego", "nr_oryginalu", "nr_dostawcy",
+			"nr_cyvedor", "aktywny", "rotacja", "nr_waluty_zbytu", "#cena_detaliczna", "kod_kraju", "rodzaj", "opis", "pkwiu", "producent",
+			"taryfa_celna", "kaucja", "cena_bazowa", "nr_waluty_bazowej", "nr_grupy_rabatowej", "ilosc_w_opakowaniu", "data_zalozenia", "nr_stawki_vat", "uwagi", "id_zastepnika",
+			"stan_calkowity", "stan_rezerwacji", "stan_wz", "#stan_wolny", "lokalizacja", "stan_minimalny", "stan_maksymalny", "mag_id", "#rabat", "#cena_kontrahenta",
+			"cena_zakupu_ostatnia", "cena_zakupu_fifo", "cena_zakupu_srednia", "stan_zamawiany", "stan_zamowiony", "stan_dostawy", "nr_magazynu", "waga", "regeneracja_id", "indeks_2",
+			"art_id_org", "zestaw_id", "znacznik_cen_zestawu", "niezwracalny", "oferowany", "#wyprzedaz", "wyp_cena", "tecdoc_nr", "dl_nr", "kod_gtu",
+			"mpp", "#stan_mp", "stan_dost_alternatywnych", "blokadaremanent", "tylko_faktura", "niebezpieczny", "motoprofit", "#komis", "#cena_bez_wyprzedazy", "podstawowa_cena_zbytu" };
+
+		/// <summary>
+		/// One article as a '|'-separated row (fields: PolaWierszaArtykulu). With zaladujCeny the
+		/// prices are those of customer kontrId in currency waluta: 14 retail price, 39 customer price
+		/// (clearance price when on clearance), 68 customer price without clearance, 38 discount in %.
+		/// Without a customer (kontrId 0) the customer price is the retail price.
+		/// </summary>
+		internal string StworzWierszArtykulu(int kontrId, char ujemny_rabat, Dictionary<decimal, decimal> KursExportowy, Dictionary<decimal, decimal> KursDetal,
+			Dictionary<string, decimal> Przeliczniki, int waluta, int waluta_domyslna, bool zaladujCeny, int nrMag, SVCeny ceny, SVKontrahent kontr,
+			bool zwrocStanMP, bool zwrocKomisowe, System.Data.DataRow dr, PgSqlConnection conn)
+		{
+			decimal detal = 0, klient = 0, bezWyp = 0;
+			bool wyprzedaz = SprawdzWyprzedaz(dr, nrMag, conn);
+			if (zaladujCeny)
+			{
+				var exchange = new Sprzedaz.Exchange.ExchangeRates(new Sprzedaz.Exchange.Rates.ProductPrefixRates(Przeliczniki),
+					new Sprzedaz.Exchange.Rates.ExportExchangeRates(KursExportowy), new Sprzedaz.Exchange.Rates.RetailExchangeRates(KursDetal), waluta_domyslna);
+				var article = new Sprzedaz.Contractor.ArticleDataRowMapped(dr);
+				detal = Sprzedaz.Prices.Types.RetailPrice.From(new Sprzedaz.Prices.Params.ArticleExchangeParams(article.BaseSalesCurrencyId, article.BaseSalesPrice, article.Prefix), exchange, waluta).Value;
+				bezWyp = kontrId > 0
+					? new Sprzedaz.Prices.Generators.ArticlePricesGenerator().RecalculateArticlePrices(kontrId, ujemny_rabat, waluta, nrMag, conn, exchange, article).CustomerPrice.Value
+					: detal;
+				klient = bezWyp;
+				if (wyprzedaz)
+				{
+					decimal kurs = exchange.GetExportRateOf(waluta);
+					klient = Math.Round(dr["wyp_cena"].ToDecimal() / (kurs == 0 ? 1 : kurs), 2, MidpointRounding.AwayFromZero);
+				}
+			}
+			var pola = new List<string>(PolaWierszaArtykulu.Length);
+			foreach (string pole in PolaWierszaArtykulu)
+			{
+				switch (pole)
+				{
+					case "#cena_detaliczna": pola.Add(detal.ToString(nfi)); break;
+					case "#cena_kontrahenta": pola.Add(klient.ToString(nfi)); break;
+					case "#cena_bez_wyprzedazy": pola.Add(bezWyp.ToString(nfi)); break;
+					case "#rabat": pola.Add((detal > 0 ? Math.Round((1 - bezWyp / detal) * 100, 2, MidpointRounding.AwayFromZero) : 0m).ToString(nfi)); break;
+					case "#stan_wolny": pola.Add((dr["stan_calkowity"].ToDecimal() - dr["stan_wz"].ToDecimal() - dr["stan_rezerwacji"].ToDecimal()).ToString(nfi)); break;
+					case "#wyprzedaz": pola.Add(wyprzedaz ? "T" : "N"); break;
+					case "#stan_mp": pola.Add(zwrocStanMP ? dr["stan_mp"].ToString() : ""); break;
+					case "#komis": pola.Add(zwrocKomisowe ? "T" : "N"); break;
+					default:
+						object v = dr.Table.Columns.Contains(pole) ? dr[pole] : null;
+						pola.Add(v is decimal d ? d.ToString(nfi) : v is DateTime t ? t.ToString("yyyy-MM-dd") : Convert.ToString(v).Replace("|", "/"));
+						break;
+				}
+			}
+			return string.Join("|", pola);
+		}
 	}
 }

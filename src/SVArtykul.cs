@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
-using Obliczenia;
 
 using Devart.Data.PostgreSql;
 using SelroTro.MotoDB.Extensions;
@@ -14,10 +13,7 @@ using System.Linq;
 
 using SelroTro.MotoDB.Dtos;
 using SelroTro.Ogolne;
-using SelroTro.MotoDB.DapperHelper;
-using SelroTro.Ogolne.Domain;
 using SelroTro.MotoDB.Exceptions;
-using DalraRo.Sprzedaz.WS;
 
 namespace SelroTro.MotoDB
 {

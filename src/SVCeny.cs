@@ -5,17 +5,16 @@ using System.Text;
 using System.Data;
 using SelroTro.Ogolne;
 using SelroTro.Ogolne.Extensions;
-using SelroTro.Ogolne.Dto.Price;
 using SelroTro.MotoDB.Cls;
-using SelroTro.MotoDB.Serwisy;
 using Devart.Data.PostgreSql;
 using SelroTro.MotoDB.Utilities;
 using SelroTro.MotoDB.Sprzedaz.Contractor;
 using SelroTro.MotoDB.Sprzedaz.Prices.Generators;
 using SelroTro.MotoDB.Sprzedaz.Prices.Types;
 using SelroTro.MotoDB.Sprzedaz.Exchange;
+using Rates = SelroTro.MotoDB.Sprzedaz.Exchange.Rates;
 using Dapper;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using SelroTro.MotoDB.GrupyRabatowe.Services;
 
 namespace SelroTro.MotoDB

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 
 using System.Data;
 
-using SelroTro.MotoDB.MotoWSRef;
-using SelroTro.MotoDB.SVWSRef;
 
 
 using Devart.Data.PostgreSql;
 
 
-using MotoCls;
 
 namespace SelroTro.MotoDB
 {

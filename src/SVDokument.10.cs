@@ -769,5 +769,17 @@ namespace SelroTro.MotoDB
 				}
 			}
 		}
+
+        /// <summary>
+        /// Sets who created a document (utworzyl_id) on dokument_sp (sprzedaz) or dokument_mag, on the caller's connection.
+        /// </summary>
+        internal void AktualizujUtworzylID(bool sprzedaz, int dok_id, int utworzyl_id, PgSqlConnection conn)
+        {
+            string sql = sprzedaz ? "update dokument_sp set utworzyl_id=:uid where doksp_id=:did" : "update dokument_mag set utworzyl_id=:uid where dokmag_id=:did";
+            PgSqlCommand cmd = new PgSqlCommand(sql, conn);
+            cmd.Parameters.AddWithValue("uid", utworzyl_id);
+            cmd.Parameters.AddWithValue("did", dok_id);
+            cmd.ExecuteNonQuery();
+        }
     }
 }

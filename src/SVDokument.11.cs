@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.Common;
 using System.Collections.Generic;
 using Devart.Data.PostgreSql;
-using SelroTro.Celownik;
 using SelroTro.Ogolne;
 
 namespace SelroTro.MotoDB
@@ -50,7 +49,7 @@ namespace SelroTro.MotoDB
             string query = "select nazwisko_imie from uzytkownik u, dokument_sp d " +
                                         "where u.uzyt_id=d.edycja_id and doksp_id=:dokspid  for update";
 
-            query = this.SkorygujZapytanie(rodzaj, query);
+            query = SkorygujZapytanie(rodzaj, query);
             PgSqlCommand dodawanie = new PgSqlCommand(query, conn);
             dodawanie.Parameters.AddWithValue("dokspid", dok_id);
 
@@ -64,7 +63,7 @@ namespace SelroTro.MotoDB
             {
      
                 query = "update dokument_sp set edycja_id= :uzytid where doksp_id= :dokid";
-                query = this.SkorygujZapytanie(rodzaj, query);
+                query = SkorygujZapytanie(rodzaj, query);
                 PgSqlCommand zablokuj = new PgSqlCommand(query, conn);
                 zablokuj.Parameters.AddWithValue("uzytid", uzyt_id);
                 zablokuj.Parameters.AddWithValue("dokid", dok_id);
@@ -104,7 +103,7 @@ namespace SelroTro.MotoDB
         internal void ZwolnijDokumentDoEdycji(int dok_id, string rodzaj, bool zaloguj, int uzyt_id, PgSqlConnection conn)
         {
             string query = "update dokument_sp set edycja_id=null where doksp_id=:dokspid";
-            query = this.SkorygujZapytanie(rodzaj, query);
+            query = SkorygujZapytanie(rodzaj, query);
             PgSqlCommand odblokuj = new PgSqlCommand(query, conn);
             odblokuj.Parameters.AddWithValue("dokspid", dok_id);
             // The release runs even when zaloguj is false; only the log entry below depends on it.
@@ -114,7 +113,7 @@ namespace SelroTro.MotoDB
             {
 
                 query = "select numer, data_wystawienia from dokument_sp where doksp_id=" + dok_id;
-                query = this.SkorygujZapytanie(rodzaj, query);
+                query = SkorygujZapytanie(rodzaj, query);
                 DbDataReader rd = new PgSqlCommand(query, conn).ExecuteReader();
                 // Assumes the document row exists; with no row, Read returns false and the
                 // GetValue calls below throw, which the public overload catches and logs.
@@ -167,10 +166,10 @@ namespace SelroTro.MotoDB
             // SkorygujZapytanie with "W".
             if (mag_sp)
             {
-                query = this.SkorygujZapytanie("W", query);
-                query_2 = this.SkorygujZapytanie("W", query_2);
-                statusQuery = this.SkorygujZapytanie("W", statusQuery);
-                usunPozycjeUwagi = this.SkorygujZapytanie("W", usunPozycjeUwagi);
+                query = SkorygujZapytanie("W", query);
+                query_2 = SkorygujZapytanie("W", query_2);
+                statusQuery = SkorygujZapytanie("W", statusQuery);
+                usunPozycjeUwagi = SkorygujZapytanie("W", usunPozycjeUwagi);
             }
 
             try

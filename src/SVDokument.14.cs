@@ -7,23 +7,17 @@ using System.Data;
 using System.Globalization;
 
 using System.Data.SqlClient;
-using Obliczenia;
 using Dapper;
-using MotoCls;
 using SelroTro.Ogolne;
 using System.Xml.Serialization;
-using Profil;
-using SelroTro.MotoDB.FKSync;
 using SelroTro.MotoDB.RODO;
 
 using System.Data.Common;
-using SelroTro.MotoDB.Definitions;
-using SelroTro.MotoDB.Definitions.Repositories;
 
 
 namespace SelroTro.MotoDB
 {
-    public class SVDokument : SVDBManager
+    public partial class SVDokument : SVDBManager
     {
 
 

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace SelroTro.MotoDB
 {
-    public class SVDokument : SVDBManager
+    public partial class SVDokument : SVDBManager
     {
         #region DokumentySp
 
@@ -32,7 +32,7 @@ namespace SelroTro.MotoDB
                 catch (Exception ex)
                 {
                     trans.Rollback();
-                    SVLog logg = new Ogolne.SVLog();
+                    SVLog logg = new SVLog();
                     logg.ZapiszBlad("DefiskalizujDokument", "doksp_id=" + doksp_id.ToString(), ex);
                     return false;
                 }
@@ -53,7 +53,7 @@ namespace SelroTro.MotoDB
                 }
                 catch (Exception ex)
                 {
-                    SVLog logg = new Ogolne.SVLog();
+                    SVLog logg = new SVLog();
                     logg.ZapiszBlad("ZapiszUwagi", "doksp_id=" + doksp_id.ToString(), ex);
                     return false;
                 }
@@ -114,7 +114,7 @@ namespace SelroTro.MotoDB
                 catch (Exception ex)
                 {
                     trans.Rollback();
-                    SVLog logg = new Ogolne.SVLog();
+                    SVLog logg = new SVLog();
                     logg.ZapiszBlad("AktualizujTerminPlatnosciPZ", "doksp_id=" + dok_id.ToString(), ex);
                     return false;
                 }
@@ -190,7 +190,7 @@ namespace SelroTro.MotoDB
                 catch (Exception ex)
                 {
                     trans.Rollback();
-                    SVLog logg = new Ogolne.SVLog();
+                    SVLog logg = new SVLog();
                     logg.ZapiszBlad("ZapiszProforme", "doksp_id=" + doksp_id.ToString(), ex);
                     return false;
                 }
@@ -223,7 +223,7 @@ namespace SelroTro.MotoDB
                 catch (Exception ex)
                 {
                     trans.Rollback();
-                    SVLog logg = new Ogolne.SVLog();
+                    SVLog logg = new SVLog();
                     logg.ZapiszBlad("SkasujProformePlus", "doksp_id=" + doksp_id.ToString(), ex);
                     return false;
                 }
@@ -337,7 +337,7 @@ namespace SelroTro.MotoDB
                 catch (Exception ex)
                 {
                     trans.Rollback();
-                    SVLog logg = new Ogolne.SVLog();
+                    SVLog logg = new SVLog();
                     logg.ZapiszBlad("EdytujDokumentPZ", "dokmag_id = " + dokpz_id.ToString(), ex);
                     return false;
                 }
@@ -427,7 +427,7 @@ namespace SelroTro.MotoDB
                 catch (Exception ex)
                 {
                     trans.Rollback();
-                    SVLog logg = new Ogolne.SVLog();
+                    SVLog logg = new SVLog();
                     logg.ZapiszBlad("ZmienDokumentFakturaParagon", "", ex);
                     return false;
                 }
@@ -583,12 +583,36 @@ namespace SelroTro.MotoDB
             catch (Exception ex)
             {
                 trans.Rollback();
-                SVLog logg = new Ogolne.SVLog();
+                SVLog logg = new SVLog();
                 logg.ZapiszBlad("GenerujKorektyZbiorcze", "", ex);
                 return false;
             }
         }
         #endregion
 
+        /// <summary>
+        /// Creates the header of a collective correction (korekta_zbiorcza) with the next '@' number of the branch, on the
+        /// caller's connection; its values are filled in once the corrections are attached. Returns its id.
+        /// </summary>
+        private int UtworzNowyDokumentKorektaZb(int kontr_id, string skrot, int nr_waluty, int nr_sposobu_platnosci, DateTime termin, int uzyt_id,
+            int nr_faktury, int filia_id, bool skonterm, char rodzaj_kraj, out string numer, PgSqlConnection conn)
+        {
+            numer = PobierzNumer('@', filia_id, conn);
+            PgSqlCommand cmd = new PgSqlCommand(@"insert into korekta_zbiorcza (numer, data_wystawienia, kontr_id, kontr_skrot, nr_waluty, nr_sposobu_platnosci,
+                termin_platnosci, uzyt_id, nr_faktora, filia_id, skonto_terminowe, rodzaj_kraj, status, stan_wydrukowania, netto, vat, netto_pln, vat_pln, uwagi, drukowanie_uwag)
+                values (:numer, current_timestamp, :kid, :skrot, :nrw, :nrsp, :termin, :uid, :nrf, :fid, :skonterm, :rkraj, 'W', 'N', 0, 0, 0, 0, '', 'N') returning zbiorcza_id", conn);
+            cmd.Parameters.AddWithValue("numer", numer);
+            cmd.Parameters.AddWithValue("kid", kontr_id);
+            cmd.Parameters.AddWithValue("skrot", skrot);
+            cmd.Parameters.AddWithValue("nrw", nr_waluty);
+            cmd.Parameters.AddWithValue("nrsp", nr_sposobu_platnosci);
+            cmd.Parameters.AddWithValue("termin", termin);
+            cmd.Parameters.AddWithValue("uid", uzyt_id);
+            cmd.Parameters.AddWithValue("nrf", nr_faktury);
+            cmd.Parameters.AddWithValue("fid", filia_id);
+            cmd.Parameters.AddWithValue("skonterm", skonterm ? "T" : "N");
+            cmd.Parameters.AddWithValue("rkraj", rodzaj_kraj.ToString());
+            return Convert.ToInt32(cmd.ExecuteScalar());
+        }
     }
 }

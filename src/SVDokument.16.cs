@@ -75,7 +75,7 @@ namespace SelroTro.MotoDB
 
                             // The kind is passed already wrapped in SQL quotes ("'Z'"), so it is
                             // spliced straight into the query text.
-                            listadok.Add(ZaladujDokumentSpMag(int.Parse(tabl[5]), "'Z'", ""));
+                            listadok.Add(ZaladujDokumentSpMag(int.Parse(tabl[5]), "'Z'", "", 0, 0, "", 0, false));
                             listadokspint.Add(int.Parse(tabl[5]));
 
                         }

@@ -196,7 +196,7 @@ namespace SelroTro.MotoDB
 							  SELECT 
 								  DISTINCT doksp_id 
 							  FROM 
-								  pozycja p JOIN dokument_mag_koszyk d ON d.dokmag_wz_id = p.dokmag_id  WHERE guid = :guid AND ROWNUM = 1
+								  pozycja p JOIN dokument_mag_koszyk d ON d.dokmag_wz_id = p.dokmag_id  WHERE guid = :guid LIMIT 1
 							 ) and ds.status = 'W'";
 
             using (PgSqlCommand cmd = new PgSqlCommand(SQL, polaczenie))

@@ -7,30 +7,17 @@ using Devart.Data.PostgreSql;
 using SelroTro.Ogolne.Dto;
 using SelroTro.Ogolne;
 using SelroTro.MotoCls;
-using ConfigurationLibrary = SelroTro.Core.ConfigurationLibrary;
 using System.Data;
 using Newtonsoft.Json;
 using SelroTro.MotoDB.Documents.Commands;
 using SelroTro.Ogolne.Dto.Dokument;
 using SelroTro.Ogolne.Dto.Magazyn;
-using SelroTro.Ogolne.Dto.Przelewy24;
-using DalraRo.Sprzedaz.Core;
-using DalraRo.Sprzedaz.Definitions;
-using DalraRo.Dostawy.Definitions;
-using DalraRo.Dostawy;
 using Newtonsoft.Json.Linq;
 using Dapper;
-using SelroTro.MotoDB.Documents.DTOs.Out;
-using SelroTro.MotoDB.Documents.DTOs.In;
-using SelroTro.MotoDB.Documents.Services.Interfaces;
 using SelroTro.MotoDB.Documents.Repositories;
 using SelroTro.MotoDB.Documents.Services;
 using System.Runtime.Hosting;
-using SelroTro.MotoDB.Definitions.Enums;
 using SelroTro.MotoDB.Documents.Exceptions;
-using SelroTro.MotoDB.Sklep.Definitions;
-using DalraRo.Depot.Exceptions;
-using SelroTro.MotoDB.Documents.Repositories.Interfaces;
 using GALBEVIA.Enova.Repository.DTOs;
 
 namespace SelroTro.MotoDB
@@ -89,12 +76,12 @@ namespace SelroTro.MotoDB
                     // The previous quantity is passed as 0, and the document is re-summed after
                     // each position, so the totals follow every change.
                     Pozycja.UpdatePozycjiNaWz(
-                        idPozycji: item.IdPozycji, cenaNetto: item.CenaNetto, wartoscVat: nowaWartoscVat,
-                        rabat: item.Rabat, ilosc: item.IloscPozostala, nazwa: item.Nazwa, sztywnaCena: item.SztywnaCena, docelowo: item.Docelowo,
-                        userId: command.UserId, sposobPodsumowania: Convert.ToInt32(CLOgolne.SposobPodsumowania),
-                        aktualnieWybranaFilia: CLOgolne.AktualnieWybranaFilia, przetwarzakCallback: true, wyslijPocztaDoPracownika: false,
-                        staraIlosc: 0, podsumujDokument: true,
-                        wlaczonyJestDokMag: false, MagLokalizacje: out lokalizacja, connection: pgConnection);
+                        item.IdPozycji, item.CenaNetto, nowaWartoscVat,
+                        item.Rabat, item.IloscPozostala, item.Nazwa, item.SztywnaCena, item.Docelowo,
+                        command.UserId, Convert.ToInt32(CLOgolne.SposobPodsumowania),
+                        CLOgolne.AktualnieWybranaFilia, true, false,
+                        0, true,
+                        false, out lokalizacja, pgConnection);
                 }
                 catch (Exception ex)
                 {
@@ -498,6 +485,24 @@ namespace SelroTro.MotoDB
                 obj.Kontrahent = GetEnovaWarehouseContractor(obj.DokId, true);
                 obj.Pozycje = GetEnovaPositions(obj.DokId, true);
 
+                return obj;
+            }
+        }
+
+        /// <summary>
+        /// Adds to an MM its source warehouse (that of its lines) and its target branch and warehouse (dok_sp_mm_docelowy).
+        /// </summary>
+        private EnovaWarehouseDocumentDTO GetEnovaMMWarehouses(EnovaWarehouseDocumentDTO obj)
+        {
+            using (var conn = GetConnectionPostG())
+            {
+                obj.MagazynZrodlowy = conn.QueryFirstOrDefault<int?>("SELECT min(nr_magazynu_poz) FROM pozycja WHERE doksp_id = :dokId", new { dokId = obj.DokId });
+                var cel = conn.QueryFirstOrDefault("SELECT filia_id, nr_magazynu FROM dok_sp_mm_docelowy WHERE doksp_id = :dokId", new { dokId = obj.DokId });
+                if (cel != null)
+                {
+                    obj.FiliaDocelowa = (int?)cel.filia_id;
+                    obj.MagazynDocelowy = (int?)cel.nr_magazynu;
+                }
                 return obj;
             }
         }

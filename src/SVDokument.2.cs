@@ -6,7 +6,7 @@ using System.Xml.Linq;
 
 namespace SelroTro.MotoDB
 {
-    public class SVDokument : SVDBManager
+    public partial class SVDokument : SVDBManager
     {
         public DataTable ZwrocDokumentyAnalizaRotacji(int idArt, string rodzajMag, string rodzajSp, string rodzajKor, int nrMag, int filia_id, DateTime dataOd, DateTime dataDo, string status, int nr_obslugi, bool skasowane_poz, bool cena_zakupu)
         {

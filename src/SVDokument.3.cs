@@ -9,8 +9,6 @@ using System.Web.Services;
 using System.Transactions;
 using Devart.Data.PostgreSql;
 
-using Definicje;
-using Definicje.Struktury;
 
 using SelroTro.Ogolne;
 using SelroTro.MotoDB;
@@ -21,8 +19,6 @@ using SelroTro.Ogolne.Dto;
 using SelroTro.Ogolne.Dto.Dokument;
 using SelroTro.Ogolne.Abstractions.Sprzedaz;
 
-using SelroTro.Obliczenia;
-using SelroTro.OutputXML;
 
 namespace SelroTro.MotoDB
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Devart.Data.PostgreSql;
-using DalraRo.Sprzedaz.Factories;
 using SelroTro.Ogolne;
 using SelroTro.Ogolne.Dto.Dokument;
 using SelroTro.Ogolne.Sales;

@@ -5,10 +5,6 @@ using System.Data.SqlClient;
 using System.Data;
 using Devart.Data.PostgreSql;
 using SelroTro.Ogolne;
-using SelroTro.Ogolne.Models;
-using SelroTro.Ogolne.Helpers;
-using SelroTro.Ogolne.Sprzedaz;
-using SelroTro.Ogolne.Interfaces;
 using SelroTro.MotoDB.Extensions;
 using Dapper;
 

@@ -7,17 +7,10 @@ using SelroTro.Ogolne;
 using SelroTro.MotoDB;
 using SelroTro.MotoDB.Documents.Repositories;
 using SelroTro.MotoDB.Documents.Services;
-using ProfiBiznesRynkowy.Definitions.OnlineMagazine;
-using ProfiBiznesRynkowy.Definitions.OnlineReports;
-using ProfiBiznesRynkowy.Integrations.Jpk.Definitions.JpkParts;
-using ProfiBiznesRynkowy.Obliczenia;
-using ProfiBiznesRynkowy.Sprzedaz;
-using ProfiBiznesRynkowy.Sprzedaz.Definitions;
-using ProfiBiznesRynkowy.Sprzedaz.Definitions.OnlineMagazine;
 
 namespace SelroTro.MotoDB
 {
-    public class SVDokument : SVDBManager
+    public partial class SVDokument : SVDBManager
     {
 
 
@@ -296,11 +289,9 @@ namespace SelroTro.MotoDB
             , char zbiorcze_wydanie, string sposob_przelicz, string trasaOdbior, PgSqlConnection conn, string external_id = null)
         {
             var service = new DokumentMagazynowyService(new WarehouseDocumentRepository(conn), new DatabaseTimeProvider(conn));
-            // The conversion method argument is not passed on; an empty string is sent in its
-            // place.
             return service.StworzDokumentMagazynowy(rodzaj, status, numer, uwagi, drukowanie_uwag, uzyt_id, kurs, kontr_id, netto, vat,
                                          nr_waluty, nr_magazynu, nr_dok_powiazanego, id_tabeli_kursu, nr_zlecenia, docelowo,
-                                         dok_sprzedazy, skonto, filia_id, nr_fakt_dostawcy, znacznik, zbiorcze_wydanie, string.Empty, trasaOdbior, external_id);
+                                         dok_sprzedazy, skonto, filia_id, nr_fakt_dostawcy, znacznik, zbiorcze_wydanie, sposob_przelicz, trasaOdbior, external_id);
         }
 
         //-----------D O K U M E N T Y     S P R Z E D A Z O W E ---------------------

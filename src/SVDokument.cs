@@ -5,13 +5,11 @@ using System.Text.RegularExpressions;
 using System.Data;
 using Devart.Data.PostgreSql;
 using System.Data.OleDb;
-using MotoCls;
-using Ogolne;
 
 namespace SelroTro.MotoDB
 {
     /// <summary> Zawiera metody obslugujace dokumenty sprzedaży </summary>
-    public partial class SVDokument : sv.ZapytaniaSql.SVDBManager
+    public partial class SVDokument : SVDBManager
     {
 
         /// <summary>

@@ -5,17 +5,14 @@ using System.Linq;
 using System.Text;
 using Dapper;
 using Devart.Data.PostgreSql;
-using SelroTro.MotoDB.Uperawnienia;
 using SelroTro.Ogolne;
 using SelroTro.Ogolne.Consts;
-using SelroTro.Ogolne.Consts.Dostawa;
+using SelroTro.Ogolne.Extensions;
 using SelroTro.Ogolne.Exceptions;
 using SelroTro.MotoDB.Dtos;
 using SelroTro.MotoDB.Magazyn;
 using SelroTro.MotoDB.PzParamModel;
 using SelroTro.Ogolne.Abstractions.Uzytkownik;
-using SelroTro.Ogolne.Helpers;
-using DapperExtensions = SelroTro.MotoDB.Magazyn.DapperExtensions;
 namespace SelroTro.MotoDB
 {
 	public partial class SVDostawa : SVDBManager
@@ -71,7 +68,7 @@ WHERE p.poz_id = :pozId", new { pozId = poz_id });
             // to a receipt. In that case the full scan is booked and 0 remains unplaced.
             if (rodzProdukcji != null)
             {
-                if (!rodzProdukcji.Is(DocumentType.KomisWartosciowy))
+                if (!rodzProdukcji.Is(DocumentType.BOR_KOMISOWY))
                 {
                     throw new BusinessLogicException("Dla pozycji została wybrana dostawa zwykła - nie komisowa. Proszę wydać towar ze zwykłej lokalizacji");
                 }
@@ -350,7 +347,7 @@ WHERE p.poz_id = :pozId", new { pozId = poz_id });
 				Dictionary<int[], decimal[]> dozwolonyRabatCenaInicjalna = new Dictionary<int[], decimal[]>();
 				SVDokument svDo = new SVDokument();
 				SVPozycje svp = new SVPozycje();
-				CLOgolne.MarzaNarzut = (marza_narzut) ? Ogolne.MarzaNarzut.Mn : Ogolne.MarzaNarzut.Zn;
+				CLOgolne.MarzaNarzut = (marza_narzut) ? MarzaNarzut.Marza : MarzaNarzut.Narzut;
 				try
 				{
 					// Positions are added to an open PZD of the supplier from the last day if one

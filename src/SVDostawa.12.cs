@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Data.OleDb;
-using MotoCls;
+using SelroTro.Ogolne;
 using Devart.Data.PostgreSql;
 
 namespace SelroTro.MotoDB

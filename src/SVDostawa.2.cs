@@ -8,46 +8,18 @@ using System.Globalization;
 using Newtonsoft.Json.Linq;
 using SelroTro.Ogolne;
 using SelroTro.MotoCls;
-using SelroTro.MotoCls.Depot;
-using SelroTro.MotoCls.Integration;
 using Devart.Data.PostgreSql;
 
 using SelroTro.MotoCls.Terminal;
 using SelroTro.MotoDB.Cls;
-using SelroTro.MotoDB.Documents.Abstractions;
-using SelroTro.MotoDB.Documents.Context;
-using SelroTro.MotoDB.Documents.Context.Providers;
-using SelroTro.MotoDB.Documents.Core;
-using SelroTro.MotoDB.Documents.Factories;
-using SelroTro.MotoDB.Documents.Handlers;
-using SelroTro.MotoDB.Documents.Handlers.Mag.WZ;
-using SelroTro.MotoDB.Documents.Handlers.MM;
-using SelroTro.MotoDB.Documents.Handlers.MM.Core;
 using SelroTro.MotoDB.Documents.Repositories;
 using SelroTro.MotoDB.Documents.Services;
-using SelroTro.MotoDB.Documents.Support;
-using SelroTro.MotoDB.Filters;
 using SelroTro.MotoDB.MaterialMovment;
 using SelroTro.MotoDB.Sprzedaz.Exchange;
 using SelroTro.MotoDB.Sprzedaz.Exchange.Rates;
 using SelroTro.MotoDB.Sprzedaz.Prices;
 using SelroTro.MotoDB.Sprzedaz.Prices.Params;
 using SelroTro.MotoDB.Sprzedaz.Prices.Types;
-using SelroTro.MotoDB.Sprzedaz.Reservations;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Abstractions;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.DTOs;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Factories;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Handlers;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Handlers.Base;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Handlers.Context;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Handlers.Interfaces;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Handlers.Jobs;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Handlers.Jobs.Strategy;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Handlers.Service;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Models.Factories;
-using SelroTro.MotoDB.Sprzedaz.Reservations.Domain.Models.Requests;
-using SelroTro.MotoDB.StockAvailability;
-using ProfiBiznesRynkowy.Sprzedaz.DocumentsAPI.RequestModels;
 namespace SelroTro.MotoDB
 {
 	public partial class SVDostawa : SVDBManager
@@ -114,7 +86,7 @@ namespace SelroTro.MotoDB
 							{
 								wydruk = "R";
 							}
-							string err = svDokument.WystawWZ(dokmagid, uzytId, "AUTOMAT_WZ", filia_id, automat: true, wydruk, sposobPodsumowania, out newDokMag_id, conn);
+							string err = svDokument.WystawWZ(dokmagid, uzytId, "AUTOMAT_WZ", filia_id, drukuj_fizycznie_wz: true, wydruk, sposobPodsumowania, out newDokMag_id, conn);
 							if (err != "BRAK" && err == "")
 							{
 								throw new Exception("Nie udało się wystawić WZ");
@@ -295,7 +267,7 @@ namespace SelroTro.MotoDB
 					{
 						int glownyMagazyn = svMag.ZwrocGlownyMagazynFilii(filia_id, conn);
 						int NrMagazynuTechnicznej = svMag.ZwrocGlownyMagazynFilii(filiaTechnicznaKontrahenta, conn);
-						mmb.UtworzMMPrzygotowanie(conn, glownyMagazyn, NrMagazynuTechnicznej, filia_id, filiaTechnicznaKontrahenta, key, res.Value, check_reg: true, 0);
+						mmb.UtworzMMPrzygotowanie(conn, glownyMagazyn, NrMagazynuTechnicznej, filia_id, filiaTechnicznaKontrahenta, key, res.Value, juzZarezerwowane: true, 0);
 
 						svSpr.CheckRegensInReservationsAndHandleUnattached(conn, glownyMagazyn, NrMagazynuTechnicznej, res.Value, key);
 

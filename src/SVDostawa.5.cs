@@ -7,7 +7,6 @@ using SelroTro.MotoCls;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.Common;
-using Ogolne;
 
 using SelroTro.Ogolne;
 
@@ -15,7 +14,7 @@ using SelroTro.MotoDB.Lokalizacje;
 
 namespace SelroTro.MotoDB
 {
-    public class SVDostawa: SVDBManager
+    public partial class SVDostawa: SVDBManager
     {
         #region ZWROTY
 
@@ -134,7 +133,7 @@ namespace SelroTro.MotoDB
                 artykulBezPokrycia.Add(artId.ToString() + "|" + iloscReszty.ToString());
                 AnalizujDokumentyOczekujace(artykulBezPokrycia, uzyt_id, nr_mag, sposob_podsumowania, filia_id, conn);
                 var pozycjaDataSourceDlaDataPz = new PositionDataSource(ZrodloDanychPozycji.PozycjaArtykulu, poz_id);
-                lokalizacjaZwroty = new WarehouseReturnsLocalization(isEnabled: true).UpdateWarehouseReturnsLocalization(pozycjaDataSourceDlaDataPz, iloscReszty, conn, uzyt_id);
+                lokalizacjaZwroty = new WarehouseReturnsLocalization(positionScanRequired: true).UpdateWarehouseReturnsLocalization(pozycjaDataSourceDlaDataPz, iloscReszty, conn, uzyt_id);
             }
 
             try
@@ -180,7 +179,7 @@ namespace SelroTro.MotoDB
                     var positionDataSource = new PositionDataSource(ZrodloDanychPozycji.PozycjaDostawaZrodlo, pozzr_id, poz_id);
                     // The returns location is updated from the delivery source while the line and
                     // its source link still exist.
-                    lokalizacjaZwroty = new WarehouseReturnsLocalization(isEnabled: true).UpdateWarehouseReturnsLocalization(positionDataSource, ilosc, conn, uzyt_id);
+                    lokalizacjaZwroty = new WarehouseReturnsLocalization(positionScanRequired: true).UpdateWarehouseReturnsLocalization(positionDataSource, ilosc, conn, uzyt_id);
 
                     svSpr.ZapiszAdnotacjePozycjiWzdJakoSkasowana(conn, poz_id.ToString(), uzyt_id);
 

@@ -5,16 +5,10 @@ using Devart.Data.PostgreSql;
 using System.Data;
 using System.Data.Common;
 using System.Web.Services.Protocols;
-using Obliczenia;
-using MotoSqlSoap;
 using SelroTro.Ogolne;
 using SelroTro.MotoCls;
 using SelroTro.MotoDB.Lokalizacje;
-using SelroTro.MotoDB.Generics;
-using SelroTro.MotoDB.Repository;
 using SelroTro.MotoDB.PzParamModel;
-using SelroTro.MotoDB.Depot;
-using SelroTro.MotoDB.Document;
 
 namespace SelroTro.MotoDB
 {

@@ -1,4 +1,5 @@
 using System;
+using SelroTro.Ogolne;
 using System.Data;
 using Devart.Data.PostgreSql;
 

@@ -4,14 +4,11 @@ using System.Data;
 using System.Data.SqlClient;
 using Devart.Data.PostgreSql;
 using System.Security.Cryptography;
-using Scaffold;
-using DBActions;
 using System.Data.Common;
 using SelroTro.Ogolne;
 using Dapper;
 using GALBEVIA.Integrations.BaseLinker.Common;
 using System.Linq;
-using GALBEVIA.BaseLinker;
 
 namespace SelroTro.MotoDB
 {

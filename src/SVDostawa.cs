@@ -5,15 +5,13 @@ using SelroTro.MotoDB.PzParamModel;
 using SelroTro.MotoDB;
 using SelroTro.Ogolne;
 using SelroTro.Ogolne.Abstractions.BasePrice;
-using SelroTro.Ogolne.Abstractions.DokumentMagazynowy.Dostawa;
-using OnlineSuppliers.Structures.Structures;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
 namespace SelroTro.MotoDB {
-    public class SVDostawa : SVDBManager
+    public partial class SVDostawa : SVDBManager
     {
         private IBasePriceCommandRepository basePriceCommand;
 
@@ -363,7 +361,7 @@ namespace SelroTro.MotoDB {
             if (svDokument.CheckDocumentWithMpp(dokmag_idPZ, conn))
             {
                 GTUCodeValueRepository gtu = new GTUCodeValueRepository();
-                gtu.SetDocumentGTUValue("MPP", dokmag_idPZ, "P", conn);
+                gtu.SetDocumentGTUValue("MPP", dokmag_idPZ, "P", conn, uzyt_id);
             }
 
             return dokmag_idPZ;

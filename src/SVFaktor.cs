@@ -5,7 +5,6 @@ using System.Data.OleDb;
 
 using Devart.Data.PostgreSql;
 using Devart.Common;
-using MotoCls;
 
 namespace SelroTro.MotoDB
 {

@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Data.OleDb;
 
-using MotoCls;
 using Devart.Data.PostgreSql;
 using Devart.Common;
 using System.Data;

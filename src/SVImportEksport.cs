@@ -348,7 +348,7 @@ namespace SelroTro.MotoDB
 
             List<string> wyniki = new List<string>();
             string replacedName = string.Format(":{0}", nazwaKlucza);
-            using (PgSqlConnection cn = SVDBManager.GetConnectionPostG())
+            using (PgSqlConnection cn = GetConnectionPostG())
             {
                 PgSqlTransaction transakcja = cn.BeginTransaction();
                 PgSqlDataAdapter adp = new PgSqlDataAdapter(string.Format("select * from kontrahent where {0}={1}", nazwaKlucza, replacedName), cn);

@@ -1,6 +1,7 @@
 using Dapper;
 using Devart.Data.PostgreSql;
 using SelroTro.MotoDB.Extensions;
+using SelroTro.MotoDB.NadrzednoscFilii.Models;
 using SelroTro.Ogolne;
 using SelroTro.Ogolne.Dto;
 using SelroTro.Ogolne.Dto.NadrzednoscFilii;

@@ -8,6 +8,7 @@ using System.Text;
 using SelroTro.MotoCls;
 using Dapper;
 using Devart.Data.PostgreSql;
+using SelroTro.Ogolne;
 using SelroTro.MotoDB.Dtos;
 using SelroTro.MotoDB.Kontrahent.Models;
 using SelroTro.MotoDB.Kontrahent.Repositories;
@@ -558,7 +559,7 @@ namespace SelroTro.MotoDB
 
                 if (nr_obslugi != 0)
                 {
-                    st = st + " and k.nr_obslugi = " + nr_obslugi.ToString();
+                    st = st + " where k.nr_obslugi = " + nr_obslugi.ToString();
                 }
 
                 PgSqlCommand pcom = new PgSqlCommand(st, conn);
@@ -3160,7 +3161,7 @@ namespace SelroTro.MotoDB
             dt.TableName = "tabela";
             using (PgSqlConnection conn = GetConnectionPostG())
             {
-                using (PgSqlCommand pcom = new PgSqlCommand("select *, row_number() rn from s_pna where miejscowosc=:miejscowosc", conn))
+                using (PgSqlCommand pcom = new PgSqlCommand("select *, row_number() over (order by pna) rn from s_pna where miejscowosc=:miejscowosc", conn))
                 {
                     pcom.Parameters.AddWithValue("miejscowosc", miejscowosc);
 
@@ -3213,7 +3214,7 @@ namespace SelroTro.MotoDB
 									FROM
 									   s_pna
 									{2}
-							)
+							) t
 						WHERE
 							rn BETWEEN (:odnumeru) AND (:odnumeru+:rozmiar)
 						ORDER BY
@@ -3235,7 +3236,7 @@ namespace SelroTro.MotoDB
 									FROM
 									   s_pna
 									{2}
-							)
+							) t
 						WHERE
 							rn BETWEEN (:odnumeru) AND (:odnumeru+:rozmiar)
 						ORDER BY
@@ -3359,7 +3360,7 @@ namespace SelroTro.MotoDB
 						union all
 						select count(*) ile from kontrahent where f_kod=:kod and f_miejscowosc=:miejscowosc
 						union all
-						select count(*) ile from kontrahent where d_kod=:kod and d_miejscowosc=:miejscowosc)", conn))
+						select count(*) ile from kontrahent where d_kod=:kod and d_miejscowosc=:miejscowosc) t", conn))
                 {
                     pcom.Parameters.AddWithValue("kod", kod);
                     pcom.Parameters.AddWithValue("miejscowosc", miejscowosc);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using Devart.Data.PostgreSql;
+using SelroTro.Ogolne;
 namespace SelroTro.MotoDB {
     public  class SVKontrolaWydruku:SVDBManager {
 

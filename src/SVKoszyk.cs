@@ -50,7 +50,7 @@ namespace SelroTro.MotoDB
 
                 int NowyDok = this.UtworzDokument('X', 'Z', NrKolejny, uwagi, drukowanie_uwag, uzyt_id, kurs, kontr_id,
                         0, 0, nr_waluty, nr_magazynu, "", id_tabeli_kursu, "", docelowo, 'N', 0, filia_id, "",
-                        Enums.Documents.ZnacznikDokMag.BRAK, 'N', trasa, conn);
+                        ZnacznikDokMag.BRAK, 'N', trasa, conn);
 
                 return NowyDok;
             }
@@ -65,7 +65,7 @@ namespace SelroTro.MotoDB
         }
 
         private int UtworzDokument(char rodzaj, char status, string numer, string uwagi, char drukowanie_uwag, int uzyt_id, decimal kurs, int kontr_id, decimal netto, decimal vat, int nr_waluty, int nr_magazynu,
-            string nr_dok_powiazanego, int id_tabeli_kursu, string nr_zlecenia, char docelowo, char dok_sprzedazy, decimal skonto, int filia_id, string nr_fakt_dostawcy, Enums.Documents.ZnacznikDokMag znacznik, char zbiorcze_wydanie,
+            string nr_dok_powiazanego, int id_tabeli_kursu, string nr_zlecenia, char docelowo, char dok_sprzedazy, decimal skonto, int filia_id, string nr_fakt_dostawcy, ZnacznikDokMag znacznik, char zbiorcze_wydanie,
             string trasa, PgSqlConnection conn)
         {
             // Built on the passed connection rather than a new one, so the insert shares the

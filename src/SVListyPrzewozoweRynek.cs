@@ -424,7 +424,7 @@ namespace SelroTro.MotoDB
 									where 
 									mp.pozlp_id=:pozlp_id
 									and mp.pozlp_id = mpkor.koryg_id
-									order by mpkor.pozlp_id desc) limit 1", conn);
+									order by mpkor.pozlp_id desc) kor limit 1", conn);
 
                     commCust.Parameters.AddWithValue("pozlp_id", pozlpId);
 

@@ -784,6 +784,27 @@ namespace SelroTro.MotoDB
             }
         }
 
+        /// <summary>
+        /// Puts the goods-issue document on the dispatch desk (status 0) on the caller's connection. The
+        /// warehouse and forwarding barcodes are "21"/"22" + the id padded to 10 digits + a check digit.
+        /// </summary>
+        public int UtworzDokumentDoWydania(int dokmag_id, int priorytet, PgSqlConnection conn)
+        {
+            int wydanieId = new PgSqlCommand("select nextval('magazyn_wydanie_wydanie_id_seq')", conn).ExecuteScalar().ToInt();
+            string kod = wydanieId.ToString().PadLeft(10, '0');
+            string kodMag = "21" + kod;
+            string kodSp = "22" + kod;
+            PgSqlCommand cmd = new PgSqlCommand(@"insert into magazyn_wydanie (wydanie_id, dokmag_id, priorytet, status, kod_mag, kod_sp)
+                                        values (:wid, :dmid, :prio, 0, :kodMag, :kodSp)", conn);
+            cmd.Parameters.AddWithValue("wid", wydanieId);
+            cmd.Parameters.AddWithValue("dmid", dokmag_id);
+            cmd.Parameters.AddWithValue("prio", priorytet);
+            cmd.Parameters.AddWithValue("kodMag", kodMag + PrzeliczSumeKontrolna(kodMag));
+            cmd.Parameters.AddWithValue("kodSp", kodSp + PrzeliczSumeKontrolna(kodSp));
+            cmd.ExecuteNonQuery();
+            return wydanieId;
+        }
+
     }
 
 

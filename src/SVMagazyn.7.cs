@@ -11,10 +11,11 @@ using SelroTro.Ogolne.Consts;
 using SelroTro.Ogolne.Extensions;
 using ProfiBiznesRynkowy.Depot.Definitions.Dto;
 using ProfiBiznesRynkowy.Depot.Factories;
+using DalraRo.Depot.Definitions.Dto;
 
 namespace SelroTro.MotoDB
 {
-    public class SVMagazyn : SVDBManager
+    public partial class SVMagazyn : SVDBManager
     {
         /// <summary>
         /// Umieszcza towar na wskazanej lokalizacji

@@ -182,7 +182,7 @@ namespace SelroTro.MotoDB
 			}
 		}
 
-		public EWynikSkanu ZapiszSkanPozycjiWydaniaWzZPolaczeniem(PgSqlConnection polaczenie, int pozId, decimal ilosc, int uzytId, int? lokalizacjaId)
+		public EWynikSkanu ZapiszSkanPozycjiWydaniaWzZPolaczeniem(PgSqlConnection polaczenie, int pozId, decimal ilosc, int uzytId, int? lokalizacjaId = null)
 		{
 			try
 			{

@@ -1,10 +1,5 @@
 using System.Data.SqlClient;
 using Devart.Data.PostgreSql;
-using MotoImportSQL;
-using Ogolne;
-using DalraRo.Sprzedaz;
-using DalraRo.Sprzedaz.Definitions;
-using MD_MOTO;
 
 
 

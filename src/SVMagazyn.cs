@@ -465,6 +465,11 @@ namespace SelroTro.MotoDB
 				komenda = komenda + " where nr_magazynu= '" + nr_mag.ToString() + "'";
 
 				coMax = new PgSqlCommand(komenda, conls);
+				foreach (string kol in ListaUpdate)
+				{
+					string[] ko = kol.Split(new char[] { '|' });
+					if (ko.Length == 3) coMax.Parameters.AddWithValue(ko[0], DBNull.Value);
+				}
 
 				PgSqlTransaction pgt = conls.BeginTransaction();
 				try

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Win32;
 using System.Data;
 using System.Data.Odbc;
-using MotoCls;
-using SelroTro;
 using Devart.Data.PostgreSql;
 using Devart.Data;
 

@@ -4,8 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using Devart.Data.PostgreSql;
-using ProfiBiznesRynkowy.Depot.Definitions;
-using Ogolne.AplicationDefinitions;
 
 namespace SelroTro.MotoDB
 {
@@ -13,7 +11,7 @@ namespace SelroTro.MotoDB
     /// Turnover queries against the sales database. Each report opens its own connection through
     /// the base manager.
     /// </summary>
-    public class SVObroty : SVDBManager
+    public partial class SVObroty : SVDBManager
     {
         /// <summary>
         /// Returns one string per article: "prefiks$indeks$nazwa$rotacja|net|gross|net minus

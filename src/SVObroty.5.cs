@@ -5,7 +5,7 @@ using Dapper;
 using Devart.Data.PostgreSql;
 namespace SelroTro.MotoDB
 {
-    public class SVObroty : SVDBManager
+    public partial class SVObroty : SVDBManager
     {
         public String[] ZwrocObrotyArtykulPrefiks_DodatkoweWarunki(DateTime dataOd, DateTime dataDo, String[] lista_prefiks, int[] lista_kontrahent, string dodatkoweWarunki)
         {

@@ -11,7 +11,7 @@ using SelroTro.Ogolne.DataTypes;
 
 namespace SelroTro.MotoDB
 {
-    public class SVObroty: SVDBManager
+    public partial class SVObroty: SVDBManager
     {
         public DateTime ZwrocMinDateDokumentow()
         {

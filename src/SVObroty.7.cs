@@ -8,7 +8,7 @@ namespace SelroTro.MotoDB
     /// <summary>
     /// Klasa obsługująca zapytania tworzące raport obrotu
     /// </summary>
-    public class SVObroty : SVDBManager
+    public partial class SVObroty : SVDBManager
     {
         /// <summary>
         /// Zwraca dwuelementową tablicę z przyrostem arytmetycznym wartości magazynu na wskazany dzień. 

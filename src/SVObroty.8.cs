@@ -11,7 +11,7 @@ namespace SelroTro.MotoDB
     /// Writes daily stock value and turnover figures into summary tables. Every public method
     /// reports failure as false instead of throwing.
     /// </summary>
-    public class SVObroty : SVDBManager
+    public partial class SVObroty : SVDBManager
     {
         /// <summary>
         /// Stores the stock value and quantity from receipt documents for one branch and warehouse

@@ -3,14 +3,12 @@ using System.Linq;
 using System.Data;
 
 using Devart.Data.PostgreSql;
-using GALBEVIA.Sprzedaz;
-using GALBEVIA.Sprzedaz.Structures;
 using Dapper;
 using System.Data.Common;
 
 namespace SelroTro.MotoDB
 {
-	public class SVObroty : SVDBManager
+	public partial class SVObroty : SVDBManager
 	{
 		/// <summary>
 		/// Adds an increase in net value and quantity to a warehouse's daily running total. Returns

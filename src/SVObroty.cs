@@ -15,7 +15,7 @@ namespace SelroTro.MotoDB
     /// <summary>
     /// Klasa zwracania list obrotow
     /// </summary>
-    public class SVObroty : SVDBManager
+    public partial class SVObroty : SVDBManager
     {
         /// <summary>
         /// kontrahentow wraz z zkladowymi danymi

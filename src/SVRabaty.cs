@@ -4,9 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using Devart.Data.PostgreSql;
-using MotoCls;
 using SelroTro.Ogolne;
-using Definicje;
 using SelroTro.MotoDB.GrupyRabatowe.Services;
 
 namespace SelroTro.MotoDB

@@ -5,15 +5,7 @@ using System.Linq;
 using System.Data;
 using System.Data.Common;
 using Devart.Data.PostgreSql;
-using Ogolne.DataBase;
-using Motorola;
-using Ogolne.Extensions;
-using Ogolne.File;
-using Ogolne.MotoSql_PostgreSql;
-using Hurt = SelroTro.MotoRabatyHurtowe.Hurt;
-using SelroTro.MotoStruct;
 using SelroTro.MotoCls;
-using SelroTro.Klasy.SPS;
 
 
 namespace SelroTro.MotoDB

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Data;
 using Devart.Data.PostgreSql;
 using SelroTro.MotoCls;
-using SelroTro.MotoDB.Mapper;
 using SelroTro.MotoDB.RODO;
 using System.Text;
 using SelroTro.MotoDB;
 
 namespace SelroTro.MotoDB
 {
-    public class SVRaport : SVDBManager
+    public partial class SVRaport : SVDBManager
     {
         /// <summary>
         /// Builds the receivables report. With DOKUMENTOW aggregation it returns one row per

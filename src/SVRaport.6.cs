@@ -23,7 +23,7 @@ namespace SelroTro.MotoDB
     /// helper rounds to 2 places with MidpointRounding.AwayFromZero, so 0.005 becomes 0.01 and
     /// -0.005 becomes -0.01.
     /// </summary>
-    public class SVRaport : SVDBManager
+    public partial class SVRaport : SVDBManager
     {
         /// <summary>
         /// Zwraca dokumenty płatności wraz z informacją o sposobie płatnoś dla podanych kryteriów w zakresie dataOd - dataDo

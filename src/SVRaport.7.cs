@@ -1,13 +1,10 @@
 using Devart.Data.PostgreSql;
-using DalraRo.Rows;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using SelroTro.Obliczenia;
 using SelroTro.Ogolne;
-using ProfCMSModule.SerwisyIntegr;
 
 namespace SelroTro.MotoDB
 {

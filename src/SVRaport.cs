@@ -1,4 +1,3 @@
-using SelroTro.Enums;
 using SelroTro.MotoDB.Reports;
 
 namespace SelroTro.MotoDB

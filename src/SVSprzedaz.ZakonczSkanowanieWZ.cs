@@ -7,7 +7,6 @@ using SelroTro.MotoCls;
 using SelroTro.Ogolne;
 using SelroTro.Ogolne.Extensions;
 using SelroTro.Ogolne.Abstractions.Uzytkownik;
-using SelroTro.Ogolne.Dictionaries;
 
 using SelroTro.MotoDB.Cls;
 
@@ -448,8 +447,8 @@ select p.*, d.filia_id, p.nr_magazynu_poz as nr_magazynu from pozycja p, dokumen
 					kurs_waluty = 1;
 				}
 				bool wysylkaKurier = svKontrahent.SprawdzKuriera(drMp, polaczenie);
-				// Branch 1 is used for every article lookup and price calculation in this method.
-				int filiaId = 1;
+				// The main warehouse of the customer's branch is used for every article lookup and price calculation in this method.
+				int filiaId = new SVMagazyn().ZwrocGlownyMagazynFilii(drMp["filia_id"].ToInt(), polaczenie);
 
 				foreach (SelroTro.MotoDB.Cls.CLZamowienie tmpZam in listaZam)
 				{
@@ -528,7 +527,7 @@ select p.*, d.filia_id, p.nr_magazynu_poz as nr_magazynu from pozycja p, dokumen
 					{
 						tmpZam.CenaDetaliczna = articlePrice.RetailPrice.Value;
 						tmpZam.CenaDetPLN = articlePrice.RetailPrice.ValueInPLN;
-						tmpZam.CenaKontrahent = articlePrice.RetailPrice.Value;
+						tmpZam.CenaKontrahent = articlePrice.CustomerPrice.Value;
 						tmpZam.CenaKontrPLN = cenaKontrahentPLN;
 						tmpZam.Vat = vat;
 						tmpZam.IloscZamowionaMP = tmpIle;
@@ -539,7 +538,7 @@ select p.*, d.filia_id, p.nr_magazynu_poz as nr_magazynu from pozycja p, dokumen
 						tmpZam.Zeruj();
 						tmpZam.CenaDetaliczna = articlePrice.RetailPrice.Value;
 						tmpZam.CenaDetPLN = articlePrice.RetailPrice.ValueInPLN;
-						tmpZam.CenaKontrahent = articlePrice.RetailPrice.Value;
+						tmpZam.CenaKontrahent = articlePrice.CustomerPrice.Value;
 						tmpZam.CenaKontrPLN = cenaKontrahentPLN;
 						tmpZam.Vat = vat;
 					}

@@ -8,17 +8,10 @@ using System.Web.UI.HtmlControls;
 using Devart.Data.PostgreSql;
 using SelroTro.MotoCls;
 using System.Data.Common;
-using Ogolne;
-using MotoLive;
 using SelroTro.Ogolne;
-using SelroTro.Ogolne.BLL.DTO;
-using SelroTro.Ogolne.DAL.DataModels;
 using SelroTro.MotoDB.Cls;
 using SelroTro.MotoDB.Documents.Repositories;
 using SelroTro.MotoDB.Documents.Services;
-using SelroTro.MotoDB.Erd;
-using SelroTro.MotoDB.Infrastructure;
-using SelroTro.MotoDB.Kilometraz;
 
 namespace SelroTro.MotoDB
 {

@@ -1,5 +1,4 @@
 using Devart.Data.PostgreSql;
-using ProfiBiznesRynkowy.Sprzedaz;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,13 +3,10 @@ using System.Data;
 using System.Collections.Generic;
 using System.Globalization;
 using SelroTro.Ogolne;
-using MotoCls;
-using SelroTro.MotoNarzedzia;
 using Devart.Data.PostgreSql;
 using Dapper;
 using System.Linq;
-using SelroTro.Definicje;
-using static SelroTro.MotoDB.DtoFilia;
+using SelroTro.MotoDB.DtoFilia;
 
 namespace SelroTro.MotoDB
 {

@@ -2,7 +2,6 @@ using Devart.Data;
 using Devart.Data.PostgreSql;
 
 
-using MotoCls;
 
 namespace SelroTro.MotoDB
 {

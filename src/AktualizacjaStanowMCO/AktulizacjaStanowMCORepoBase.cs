@@ -28,7 +28,7 @@ namespace SelroTro.MotoDB.AktualizacjaStanowMCO
         /// Sellable stock is total minus issued minus reserved, e.g. 10 - 2 - 3 = 5; it can go
         /// negative, which zerujUjemne then clamps to 0.
         /// </summary>
-        internal string creat_oferta_stany_tmp = @"create table oferta_stany_tmp as select m.mag_id, a.art_id, a.prefiks, a.indeks, stan_calkowity - stan_wz - stan_rezerwacji as stan, sf.skrot_katalog as magazyn, CURRENT_TIMESTAMP 
+        internal string creat_oferta_stany_tmp = @"create table oferta_stany_tmp as select m.mag_id, a.art_id, a.prefiks, a.indeks, stan_calkowity - stan_wz - stan_rezerwacji as stan, sf.skrot_katalog as magazyn, CURRENT_TIMESTAMP as now
 											from mbiz.artykul a, mbiz.magazyn m, mbiz.s_magazyn ms, mbiz.s_filia sf where
 												a.art_id = m.art_id and
 												m.nr_magazynu = ms.nr_magazynu and  
@@ -45,7 +45,7 @@ namespace SelroTro.MotoDB.AktualizacjaStanowMCO
         /// Keeps only rows that are new or whose stock differs from the last snapshot; rows gone
         /// from stock are never sent.
         /// </summary>
-        internal string create_table_oferta_stany_wyslane = @"create table oferta_stany_wyslane as select ot.mag_id, ot.art_id, ot.prefiks, ot.indeks, ot.stan,ot.magazyn, CURRENT_TIMESTAMP 
+        internal string create_table_oferta_stany_wyslane = @"create table oferta_stany_wyslane as select ot.mag_id, ot.art_id, ot.prefiks, ot.indeks, ot.stan,ot.magazyn, CURRENT_TIMESTAMP as now
 													from oferta_stany_tmp ot left outer join oferta_stany o on ot.mag_id = o.mag_id
 													where(o.mag_id is null or(o.mag_id is not null  and  ot.stan <> o.stan))";
 
@@ -61,7 +61,7 @@ namespace SelroTro.MotoDB.AktualizacjaStanowMCO
         /// First-run variant: with no previous snapshot only positive stock is sent, so zeroed
         /// articles are not pushed.
         /// </summary>
-        internal string create_table_oferta_stany_wyslane_init = @"create table mbiz.oferta_stany_wyslane as select ot.mag_id, ot.art_id, ot.prefiks, ot.indeks, ot.stan, ot.magazyn, CURRENT_TIMESTAMP
+        internal string create_table_oferta_stany_wyslane_init = @"create table mbiz.oferta_stany_wyslane as select ot.mag_id, ot.art_id, ot.prefiks, ot.indeks, ot.stan, ot.magazyn, CURRENT_TIMESTAMP as now
 														from mbiz.oferta_stany_tmp ot where stan > 0";
 
         public void FullReset()

@@ -1,5 +1,4 @@
 using AutoMapper;
-using SelroTro.Ogolne.Dto.Firmy;
 
 namespace SelroTro.MotoDB.AutomapperProfile
 {

@@ -1,5 +1,4 @@
 using Dapper;
-using SelroTro.Ogolne.Abstractions.BasePrice;
 using SelroTro.Ogolne.Dto.CenaBazowa;
 using SelroTro.Ogolne.ValueObjects.Artykuly;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SelroTro.MotoDB.API.Model;
-using SelroTro.Ogolne.PurchaseProductOnline;
+using SelroTro.MotoDB.Online;
 
 namespace SelroTro.MotoDB.Cls
 {

@@ -2,7 +2,6 @@ using SelroTro.MotoDB.DanePodmiotu.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SelroTro.Modules.Log;
 using Devart.Data.PostgreSql;
 using Dapper;
 

@@ -98,6 +98,8 @@ namespace SelroTro.MotoDB.Import
     /// </summary>
     public static class PaymentFactory
     {
+        private static readonly IMapper Mapper = new MapperConfiguration(c => c.AddProfile<MapperProfiles>()).CreateMapper();
+
         public static Payment GetDetailedPayment(Payment payment)
         {
             // An explicit true overpayment flag wins over the sign of Gross; false or null falls

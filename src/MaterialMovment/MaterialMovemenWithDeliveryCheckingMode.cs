@@ -133,6 +133,7 @@ namespace SelroTro.MotoDB.MaterialMovment
 												ds.drukowanie_uwag as {nameof(Models.Header.drukowanie_uwag)},
 												ds.nr_waluty as {nameof(Models.Header.nr_waluty)},
 												ds.kontr_id as {nameof(Models.Header.kontr_id)},
+												ds.kurs as {nameof(Models.Header.kurs)}, ds.netto as {nameof(Models.Header.netto)}, ds.vat as {nameof(Models.Header.vat)},
 												dm.dokmag_id as {nameof(Models.Header.dokWz_id)} 
 											from mbiz.dokument_sp ds, mbiz.pozycja p, mbiz.dokument_mag dm, mbiz.dokument_sp pwm
 												where ds.doksp_id = p.doksp_id

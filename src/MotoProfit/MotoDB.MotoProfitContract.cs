@@ -1,7 +1,4 @@
-using ProfiBiznesRynkowy.DepotReleases;
-using MotoCls;
 using System.Runtime.CompilerServices;
-using ProfiBiznesRynkowy.Depot.Definitions;
 
 namespace SelroTro.MotoDB.MotoProfit
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Ogolne;
+using SelroTro.Ogolne;
 using RestSharp;
 using Newtonsoft.Json;
 

@@ -6,7 +6,6 @@ using OnlineSuppliers.Structures.Interfaces;
 
 
 using SelroTro.MotoDB;
-using SelroTro.MotoDB.Numeration;
 
 namespace SelroTro.MotoDB.OnlineSuppliers
 {

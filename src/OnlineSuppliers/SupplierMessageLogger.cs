@@ -20,7 +20,7 @@ namespace SelroTro.MotoDB.OnlineSuppliers
         {
             // Method and interface names come from ToString, so an undefined interface id is
             // logged as its digits; returned id is needed for LogResponse.
-            return messageLogger.LogRequest(Modules.Dostawca, supplierInterfaceId, ((SupplierInterfaces)supplierInterfaceId).ToString(), method, method.ToString(), guid, pbrId, request);
+            return messageLogger.LogRequest(Modules.OnlineSuppliers, supplierInterfaceId, ((SupplierInterfaces)supplierInterfaceId).ToString(), method, method.ToString(), guid, pbrId, request);
         }
 
         #region [LogResponse]
@@ -32,7 +32,7 @@ namespace SelroTro.MotoDB.OnlineSuppliers
         public void LogResponse(int requestId, string requestResponse)
         {
             // Pass the id returned by LogRequest so the response attaches to its request.
-            messageLogger.LogResponse(requestId, response: requestResponse);
+            messageLogger.LogResponse(requestId, status: null, response: requestResponse);
         }
         #endregion
 

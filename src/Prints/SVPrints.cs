@@ -1,7 +1,5 @@
 using Dapper;
-using SelroTro.MotoDB.Printers;
 using SelroTro.MotoDB.Prints.Interfaces;
-using SelroTro.MotoDB.PrzeniesZPanedKB;
 using SelroTro.MotoDB.Utilities.ConnectionHandler;
 using SelroTro.Ogolne.Dto.Prints;
 using System;

@@ -1,5 +1,6 @@
 using Dapper;
 using SelroTro.MotoDB.Connection;
+using SelroTro.Ogolne.Abstractions;
 using System;
 using System.Linq;
 using System.Reflection;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using Dapper;
 using Devart.Data.PostgreSql;
-using SelroTro.Ogolne.DTO;
 using SelroTro.Ogolne.Extensions;
 using SelroTro.Ogolne.Abstractions;
 using SelroTro.MotoDB.Extensions;
@@ -18,6 +17,28 @@ namespace SelroTro.MotoDB.Documents.Repositories
     {
         public int DostawaId { get; set; }
         public int TrasaId { get; set; }
+    }
+
+    /// <summary>The delivery slot chosen for a warehouse document (dokument_mag_dostawy).</summary>
+    public interface IWarehouseDocumentDeliveryRepository
+    {
+        void DodajWybranyTerminDostawy(int dokumentMagazynowyId, int dostawaId, int trasaId);
+        void ZaktualizujKonkretnyTerminDostawy(int dokumentMagazynowyId, int dostawaId, int trasaId);
+        void UsunKonkretnyTerminDostawy(int dokumentMagazynowyId);
+        bool CzyIstniejeDostawaDlaRezerwacji(int rezerwacjaId);
+        DokumentMagazynowyDostawaDTO PobierzTerminDostawy(int dokumentMagazynowyId);
+    }
+
+    /// <summary>Warehouse documents (dokument_mag): creation, audit, default notes, pickup flag, route and delivery slot.</summary>
+    public interface IWarehouseDocumentRepository : IWarehouseDocumentDeliveryRepository
+    {
+        int Dodaj(char rodzaj, char status, string numer, string uwagi, char drukowanie_uwag, int uzyt_id, decimal kurs, int kontr_id, decimal netto, decimal vat, int nr_waluty,
+            int nr_magazynu, string nr_dok_powiazanego, int id_tabeli_kursu, string nr_zlecenia, char docelowo, char dok_sprzedazy, decimal skonto, int filia_id, string nr_fakt_dostawcy, ZnacznikDokMag znacznik,
+            char zbiorcze_wydanie, string sposob_przelicz, string trasaOdbior, DateTime dataUtworzenia, string external_id = null);
+        void UstawZnacznikOdbioruOsobistego(int dokumentMagazynowyId, bool czyDokumentMaPosiadacZnacznikOdbioruOsobistego);
+        void UstawTraseDoKontrahenta(int dokumentMagazynowyId, string trasaDoKontrahenta);
+        void ZapiszAudyt(int uzytkownikId, DateTime data, string numerDokumentu, int dokumentMagazynowyId);
+        void ZapiszDomyslneAdnotacje(int dokumentMagazynowyId);
     }
 
     public class WarehouseDocumentRepository : IWarehouseDocumentRepository,

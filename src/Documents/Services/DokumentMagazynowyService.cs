@@ -1,8 +1,6 @@
 using SelroTro.MotoDB.Documents.Repositories;
 using SelroTro.Ogolne.Abstractions;
-using DalraRo.Dostawy;
-using DalraRo.Dostawy.DTO;
-using DalraRo.Sprzedaz.Definitions;
+using ProfiBiznesRynkowy.Dostawy.DTO;
 using System.Linq;
 using SelroTro.MotoDB.Documents.Exceptions;
 

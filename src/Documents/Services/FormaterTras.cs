@@ -1,4 +1,4 @@
-using DalraRo.Dostawy.DTO;
+using ProfiBiznesRynkowy.Dostawy.DTO;
 
 namespace SelroTro.MotoDB.Documents.Services
 {

@@ -1,6 +1,6 @@
 using Dapper;
 using SelroTro.MotoDB.Utilities.ConnectionHandler;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,7 @@ using SelroTro.MotoDB.GrupyRabatowe.Source;
 using SelroTro.MotoDB.Utilities.ConnectionHandler;
 using SelroTro.Ogolne.Slowniki.Abstract;
 using SelroTro.Ogolne.Slowniki.Models;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 
 namespace SelroTro.MotoDB.GrupyRabatowe.Services
 {

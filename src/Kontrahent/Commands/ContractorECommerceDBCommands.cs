@@ -1,5 +1,4 @@
 using Dapper;
-using SelroTro.MotoCls.ECommerce.Definitions;
 using SelroTro.MotoCls.Models;
 using SelroTro.MotoCls.Models.Contractor;
 using SelroTro.MotoCls.Models.Entities;
@@ -162,9 +161,9 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
             }
             // Addresses are read from the address table, one row per type, not from the legacy
             // columns of kontrahent.
-            contractor.CommonAddress = new AddressBase(GetContractorAddress(contractor.Id, AddressType.Common));
-            contractor.DeliveryAddress = new AddressBase(GetContractorAddress(contractor.Id, AddressType.Delivery));
-            contractor.InvoiceAddress = new AddressBase(GetContractorAddress(contractor.Id, AddressType.Invoice));
+            contractor.CommonAddress = new AddressBase(GetContractorAddress(contractor.Id, AddressType.COMMON));
+            contractor.DeliveryAddress = new AddressBase(GetContractorAddress(contractor.Id, AddressType.DELIVERY));
+            contractor.InvoiceAddress = new AddressBase(GetContractorAddress(contractor.Id, AddressType.INVOICE));
 
             return contractor;
         }
@@ -258,7 +257,7 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
         /// Returns the single address of the given type, or null. More than one row of the same
         /// type makes QuerySingleOrDefault throw.
         /// </summary>
-        protected AddressDB GetContractorAddress(int kontr_id, AddressType addressType = AddressType.Common)
+        protected AddressDB GetContractorAddress(int kontr_id, AddressType addressType = AddressType.COMMON)
         {
             string sql = @"SELECT
                                     a.address_id     AS Id,
@@ -459,11 +458,11 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
                         if (addressExisted == 0)
                         {
                             //create new address
-                            CreateNewAddress(contractor.CommonAddress, contractor.Id, AddressType.Common);
+                            CreateNewAddress(contractor.CommonAddress, contractor.Id, AddressType.COMMON);
                         }
                         else if (addressExisted == 1)
                         {
-                            UpdateContractorAddress(contractor.CommonAddress, contractor.Id, AddressType.Common);
+                            UpdateContractorAddress(contractor.CommonAddress, contractor.Id, AddressType.COMMON);
                         }
                     }
                     //2. Delivery Address
@@ -473,11 +472,11 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
                         if (addressExisted == 0)
                         {
                             //create new address
-                            CreateNewAddress(contractor.DeliveryAddress, contractor.Id, AddressType.Delivery);
+                            CreateNewAddress(contractor.DeliveryAddress, contractor.Id, AddressType.DELIVERY);
                         }
                         else if (addressExisted == 1)
                         {
-                            UpdateContractorAddress(contractor.DeliveryAddress, contractor.Id, AddressType.Delivery);
+                            UpdateContractorAddress(contractor.DeliveryAddress, contractor.Id, AddressType.DELIVERY);
                         }
                     }
                     //3. Invoice Address
@@ -487,11 +486,11 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
                         if (addressExisted == 0)
                         {
                             //create new address
-                            CreateNewAddress(contractor.InvoiceAddress, contractor.Id, AddressType.Invoice);
+                            CreateNewAddress(contractor.InvoiceAddress, contractor.Id, AddressType.INVOICE);
                         }
                         else if (addressExisted == 1)
                         {
-                            UpdateContractorAddress(contractor.InvoiceAddress, contractor.Id, AddressType.Invoice);
+                            UpdateContractorAddress(contractor.InvoiceAddress, contractor.Id, AddressType.INVOICE);
                         }
                     }
                 }
@@ -844,14 +843,14 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
                     // This is the same object as contr, not a copy. The caller's instance receives
                     // the generated Id, fiks, moto-net number and the re-created addresses.
                     NewAddedContractor = contr;
-                    NewAddedContractor.CommonAddress = new AddressBase(CreateNewAddress(contr.CommonAddress, contr.Id, AddressType.Common));
+                    NewAddedContractor.CommonAddress = new AddressBase(CreateNewAddress(contr.CommonAddress, contr.Id, AddressType.COMMON));
                     if (DeleteLastContractor)
                     {
                         DeleteContractor(contr.Id);
                         return null;
                     }
                     if (contr.InvoiceAddress != null)
-                        NewAddedContractor.InvoiceAddress = new AddressBase(CreateNewAddress(contr.InvoiceAddress, contr.Id, AddressType.Invoice));
+                        NewAddedContractor.InvoiceAddress = new AddressBase(CreateNewAddress(contr.InvoiceAddress, contr.Id, AddressType.INVOICE));
                     if (DeleteLastContractor)
                     {
                         DeleteContractor(contr.Id);
@@ -859,7 +858,7 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
                     }
 
                     if (contr.DeliveryAddress != null)
-                        NewAddedContractor.DeliveryAddress = new AddressBase(CreateNewAddress(contr.DeliveryAddress, contr.Id, AddressType.Delivery));
+                        NewAddedContractor.DeliveryAddress = new AddressBase(CreateNewAddress(contr.DeliveryAddress, contr.Id, AddressType.DELIVERY));
                     if (DeleteLastContractor)
                     {
                         DeleteContractor(contr.Id);
@@ -931,14 +930,14 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
             {
                 int? id = null;
                 // In BaseLinker mode, the technical contractor comes from the JSON settings. In
-                // Develope mode it comes from the Ustawienia table. Any other mode leaves the id
+                // API mode it comes from the Ustawienia table. Any other mode leaves the id
                 // null, so null is returned.
                 if (Mode == ContractorECommerceDBCommandsMode.BaseLinker)
                 {
                     GetBaseLinkerSeettings();
                     id = GALBEVIA.Integrations.BaseLinker.Common.Config.ConfigCommon.ContractorId;
                 }
-                else if (Mode == ContractorECommerceDBCommandsMode.Develope)
+                else if (Mode == ContractorECommerceDBCommandsMode.API)
                 {
                     using (var conn = SVDBManager.OpenConnection())
                         id = conn.ExecuteScalar<int?>($"SELECT kontr_id_tech from Ustawienia");
@@ -956,7 +955,7 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
             }
             catch (Exception ex)
             {
-                new SelroTro.Ogolne.SVLog().ZapiszBlad($"GetTechnicalContractorFiliaID", $"Nie zwrócono wartości parametru filia_id kontrahenta technicznego {(Mode == ContractorECommerceDBCommandsMode.Develope ? $"API" : $"BaseLinker-a")}, upewnij się że kontrahent istnieje", ex);
+                new SVLog().ZapiszBlad($"GetTechnicalContractorFiliaID", $"Nie zwrócono wartości parametru filia_id kontrahenta technicznego {(Mode == ContractorECommerceDBCommandsMode.API ? $"API" : $"BaseLinker-a")}, upewnij się że kontrahent istnieje", ex);
                 throw ex;
             }
 
@@ -991,7 +990,7 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
             }
             catch (Exception ex)
             {
-                new SelroTro.Ogolne.SVLog().ZapiszBlad($"ContractorECommerceDBCommands.GetBaseLinkerSeettings", $"Problem z ustawieniami BaseLinker-a - sprawdź ich poprawnośc i spróbuj ponownie ", ex);
+                new SVLog().ZapiszBlad($"ContractorECommerceDBCommands.GetBaseLinkerSeettings", $"Problem z ustawieniami BaseLinker-a - sprawdź ich poprawnośc i spróbuj ponownie ", ex);
                 throw ex;
             }
         }

@@ -2,7 +2,7 @@ using Dapper;
 using SelroTro.MotoDB.GrupyRabatowe;
 using SelroTro.MotoDB.Kontrahent.Models;
 using SelroTro.MotoDB.Utilities.ConnectionHandler;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -181,9 +181,7 @@ namespace SelroTro.MotoDB.Kontrahent.DiscoutGroup
                 sb.Append($" (:contrId{i}, :unit{i}, :discout{i}, :rate{i} ), ");
                 dp.Add($"contrId{i}", merged[i].ContractorId);
                 dp.Add($"unit{i}", JsonConvert.SerializeObject(merged[i].DiscoutPosition));
-                // The rate is bound as its string form, while the other writes here bind the
-                // decimal itself.
-                dp.Add($"discout{i}", merged[i].DiscoutPercentageValue.ToString());
+                dp.Add($"discout{i}", merged[i].DiscoutPercentageValue);
                 dp.Add($"rate{i}", specialRate);
             }
             // Drop the comma after the last value tuple so the statement ends with ") ". Index
@@ -276,14 +274,13 @@ namespace SelroTro.MotoDB.Kontrahent.DiscoutGroup
                 if (forAllSubgroups)
                 {
                     UpdatePositionAndChildrenPositions(dgp, contractorId, val);
+                    result = true;
                 }
             }
             catch (Exception ex)
             {
                 new SVLog().ZapiszBlad("SetValueForAllChildren", "Zapisanie nowych wartosci dla podgrup", ex);
             }
-            // The result is never set to true, so callers always receive false, whether or not the
-            // update ran.
             return result;
         }
 

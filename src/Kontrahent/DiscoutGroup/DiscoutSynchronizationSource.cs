@@ -1,5 +1,5 @@
 using Dapper;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,10 +90,9 @@ namespace SelroTro.MotoDB.Kontrahent.DiscoutGroup
             var qu = @"SELECT kontr_id, nr_grupy_rabatowej, rabat_procentowy, kurs_specjalny FROM mbiz.rabat";
             using (var conn = _conn.Open())
             {
-                // kurs_specjalny is compared to the text "t", so only that exact value maps to
-                // true; any other value, including NULL, becomes false.
+                // kurs_specjalny 'T' maps to true; any other value, including NULL, becomes false.
                 list = conn.Query(qu, buffered: true)
-                           .Select(s => new Tuple<int, int, decimal, bool>((int)s.kontr_id, (int)s.nr_grupy_rabatowej, (decimal)s.rabat_procentowy, (s.kurs_specjalny == "t")))
+                           .Select(s => new Tuple<int, int, decimal, bool>((int)s.kontr_id, (int)s.nr_grupy_rabatowej, (decimal)s.rabat_procentowy, (s.kurs_specjalny == "T")))
                            .ToList();
             }
             return list;

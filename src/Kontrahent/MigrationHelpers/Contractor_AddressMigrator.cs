@@ -147,17 +147,17 @@ namespace SelroTro.MotoDB.Kontrahent.MigrationHelpers
                 // inserted only when it has data.
                 if (!commonAddr.IsEmpty())
                 {
-                    allAddr.Add(cmd.CreateNewAddress(commonAddr, kontr_id, AddressType.C));
+                    allAddr.Add(cmd.CreateNewAddress(commonAddr, kontr_id, AddressType.COMMON));
                 }
 
                 if (!delAddress.IsEmpty())
                 {
-                    allAddr.Add(cmd.CreateNewAddress(delAddress, kontr_id, AddressType.D));
+                    allAddr.Add(cmd.CreateNewAddress(delAddress, kontr_id, AddressType.DELIVERY));
                 }
 
                 if (!invAddress.IsEmpty())
                 {
-                    allAddr.Add(cmd.CreateNewAddress(invAddress, kontr_id, AddressType.I));
+                    allAddr.Add(cmd.CreateNewAddress(invAddress, kontr_id, AddressType.INVOICE));
                 }
 
                 iter++;

@@ -1,5 +1,4 @@
 using Devart.Data.PostgreSql;
-using SelroTro.Ogolne.Dto.Kontrahenci;
 
 namespace SelroTro.MotoDB.Kontrahent.Repositories
 {

@@ -281,14 +281,13 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
         {
             var sql = @"UPDATE grupa_artykul SET 
                                         data = :newData 
-                            WHERE CAST(data->> ID as INTEGER) = :id";
+                            WHERE id = :id";
 
             try
             {
                 using (var conn = new SVDBManager().GetConnectionPostG())
                 {
-                    // The row to update is picked by the JSON ID field compared as an integer
-                    // against p.ID.
+                    // The row to update is picked by its id column, the ID the read methods give.
                     conn.Execute(sql, new
                     {
                         newData = Converters.ConverToJson(p),

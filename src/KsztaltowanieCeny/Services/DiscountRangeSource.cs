@@ -2,7 +2,7 @@ using Dapper;
 using SelroTro.MotoCls.Models.KsztaltowanieCeny;
 using SelroTro.MotoDB.KsztaltowanieCeny.Exceptions;
 using SelroTro.MotoDB.Utilities.ConnectionHandler;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using System;
 using System.Linq;
 using Devart.Data.PostgreSql;

@@ -3,8 +3,7 @@ using SelroTro.MotoCls.Models.KsztaltowanieCeny;
 using SelroTro.MotoDB.KsztaltowanieCeny.Exceptions;
 using SelroTro.MotoDB.KsztaltowanieCeny.Services.Helpers;
 using SelroTro.MotoDB.Utilities.ConnectionHandler;
-using SelroTro.Ogolne.Slowniki.Companents.GeneralOperation.Query;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using SelroTro.MotoCls.Models.KsztaltowanieCeny;
 using SelroTro.MotoDB.KsztaltowanieCeny.Exceptions;
 using SelroTro.MotoDB.KsztaltowanieCeny.Services.Helpers;
 using SelroTro.MotoDB.Utilities.ConnectionHandler;
-using SelroTro.Ogolne.Slowniki.Companents.GeneralOperation.Query;
 using System;
 using System.Linq;
 

@@ -8,7 +8,6 @@ using Devart.Data.PostgreSql;
 using System.Data;
 using System.Data.Common;
 using ProfiBiznesRynkowy.Dostawy.DTO;
-using ProfiBiznesRynkowy.Ogolne;
 
 namespace SelroTro.MotoDB.LogisticMinimum.Service
 {

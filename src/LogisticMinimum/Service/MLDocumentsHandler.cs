@@ -7,7 +7,6 @@ using Dapper;
 using Devart.Data.PostgreSql;
 using System.Data;
 using System.Data.Common;
-using ProfiBiznesRynkowy.Ogolne;
 
 
 namespace SelroTro.MotoDB.LogisticMinimum.Service

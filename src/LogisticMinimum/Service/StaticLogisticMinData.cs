@@ -1,8 +1,6 @@
 using ProfiBiznesRynkowy.Depot;
-using PBR.Enova.Repository;
 using System;
 using ProfiBiznesRynkowy.Dostawy.DTO;
-using ProfiBiznesRynkowy.Dostawy.Repository;
 using SelroTro.MotoDB.LogisticMinimum.Models;
 using System.Data;
 using Dapper;

@@ -31,7 +31,7 @@ namespace SelroTro.MotoDB.Prints.Wz
         protected const string AdnotationQuery =
             @"select tekst,SW.SYMBOL 
 							from 
-							MBIZ.ADNOTACJA a join  MBIZ.S_ADNOTACJA sa on A.ADN_ID = SA.ADN_ID and A.DOKSP_ID = :dokmag_id 
+							MBIZ.ADNOTACJA a join  MBIZ.S_ADNOTACJA sa on A.ADN_ID = SA.ADN_ID and A.DOKMAG_ID = :dokmag_id 
 						   left outer join S_WALUTA sw on SA.NR_WALUTY = SW.NR_WALUTY";
 
         /// <summary>
@@ -392,13 +392,8 @@ namespace SelroTro.MotoDB.Prints.Wz
                             retVal.Add(wzPosition);
                             lp++;
 
-                            if (reader.GetString(reader.GetOrdinal("RODZAJ")) == "K")
-                            {
-                                // After the first position of kind "K", skont stays at zero for
-                                // that position and for every position read after it, because the
-                                // parameter is overwritten.
-                                skont = 0;
-                            }
+                            // Articles of kind "K" get no discount; the others keep the document discount.
+                            decimal skontPoz = reader.GetString(reader.GetOrdinal("RODZAJ")) == "K" ? 0 : skont;
 
                             decimal cena = reader.GetDecimal(reader.GetOrdinal("CENA"));
                             decimal podstawowaCenaZbytu = reader.GetDecimal(reader.GetOrdinal("PODSTAWOWA_CENA_ZBYTU"));
@@ -411,7 +406,7 @@ namespace SelroTro.MotoDB.Prints.Wz
                                 cena,
                                 podstawowaCenaZbytu,
                                 wzPosition.VatRate,
-                                skont,
+                                skontPoz,
                                 isInvoice);
 
                             wzPosition.NettoPrice = value.NettoPrice.ToString();

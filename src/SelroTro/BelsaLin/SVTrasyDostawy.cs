@@ -13,7 +13,7 @@ using System.Linq;
 using System.Web;
 using Devart.Data.PostgreSql;
 
-namespace SelroTro.BelsaLin
+namespace SelroTro.MotoDB
 {
     public class SVTrasyDostawy : SVDBManager, ISVTrasyDostawy
     {

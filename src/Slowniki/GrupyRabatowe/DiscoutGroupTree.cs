@@ -2,7 +2,7 @@ using SelroTro.MotoDB.KsztaltowanieCeny.Services;
 using SelroTro.MotoDB.Utilities.ConnectionHandler;
 using SelroTro.Ogolne.Dto.KsztaltowanieCeny;
 using SelroTro.Ogolne.Models;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using SelroTro.MotoCls.Models.KsztaltowanieCeny;
 using System.Collections.Generic;
 using System.Linq;

@@ -106,7 +106,7 @@ namespace SelroTro.MotoDB.Slowniki.GrupyRabatowe
         public IEnumerable<DiscoutGroupsUnit> GetAllContractorProfilesValues(int profileNo)
         {
             string query = @"SELECT unit_position ->> 'DiscoutGroupId' as dg, unit_position ->> 'SubGroupId' as sg, unit_position ->> 'RotationId' as rot, unit_position ->> 'PriceIntervalId' as pi, wartosc 
-                        FROM " + table + @" WHERE nr_profilu = :profileNo ";
+                        FROM rabat_profil_ksztaltowanieceny WHERE nr_profilu = :profileNo ";
             try
             {
                 using (PgSqlConnection conn = _conn.Open())
@@ -163,7 +163,7 @@ namespace SelroTro.MotoDB.Slowniki.GrupyRabatowe
                 using (PgSqlConnection conn = _conn.Open())
                 {
                     var serializedPosition = JsonConvert.SerializeObject(position.Position);
-                    string query = "UPDATE " + table + " SET wartosc = :value WHERE nr_profilu = :position AND unit_position = :unit";
+                    string query = "UPDATE rabat_profil_ksztaltowanieceny SET wartosc = :value WHERE nr_profilu = :position AND unit_position = :unit";
 
                     conn.Execute(query, new { position = ((int)whereStatement), unit = serializedPosition, value = position.DefaultValue});
                 }

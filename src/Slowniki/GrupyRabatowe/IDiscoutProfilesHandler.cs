@@ -1,5 +1,6 @@
 using SelroTro.Ogolne.Abstractions;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using SelroTro.Ogolne.Slowniki.Models;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using System.Collections.Generic;
 
 namespace SelroTro.MotoDB.Slowniki.GrupyRabatowe

@@ -1,6 +1,6 @@
 using SelroTro.MotoDB.Kontrahent.Models;
 using SelroTro.Ogolne.Abstractions;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using System.Collections.Generic;
 
 namespace SelroTro.MotoDB.Kontrahent.DiscoutGroup.Abstract

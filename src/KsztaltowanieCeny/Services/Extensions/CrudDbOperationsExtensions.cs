@@ -7,7 +7,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Extensions
 {
     public static class CrudDbOperationsExtensions
     {
-        public static string RemovePositions(int[] ids, string tableName, string fieldToFilter)
+        public static string RemovePositions(this int[] ids, string tableName, string fieldToFilter)
         {
             // Table and column names are concatenated into the SQL text, not passed as parameters.
             string query = "DELETE FROM " + tableName + " WHERE " + fieldToFilter + " IN (";
@@ -25,7 +25,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Extensions
             return query;
         }
 
-        public static string CreateWhereArticleStatement(FiltersDTO filters, out DynamicParameters setDbFilter)
+        public static string CreateWhereArticleStatement(this FiltersDTO filters, out DynamicParameters setDbFilter)
         {
             var parameters = new DynamicParameters();
             string statement = "WHERE aktywny = 'T' AND rodzaj = 'T' ";
@@ -93,7 +93,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Extensions
             return statement;
         }
 
-        internal static object InClause(IEnumerable<string> changeIDs)
+        internal static object InClause(this IEnumerable<string> changeIDs)
         {
             string idsString = string.Empty;
             foreach (string item in changeIDs)

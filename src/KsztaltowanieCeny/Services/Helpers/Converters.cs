@@ -1,5 +1,6 @@
 using Dapper;
 using SelroTro.MotoCls.Models.KsztaltowanieCeny;
+using SelroTro.MotoCls.KsztaltowanieCeny.Services.Converter;
 using Newtonsoft.Json;
 using System;
 

@@ -1,6 +1,6 @@
 using Dapper;
 using SelroTro.MotoDB.Utilities.ConnectionHandler;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using System.Collections.Generic;
 using System.Linq;
 namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Helpers

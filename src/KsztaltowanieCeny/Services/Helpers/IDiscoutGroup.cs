@@ -1,5 +1,5 @@
 using SelroTro.MotoDB.Utilities.ConnectionHandler;
-using SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
+using static SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit;
 using System.Collections.Generic;
 
 namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Helpers

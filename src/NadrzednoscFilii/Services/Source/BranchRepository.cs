@@ -1,7 +1,6 @@
 namespace SelroTro.MotoDB.NadrzednoscFilii.Services.Source {
     using SelroTro.MotoDB.Extensions;
     using SelroTro.MotoDB.NadrzednoscFilii.Models;
-    using SelroTro.MotoDB.NadrzednoscFilii.Services.Interface;
     using System;
     using System.Collections.Generic;
     using System.Linq;

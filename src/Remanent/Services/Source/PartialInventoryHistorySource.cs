@@ -37,7 +37,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
 
                 // ToList runs the query before the connection is disposed, so the list is fully
                 // loaded.
-                using (var conn = new Enova.Services.SVDBManager().GetConnectionPostG())
+                using (var conn = new SVDBManager().GetConnectionPostG())
                     lista = conn.Query(sqlQuery, new { documentId })
                         .Select(s => new PartialInventoryHistoryDAL(s.art_id, s.mag_id, userId, s.lokalizacja_id, s.ilosc, s.default_localisation))
                         .ToList();
@@ -46,7 +46,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
             }
             catch (Exception e)
             {
-                new Enova.Services.SVLog().ZapiszBlad("GetDataForParialInventoryHistoryWarehouseDocument", "Pobierani danych potrzebnych do historii", e);
+                new SVLog().ZapiszBlad("GetDataForParialInventoryHistoryWarehouseDocument", "Pobierani danych potrzebnych do historii", e);
             }
 
             return lista;

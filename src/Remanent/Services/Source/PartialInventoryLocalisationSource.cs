@@ -1,6 +1,5 @@
 using Dapper;
 using Devart.Data.PostgreSql;
-using Enova.Services;
 using SelroTro.Ogolne.Models.Inventory;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +13,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
     {
         private PgSqlConnection SetConnectionString()
         {
-            return new Enova.Services.SVDBManager().GetConnectionPostG();
+            return new SVDBManager().GetConnectionPostG();
         }
 
         /// <summary>

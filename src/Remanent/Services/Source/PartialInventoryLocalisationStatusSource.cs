@@ -5,7 +5,6 @@ using System.Data;
 using SelroTro.Ogolne.Models.Inventory;
 using Dapper;
 using Devart.Data.PostgreSql;
-using Enova.Services;
 
 namespace SelroTro.MotoDB.Remanent.Services.Source
 {

@@ -1,4 +1,5 @@
 using Dapper;
+using SelroTro.MotoDB;
 using Devart.Data.PostgreSql;
 using Microsoft.SqlServer.Server;
 using SelroTro.BelsaLin.OptiSync;

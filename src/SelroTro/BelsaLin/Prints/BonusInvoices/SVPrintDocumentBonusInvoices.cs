@@ -2,10 +2,11 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using Dapper;
-using SelroTro.BelsaLin.Utilities.ConnectionHandler;
+using SelroTro.MotoDB;
+using SelroTro.MotoDB.Utilities.ConnectionHandler;
 using SelroTro.Ogolne.Dto.Prints;
-using SelroTro.BelsaLin.DanePodmiotu;
-using SelroTro.BelsaLin.DanePodmiotu.Models;
+using SelroTro.MotoDB.DanePodmiotu;
+using SelroTro.MotoDB.DanePodmiotu.Models;
 
 namespace SelroTro.BelsaLin.Prints.BonusInvoices
 {

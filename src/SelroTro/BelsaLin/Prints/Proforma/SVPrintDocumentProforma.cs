@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Dapper;
+using SelroTro.MotoDB;
 using SelroTro.BelsaLin.Utilities.ConnectionHandler;
 using SelroTro.Ogolne.Dto.Prints.Documents;
 using System.Linq;

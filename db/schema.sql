@@ -1,0 +1,3 @@
+-- Schemas that the code's SQL names; the role's search_path is mbiz, public.
+DROP SCHEMA IF EXISTS mbiz CASCADE;
+CREATE SCHEMA mbiz;

@@ -1,0 +1,4 @@
+DROP TABLE IF EXISTS mbiz.dokument_mag_pobrane CASCADE;
+CREATE TABLE mbiz.dokument_mag_pobrane (
+    dokmag_id integer, data_pobrania timestamp, ip_pobrania varchar(50), kontr_id integer, status_pob varchar(1)
+);

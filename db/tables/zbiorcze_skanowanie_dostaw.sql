@@ -1,0 +1,5 @@
+DROP TABLE IF EXISTS mbiz.zbiorcze_skanowanie_dostaw CASCADE;
+CREATE TABLE mbiz.zbiorcze_skanowanie_dostaw (
+    dostid integer,
+    czyzeskanowana char(1) DEFAULT 'N'
+);

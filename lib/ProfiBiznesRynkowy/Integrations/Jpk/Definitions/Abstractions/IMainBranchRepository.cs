@@ -1,0 +1,8 @@
+using ProfiBiznesRynkowy.Integrations.Jpk.Definitions.Dto;
+namespace ProfiBiznesRynkowy.Integrations.Jpk.Definitions.Abstractions
+{
+    public interface IMainBranchRepository
+    {
+        DaneCentraliDto Query();
+    }
+}

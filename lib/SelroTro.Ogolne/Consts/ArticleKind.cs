@@ -1,0 +1,16 @@
+namespace SelroTro.Ogolne.Consts
+{
+    /// <summary>One-letter article kinds (artykul.rodzaj).</summary>
+    public enum ArticleKind
+    {
+        TOWAR = 'T',
+        USLUGA = 'U',
+        TypTowar = 'T',
+        TypUslugaFiz = 'U',
+        // regeneration cores ("regeneracja ma rodzaj K")
+        Regaly = 'K',
+        TypSkladak = 'K',
+        TypOpusSkonsolid = 'R',
+        TypUslugaSkonsolid = 'Z',
+    }
+}

@@ -1,0 +1,14 @@
+namespace SelroTro.Ogolne.Consts
+{
+    /// <summary>One-letter status codes of documents and lines (dokument_sp/dokument_mag.status, pozycja.status).</summary>
+    public enum DocumentStatus
+    {
+        ZATWIERDZONY = 'O',
+        ODRZUCONY = 'S',
+        WYKONANE = 'W',
+        ZAFAKTUROWANE = 'Z',
+        ROBOCZY = 'R',
+        POTWIERDZONY = 'O',
+        STORNO = 'S',
+    }
+}
