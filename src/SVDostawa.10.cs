@@ -75,7 +75,7 @@ namespace SelroTro.MotoDB
             new PgSqlCommand("update pozycja set status='S' where ilosc=0 and ilosc_w_dostawie=0 and docelowo='D' and poz_id=" + poz_id_plus.ToString(), conn).ExecuteNonQuery();
             // The delivery document is marked deleted only after its last non-deleted position is
             // gone. For that reason this statement must run after the position update above.
-            new PgSqlCommand(@"update dokument_sp d set d.status='S' where d.rodzaj='D' and d.doksp_id=(select doksp_id from pozycja where poz_id=" + poz_id_plus.ToString() + @") and
+            new PgSqlCommand(@"update dokument_sp d set status='S' where d.rodzaj='D' and d.doksp_id=(select doksp_id from pozycja where poz_id=" + poz_id_plus.ToString() + @") and
 								not exists (select * from pozycja where doksp_id=d.doksp_id and status<>'S')", conn).ExecuteNonQuery();
         }
 

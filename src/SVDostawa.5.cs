@@ -267,7 +267,7 @@ namespace SelroTro.MotoDB
 
             decimal ilosc_fifo = ilosc;
 
-            Devart.Data.PostgreSql.PgSqlCommand cmdUpdPoz = new Devart.Data.PostgreSql.PgSqlCommand("update pozycja poz set poz.ilosc_na_stanie = poz.ilosc_na_stanie + :il where poz.poz_id = :pid", conn);
+            Devart.Data.PostgreSql.PgSqlCommand cmdUpdPoz = new Devart.Data.PostgreSql.PgSqlCommand("update pozycja poz set ilosc_na_stanie = poz.ilosc_na_stanie + :il where poz.poz_id = :pid", conn);
             cmdUpdPoz.Parameters.Add("il", Devart.Data.PostgreSql.PgSqlType.Double);
             cmdUpdPoz.Parameters.Add("pid", Devart.Data.PostgreSql.PgSqlType.Int);
 

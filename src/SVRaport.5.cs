@@ -441,11 +441,11 @@ namespace SelroTro.MotoDB
                             DateTime terminPlatnosci = dr.GetDateTime(1);
                             DateTime dataWystawienia = dr.GetDateTime(2);
                             string numer = dr.GetString(3);
-                            decimal netto = dr.GetDecimal(4);
-                            decimal vat = dr.GetDecimal(5);
-                            decimal kwota = dr.GetDecimal(6);
+                            decimal netto = dr.GetDecimal(5);
+                            decimal vat = dr.GetDecimal(6);
+                            decimal kwota = dr.GetDecimal(4);
 
-                            var splacona_kwota_pln = dr.GetDecimal(7);
+                            var splacona_kwota_pln = dr.GetDecimal(21);
 
                             string splacona = dr.GetString(8);
                             string splaconaZn = dr.IsDBNull(9) ? String.Empty : dr.GetString(9);
@@ -453,18 +453,18 @@ namespace SelroTro.MotoDB
                             string walutaSymbol = dr.IsDBNull(10) ? String.Empty : dr.GetString(10);
                             string uwagi = dr.IsDBNull(11) ? String.Empty : dr.GetString(11);
                             string uwagifs = dr.IsDBNull(12) ? String.Empty : dr.GetString(12);
-                            string nrFaktDost = dr.IsDBNull(13) ? String.Empty : dr.GetString(13);
-                            string nazwaSkrot = dr.IsDBNull(14) ? "Brak" : dr.GetString(14);
-                            string fiksKontr = dr.IsDBNull(15) ? String.Empty : dr.GetString(15);
-                            string faktor = dr.IsDBNull(16) ? String.Empty : dr.GetString(16);
-                            string obsluga = dr.IsDBNull(17) ? String.Empty : dr.GetString(17);
-                            string sposobPlatnosci = dr.IsDBNull(18) ? String.Empty : dr.GetString(18);
+                            string nrFaktDost = dr.IsDBNull(12) ? String.Empty : dr.GetString(12);
+                            string nazwaSkrot = dr.IsDBNull(13) ? "Brak" : dr.GetString(13);
+                            string fiksKontr = dr.IsDBNull(14) ? String.Empty : dr.GetString(14);
+                            string faktor = dr.IsDBNull(15) ? String.Empty : dr.GetString(15);
+                            string obsluga = dr.IsDBNull(16) ? String.Empty : dr.GetString(16);
+                            string sposobPlatnosci = dr.IsDBNull(17) ? String.Empty : dr.GetString(17);
 
                             DateTime dataSplaty = dr.IsDBNull(19) ? DateTime.MinValue : dr.GetDateTime(19);
-                            var trasaKod = dr.GetString(20);
+                            var trasaKod = dr.IsDBNull(18) ? String.Empty : dr.GetString(18);
 
 
-                            var kurs = dr.IsDBNull(21) ? 0 : dr.GetDecimal(21);
+                            var kurs = dr.IsDBNull(29) ? 0 : dr.GetDecimal(29);
                             var importStatus = dr.GetString(22);
                             var nip = dr.IsDBNull(23) ? string.Empty : dr.GetString(23);
 
@@ -473,9 +473,9 @@ namespace SelroTro.MotoDB
                             var dokSpId = DBExtensions.GetInt(dr, 26);
                             var nrSposobuPlatnosci = DBExtensions.GetInt(dr, 27);
 
-                            var kursSp = dr.GetDecimal(28);
-                            var wartoscWierz = dr.GetDecimal(29);
-                            var wartoscPlnWierz = dr.GetDecimal(30);
+                            var kursSp = dr.IsDBNull(29) ? 0 : dr.GetDecimal(29);
+                            var wartoscWierz = dr.GetDecimal(30);
+                            var wartoscPlnWierz = dr.GetDecimal(31);
 
                             // Per-document details such as dates, number and ids are passed as
                             // MinValue or empty, because they are not carried into the

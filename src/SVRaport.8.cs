@@ -129,6 +129,62 @@ namespace SelroTro.MotoDB
             Dictionary<string, decimal> wartoscSumaryczna = new Dictionary<string, decimal>();
             Dictionary<string, Dictionary<string, decimal>> wartoscSumarycznaDostawcy = new Dictionary<string, Dictionary<string, decimal>>();
 
+            /// <summary>Values of one report row by currency symbol, with the row's article and document data.</summary>
+            public class DaneWaluta : Dictionary<string, WartoscWaluty>
+            {
+                public string nazwa, NumerPz, NumerFaDost, Dostawca;
+                public decimal ilosc, IloscNastanie;
+                public Dictionary<string, DaneWaluta> daneWRozbiciuNaZd;
+
+                public void Dodaj(string symbolWaluty, decimal netto, decimal nettoPln, decimal iIlosc, decimal iIloscStanu)
+                {
+                    if (!TryGetValue(symbolWaluty, out var w))
+                        this[symbolWaluty] = w = new WartoscWaluty();
+                    w.wartoscNetto += netto;
+                    w.wartoscNettoPln += nettoPln;
+                    ilosc += iIlosc;
+                    IloscNastanie += iIloscStanu;
+                }
+            }
+
+            public class WartoscWaluty
+            {
+                public decimal wartoscNetto, wartoscNettoPln;
+            }
+
+            /// <summary>
+            /// Adds one purchase line. Lines of one article (and, when shown, of one document) are
+            /// summed into one row; with pokazFaDost the "Zd" documents of an article are summed into
+            /// its row and also listed below it one by one. Each currency gets its own column.
+            /// </summary>
+            public void DodajWartosc(string prefiks, string indeks, string nazwa, string symbolWaluty, decimal wartoscWWalucie, decimal ilosc,
+                decimal wartoscPln, bool sumaPln, string numerDok, string numerFaDost, bool pokazFaDost, string dostawca, decimal iloscNaStanie)
+            {
+                if (!daneDoRaportu.Columns.Contains(symbolWaluty))
+                    daneDoRaportu.Columns.Add(symbolWaluty, typeof(decimal)).DefaultValue = 0m;
+                bool zd = pokazFaDost && numerDok.StartsWith("Zd");
+                string klucz = prefiks + "|" + indeks + (zd ? "||" : "|" + numerDok + "|" + numerFaDost);
+                if (!TryGetValue(klucz, out var dane))
+                    this[klucz] = dane = new DaneWaluta { nazwa = nazwa, NumerPz = zd ? "" : numerDok, NumerFaDost = zd ? "" : numerFaDost, Dostawca = dostawca };
+                dane.Dodaj(symbolWaluty, wartoscWWalucie, wartoscPln, ilosc, iloscNaStanie);
+                if (zd)
+                {
+                    if (dane.daneWRozbiciuNaZd == null)
+                        dane.daneWRozbiciuNaZd = new Dictionary<string, DaneWaluta>();
+                    if (!dane.daneWRozbiciuNaZd.TryGetValue(numerDok, out var daneZd))
+                        dane.daneWRozbiciuNaZd[numerDok] = daneZd = new DaneWaluta { nazwa = nazwa, NumerPz = numerDok, NumerFaDost = numerFaDost, Dostawca = dostawca };
+                    daneZd.Dodaj(symbolWaluty, wartoscWWalucie, wartoscPln, ilosc, iloscNaStanie);
+                }
+                iloscSumaryczna += ilosc;
+                iloscSumarycznaStanu += iloscNaStanie;
+                wartoscSumaryczna.TryGetValue(symbolWaluty, out var suma);
+                wartoscSumaryczna[symbolWaluty] = suma + wartoscWWalucie;
+                if (!wartoscSumarycznaDostawcy.TryGetValue(dostawca, out var sumyDostawcy))
+                    wartoscSumarycznaDostawcy[dostawca] = sumyDostawcy = new Dictionary<string, decimal>();
+                sumyDostawcy.TryGetValue(symbolWaluty, out suma);
+                sumyDostawcy[symbolWaluty] = suma + wartoscWWalucie;
+            }
+
             public ZakupyIndeksPrefix(bool iTylkoPodsumowanie, bool iSumaPln)
             {
                 daneDoRaportu.Columns.Add("Prefiks", typeof(string)).Caption = "Prefiks";

@@ -13,5 +13,6 @@ CREATE TABLE mbiz.pozycja (
     ilosc_zeskanowana numeric(14,3) DEFAULT 0,
     poz_id_pz integer,
     poz_id_oczek integer,
-    wyprzedaz_poz varchar(1)
+    wyprzedaz_poz varchar(1),
+    poz_id_org integer, cena_bez_wyp numeric(14,4), zmien_nazwa_modyf varchar(1)
 );

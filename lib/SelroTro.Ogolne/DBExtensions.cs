@@ -13,6 +13,27 @@ namespace SelroTro.Ogolne
             return reader.IsDBNull(i) ? 0 : Convert.ToInt32(reader.GetValue(i));
         }
 
+        /// <summary>Reads by column name; NULL gives 0.</summary>
+        public static int GetInt(this IDataRecord reader, string column)
+        {
+            return reader.GetInt(reader.GetOrdinal(column));
+        }
+
+        public static int GetInt32(this IDataRecord reader, string column)
+        {
+            return Convert.ToInt32(reader.GetValue(reader.GetOrdinal(column)));
+        }
+
+        public static DateTime GetDateTime(this IDataRecord reader, string column)
+        {
+            return reader.GetDateTime(reader.GetOrdinal(column));
+        }
+
+        public static bool IsDBNull(this IDataRecord reader, string column)
+        {
+            return reader.IsDBNull(reader.GetOrdinal(column));
+        }
+
         public static decimal GetDecimal(this IDataRecord reader, int i)
         {
             return reader.IsDBNull(i) ? 0M : Convert.ToDecimal(reader.GetValue(i));

@@ -11,5 +11,14 @@ namespace SelroTro.Ogolne.Extensions
             int i = record.GetOrdinal(column);
             return record.IsDBNull(i) ? string.Empty : record.GetValue(i).ToString();
         }
+
+        /// <summary>True when the record has a column of that name (case-insensitive).</summary>
+        public static bool HasColumn(this IDataRecord record, string column)
+        {
+            for (int i = 0; i < record.FieldCount; i++)
+                if (string.Equals(record.GetName(i), column, System.StringComparison.OrdinalIgnoreCase))
+                    return true;
+            return false;
+        }
     }
 }

@@ -1,6 +1,8 @@
 using System.Data;
 using SelroTro.MotoDB.GeneratorObrotow.Services;
+using SelroTro.Ogolne;
 using SelroTro.Ogolne.Consts;
+using SelroTro.Ogolne.Extensions;
 
 namespace SelroTro.MotoDB.GeneratorObrotow.Models {
     public struct TurnoverCalculationInput {

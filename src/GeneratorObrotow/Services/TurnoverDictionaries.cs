@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Data;
+using SelroTro.Ogolne;
 using SelroTro.Ogolne.Consts;
+using SelroTro.Ogolne.Extensions;
 
 namespace SelroTro.MotoDB.GeneratorObrotow.Services {
     /// <summary>

@@ -1,0 +1,10 @@
+namespace SelroTro.MotoDB.Reports.WarehouseStocks
+{
+    /// <summary>Filter on artykul.aktywny: 'T', 'N' or both.</summary>
+    public enum GoodsAvailability
+    {
+        Active,
+        NonActive,
+        All
+    }
+}
