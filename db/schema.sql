@@ -1,3 +1,6 @@
 -- Schemas that the code's SQL names; the role's search_path is mbiz, public.
 DROP SCHEMA IF EXISTS mbiz CASCADE;
 CREATE SCHEMA mbiz;
+DROP SCHEMA IF EXISTS web CASCADE;
+CREATE SCHEMA web;
+

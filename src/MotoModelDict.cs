@@ -32,7 +32,9 @@ namespace SelroTro.MotoDB
         VAT_EXP = 1024,
         PRZYJECIE_CZESCIOWE_SKAN = 2048,
         ZT_KOMPENSACJA = 4096,
-        MM_RECZNE = 8192
+        MM_RECZNE = 8192,
+        // delivery declaration: such documents are left out of the route listings
+        DeliveryDeclaration = 16384
     }
     /// <summary>
     /// Values start at 1 and go up by one in order.

@@ -443,7 +443,7 @@ namespace SelroTro.MotoDB
         {
             // The right join keeps consignment locations that have no lock row, so their Status
             // and UserId come back null and mean not started.
-            string query = @"SELECT reg.lokalizacja_id as LocalisationId
+            string query = @"SELECT lok.lokalizacja_id as LocalisationId
                                     , mag.nr_magazynu as WarehouseId
                                     , lok.nazwa as LocalisationName
                                     , mag.nazwa as WarehouseName

@@ -794,5 +794,24 @@ namespace SelroTro.MotoDB
             }
         }
         #endregion 
+
+        /// <summary>FIFO purchase price of the article in the warehouse (0 when it has no stock row there).</summary>
+        internal decimal ZwrocCeneFifoArt(int art_id, int nr_magazynu, PgSqlConnection conn)
+        {
+            var cmd = new PgSqlCommand("select cena_zakupu_fifo from magazyn where art_id = :aid and nr_magazynu = :nrm", conn);
+            cmd.Parameters.AddWithValue("aid", art_id);
+            cmd.Parameters.AddWithValue("nrm", nr_magazynu);
+            object cena = cmd.ExecuteScalar();
+            return cena == null || cena == DBNull.Value ? 0 : Convert.ToDecimal(cena);
+        }
+
+        /// <summary>Consignment stock of the article in the warehouse: what is left on its consignment receipts ('(').</summary>
+        public decimal OdczytajStanPzW(int nr_magazynu, int art_id, PgSqlConnection conn)
+        {
+            var cmd = new PgSqlCommand("select coalesce(sum(p.ilosc_na_stanie), 0) from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where d.rodzaj = '(' and d.nr_magazynu = :nrm and p.art_id = :aid", conn);
+            cmd.Parameters.AddWithValue("nrm", nr_magazynu);
+            cmd.Parameters.AddWithValue("aid", art_id);
+            return Convert.ToDecimal(cmd.ExecuteScalar());
+        }
     }
 }

@@ -696,8 +696,7 @@ namespace SelroTro.MotoDB
 			using (PgSqlConnection conn = GetConnectionPostG())
 			{
 				// A 'W' reprint goes through the state logic with the state forced to "O". Other
-				// kinds are queued directly as an original copy, with state O→O, user 1 and kind
-				// 'Z'.
+				// kinds are queued directly as an original copy, with state O→O and kind 'Z'.
 				if (rodzaj == "W")
 				{
 					ZmienStanWydrukuDok(dok_id, true, true, uzyt_id, stacja, "Z", rodzaj_wz, filia_id, drukPDF, "O", conn);
@@ -746,9 +745,10 @@ namespace SelroTro.MotoDB
 																values
 																(
 																:DOK_ID, :rodzaj, :PC_ID, 'O', 
-																'O', 1, current_date, 'Z', 
+																'O', :UZYT_ID, current_date, 'Z', 
 																'N'," + filiaString + "," + znacznik + ",:DRUK_PDF)", conn);
 					cmd.Parameters.AddWithValue("DOK_ID", dok_id);
+					cmd.Parameters.AddWithValue("UZYT_ID", uzyt_id);
 					cmd.Parameters.AddWithValue("PC_ID", stacja);
 					cmd.Parameters.AddWithValue("rodzaj", rodzaj);
 					if (filia_id > 0)
@@ -779,6 +779,17 @@ namespace SelroTro.MotoDB
             PgSqlCommand cmd = new PgSqlCommand(sql, conn);
             cmd.Parameters.AddWithValue("uid", utworzyl_id);
             cmd.Parameters.AddWithValue("did", dok_id);
+            cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// Stores the KSeF number of a (purchase) invoice on dokument_sp, on the caller's connection.
+        /// </summary>
+        internal void ZapiszNumerKsefNaDoksp(int doksp_id, string numer_ksef, PgSqlConnection conn)
+        {
+            PgSqlCommand cmd = new PgSqlCommand("update dokument_sp set numerksef=:nk where doksp_id=:did", conn);
+            cmd.Parameters.AddWithValue("nk", numer_ksef);
+            cmd.Parameters.AddWithValue("did", doksp_id);
             cmd.ExecuteNonQuery();
         }
     }

@@ -105,7 +105,7 @@ namespace SelroTro.MotoDB
                 id_treci_vat = 0;
                 if (!dr.IsDBNull(dr.GetOrdinal("id_tabeli_kursu")))
                 {
-                    Int32.Parse(dr.GetValue(dr.GetOrdinal("id_tabeli_kursu")).ToString());
+                    id_treci_vat = Int32.Parse(dr.GetValue(dr.GetOrdinal("id_tabeli_kursu")).ToString());
                 }
 
                 // When kontr_id is NULL, kontr keeps the value from the previous step, or 0.

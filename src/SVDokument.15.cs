@@ -503,10 +503,9 @@ namespace SelroTro.MotoDB
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
                     LokalizacjaZwroty[] listaLokalizajceZwrotyPom;
-                    // Each call overwrites dokspIdFKZ with the id of the correction WystawKorekte
-                    // just created, so the update below links that correction, not the input
-                    // invoice, to the collective document. After the loop the out value holds the
-                    // last correction's id, not zb_id.
+                    // Each call puts the id of the correction WystawKorekte just created into
+                    // dokspIdFKZ, so the update below links that correction, not the input
+                    // invoice, to the collective document; after the loop it is set back to zb_id.
                     string korekta_id = sp.WystawKorekte(int.Parse(dr["doksp_id"].ToString()), sposob_podsumowania, 0, "", out dokspIdFKZ, true, out listaLokalizajceZwrotyPom, korektyZbiorcze, conn);
                     // An empty id means one correction could not be issued. The whole batch is
                     // rolled back, including the collective header created above, so no partial
@@ -520,6 +519,7 @@ namespace SelroTro.MotoDB
                     cmd.Parameters["did"].Value = dokspIdFKZ;
                     cmd.ExecuteNonQuery();
                 }
+                dokspIdFKZ = zb_id;
 
                 PgSqlDataAdapter pda = new PgSqlDataAdapter("select id_powiazanego, procent_vat, wart_netto as netto,\r\n" +
                                  " round(wart_netto*procent_vat/100,2) as vat,\r\n" +

@@ -130,7 +130,7 @@ namespace SelroTro.MotoDB
                 if (docelowo == "?" || docelowo == "N")
                 {
                     bridge =
-                        @"select POZ_ID, 'B' rodzaj, '' NUMER, art_id,doksp_id from POZYCJA where doksp_id  =(Select doksp_id from POZYCJA where poz_id  = " + poz_id + @")
+                        @"select POZ_ID, 'B' rodzaj, '' numer_mag, '' numer_sp, art_id,doksp_id from POZYCJA where doksp_id  =(Select doksp_id from POZYCJA where poz_id  = " + poz_id + @")
 								and zrodlo = 'P' and art_id = " + art_id;
                 }
                 if (docelowo == "Z" || docelowo == "R" || docelowo == "Y")

@@ -47,7 +47,7 @@ namespace SelroTro.MotoDB
             // idk is bound as Double although it is an int, matching the numeric id columns.
             pc.Parameters.Add("idk", PgSqlType.Double).Value = idk;
             pc.Parameters.Add("data1", PgSqlType.Date).Value = data_od;
-            pc.Parameters.Add("data2", PgSqlType.Date).Value = data_do;
+            pc.Parameters.Add("data2", PgSqlType.Date).Value = data_do.AddDays(1);
 
             PgSqlDataReader pdr = pc.ExecuteReader();
 
@@ -105,8 +105,7 @@ namespace SelroTro.MotoDB
 
             pc.Parameters.Add("data1", PgSqlType.Date).Value = ZwrocDatePolnoc(data_od);
             // data_do.AddDays(1) makes the upper bound exclusive at midnight after data_do, so the
-            // whole last day is included. The invoice query above binds data_do directly, so there
-            // the last day is excluded.
+            // whole last day is included, as in the invoice query above.
             pc.Parameters.Add("data2", PgSqlType.Date).Value = ZwrocDatePolnoc(data_do.AddDays(1));  // bo data_do ma tylko dni!
 
             pdr = pc.ExecuteReader();

@@ -73,10 +73,10 @@ namespace SelroTro.MotoDB
                                         DVAT.NIP                                      
                                     FROM
                                         PVAT                                     
-                                        JOIN DVAT USING (PVAT.DVAT, DVAT.REFERENCE)
-                                        JOIN SLO USING (PVAT.STVAT, SLO.REFERENCE)
-                                        JOIN DOK USING (DVAT.DOK, DOK.REFERENCE)
-                                        JOIN REJ USING (DOK.REJ, REJ.REFERENCE)                                        
+                                        JOIN DVAT ON PVAT.DVAT = DVAT.REFERENCE
+                                        JOIN SLO ON PVAT.STVAT = SLO.REFERENCE
+                                        JOIN DOK ON DVAT.DOK = DOK.REFERENCE
+                                        JOIN REJ ON DOK.REJ = REJ.REFERENCE                                        
                                     WHERE
                                         REJ.KOD = ? AND                                                                               
                                         DVAT.DAT1 >= to_date('" + dataOd.ToString("yyyy-MM-dd") + @"') AND
@@ -136,10 +136,10 @@ namespace SelroTro.MotoDB
                                         DVAT.NIP                                      
                                     FROM
                                         PVAT                                     
-                                        JOIN DVAT USING (PVAT.DVAT, DVAT.REFERENCE)
-                                        JOIN SLO USING (PVAT.STVAT, SLO.REFERENCE)
-                                        JOIN DOK USING (DVAT.DOK, DOK.REFERENCE)
-                                        JOIN REJ USING (DOK.REJ, REJ.REFERENCE)                                        
+                                        JOIN DVAT ON PVAT.DVAT = DVAT.REFERENCE
+                                        JOIN SLO ON PVAT.STVAT = SLO.REFERENCE
+                                        JOIN DOK ON DVAT.DOK = DOK.REFERENCE
+                                        JOIN REJ ON DOK.REJ = REJ.REFERENCE                                        
                                     WHERE
                                         REJ.KOD = ? AND                                                                               
                                         DVAT.DAT1 >= to_date('" + dataOd.ToString("yyyy-MM-dd") + @"') AND
@@ -602,10 +602,10 @@ namespace SelroTro.MotoDB
 										OKRO_F.POCZ				
 									FROM 
 										DOK 
-											JOIN DVAT USING(DOK.REFERENCE, DVAT.DOK) 
-											JOIN RVAT USING(DVAT.RVAT, RVAT.REFERENCE) 
-											JOIN REJ USING (DOK.REJ, REJ.REFERENCE)						
-											JOIN OKRO_F USING (DOK.OKRVAT, OKRO_F.REFERENCE)
+											JOIN DVAT ON DOK.REFERENCE = DVAT.DOK 
+											JOIN RVAT ON DVAT.RVAT = RVAT.REFERENCE 
+											JOIN REJ ON DOK.REJ = REJ.REFERENCE						
+											JOIN OKRO_F ON DOK.OKRVAT = OKRO_F.REFERENCE
 									WHERE	
 											REJ.KOD = '" + defFakturyEkspertis + @"' AND													
 											DVAT.DAT1 >= to_date('" + dataOd.ToString("yyyy-MM-dd") + @"') AND

@@ -6,7 +6,7 @@ namespace SelroTro.MotoDB
     using System.Linq;
     using System.Text;
     using Devart.Data.PostgreSql;
-    using MotoCls.WierzytelnosciAgregacja;
+    using static SelroTro.MotoCls.WierzytelnosciAgregacja;
     using SelroTro.Definicje;
     using SelroTro.MotoCls;
 

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using Ogolne;
-using MotoCls.Obliczenia;
 using Devart.Data.PostgreSql;
 using Dapper;
 using ProfiBiznesRynkowy.Sprzedaz;
 using ProfiBiznesRynkowy.Sprzedaz.Definitions;
-using PBR.Enova.Repository.Extensions;
-using EnvironmentContext = PBR.Enova.Repository.Extensions.EnvironmentContext;
 using ProfiBiznesRynkowy.Dostawy;
 using SelroTro.MotoDB.Dtos;
 

@@ -1,4 +1,3 @@
-using SelroTro.Dane;
 using SelroTro.Definicje;
 using SelroTro.Ogolne;
 using System;
@@ -283,6 +282,7 @@ namespace SelroTro.MotoDB
                         if (kontrahentySROT.Zawiera(NS))
                         {
                             kontrahenciDoAktualizacji.Add(k);
+                            transakcja.Rollback();
                             continue;
                         }
 
@@ -338,6 +338,24 @@ namespace SelroTro.MotoDB
             }
 
 
+        }
+
+        /// <summary>Existing contractor short names (skrot, upper case), sorted; null when they cannot be read.</summary>
+        private MotoCls.SortLista<string> DajIstniejaceSROTY(PgSqlConnection cn)
+        {
+            try
+            {
+                var lista = new MotoCls.SortLista<string>(StringComparer.Ordinal);
+                using (var cm = new PgSqlCommand("select upper(skrot) from kontrahent where skrot is not null", cn))
+                using (var rd = cm.ExecuteReader())
+                    while (rd.Read()) lista.Dodaj(rd.GetString(0));
+                return lista;
+            }
+            catch (Exception ex)
+            {
+                new SVLog().ZapiszBlad("DajIstniejaceSROTY", "", ex);
+                return null;
+            }
         }
 
         public string[] AktualizacjaKontrahentow(string[] pola, string[] typy, string[] listaKontr, int uzytId, string nazwaKlucza)

@@ -120,6 +120,7 @@ namespace SelroTro.MotoDB
             PgSqlDataReader r = cmd.ExecuteReader();
             int id = 0;
             decimal netto = 0, brutto = 0, marza = 0, ilosc = 0;
+            var wierszeKontr = new Dictionary<int, decimal[]>();
 
             while (r.Read())
             {
@@ -131,7 +132,9 @@ namespace SelroTro.MotoDB
                 ilosc = r[4].ToDecimal();
                 // The two trailing zeros keep the seven-field layout of the potential columns.
                 listaSumKontrahent.Add(String.Format("{0}|{1}|{2}|{3}|{4}|0|0", id, netto, brutto, marza, ilosc));
+                wierszeKontr[id] = new[] { netto, brutto, marza, ilosc };
             }
+            r.Close();
             // When service margins are excluded, a second pass over obroty_uslugi appends extra
             // rows for the same customers instead of altering the rows already added.
             if (!uwzglednijMarzeZaUslugi)
@@ -155,23 +158,23 @@ namespace SelroTro.MotoDB
                 cmdOdsejm.Parameters.AddWithValue("data_pocz", dataPocz);
                 cmdOdsejm.Parameters.AddWithValue("data_kon", dataKon);
 
-                // Runs on the same connection while reader r is still open.
                 using (PgSqlDataReader rOdsejm = cmdOdsejm.ExecuteReader())
                 {
                     while (rOdsejm.Read())
                     {
                         id = rOdsejm[0].ToInt();
-                        netto -= rOdsejm[1].ToDecimal();
-                        brutto -= rOdsejm[2].ToDecimal();
-                        marza -= rOdsejm[3].ToDecimal();
-                        ilosc -= rOdsejm[4].ToDecimal();
+                        // The service values are taken off that contractor's own totals.
+                        var w = wierszeKontr.TryGetValue(id, out var wk) ? wk : new decimal[4];
+                        netto = w[0] - rOdsejm[1].ToDecimal();
+                        brutto = w[1] - rOdsejm[2].ToDecimal();
+                        marza = w[2] - rOdsejm[3].ToDecimal();
+                        ilosc = w[3] - rOdsejm[4].ToDecimal();
                         listaSumKontrahent.Add(String.Format("{0}|{1}|{2}|{3}|{4}|0|0", id, netto, brutto, marza, ilosc));
                     }
                     rOdsejm.Close();
                 }
             }
 
-            r.Close();
             cnSuma.Close();
             return listaSumKontrahent.ToArray();
 

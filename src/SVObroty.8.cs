@@ -155,7 +155,7 @@ namespace SelroTro.MotoDB
                     if (kontr_id == 0) an_kontrid = " and kontr_id is null ";
 
                     string czyzatw = "select tylkoodczyt from obroty where data = :data and prefiks = :pref and filia_id = :fid and nr_magazynu = :nrm" + an_kontrid;
-                    string deleteGlowne = "delete from obroty where data = :data and filia_id = :fid and nr_magazynu = :nrm " + an_kontrid;
+                    string deleteGlowne = "delete from obroty where data = :data and filia_id = :fid and nr_magazynu = :nrm and coalesce(tylkoodczyt, 'N') <> 'T' " + an_kontrid;
                     string deletePrefix = "delete from obroty where data = :data and prefiks = :pref and filia_id = :fid and nr_magazynu = :nrm " + an_kontrid;
 
                     string sqlInsert;
@@ -180,8 +180,9 @@ namespace SelroTro.MotoDB
                     command.Parameters.AddWithValue("fid", filia_id);
                     command.Parameters.AddWithValue("nrm", nr_magazynu);
 
-                    // Every prefix for this day, branch, warehouse and customer is removed first.
-                    // A prefix missing from wart_dzien therefore vanishes from obroty.
+                    // Every prefix for this day, branch, warehouse and customer is removed first,
+                    // except the read-only rows. A prefix missing from wart_dzien therefore
+                    // vanishes from obroty.
                     command.CommandText = deleteGlowne;
                     command.ExecuteNonQuery();
 
@@ -231,8 +232,11 @@ namespace SelroTro.MotoDB
                     {
                         // Each entry is
                         // "pref|ilosc|netto|brutto|marza|iloscPG|nettoPG|bruttoPG|marzaPG". Fewer
-                        // than 9 fields throws, and the whole day is rolled back.
+                        // than 9 fields throws, and the whole day is rolled back. A line of the
+                        // turnover generator ("P$pref|q|n|g|m|litres|q|n|g|m|litres") is read
+                        // into the same fields, without its litres.
                         string[] war = s.Split('|');
+                        if (war.Length == 11) war = new[] { war[0].Substring(war[0].IndexOf('$') + 1), war[1], war[2], war[3], war[4], war[6], war[7], war[8], war[9] };
                         pref = war[0];
                         ilosc = war[1].ToDecimal();
                         netto = war[2].ToDecimal();

@@ -97,7 +97,7 @@ namespace SelroTro.MotoDB
 
 				try
 				{
-					ls<DateTime, DateTime> parametry = new ls<DateTime, DateTime>(dataOd, dataDo);
+					var parametry = new { dataOd, dataDo };
 
 					// The deletes must run before the inserts. Otherwise the regenerated sums
 					// would sit next to the old rows for the same days. Comparing date(data) makes

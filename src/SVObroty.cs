@@ -473,9 +473,9 @@ namespace SelroTro.MotoDB
                     brutto = reader.GetDecimal(3 - offset);
                     marza = reader.GetDecimal(4 - offset);
                     ilosc = reader.GetDecimal(5 - offset);
-                    // The entry key is the first two columns joined by '_', followed by the four
-                    // sums separated by '|'.
-                    lisObr.Add(reader[0] + "_" + reader[1] + "|" + netto + "|" + brutto + "|" + marza + "|"
+                    // The entry key is the grouping columns (contractor, prefix) joined by '_',
+                    // followed by the four sums separated by '|'.
+                    lisObr.Add((offset == 0 ? reader[0] + "_" + reader[1] : offset == 1 ? reader[0].ToString() : "") + "|" + netto + "|" + brutto + "|" + marza + "|"
                         + ilosc);
                 }
             }

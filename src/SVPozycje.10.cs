@@ -1,10 +1,9 @@
 using System.Data;
 using System.Linq;
 using Devart.Data.PostgreSql;
+using SelroTro.Ogolne.Abstractions.Sprzedaz;
 using Dapper;
 using SelroTro.Ogolne.Dto.ZwrotyPH;
-using SelroTro.Ogolne.Dto.Warehouse;
-using SelroTro.Ogolne.Dto.Sales.EntrySourceOfSale;
 
 namespace SelroTro.MotoDB
 {

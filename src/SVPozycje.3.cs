@@ -5,6 +5,7 @@ using System.Text;
 using System.Data;
 using Dapper;
 using Devart.Data.PostgreSql;
+using SelroTro.Ogolne.Abstractions.Sprzedaz;
 using SelroTro.Ogolne;
 
 namespace SelroTro.MotoDB

@@ -3,26 +3,12 @@ using System.Data;
 using System.Data.Common;
 using System.Web.Security;
 using Devart.Data.PostgreSql;
+using SelroTro.Ogolne.Abstractions.Sprzedaz;
 using System.Collections.Generic;
 using System.Linq;
 using SelroTro.MotoCls;
 using SelroTro.Ogolne;
-using SelroTro.Definicje.Rynkowa.Ofertowanie;
-using DalraRo.Integrations.Jpk.JpkContext;
-using DalraRo.Integrations.Jpk.Definitions.JpkContext.Rejestr;
-using DalraRo.Sprzedaz;
-using DalraRo.Depot;
-using DalraRo.Depot.Operations.Repository.Definitions;
-using DalraRo.Depot.Operations.Repository.Definitions.Entities;
-using DalraRo.Operations.Definitions.Entities;
-using DalraRo.DepotReleases.Planowanie;
-using DalraRo.DepotReleases.Planowanie.Zasobniki;
-using DalraRo.Operations.Definitions.Entities.Repository;
-using DalraRo.Operations.Definitions.Repository;
-using DalraRo.Sprzedaz.Definitions.Repository;
 using Dapper;
-using DalraRo.Sprzedaz.Repository;
-using Object = SelroTro.MotoCls.Object;
 using LokalizacjaZwroty = SelroTro.MotoCls.LokalizacjaZwroty;
 
 namespace SelroTro.MotoDB

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Data;
 using Newtonsoft.Json;
 using Devart.Data.PostgreSql;
+using SelroTro.Ogolne.Abstractions.Sprzedaz;
 using SelroTro.Ogolne;
 using SelroTro.MotoCls;
 using SelroTro.Ogolne.Exceptions;

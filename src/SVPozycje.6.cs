@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using Dapper;
 using Devart.Data.PostgreSql;
+using SelroTro.Ogolne.Abstractions.Sprzedaz;
 
 namespace SelroTro.MotoDB
 {

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using Devart.Data.PostgreSql;
+using SelroTro.Ogolne.Abstractions.Sprzedaz;
 using SelroTro.Ogolne;
-using DalraRo.Sprzedaz.ProcesSprzedazy;
-using GALBEVIA.Enova.dal;
 using Dapper;
-using SelroTro.Structures;
 
 namespace SelroTro.MotoDB
 {

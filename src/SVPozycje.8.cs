@@ -8,6 +8,7 @@ using System.Net.Mail;
 using System.Linq;
 
 using Devart.Data.PostgreSql;
+using SelroTro.Ogolne.Abstractions.Sprzedaz;
 using Definicje;
 
 using SelroTro.Ogolne;

@@ -7,14 +7,14 @@ namespace SelroTro.MotoDB
     using System.Text;
     using Ogolne;
     using Devart.Data.PostgreSql;
+    using SelroTro.Ogolne.Abstractions.Sprzedaz;
     using Dapper;
     using System.Runtime.Remoting;
     using SelroTro.MotoCls.HistoriaPozycji;
     using SelroTro.MotoDB.Sprzedaz.GoodReceiptEntryLocks;
-    using DalraRo.Sprzedaz.GoodReceiptEntryLocks.Services;
+    using ProfiBiznesRynkowy.Sprzedaz.GoodReceiptEntryLocks.Services;
     using SelroTro.Ogolne.Abstractions.Uzytkownik;
     using SelroTro.MotoDB.Magazyn;
-    using Ogolne.Dto.Pozycja;
     using SelroTro.MotoDB.Sprzedaz;
 
     /// <summary>

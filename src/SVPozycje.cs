@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Devart.Data.PostgreSql;
+using SelroTro.Ogolne.Abstractions.Sprzedaz;
 using SelroTro.Ogolne;
 
 namespace SelroTro.MotoDB

@@ -58,7 +58,7 @@ namespace SelroTro.MotoDB
         }
 
         /// <summary>
-        /// Produces one tab-separated line per row: status number, quantity, net turnover, total
+        /// Produces one tab-separated line per row: document number, quantity, net turnover, gross
         /// worth after percent discount, margin, purchase worth and margin percent.
         /// </summary>
         private static IEnumerable<string> FormatSalesDocumentReportSummary(TurnoverGeneratorParams dataSet)
@@ -74,18 +74,10 @@ namespace SelroTro.MotoDB
                         .Concat(dataSet.EntriesFromReceiptsCorrections)
                         .Concat(dataSet.EntriesFromCancelledDocuments)
                         .Cast<TurnoversCalculationRow>()
-                    let margin = row.TurnoverNetto - row.PurchaseWorth
-                    let purchaseWorth = row.PurchaseWorth
-                    let marginPercent = marginPercentCalculator.CalculateMarginPercent(row.TurnoverNetto, purchaseWorth)
-                    let calcOutput = new TurnoverCalculationOutput
-                    {
-                        TurnoverNetto = row.TurnoverNetto,
-                        TurnoverTotalworth = row.TurnoverTotalworth,
-                        Margin = margin,
-                        PurchaseWorth = purchaseWorth,
-                        MarginPercent = marginPercent
-                    }
-                    select $"{row.StatusNumber}\t{row.Quantity}\t{calcOutput.TurnoverNetto}\t{calcOutput.TotalWorthAfterPercentDiscount}\t{calcOutput.Margin}\t{calcOutput.PurchaseWorth}\t{calcOutput.MarginPercent}"
+                    let calcOutput = row.Output
+                    let purchaseWorth = calcOutput.NetWorth - calcOutput.Margin
+                    let marginPercent = marginPercentCalculator.CalculateMarginPercent(calcOutput.NetWorth, purchaseWorth)
+                    select $"{row.SalesDocumentNumber}\t{calcOutput.Quantity}\t{calcOutput.NetWorth}\t{calcOutput.GrossWorth}\t{calcOutput.Margin}\t{purchaseWorth}\t{marginPercent}"
             ).ToArray();
         }
 

@@ -4,6 +4,7 @@ using SelroTro.MotoDB.GeneratorObrotow.Services;
 using SelroTro.MotoDB.Sprzedaz;
 using SelroTro.Ogolne;
 using SelroTro.Ogolne.Consts;
+using SelroTro.Ogolne.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -4,6 +4,7 @@ using System.Data;
 using Devart.Data.PostgreSql;
 using SelroTro.MotoCls;
 using SelroTro.MotoDB.RODO;
+using SelroTro.Ogolne;
 using System.Text;
 using SelroTro.MotoDB;
 

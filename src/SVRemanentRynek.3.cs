@@ -523,7 +523,6 @@ namespace SelroTro.MotoDB
                 filtr = filtr.Replace("m.lokalizacja_strefa", "regal_rem").Replace("a.prefiks", "prefiks_rem").Replace("a.indeks", "indeks_rem").Replace("a.nazwa", "nazwa_rem").Replace("m.strefa", "strefa_rem");
                 string qq = selectSnapshot.Replace("k.rownumer", "0 as rownumer").Replace("art_id","rs.art_id").Replace("uwagi","rs.uwagi")
                     .Replace("stan_wz as stan_wz_rs","rs.stan_wz as stan_wz_rs").Replace("stan_calkowity","rs.stan_calkowity")
-                    .Replace("stan_rezerwacji","0 as stan_rezerwacji")
                     + @"	from remanent_snapshot rs where
 					(select czy_roznica from remanent_snapshot rss where rss.art_id=rs.art_id and rss.nr_magazynu=rs.nr_magazynu and rss.mig_id=rs.mig_id-1)='T' and
 					rs.ostatni='T' and 

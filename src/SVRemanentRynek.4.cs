@@ -177,7 +177,7 @@ namespace SelroTro.MotoDB
                     }
 
                     SVSprzedaz Sprz = new SVSprzedaz();
-                    Sprz.PodsumujDokument(dok_id, false, 1, 0, polaczenie);
+                    Sprz.PodsumujDokument(dok_id, false, sposob_podsumowania, uzyt_id, polaczenie);
 
                     transaction.Commit();
                 }
@@ -297,7 +297,7 @@ namespace SelroTro.MotoDB
                         }
                     }
 
-                    Sprz.PodsumujDokument(dok_id, true, 1, 0, polaczenie);
+                    Sprz.PodsumujDokument(dok_id, true, sposob_podsumowania, uzyt_id, polaczenie);
 
                     transaction.Commit();
                 }
@@ -359,7 +359,7 @@ namespace SelroTro.MotoDB
         {
             string[] stany;
             var wynik = PrzygotujDaneDoMigawkiRyn(polaczenie, nr_magazynu, "", false, uzyt_id, filia_id, art_id, true, true, false, true, out stany);
-            if (wynik.Length > 1 && wynik[0] == "BLAD")
+            if (wynik.Length > 0 && wynik[0] == "BLAD")
                 return 0;
             if (stany.Length != 0)
             {
@@ -400,7 +400,7 @@ namespace SelroTro.MotoDB
                     }
 
                     var wynik = PrzygotujDaneDoMigawkiRyn(polaczenie, nr_magazynu, "", false, uzyt_id, filia_id, art_id, true, true, false, true, out stany);
-                    if (wynik.Length > 1 && wynik[0] == "BLAD")
+                    if (wynik.Length > 0 && wynik[0] == "BLAD")
                         return 0;
                     if (stany.Length != 0)
                     {

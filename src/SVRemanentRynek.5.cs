@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Devart.Data.PostgreSql;
-using Obliczenia;
 using SelroTro.Ogolne;
 using System.Data;
 using ProfiBiznesRynkowy.Sprzedaz.GoodReceiptEntryLocks.Services;
@@ -11,7 +10,6 @@ using SelroTro.MotoDB.Sprzedaz.GoodReceiptEntryLocks;
 using SelroTro.Ogolne.Abstractions.Uzytkownik;
 using ProfiBiznesRynkowy.Sprzedaz.Definitions.GoodReceiptEntryLocks.Dto;
 using Dapper;
-using SelroTro.Ogolne.Stug;
 using ProfiBiznesRynkowy.Sprzedaz.Consts;
 
 namespace SelroTro.MotoDB

@@ -4,11 +4,10 @@ using System.Data;
 using System.Linq;
 using SelroTro.Ogolne;
 using Devart.Data.PostgreSql;
-using SelroTro.Web.App;
 
 namespace SelroTro.MotoDB
 {
-	public class SVRemanentRynek: SVDBManager
+	public partial class SVRemanentRynek: SVDBManager
 	{
 		public bool ZapiszSnapshotRyn(int nr_magazynu, string[] lista, int uzyt_id, int filia_id, bool roznice_jeszcze_raz, bool zerowanie)
 		{

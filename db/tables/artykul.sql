@@ -95,5 +95,7 @@ CREATE TABLE mbiz.artykul (
     dl_nr varchar(60),
     aktualizacja_tecdoc_nr varchar(1),
     aktualizacja_dl_nr varchar(1),
-    nowosc varchar(1) DEFAULT 'N'
+    nowosc varchar(1) DEFAULT 'N',
+    bank_zastawu varchar(1) DEFAULT 'N',
+    cena_detal_mp_pln numeric(14,4)
 );

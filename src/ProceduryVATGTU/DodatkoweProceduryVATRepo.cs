@@ -1,8 +1,6 @@
 using Dapper;
 using Devart.Data.PostgreSql;
 using SelroTro.MotoCls.DodatkoweProceduryVAT;
-using SelroTro.MotoCls.Dbi;
-using Obliczenia;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -95,7 +93,7 @@ namespace SelroTro.MotoDB.ProceduryVATGTU
                     SVHistoria historia = new SVHistoria();
                     // Passes the open connection so the history row goes through the same
                     // connection as the upsert.
-                    historia.ZapiszWHistorii(userId: userId, tablica: "DOKUMENT_MAG", elementId: dokmagId, komentarze, conn);
+                    historia.ZapiszWHistorii(uzyt_id: userId, tabela: "DOKUMENT_MAG", klucz: dokmagId, komentarze, conn);
                 }
             }
         }

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using SelroTro.MotoCls;
 using System.Linq;
-using SelroTro.MotoDB.Kontrahencibd;
 using SelroTro.MotoCls.DodatkoweProceduryVAT;
 using SelroTro.MotoDB.SplitPayment;
 

@@ -1,7 +1,6 @@
 using Dapper;
 using Devart.Data.PostgreSql;
 using SelroTro.MotoCls;
-using Obliczenia;
 using System;
 using System.Linq;
 
@@ -76,7 +75,7 @@ namespace SelroTro.MotoDB.ProceduryVATGTU
                     }
                     // The history for the whole batch is written once, after every row has been
                     // inserted.
-                    Historia.ZapiszWHistoriiGrupe(userId: userId, tablica: queryTable.ToUpper(), zapiszRW: zapiszRow);
+                    Historia.ZapiszWHistoriiGrupe(uzyt_id: userId, tabela: queryTable.ToUpper(), slow_hist: zapiszRow);
                 }
             }
             catch (Exception ex)
@@ -110,7 +109,7 @@ namespace SelroTro.MotoDB.ProceduryVATGTU
                     // Delete history format is "Kod=|code": the new value is empty and the removed
                     // code is the old value.
                     var komentarze = new System.Collections.Generic.List<string> { "Kod=|" + kod.kod, };
-                    historia.ZapiszWHistorii(userId: userId, tablica: tabHistoria, elementId: wpis, komentarze, conn);
+                    historia.ZapiszWHistorii(uzyt_id: userId, tabela: tabHistoria, klucz: wpis, komentarze, conn);
                 }
             }
             catch (Exception ex)

@@ -4,7 +4,6 @@ using System.Linq;
 using Devart.Data.PostgreSql;
 using Dapper;
 using SelroTro.MotoCls;
-using SelroTro.MotoDB.Kontrahencibd;
 using SelroTro.MotoDB.SplitPayment;
 
 namespace SelroTro.MotoDB.ProceduryVATGTU

@@ -32,6 +32,18 @@ namespace Devart.Data.PostgreSql
         public override ConnectionState State => Inner.State;
         public override int ConnectionTimeout => Inner.ConnectionTimeout;
 
+        // The current schema: the first of the search path, asked of the server when open.
+        public string Schema
+        {
+            get
+            {
+                if (Inner.State == ConnectionState.Open)
+                    using (var c = new NpgsqlCommand("select current_schema()", Inner)) return Convert.ToString(c.ExecuteScalar());
+                var sp = new NpgsqlConnectionStringBuilder(Inner.ConnectionString).SearchPath;
+                return string.IsNullOrEmpty(sp) ? "public" : sp.Split(',')[0].Trim();
+            }
+        }
+
         public override void Open() => Inner.Open();
         public override void Close() => Inner.Close();
         public override void ChangeDatabase(string databaseName) => Inner.ChangeDatabase(databaseName);

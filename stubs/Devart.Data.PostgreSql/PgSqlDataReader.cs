@@ -82,6 +82,8 @@ namespace Devart.Data.PostgreSql
         public override short GetInt16(int i) => Get<short>(i);
         public override int GetInt32(int i) => Get<int>(i);
         public int GetInt32(string name) => GetInt32(GetOrdinal(name));
+        public decimal GetDecimal(string name) => GetDecimal(GetOrdinal(name));
+        public string GetString(string name) => GetString(GetOrdinal(name));
         public int GetInt(int i) => GetInt32(i);
         public override long GetInt64(int i) => Get<long>(i);
         public override string GetName(int i) => S.Names[i];

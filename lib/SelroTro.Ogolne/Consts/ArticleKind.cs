@@ -12,5 +12,8 @@ namespace SelroTro.Ogolne.Consts
         TypSkladak = 'K',
         TypOpusSkonsolid = 'R',
         TypUslugaSkonsolid = 'Z',
+        // the two own-brand kinds the daily sales figures report apart
+        SelroTro = 'R',
+        SelroTroCertyfikowane = 'Z',
     }
 }

@@ -10,5 +10,8 @@ namespace SelroTro.Ogolne.Consts
         ROBOCZY = 'R',
         POTWIERDZONY = 'O',
         STORNO = 'S',
+        Confirmed = 'W',
+        Priced = 'Z',
+        Cancelled = 'S',
     }
 }

@@ -8,5 +8,9 @@ namespace SelroTro.Ogolne.Consts
         /// <summary>Deleted (cancelled) line.</summary>
         ANULOWANA = 'S',
         STORNO = 'S',
+        /// <summary>Line of a correction (its status after correcting).</summary>
+        Corrected = 'K',
+        /// <summary>Ordinary (original) line.</summary>
+        Original = 'O',
     }
 }

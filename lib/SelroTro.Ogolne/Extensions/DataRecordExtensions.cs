@@ -12,6 +12,13 @@ namespace SelroTro.Ogolne.Extensions
             return record.IsDBNull(i) ? string.Empty : record.GetValue(i).ToString();
         }
 
+        /// <summary>The column's value as text; NULL gives the default.</summary>
+        public static string GetString(this IDataRecord record, string column, string defaultValue)
+        {
+            int i = record.GetOrdinal(column);
+            return record.IsDBNull(i) ? defaultValue : record.GetValue(i).ToString();
+        }
+
         /// <summary>True when the record has a column of that name (case-insensitive).</summary>
         public static bool HasColumn(this IDataRecord record, string column)
         {

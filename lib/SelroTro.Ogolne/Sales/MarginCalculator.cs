@@ -17,6 +17,13 @@ namespace SelroTro.Ogolne.Sales
             return System.Math.Round((salePrice - purchasePrice) / purchasePrice * 100, 2, System.MidpointRounding.AwayFromZero);
         }
 
+        /// <summary>Margin in percent of a net worth: (net - purchase) / net * 100, rounded to 2 places; 0 when the net worth is 0.</summary>
+        public decimal CalculateMarginPercent(decimal netWorth, decimal purchaseWorth)
+        {
+            if (netWorth == 0) return 0;
+            return System.Math.Round((netWorth - purchaseWorth) / netWorth * 100, 2, System.MidpointRounding.AwayFromZero);
+        }
+
         public decimal CalculateMarginWorth(decimal purchasePrice, decimal salePrice, decimal quantity)
         {
             return System.Math.Round((salePrice - purchasePrice) * quantity, 2, System.MidpointRounding.AwayFromZero);

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using Dapper;
 using Devart.Data.PostgreSql;
-using SelroTro.MotoDB.Data;
 using SelroTro.MotoDB.Dtos.Remanent;
 using SelroTro.Ogolne.Dto.Magazyn;
 

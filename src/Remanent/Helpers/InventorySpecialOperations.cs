@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Dapper;
 using Devart.Data.PostgreSql;
-using SelroTro.MotoDB.Data;
 using SelroTro.MotoDB.Remanent.Abstract;
 using SelroTro.Ogolne.Models.Inventory;
 

@@ -97,8 +97,8 @@ namespace SelroTro.MotoDB.Reports.UserTurnovers
         /// Builds the invoice query. Expedient mode can combine up to three selects with "union":
         /// invoice items, delivery-note items not linked to a sales document, and delivery-note
         /// items whose linked sales document has status 'Z'. Technical mode counts only settled
-        /// invoices paid by bank transfer. If expedient mode has both delivery-note flags off, the
-        /// command text stays empty and executing it will fail.
+        /// invoices paid by bank transfer. If expedient mode has both delivery-note flags off, no
+        /// invoice lines are read.
         /// </summary>
         private IDbCommand GetTurnoverDataSetCommandForInvoices(string prefix, int userId, int branchId, DateTime fromDate, DateTime toDate)
         {
@@ -209,6 +209,8 @@ namespace SelroTro.MotoDB.Reports.UserTurnovers
                             commandText += " and d.filia_id = :branchId ";
                         }
                     }
+                    if (commandText == string.Empty)
+                        commandText = "select 0 where 1 = 0";
                     break;
 
                 // Technical mode has no "union" parts and ignores both delivery-note flags. The

@@ -58,7 +58,7 @@ namespace SelroTro.MotoDB.Reports.UserTurnovers
         /// </summary>
         private ITurnoverCalculationRow[] GetReaderWithDataSetForDocument(DateTime fromDate, DateTime toDate, Func<int, int, DateTime, DateTime, IDbCommand> dataReaderFactory)
         {
-            var columnsDictionary = new TurnoverDictionaries().ColumnsDictionary;
+            IDictionary<string, bool> columnsDictionary = new TurnoverDictionaries().ColumnsDictionary;
             using (var command = dataReaderFactory(_userId, _branchId, fromDate, toDate))
             {
                 var listItems = new List<ITurnoverCalculationRow>();
@@ -97,7 +97,7 @@ namespace SelroTro.MotoDB.Reports.UserTurnovers
                         // Joining wierzytelnosc keeps only documents with a settled receivable and
                         // a payment method named "przelew" compared case-insensitively; a document
                         // with several receivable rows would appear once per matching row.
-                        sqlCommand = "select poz.poz_id, poz.koryg_id, poz.ilosc, poz.cena, d.kurs, d.skonto, poz.nr_stawki_vat, sv.procent_vat, a.prefiks, a.rodzaj,\r\n\t\t\t\t\t\tpoz.srednia_cena_zakupu, poz.ilosc_przed, poz.cena_przed, a.litraz*poz.ilosc as litraz\r\n\t\t\t\t\tfrom dokument_sp d \r\n                    join pozycja poz\r\n\t\t\t\t\t\ton poz.doksp_id=d.doksp_id\r\n\t\t\t\t\tjoin s_stawka_vat sv\r\n\t\t\t\t\t\ton poz.nr_stawki_vat = sv.nr_stawki_vat\r\n\t\t\t\t\tjoin artykul a\r\n\t\t\t\t\t\ton poz.art_id=a.art_id\r\n                    join s_sposob_platnosci sp\r\n                        on d.nr_sposobu_platnosci=sp.nr_sposobu_platnosci\r\n                    join wierzytelnosc w\r\n                        on d.doksp_id=w.doksp_id\r\n                    join pozycja pk on pk.poz_id = poz.koryg_id\r\n                    where d.rodzaj = 'T'\r\n\t\t\t\t\t\tand w.splacona='T' \r\n                        and lower(sp.nazwa)='przelew'\r\n\t\t\t\t\t\tand d.status='W' \r\n\t\t\t\t\t\tand poz.status = 'K'\r\n                        and poz.uzyt_id = :userId\r\n                        and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)\r\n                        and d.filia_id=:branchId";
+                        sqlCommand = "select poz.poz_id, poz.koryg_id, poz.ilosc, poz.cena, d.kurs, d.skonto, poz.nr_stawki_vat, sv.procent_vat, a.prefiks, a.rodzaj,\r\n\t\t\t\t\t\tpoz.srednia_cena_zakupu, poz.ilosc_przed, poz.cena_przed, a.litraz*poz.ilosc as litraz\r\n\t\t\t\t\tfrom dokument_sp d \r\n                    join pozycja poz\r\n\t\t\t\t\t\ton poz.doksp_id=d.doksp_id\r\n\t\t\t\t\tjoin s_stawka_vat sv\r\n\t\t\t\t\t\ton poz.nr_stawki_vat = sv.nr_stawki_vat\r\n\t\t\t\t\tjoin artykul a\r\n\t\t\t\t\t\ton poz.art_id=a.art_id\r\n                    join s_sposob_platnosci sp\r\n                        on d.nr_sposobu_platnosci=sp.nr_sposobu_platnosci\r\n                    join wierzytelnosc w\r\n                        on d.doksp_id=w.doksp_id\r\n                    join pozycja pk on pk.poz_id = poz.koryg_id\r\n                    where d.rodzaj = 'T'\r\n\t\t\t\t\t\tand w.splacona='T' \r\n                        and lower(sp.nazwa)='przelew'\r\n\t\t\t\t\t\tand d.status='W' \r\n\t\t\t\t\t\tand poz.status = 'K'\r\n                        and pk.uzyt_id = :userId\r\n                        and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)\r\n                        and d.filia_id=:branchId";
                         break;
                 }
 
@@ -173,8 +173,8 @@ namespace SelroTro.MotoDB.Reports.UserTurnovers
                     if (_includeUnassignedDeliveryNotes)
                     {
                         // The unassigned-note query is appended with "union" only when the
-                        // assigned-invoice query is already present, so with both flags off the
-                        // text stays empty and the command runs with no SQL.
+                        // assigned-invoice query is already present; with both flags off no
+                        // invoice lines are read.
                         if (sqlCommand != string.Empty)
                         {
                             // Plain "union" removes duplicate rows across the parts, so two lines
@@ -188,6 +188,8 @@ namespace SelroTro.MotoDB.Reports.UserTurnovers
                         // purchase price from magazyn is used instead.
                         sqlCommand += "select poz.poz_id, poz.ilosc, poz.cena, d.kurs, d.skonto, poz.nr_stawki_vat, sv.procent_vat, \r\n                            a.prefiks, a.rodzaj, coalesce(nullif(poz.srednia_cena_zakupu, 0), m.cena_zakupu_fifo) srednia_cena_zakupu, a.litraz*poz.ilosc as litraz\r\n\t\t\t\t\t\tfrom dokument_mag d \r\n\t\t\t\t\t\tjoin pozycja poz\r\n\t\t\t\t\t\t\ton poz.dokmag_id=d.dokmag_id\r\n\t\t\t\t\t\tjoin s_stawka_vat sv\r\n\t\t\t\t\t\t\ton poz.nr_stawki_vat = sv.nr_stawki_vat\r\n\t\t\t\t\t\tjoin artykul a\r\n\t\t\t\t\t\t\ton poz.art_id=a.art_id\r\n\t\t\t\t\t\tjoin magazyn m\r\n                            on m.nr_magazynu=poz.nr_magazynu_poz \r\n\t\t\t\t\t\t\tand m.art_id=a.art_id\r\n\t\t\t\t\t\twhere d.rodzaj='W' \r\n\t\t\t\t\t\t\tand poz.doksp_id is null \r\n\t\t\t\t\t\t\tand d.status<>'S' \r\n\t\t\t\t\t\t\tand poz.status<>'S' \r\n\t                        and poz.uzyt_id = :userId\r\n\t\t\t\t\t\t\tand date(d.data_wystawienia) between date(:fromDate) and date(:toDate) \r\n\t\t\t\t\t\t\tand d.filia_id=:branchId\r\n                        union\r\n                            select poz.poz_id, poz.ilosc, poz.cena, d.kurs, d.skonto, poz.nr_stawki_vat, sv.procent_vat, a.prefiks, \r\n                               a.rodzaj, coalesce(nullif(poz.srednia_cena_zakupu, 0), m.cena_zakupu_fifo) srednia_cena_zakupu, a.litraz*poz.ilosc as litraz\r\n\t\t\t\t\t\tfrom dokument_mag d\r\n\t\t\t\t\t\tjoin pozycja poz\r\n\t\t\t\t\t\t\ton poz.dokmag_id=d.dokmag_id\r\n\t\t\t\t\t\tjoin s_stawka_vat sv\r\n\t\t\t\t\t\t\ton poz.nr_stawki_vat = sv.nr_stawki_vat\r\n\t\t\t\t\t\tjoin artykul a\r\n\t\t\t\t\t\t\ton poz.art_id=a.art_id\r\n\t\t\t\t\t\tjoin dokument_sp dsp\r\n\t\t\t\t\t\t\ton poz.doksp_id=dsp.doksp_id\r\n\t\t\t\t\t\tjoin magazyn m\r\n                            on m.nr_magazynu=poz.nr_magazynu_poz \r\n\t\t\t\t\t\t\tand m.art_id=a.art_id\r\n\t\t\t\t\t\twhere \r\n\t\t\t\t\t\t\tdsp.status='Z' \r\n\t\t\t\t\t\t\tand d.rodzaj='W'  \r\n\t\t\t\t\t\t\tand poz.doksp_id is not null \r\n\t\t\t\t\t\t\tand d.status<>'S' \r\n\t\t\t\t\t\t\tand poz.status<>'S' \r\n                            and poz.uzyt_id = :userId\r\n\t\t\t\t\t\t\tand date(d.data_wystawienia) between date(:fromDate) and date(:toDate) \r\n\t\t\t\t\t\t\tand d.filia_id=:branchId";
                     }
+                    if (sqlCommand == string.Empty)
+                        sqlCommand = "select 0 where 1 = 0";
                     break;
                 case Tryb.Rozliczeniowo_Platnosciowy:
                     // As for receipts, only lines linked to a warehouse document and on

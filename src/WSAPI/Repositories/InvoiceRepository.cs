@@ -27,7 +27,7 @@ namespace SelroTro.MotoDB.WSAPI.Repositories
                                     ds.termin_platnosci as PaymentTerm,
                         case when dspow.doksp_id is null then ds.netto else dspow.netto end as NetWorth,
 						case when dspow.doksp_id is null then ds.vat else dspow.vat end as VatWorth,
-						case when dspow.doksp_id is null then ds.skonto else dspow.skonto end as PaymentTypeId,
+						case when dspow.doksp_id is null then ds.skonto else dspow.skonto end as Skonto,
 					ds.nr_sposobu_platnosci as PaymentTypeId
                             from mbiz.dokument_sp ds 
 								left outer join mbiz.dokument_sp dspow on ds.id_powiazanego = dspow.doksp_id

@@ -116,7 +116,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
             // status row still appear, with null Status and UserId. Only locations with komis =
             // 'N' are included.
             string sqlQuery =
-                @"SELECT reg.lokalizacja_id as LocalisationId
+                @"SELECT lok.lokalizacja_id as LocalisationId
                                     , mag.nr_magazynu as WarehouseId
                                     , lok.nazwa as LocalisationName
                                     , mag.nazwa as WarehouseName

@@ -3,7 +3,6 @@ using System.Linq;
 using Dapper;
 using SelroTro.MotoDB.Remanent.Abstract;
 using SelroTro.MotoDB.Remanent.Models.ArticlesAmount;
-using SelroTro.Ogolne.Interface;
 using SelroTro.Ogolne.Models.Inventory;
 using System.Data;
 using SelroTro.Ogolne.Models;

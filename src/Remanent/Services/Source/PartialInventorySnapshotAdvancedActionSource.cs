@@ -3,7 +3,6 @@ using System.Data;
 using Dapper;
 using SelroTro.MotoDB.Remanent.Abstract;
 using SelroTro.Ogolne.Models.Inventory;
-using SelroTro.Ogolne.Interface;
 using Devart.Data.PostgreSql;
 
 namespace SelroTro.MotoDB.Remanent.Services.Source

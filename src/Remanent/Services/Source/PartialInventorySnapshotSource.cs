@@ -28,7 +28,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
             return @$"SELECT rs_id as Id
                                     ,art_id as ArticleId
                                     ,nr_magazynu as WarhouseId
-                                    ,stan_calkowity as LocalisationQuantity
+                                    ,stan_lokalizacja as LocalisationQuantity
                                     ,data_wpisu as CreatedDate
                                     ,uzyt_id as UserId
                                     ,data_zmiany as ModifiedDate

@@ -4,8 +4,6 @@ using SelroTro.MotoDB.Dtos.Remanent;
 using SelroTro.MotoDB.Remanent.Abstract;
 using SelroTro.MotoDB.Remanent.Helpers;
 using SelroTro.MotoDB.Remanent.Models.ArticlesAmount;
-using SelroTro.Ogolne.Definitions;
-using SelroTro.Ogolne.Interface;
 using SelroTro.Ogolne.Models.Inventory;
 using Devart.Data.PostgreSql;
 

@@ -3,6 +3,7 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales.Models
     using System.Collections.Generic;
     using GeneratorObrotow.Abstraction;
     using System.Data;
+    using Ogolne;
     using Ogolne.Extensions;
     using GeneratorObrotow.Models;
 

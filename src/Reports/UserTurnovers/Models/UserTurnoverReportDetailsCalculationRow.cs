@@ -2,6 +2,7 @@ using SelroTro.MotoDB.GeneratorObrotow.Abstraction;
 using SelroTro.MotoDB.GeneratorObrotow.Models;
 using System;
 using System.Data;
+using SelroTro.Ogolne.Extensions;
 
 namespace SelroTro.MotoDB.Reports.UserTurnovers.Models
 {

@@ -31,7 +31,7 @@ namespace SelroTro.MotoDB.Reports.WarehouseStocks.Builder.Where.Policies
             if (filters.TotalStockFrom == -1)
                 return;
 
-            _queryBuilder.Append(String.Format(" AND stan_calkowity <= {0} ", filters.TotalStockFrom));
+            _queryBuilder.Append(String.Format(" AND stan_calkowity >= {0} ", filters.TotalStockFrom));
         }
 
         private void VerifyByPrefixes(StockReportFilters filters)

@@ -14,7 +14,7 @@ namespace SelroTro.MotoDB.Reports.WarehouseStocks.QueryBuilders.Builders.Beginni
             {
                 SelectQuery = " SELECT   ", 
                 FromQuery = " FROM artykul a, stany_magazynowe sm ",
-                WhereQuery = " WHERE a.art_id = sm.art_id AND sm.nr_magazynu = :nrMag  ",
+                WhereQuery = " WHERE a.art_id = sm.art_id AND sm.nr_magazynu = :DepotId  ",
             };
         }
 

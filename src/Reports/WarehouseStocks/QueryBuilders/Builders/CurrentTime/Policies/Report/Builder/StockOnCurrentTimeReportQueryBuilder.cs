@@ -14,7 +14,7 @@ namespace SelroTro.MotoDB.Reports.WarehouseStocks.QueryBuilders.Builders.Current
                 {
                     SelectQuery = "SELECT a.art_id, ",
                     FromQuery = "FROM artykul a, magazyn m ",
-                    WhereQuery = "WHERE a.art_id = m.art_id AND m.nr_magazynu = :nrMag  ",
+                    WhereQuery = "WHERE a.art_id = m.art_id AND m.nr_magazynu = :DepotId  ",
                 };
         }
 

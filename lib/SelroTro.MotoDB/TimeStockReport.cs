@@ -1,4 +1,4 @@
-namespace SelroTro.MotoDB.Reports.WarehouseStocks
+namespace SelroTro.MotoDB
 {
     /// <summary>
     /// Time of a stock report: the live stock (magazyn) or the snapshot at the beginning of the day

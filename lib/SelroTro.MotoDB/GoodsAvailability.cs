@@ -1,4 +1,4 @@
-namespace SelroTro.MotoDB.Reports.WarehouseStocks
+namespace SelroTro.MotoDB
 {
     /// <summary>Filter on artykul.aktywny: 'T', 'N' or both.</summary>
     public enum GoodsAvailability

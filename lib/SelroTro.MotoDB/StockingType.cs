@@ -1,4 +1,4 @@
-namespace SelroTro.MotoDB.Reports.WarehouseStocks
+namespace SelroTro.MotoDB
 {
     /// <summary>Which stock the total stock column counts: all, purchased (total less PzW) or consignment (PzW).</summary>
     public enum StockingType

@@ -1,0 +1,6 @@
+DROP TABLE IF EXISTS mbiz.s_grupa_rabatowa CASCADE;
+CREATE TABLE mbiz.s_grupa_rabatowa (
+    nr_grupy_rabatowej integer PRIMARY KEY,
+    nazwa varchar(100),
+    min_marza numeric(9,2)
+);

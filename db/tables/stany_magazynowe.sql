@@ -1,0 +1,28 @@
+DROP TABLE IF EXISTS mbiz.stany_magazynowe CASCADE;
+CREATE TABLE mbiz.stany_magazynowe (
+    art_id integer NOT NULL,
+    nr_magazynu integer NOT NULL,
+    stan_calkowity numeric(14,4) DEFAULT 0,
+    stan_pzw numeric(14,4) DEFAULT 0,
+    stan_wz numeric(14,4) DEFAULT 0,
+    stan_depozytow numeric(14,4) DEFAULT 0,
+    stan_minimalny numeric(14,4) DEFAULT 0,
+    stan_maksymalny numeric(14,4) DEFAULT 0,
+    cena_zakupu_netto_pln numeric(14,4) DEFAULT 0,
+    cena_zbytu_netto numeric(14,4) DEFAULT 0,
+    cena_zbytu_netto_pln numeric(14,4) DEFAULT 0,
+    cena_detal_mp_pln numeric(14,4),
+    waluta_zbytu varchar(10),
+    waluta_ceny_bazowej varchar(10),
+    stawka_vat numeric(6,2),
+    jednostka_miary varchar(20),
+    grupa_rabatowa varchar(100),
+    id_grupy_rabatowej integer,
+    lokalizacja varchar(100),
+    menedzer_produktu varchar(100),
+    towar_kaucjowany varchar(1),
+    wartosc_kaucji numeric(14,4),
+    nr_hbase varchar(50),
+    waga numeric(14,4),
+    data_pierwszej_aktualizacji timestamp
+);

@@ -1,0 +1,10 @@
+namespace SelroTro.Ogolne.Models.Inventory
+{
+    /// <summary>What to do with the sale lock (magazyn.blokadaremanent) of a location's articles.</summary>
+    public enum OperationType
+    {
+        Lock,
+        Unlock,
+        Remanent,
+    }
+}

@@ -1,0 +1,158 @@
+using System;
+using System.Linq;
+using ProfiBiznesRynkowy.Integrations.Jpk.Definitions.Queries;
+using SelroTro.MotoDB;
+using SelroTro.MotoDB.Exports.Accounting.Jpk;
+using SelroTro.MotoDB.Exports.Accounting.Jpk.JpkDepot;
+using SelroTro.MotoDB.Exports.Accounting.Xpertis.Repositories;
+using SelroTro.MotoDB.WSAPI.Services;
+using Xunit;
+using static MotoDB.Tests.AccountingSync.Db;
+
+namespace MotoDB.Tests.AccountingSync
+{
+    // Xpertis and JPK exports and the B2B download API, on documents of 2003 in currency 913.
+    public class ExportTests
+    {
+        static readonly DateTime D1 = new DateTime(2003, 1, 13), D2 = new DateTime(2003, 2, 13);
+
+        static T Repo<T>(Func<System.Data.IDbConnection, T> f) => f(SVDBManager.OpenConnection());
+
+        [Fact]
+        public void Xpertis_Invoices_HeaderWithGtuMppAndEarlierWzDate_CancelledLeftOut()
+        {
+            Base();
+            SalesDoc(913101, "F", "FV 13/1", D1);
+            SalesDoc(913102, "F", "FV 13/2", D1);
+            SalesDoc(913103, "J", "J 13/1", D1);
+            Exec(@"update dokument_sp set id_powiazanego = 913102 where doksp_id = 913103;
+                   insert into gtu_dokument values (913101, 'F', 'GTU_07'), (913101, 'F', 'FP');
+                   insert into dokument_mpp (dok_id, mpp) values (913101, 'T');
+                   insert into dokument_mag (dokmag_id, rodzaj, status, numer, nr_dok_powiazanego, data_wystawienia) values (913101, 'W', 'W', 'WZ 13/1', 'FV 13/1', '2002-12-28')");
+            var repo = Repo(c => new XpertisDtoRepository_v6(c));
+            var h = Assert.Single(repo.QueryInvoices(D1), x => x.id >= 913000 && x.id < 914000);
+            Assert.Equal(913101, h.id);
+            Assert.Equal(new DateTime(2002, 12, 28), h.data_transakcji);
+            Assert.Equal("GTU_07", h.GTU_Invoice);
+            Assert.Equal("FP", h.GTU_InvoiceType);
+            Assert.Equal("GTU_07", h.GTU_InvoiceItems);
+            Assert.Equal("T", h.MPP);
+            Assert.Equal("PL13 0000", h.rachunek);
+            Assert.Equal("91301", h.kontrahent_fiks);
+            var e = Assert.Single(repo.QueryAggregatedInvoiceEntries(913101));
+            Assert.Equal(29.10m, e.wartosc_netto);
+            Assert.Equal(35.79m, e.wartosc_brutto);
+            Assert.Equal("X13", e.symbol_waluty);
+        }
+
+        [Fact]
+        public void Xpertis_CorrectionsAndReceipts_DifferenceOfCorrectedLinesAndReceiptsPerPayment()
+        {
+            Base();
+            SalesDoc(913111, "F", "FV 13/11", D1.AddDays(-5));
+            SalesDoc(913112, "K", "KOR 13/1", D1);
+            Exec("update dokument_sp set id_powiazanego = 913111 where doksp_id = 913112; update pozycja set status = 'K', ilosc = 1, cena_przed = 10, ilosc_przed = 3 where poz_id = 913112");
+            SalesDoc(913113, "G", "PAR 13/1", D1, 91302);
+            SalesDoc(913114, "G", "PAR 13/2", D1, 91301);
+            var repo = Repo(c => new XpertisDtoRepository_v6(c));
+            var k = Assert.Single(repo.QueryCorrectionInvoices(D1), x => x.id == 913112);
+            Assert.Equal("FV 13/11", k.numer_dokumentu_korygowanego);
+            var ke = Assert.Single(repo.QueryAggregatedCorrectionInvoiceEntries(913112));
+            Assert.Equal(-19.40m, ke.wartosc_netto);
+            var r = repo.QueryAggregatedReceiptEntries(D1).Where(x => x.filia_id == 913).OrderBy(x => x.numer_faktury).ToArray();
+            Assert.Equal(new[] { "PAR 13/1", "PAR 13/2" }, r.Select(x => x.numer_faktury));
+            Assert.All(r, x => Assert.Equal(29.10m, x.wartosc_netto));
+            Assert.Equal(2, repo.QueryReceipts(D1).Count(x => x.filia_id == 913));
+        }
+
+        [Fact]
+        public void Xpertis_PurchasesAndCashReports()
+        {
+            Base();
+            var d = D1.AddDays(1);
+            Exec(@"insert into dokument_mag (dokmag_id, kontr_id, rodzaj, status, numer, data_wystawienia, nr_waluty, kurs, netto, vat, filia_id, nr_fakt_dostawcy)
+                   values (913201, 913001, 'P', 'W', 'PZ 13/1', :d, 913, 1, 30, 6.90, 913, 'DOST/13')", new { d });
+            SalesDoc(913202, "F", "FV 13/21", d, 91301, 913201);
+            Exec(@"insert into kasa_raport (rap_id, kasa_id, numer, data_otwarcia, data_zamkniecia) values (913301, 913, 'RK 13/1', :d, :d);
+                   insert into kasa_dokument (dok_id, rap_id, numer, status_dok, kontr_id) values (913301, 913301, 'KP 13/1', 'W', null);
+                   insert into kasa_pozycja (poz_id, dok_id, doksp_id, opis, wartosc, status_poz) values (913301, 913301, null, 'wplata', 50, 'W')", new { d });
+            var repo = Repo(c => new XpertisDtoRepository_v6(c));
+            var p = Assert.Single(repo.QueryPurchaseInvoices(d), x => x.id == 913201);
+            Assert.Equal("DOST/13", p.nr_fakt_dostawcy);
+            Assert.Equal("przelew 13", p.platnosc_nazwa);
+            Assert.Equal(30.00m, Assert.Single(repo.QueryAggregatedPurchaseInvoiceEntries(913201)).wartosc_netto);
+            var rk = Assert.Single(repo.QueryCashRegistryReports(d), x => x.id == 913301);
+            Assert.Equal(913, rk.filia_id);
+            var item = Assert.Single(repo.QueryCashRegistryReportItems(913301));
+            Assert.Equal("00000", item.kontrahent_fiks);
+            Assert.Equal(913, item.filia_id);
+            Assert.Equal(50m, item.wartosc);
+        }
+
+        [Fact]
+        public void Jpk_InvoicesOrdersAndContractorHistory()
+        {
+            Base();
+            SalesDoc(913401, "F", "FV 13/J1", D2);
+            SalesDoc(913402, "F", "FV 13/J2", D2);
+            Exec(@"update dokument_sp set znacznik = :z where doksp_id = 913402;
+                   insert into kontrahent_hist (kontr_id, data_do, f_nazwa, nip) values (913001, '2003-03-01', 'Stara nazwa 913', '913');
+                   insert into dokument_mag (dokmag_id, kontr_id, rodzaj, status, numer, data_wystawienia, nr_waluty, netto, nr_fakt_dostawcy)
+                   values (913501, 913001, 'P', 'W', 'PZ 13/J', :d, 913, 30, 'DOST/J')", new { z = (int)SalesDocType.CANCELLED_DOCUMENT, d = D2 });
+            var repo = Repo(c => new JpkInvoiceRepository(c));
+            Assert.Contains(913, repo.QueryActiveCurrencyIds(D2, D2));
+            var f = Assert.Single(repo.QueryInvoiceHeaders(D2, D2, 913));
+            Assert.Equal("FV 13/J1", f.NumerFaktury);
+            Assert.Equal(913001, f.Nabywca.KontrahentId);
+            Assert.Equal("Kontrahent 913", f.Nabywca.Nazwa);
+            var w = Assert.Single(repo.QueryInvoiceEntries(D2, D2, 913));
+            Assert.Equal("Filtr 13", w.nazwa_towaru);
+            Assert.Equal("szt13", w.miara);
+            Assert.Equal("Stara nazwa 913", repo.QueryContractorHistoricalData(f).Nazwa);
+            var o = Assert.Single(Repo(c => new JpkOrderRepository(c)).QueryOrderHeaders(D2, D2, 913));
+            Assert.Equal("DOST/J", o.NumerFaktury);
+            Assert.Equal("Lodz", o.Nabywca.Miejscowosc);
+        }
+
+        [Fact]
+        public void JpkMag_GoodsIssueReceiptAndReleaseOfOneDepot()
+        {
+            Base();
+            Exec(@"insert into dokument_mag (dokmag_id, kontr_id, rodzaj, status, numer, data_wystawienia, nr_magazynu, nr_dok_powiazanego, kurs, netto)
+                   values (913601, 913001, 'W', 'W', 'WZ 13/M', :d, 913, null, 1, 29.10), (913602, 913001, 'P', 'Z', 'PZ 13/M', :d, 913, 'FV 13/M2', 1, 30)", new { d = D2 });
+            SalesDoc(913601, "W", "WZ-S 13/M", D2, 91301, 913601);
+            SalesDoc(913602, "F", "FV 13/M2", D2, 91301, 913602);
+            var q = new ExportJpkMagQuery { DateFrom = D2, DateTo = D2, DepotId = 913 };
+            var gi = new JpkDepotGoodsIssueRepository(SVDBManager.OpenConnection());
+            Assert.Equal("WZ-S 13/M", Assert.Single(gi.QueryDocuments(q)).Number);
+            Assert.Equal(3m, Assert.Single(gi.QueryDocumentEntries(q)).Quantity);
+            ProfiBiznesRynkowy.Integrations.Jpk.Definitions.Abstractions.IJpkDepotGoodsReceiptRepository gr = new JpkDepotGoodsReceiptRepository(SVDBManager.OpenConnection());
+            Exec("delete from s_filia where filia_id = 913913; insert into s_filia (filia_id, num_id, nazwa, centrala) select 913913, 913, 'Centrala 913', 'T' where not exists (select 1 from s_filia where centrala = 'T')");
+            Assert.Contains(gr.QueryDocuments(q), x => x.Number == "PZ 13/M" && x.InvoiceNumber == null && x.DocumentType == "P");
+            Assert.Contains(gr.QueryDocumentEntries(q), x => x.DocumentNumber == "PZ 13/M" && x.Unit == "szt13");
+            var rel = Assert.Single(new JpkDepotReleaseRepository(SVDBManager.OpenConnection()).QueryDocumentEntries(q));
+            Assert.Equal("WZ 13/M", rel.DocumentNumber);
+            Assert.Equal("WZ-S 13/M", rel.SaleDocumentNumber);
+        }
+
+        [Fact]
+        public void WsApi_CustomerDownloadsNewInvoicesAndGoodsIssuesOnce()
+        {
+            Base();
+            var d = new DateTime(2003, 3, 13);
+            SalesDoc(913701, "F", "FV 13/W", d);
+            Exec(@"insert into dokument_mag (dokmag_id, kontr_id, rodzaj, status, numer, data_wystawienia, netto, vat) values (913701, 913001, 'W', 'W', 'WZ 13/W', :d, 29.10, 6.69);
+                   update pozycja set dokmag_id = 913701 where poz_id = 913701", new { d });
+            var inv = Assert.Single(new InvoiceWSAPIService().GetInvoice(913001, "127.0.0.1"));
+            Assert.Equal(3m, inv.Skonto);
+            var line = Assert.Single(inv.Entries);
+            Assert.Equal(9.70m, line.UnitPrice.Net);
+            Assert.Equal(29.10m, line.Worth.Net);
+            Assert.Equal("W", Scalar<string>("select status_pob from dokument_sp_pobrane where doksp_id = 913701"));
+            Assert.Empty(new InvoiceWSAPIService().GetInvoice(913001, "127.0.0.1"));
+            var gi = Assert.Single(new GoodsIssueWSAPIService().GetGoodsIssue(913001, "127.0.0.1"));
+            Assert.Equal(30.00m, Assert.Single(gi.Entries).Worth.Net);
+            Assert.Empty(new GoodsIssueWSAPIService().GetGoodsIssue(913001, "127.0.0.1"));
+        }
+    }
+}

@@ -1,0 +1,135 @@
+using System.Linq;
+using SelroTro.MotoCls.Terminal;
+using SelroTro.MotoDB;
+using SelroTro.MotoDB.Lokalizacje;
+using Xunit;
+
+namespace MotoDB.Tests.Warehouse
+{
+    // Jobs "Put away incoming deliveries (PZD)", "Pick goods-issue (WZ) documents", "Assign a returned quantity to the returns location".
+    // Branch 96, warehouse 964, delivery 96071 (lines 96071..96073), goods issues 96075/96076, articles 96071..96072, locations 96071..96074, user 96071.
+    public class ScannerTests
+    {
+        static void Prepare()
+        {
+            Db.Branch(96, 964);
+            Db.User(96071, "Skaner");
+            Db.Exec("delete from s_lokalizacja where nr_magazynu = 964");
+            Db.Location(96071, 964, "R-01");
+            Db.Location(96072, 964, "R-02");
+            Db.Location(96073, 964, "ZWROTY", "zwroty = 'T'");
+            Db.Location(96074, 964, "KOMIS", "komis = 'T', zwrot_tymcz = 'T'");
+            Db.Article(96071, 964, 0);
+            Db.Article(96072, 964, 0);
+            Db.Exec("delete from kontrahent where kontr_id = 96071; insert into kontrahent (kontr_id, skrot, trasa_kod) values (96071, 'DOST71', 'T7')");
+            Db.Exec("delete from dostawa_poz_skanowanie where poz_id between 96071 and 96079; delete from wydanie_wz_poz_term_skan where poz_id between 96071 and 96079");
+            Db.Exec("delete from wydanie_wz_blokada where dokmag_id in (96075, 96076); delete from magazyn_wydanie where dokmag_id in (96075, 96076)");
+            Db.Exec("delete from pozycja_zrodlo where poz_id between 96071 and 96079; delete from pozycja where poz_id between 96071 and 96079");
+            Db.Exec("delete from dokument_sp where doksp_id = 96071; delete from dokument_mag where dokmag_id between 96074 and 96076; delete from dostawa_sprawdzona where doksp_id = 96071");
+        }
+
+        [Fact]
+        public void DeliveryPutAway_ListsOpenLinesAndSpreadsScanWithSurplusOnLastLine()
+        {
+            Prepare();
+            Db.Exec("insert into dokument_sp (doksp_id, numer, rodzaj, status, kontr_id, filia_id, znacznik, nr_fakt_dostawcy, data_wystawienia) values (96071, 'PZD/96071', 'D', 'P', 96071, 96, 256, 'FD-1', '2025-01-02')");
+            Db.Exec("insert into pozycja (poz_id, doksp_id, art_id, ilosc, ilosc_w_dostawie, status) values (96071, 96071, 96071, 4, 0, 'O'), (96072, 96071, 96071, 3, 0, 'O'), (96073, 96071, 96072, 2, 2, 'O')");
+            var sv = new SVMagazyn();
+
+            var h = Assert.Single(sv.ZwrocDokumentyPzDdoRozlozenia(96), d => d.DokspId == 96071);
+            Assert.True(h.Komis);
+            Assert.Equal("PZD/96071|DOST71|FD-1", h.Numer + "|" + h.Skrot + "|" + h.NrFakturyDostawcy);
+            var line = Assert.Single(sv.ZwrocPozycjePzDdoRozlozenia(96071, 964));   // 96072 fully delivered
+            Assert.Equal(7m, line.IloscDoZebrania);
+            Assert.Equal(96071, line.MagId);
+
+            Assert.True(sv.ZapiszSkanPozycjiDostawy(96071, 96071, 10, 96071, 96071, 96071, 964));
+            Assert.Equal("96071:4,96072:6", Db.Scalar<string>("select string_agg(poz_id || ':' || trim_scale(ilosc_w_dostawie), ',' order by poz_id) from pozycja where poz_id in (96071, 96072)"));
+            Assert.Equal(10m, Db.Scalar<decimal>("select sum(ilosc) from dostawa_poz_skanowanie where poz_id in (96071, 96072) and lokalizacja_id = 96071"));
+            Assert.Equal(10m, Db.Scalar<decimal>("select stan_calkowity from mag_lokalizacja where mag_id = 96071 and lokalizacja_id = 96071"));
+            Assert.Empty(sv.ZwrocPozycjePzDdoRozlozenia(96071, 964));
+
+            Db.Exec("insert into dostawa_sprawdzona (doksp_id) values (96071)");
+            Assert.DoesNotContain(sv.ZwrocDokumentyPzDdoRozlozenia(96), d => d.DokspId == 96071);
+        }
+
+        [Fact]
+        public void GoodsIssuePicking_LockListReleaseFromLocation()
+        {
+            Prepare();
+            Db.Exec("insert into dokument_mag (dokmag_id, numer, rodzaj, status, kontr_id, filia_id, nr_magazynu, trasa_odbior) values (96075, 'WZ/96075', 'W', 'O', 96071, 96, 964, 'T7'), (96076, 'WZ/96076', 'W', 'O', 96071, 96, 964, '')");
+            Db.Exec("insert into pozycja (poz_id, dokmag_id, art_id, ilosc, status, znacznik) values (96075, 96075, 96071, 5, 'O', 0), (96076, 96076, 96072, 1, 'O', 2048)");
+            Db.Exec("insert into mag_lokalizacja (lokalizacja_id, mag_id, art_id, stan_calkowity, domyslna) values (96071, 96071, 96071, 3, 'T'), (96072, 96071, 96071, 9, 'N')");
+            var sv = new SVMagazyn();
+
+            var docs = sv.ZwrocDokumentyWzDdoZebrania(96, 964, 96071, 0).Where(d => d.DokmagId >= 96075 && d.DokmagId <= 96076).ToArray();
+            Assert.Equal("96075:T7", string.Join(",", docs.Select(d => d.DokmagId + ":" + d.Trasa)));   // counter line (2048) is not picked
+            Assert.Null(sv.ZalozBlokadaDokumentuWzTerminal(96075, 96071));
+            Assert.Equal("Skaner", sv.ZalozBlokadaDokumentuWzTerminal(96075, 96072));
+            Assert.Contains(sv.ZwrocDokumentyWzDdoZebrania(96, 964, 96072, 1), d => d.DokmagId == 96075);    // with a route
+            Assert.DoesNotContain(sv.ZwrocDokumentyWzDdoZebrania(96, 964, 96072, 2), d => d.DokmagId == 96075); // personal pickup only
+
+            var locs = sv.QueryAvailableDepotLocationsForDocument(96075).OrderBy(l => l.LokalizacjaId).ToArray();
+            Assert.Equal("96071:3,96072:9", string.Join(",", locs.Select(l => l.LokalizacjaId + ":" + l.IloscDoZebrania.ToString("0"))));
+            var entry = Assert.Single(sv.ZwrocPozycjeWzDoZebrania(96075, 96071));
+            Assert.Equal(5m, entry.IloscDoZebrania);
+            Assert.Equal(3m, entry.StanNaLokalizacji);
+            Assert.Equal(96075, Assert.Single(sv.ZwrocPozycjeWzDDoZebrania(96075, 96071, false)).PozId);
+
+            Assert.Equal(3m, sv.PerformDepotReleaseUsingScanner(96075, 96071, 3, 96071, 96071));
+            Assert.Equal(2m, sv.PerformDepotReleaseUsingScanner(96075, 96071, 4, 96071, 96072));   // only 2 left on the line
+            Assert.Equal("5|0|7", Db.Scalar<string>("select trim_scale(p.ilosc_zeskanowana) || '|' || (select trim_scale(stan_calkowity) from mag_lokalizacja where mag_id = 96071 and lokalizacja_id = 96071) || '|' || (select trim_scale(stan_calkowity) from mag_lokalizacja where mag_id = 96071 and lokalizacja_id = 96072) from pozycja p where poz_id = 96075"));
+            Assert.Equal(2, Db.Scalar<int>("select count(*) from wydanie_wz_poz_term_skan where poz_id = 96075"));
+            Assert.ThrowsAny<System.Exception>(() => sv.PerformDepotReleaseUsingScanner(96075, 96071, 1, 96071, 96072));
+
+            sv.ZdejmijBlokadaDokumentuWzTerminal(96075);
+            Assert.Null(sv.ZalozBlokadaDokumentuWzTerminal(96075, 96072));
+            Assert.Equal(1, sv.OdblokujWZNaTerminal(96075));
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from wydanie_wz_blokada where dokmag_id = 96075"));
+        }
+
+        [Fact]
+        public void ReturnedQuantity_GoesToReturnsLocationOfStandardOrCommissionDocument()
+        {
+            Prepare();
+            Db.Exec("insert into dokument_mag (dokmag_id, numer, rodzaj, status, nr_magazynu) values (96074, 'WZ/96074', 'W', 'O', 964), (96075, 'BK/96075', '(', 'O', 964)");
+            Db.Exec("insert into pozycja (poz_id, dokmag_id, art_id, ilosc, status, ilosc_zeskanowana) values (96074, 96074, 96071, 2, 'O', 0), (96075, 96075, 96072, 1, 'O', 1)");
+            var ret = new WarehouseReturnsLocalization(false);
+            using (var c = new SVMagazyn().GetConnectionPostG())
+            {
+                var z = ret.UpdateWarehouseReturnsLocalization(new PositionDataSource(ZrodloDanychPozycji.PozycjaArtykulu, 96074), 2, c, 96071);
+                Assert.Equal("W6|I96071|2|ZWROTY", z.Prefiks + "|" + z.Indeks + "|" + z.Ilosc + "|" + z.NazwaLokalizacji);
+                ret.UpdateWarehouseReturnsLocalization(new PositionDataSource(ZrodloDanychPozycji.PozycjaArtykulu, 96074), 1, c, 96071);
+                Assert.Equal(3m, Db.Scalar<decimal>("select stan_calkowity from mag_lokalizacja where mag_id = 96071 and lokalizacja_id = 96073"));
+
+                Assert.Equal("KOMIS", ret.UpdateWarehouseReturnsLocalization(new PositionDataSource(ZrodloDanychPozycji.PozycjaArtykulu, 96075), 1, c, 96071).NazwaLokalizacji);
+                Assert.Null(new WarehouseReturnsLocalization(true).UpdateWarehouseReturnsLocalization(new PositionDataSource(ZrodloDanychPozycji.PozycjaArtykulu, 96074), 1, c, 96071)); // not scanned
+                Db.Exec("update s_magazyn set obsluga_terminali = 'N' where nr_magazynu = 964");
+                Assert.Null(ret.UpdateWarehouseReturnsLocalization(new PositionDataSource(ZrodloDanychPozycji.PozycjaArtykulu, 96074), 1, c, 96071));
+            }
+        }
+
+        [Fact]
+        public void CollectiveDeliveryScanning_ListsQueuedDeliveriesAndFindsHeaderByBarcode()
+        {
+            Prepare();
+            Db.Exec("insert into dokument_sp (doksp_id, numer, rodzaj, status, kontr_id, filia_id, znacznik, nr_fakt_dostawcy, data_wystawienia) values (96071, 'PZD/96071', 'D', 'C', 96071, 96, 0, 'FD-2', '2025-01-03')");
+            Db.Exec("insert into pozycja (poz_id, doksp_id, art_id, ilosc, ilosc_w_dostawie, status) values (96071, 96071, 96071, 4, 1, 'O'), (96072, 96071, 96071, 2, 0, 'O')");
+            Db.Exec("delete from zbiorcze_skanowanie_dostaw where dostid = 96071; delete from artykul_kodkreskowy where art_id = 96071");
+            Db.Exec("insert into artykul_kodkreskowy (art_id, kod_kreskowy, typ) values (96071, '5900096071', 'EAN'), (96071, '96071X', 'MP')");
+            var sv = new SVMagazyn();
+            Assert.DoesNotContain(sv.ZwrocDokumentyPzDdoRozlozeniaTrybZbiorczy(96), d => d.DokspId == 96071);
+            Assert.Null(sv.ZwrocNaglowekPzdDokumentuSprzedazy("5900096071", 96));
+
+            Db.Exec("insert into zbiorcze_skanowanie_dostaw (dostid, czyzeskanowana) values (96071, 'N')");
+            Assert.Contains(sv.ZwrocDokumentyPzDdoRozlozeniaTrybZbiorczy(96), d => d.DokspId == 96071 && !d.Komis);
+            var sum = Assert.Single(sv.ZwrocPozycjePzDdoRozlozeniaTrybZbiorczy(964), p => p.ArtId == 96071);
+            Assert.Equal(5m, sum.IloscDoZebrania);
+            Assert.Equal(new[] { 96071, 96072 }, System.Array.FindAll(sv.ZwrocPozycjePzDdoRozlozeniaTrybZbiorczySzczegolowo(964), p => p.ArtId == 96071).Select(p => p.Id).OrderBy(x => x));
+            Assert.Equal(96071, sv.ZwrocNaglowekPzdDokumentuSprzedazy("5900096071", 96).DokspId);
+            Assert.Equal("PZD/96071", sv.ZwrocNaglowekPzdDokumentuSprzedazy("MP96071X", 96).Numer);   // typed code: marker stripped
+            Assert.Null(sv.ZwrocNaglowekPzdDokumentuSprzedazy("PBR96071X", 96));
+            Assert.Equal("FD-2", sv.ZwrocNaglowekPzdDokumentuSprzedazyPoArtId(96071, 96).NrFakturyDostawcy);
+        }
+    }
+}
