@@ -474,8 +474,8 @@ namespace SelroTro.MotoDB
                 cmdDokladny.Parameters.Add("dokspid", PgSqlType.Int);
 
                 sql1 = "select sum(round(srednia_cena_zakupu*ilosc,2)) from pozycja where dokmag_id=:dokspid";
-                cmdDokladny = new PgSqlCommand (sql1, conn);
-                cmdDokladny.Parameters.Add("dokspid", PgSqlType.Int);
+                cmdSredni = new PgSqlCommand (sql1, conn);
+                cmdSredni.Parameters.Add("dokspid", PgSqlType.Int);
 
                 UzupelnijKoszeSprzedazy(dtY, cmdSredni, cmdDokladny);
                 // This clears the modified state left by writing koszt_sp, so every returned row

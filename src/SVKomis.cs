@@ -299,7 +299,7 @@ namespace SelroTro.MotoDB
                     wierzytelnosc.StworzDokumentRozliczenia(doksp_id, "D", 0, polaczenie);
 					log.ZapiszLogOper("Komis - StworzDokumentRozliczenia", numerPzD, RodzajLogOp.INFORMACJA);
 					// The bitwise OR adds the consignment flag and keeps any other flags.
-					PgSqlCommand polOznCzerwona = new PgSqlCommand(@"update dokument_mag set znacznik_mag=(znacznik_mag | " + ((int)ZnacznikMagazynu.KOMIS).ToString() + ") where dokmag_id=:dokmagId", polaczenie);
+					PgSqlCommand polOznCzerwona = new PgSqlCommand(@"update dokument_mag set znacznik_mag=(znacznik_mag | " + ((int)ZnacznikDokMag.KOMIS).ToString() + ") where dokmag_id=:dokmagId", polaczenie);
 					polOznCzerwona.Parameters.Add("dokmagId", dokmag_id);
 					polOznCzerwona.ExecuteNonQuery();
 					log.ZapiszLogOper("Komis - Oznaczenie Pz", numerPzD, RodzajLogOp.INFORMACJA);
@@ -387,7 +387,7 @@ namespace SelroTro.MotoDB
 												pz.art_id=pzw.art_id and
 												pz.nr_magazynu_poz=:nrmag and
 												(dpz.znacznik_mag & {0})>0 and
-												pz.ilosc_na_stanie - pz.ilosc_na_stanie_blokada > 0)", (int)ZnacznikMagazynu.KOMIS);
+												pz.ilosc_na_stanie - pz.ilosc_na_stanie_blokada > 0)", (int)ZnacznikDokMag.KOMIS);
 					var zrDb = polaczenie.Query<ZrodloDB>(pzrPoz, new { nrmag = nrMagazynu });
 					String pozPz = string.Format(@"select poz_id, reg_id, art_id, ilosc_na_stanie, data_wystawienia 
 								from pozycja p join dokument_mag d on p.dokmag_id=d.dokmag_id 
@@ -396,7 +396,7 @@ namespace SelroTro.MotoDB
 									and d.nr_magazynu=:nrmag
 									and p.ilosc_na_stanie - p.ilosc_na_stanie_blokada > 0
 									[0]		
-										and p.art_id=:artid", (int)ZnacznikMagazynu.KOMIS);
+										and p.art_id=:artid", (int)ZnacznikDokMag.KOMIS);
 					List<int> pozidkt = new List<int>();
 					foreach (var zrDbp in zrDb)
 					{
@@ -632,7 +632,7 @@ namespace SelroTro.MotoDB
 									[0]		
 										and p.art_id=:artid
 									and d.data_wystawienia::date < current_timestamp::date"
-									, (int)ZnacznikMagazynu.KOMIS);
+									, (int)ZnacznikDokMag.KOMIS);
 				// This single block is the exact-quantity pass for the one given source row.
 				List<int> pozidkt = new List<int>();
 				{
@@ -930,7 +930,7 @@ namespace SelroTro.MotoDB
 				{
 					// This takes deliveries from the last day that are still at status 'P' and
 					// carry the move-to-invoice flag.
-					PgSqlCommand pc = new PgSqlCommand("select doksp_id, filia_id from dokument_sp where rodzaj='D' and data_wystawienia > current_date - 1 and (znacznik & " + ((int)CZNACZNIKSP.PRZENIES_DO_FAKTURY).ToString() + ")>0 and status='P'", polaczenie);
+					PgSqlCommand pc = new PgSqlCommand("select doksp_id, filia_id from dokument_sp where rodzaj='D' and data_wystawienia > current_date - 1 and (znacznik & " + ((int)ZnacznikDokSp.PZD_KOMIS).ToString() + ")>0 and status='P'", polaczenie);
 					DataSet dtDane = new DataSet();
 					PgSqlDataAdapter pda = new PgSqlDataAdapter(pc);
 					pda.Fill(dtDane);

@@ -490,6 +490,31 @@ namespace SelroTro.MotoDB
 			}
 		}
 
+		/// <summary>Saves a location in the dictionary on the caller's connection and returns its new lokalizacja_id; flags are 'T'/'N'.</summary>
+		public int ZapiszLokalizacjePrzeniesienie(PgSqlConnection polaczenie, int kolejnosc, string nazwa, string opis, int nrMagazynu, string komis, string lada, string zwroty, string komisTemp)
+		{
+			using (PgSqlCommand cmd = new PgSqlCommand(@"insert into s_lokalizacja(nr_magazynu, nazwa, opis, kolejnosc, komis, lada, zwroty, komis_temp) values(:nrMagazynu, :nazwa, :opis, :kolejnosc, :komis, :lada, :zwroty, :komisTemp) returning lokalizacja_id", polaczenie))
+			{
+				cmd.Parameters.Add("nrMagazynu", nrMagazynu);
+				cmd.Parameters.Add("nazwa", nazwa);
+				cmd.Parameters.Add("opis", opis);
+				cmd.Parameters.Add("kolejnosc", kolejnosc);
+				cmd.Parameters.Add("komis", komis);
+				cmd.Parameters.Add("lada", lada);
+				cmd.Parameters.Add("zwroty", zwroty);
+				cmd.Parameters.Add("komisTemp", komisTemp);
+				return cmd.ExecuteScalar().ToInt();
+			}
+		}
+
+		/// <summary>"prefiks|indeks" of the article whose barcode (bare or with its type in front, e.g. "MP123") is kod; "|" when none is.</summary>
+		public string WeryfikujKodArtykulu(string kod, PgSqlConnection polaczenie)
+		{
+			var art = polaczenie.QueryFirstOrDefault(@"select a.prefiks, a.indeks from artykul a join artykul_kodkreskowy k on k.art_id = a.art_id
+				where k.kod_kreskowy = :kod or (k.typ || k.kod_kreskowy) = :kod order by case when k.kod_kreskowy = :kod then 0 else 1 end limit 1", new { kod });
+			return art == null ? "|" : art.prefiks + "|" + art.indeks;
+		}
+
 		public void ZapiszKodKreskowyLokalizacji(PgSqlConnection polaczenie, int lokalizacjaId, String kodKrekowy)
 		{
 			using (PgSqlCommand cmd = new PgSqlCommand(@"update s_lokalizacja set kod_kreskowy = :kodKreskowy where lokalizacja_id = :lokId", polaczenie))

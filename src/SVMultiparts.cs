@@ -4,7 +4,6 @@ using System.Web.Services;
 using System.Data.Common;
 using Devart.Data.PostgreSql;
 using SelroTro.Definicje;
-using Ogolne.Lib;
 
 namespace SelroTro.MotoDB
 {

@@ -88,6 +88,8 @@ namespace SelroTro.MotoDB
                         continue;
                     // Add throws if a contractor id repeats, so QueryContractorIds must return
                     // each id once.
+                    // Each contractor lists only its own prefixes.
+                    sut.PrefixesUnion.Clear();
                     result.Add(kontrid, sut.GenerateAggregatedByPrefix(new DatePeriod(date, date), newArgs));
                 }
                 

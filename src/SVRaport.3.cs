@@ -1470,7 +1470,7 @@ where
 							from KOREKTA_ZBIORCZA kz , kontrahent k
 							 where KZ.KONTR_ID = k.kontr_id
 							   and date(KZ.DATA_WYSTAWIENIA) >= :dataOd
-							   and date(kz.data_wystawienia) <= :dataDo  " + filial +
+							   and date(kz.data_wystawienia) <= :dataDo  " + filial.Replace("d.filia_id", "kz.filia_id") +
                 " group by k.rodzaj_kraj", conn);
 
                 cmd.Parameters.AddWithValue("dataOd", dataOd.Date);

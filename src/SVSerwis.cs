@@ -83,11 +83,13 @@ namespace SelroTro.MotoDB
 				warunkiSplacenia = defNiesplacone;
 				terminPlatnosciWarunekNiesplacone = " and sp.termin_platnosci >= :terminPlatnosciWarunek";
 			}
+			else if (statusSplacenia == StatusSplacenia.ENiesplacone)
+			{
+				// As in ZwrocFaktury: unpaid counts partly paid ('C') invoices too.
+				warunkiSplacenia = defNiesplacone;
+			}
 			else if (statusSplacenia != StatusSplacenia.EWszytkie)
 			{
-				// For ENiesplacone this yields "N" only. It does not use defNiesplacone as
-				// ZwrocFaktury does, so partly paid ('C') invoices are left out of this count and
-				// the list can be longer than the count.
 				rodzaj = _splaceniePrzekodowanie[statusSplacenia];
 				warunkiSplacenia = " splaconaZnacznik = :rodzaj ";
 			}
@@ -235,8 +237,6 @@ namespace SelroTro.MotoDB
 			var resultData = new List<FakturaNaglowekDto>();
 			using (var connection = GetConnectionPostG())
 			{
-				// The count uses its own status handling, which can differ from this query for
-				// ENiesplacone.
 				iloscFaktur = ZwrocIloscFa(connection, kontrId, dataOd, dataDo, statusSplacenia);
 				using (var command = new PgSqlCommand(sql, connection))
 				{

@@ -14,5 +14,9 @@ CREATE TABLE mbiz.pozycja (
     poz_id_pz integer,
     poz_id_oczek integer,
     wyprzedaz_poz varchar(1),
-    poz_id_org integer, cena_bez_wyp numeric(14,4), zmien_nazwa_modyf varchar(1)
+    poz_id_org integer, cena_bez_wyp numeric(14,4), zmien_nazwa_modyf varchar(1),
+    oznaczenie_vat varchar(10),
+    motoprofitsegment varchar(20),
+    motoprofitmnoznik numeric(14,4),
+    przemnozonybonuswarsztat numeric(14,4)
 );

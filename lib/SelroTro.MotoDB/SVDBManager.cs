@@ -38,10 +38,14 @@ namespace SelroTro.MotoDB
             return v != null && (v.Trim().Equals("T", StringComparison.OrdinalIgnoreCase) || v.Trim().Equals("true", StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>The calling program's connection strings, read once per process.</summary>
+        static readonly Lazy<ConnectionStringSettingsCollection> Polaczenia =
+            new Lazy<ConnectionStringSettingsCollection>(() => ConfigurationManager.ConnectionStrings);
+
         /// <summary>Returns a new, opened connection; the caller disposes it.</summary>
         public PgSqlConnection GetConnectionPostG()
         {
-            var cs = ConfigurationManager.ConnectionStrings["MotoDB"];
+            var cs = Polaczenia.Value["MotoDB"];
             if (cs == null || string.IsNullOrEmpty(cs.ConnectionString))
                 throw new ConfigurationErrorsException("Brak connection string \"MotoDB\" w konfiguracji programu.");
             var conn = new PgSqlConnection(cs.ConnectionString);
@@ -58,7 +62,7 @@ namespace SelroTro.MotoDB
         /// <summary>Opened ODBC connection to the Xpertis database (connection string "Xpertis"), or null when it is not configured or cannot be opened.</summary>
         public OdbcConnection ZwrocBazeXpertis()
         {
-            var cs = ConfigurationManager.ConnectionStrings["Xpertis"];
+            var cs = Polaczenia.Value["Xpertis"];
             if (cs == null || string.IsNullOrEmpty(cs.ConnectionString)) return null;
             var conn = new OdbcConnection(cs.ConnectionString);
             try

@@ -13,6 +13,8 @@ namespace SelroTro.MotoDB
         DostawaWTrakciePrzyjecia = 64,
         /// <summary>The customer collects the goods in person (bit 0x200, also read by the WZ print).</summary>
         ODBIOR_OSOBISTY = 0x200,
+        /// <summary>Consignment PZ ('P'): receipt stock owned by the supplier; left out of the regular FIFO sale sources.</summary>
+        KOMIS = 4096,
         /// <summary>PLUS-R/MINUS-R made by a partial (per-location) stocktake; also set in dokument_sp.znacznik of its PLUS-R.</summary>
         REM_CZ = 16384,
     }

@@ -96,10 +96,8 @@ namespace SelroTro.MotoDB.GeneratorObrotow
                                                 and ((:contractorId = 0 AND d.kontr_id IS NULL) OR d.kontr_id = :contractorId) 
                                                 --Paragony wystawione na os fizyczna
 												and poz.nr_magazynu_poz = :depotId
-												and date(d.data_wystawienia) between (:fromDate) and date(:toDate)", _dbConnection);
+												and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)", _dbConnection);
 
-            // The SQL truncates only toDate with date(); fromDate is compared as given, so a
-            // fromDate with a time part is matched against date-only values.
             turnoverCommand.Parameters.AddWithValue("fromDate", fromDate);
             turnoverCommand.Parameters.AddWithValue("toDate", toDate);
             turnoverCommand.Parameters.AddWithValue("branchId", branchId);
@@ -144,7 +142,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 					and d.status = 'W'
 					and d.filia_id = :branchId 
                     and d.kontr_id = :contractorId
-					and date(d.data_wystawienia) between (:fromDate) and date(:toDate)
+					and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)
                union
                   select poz.poz_id, poz.koryg_id, poz.ilosc, poz.cena, d.kurs, d.skonto, poz.nr_stawki_vat, sv.procent_vat, 
                     a.prefiks, a.rodzaj, poz.srednia_cena_zakupu, poz.cena_przed, poz.ilosc_przed, 'G' as cancelled_doc_type 
@@ -160,7 +158,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 					and d.status = 'W'
 					and d.filia_id = :branchId 
                     and ((:contractorId = 0 AND d.kontr_id IS NULL) OR d.kontr_id = :contractorId) 
-					and date(d.data_wystawienia) between (:fromDate) and date(:toDate)", _dbConnection);
+					and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)", _dbConnection);
 
             turnoverCommand.Parameters.AddWithValue("fromDate", fromDate);
             turnoverCommand.Parameters.AddWithValue("toDate", toDate);
@@ -195,7 +193,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 												and poz.nr_magazynu_poz = :depotId
                                                 and ((:contractorId = 0 AND d.kontr_id IS NULL) OR d.kontr_id = :contractorId) 
                                                 --Paragony wystawione na os fizyczna
-												and date(d.data_wystawienia) between (:fromDate) and date(:toDate)", _dbConnection);
+												and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)", _dbConnection);
 
             turnoverCommand.Parameters.AddWithValue("fromDate", fromDate);
             turnoverCommand.Parameters.AddWithValue("toDate", toDate);
@@ -228,7 +226,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 												and d.filia_id = :branchId 
 												and poz.nr_magazynu_poz = :depotId
                                                 and d.kontr_id = :contractorId
-												and date(d.data_wystawienia) between (:fromDate) and date(:toDate)", _dbConnection);
+												and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)", _dbConnection);
 
             turnoverCommand.Parameters.AddWithValue("fromDate", fromDate);
             turnoverCommand.Parameters.AddWithValue("toDate", toDate);
@@ -258,7 +256,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 											and d.filia_id = :branchId 
 											and poz.nr_magazynu_poz = :depotId
                                             and d.kontr_id = :contractorId
-											and date(d.data_wystawienia) between (:fromDate) and date(:toDate)", _dbConnection);
+											and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)", _dbConnection);
 
             turnoverCommand.Parameters.AddWithValue("fromDate", fromDate);
             turnoverCommand.Parameters.AddWithValue("toDate", toDate);

@@ -155,7 +155,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 								and filia_id = :branchId 
                                 --Paragony wystawione na os fizyczna
 								and poz.nr_magazynu_poz = :depotId
-								and date(d.data_wystawienia) between (:fromDate) and date(:toDate)",
+								and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)",
                 _dbConnection
             );
             // Parameters are bound by name, so the order of these calls does not matter. The names
@@ -207,7 +207,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 						  where d.rodzaj = 'J'
 							and d.status = 'W'
 							and d.filia_id = :branchId 
-							and date(d.data_wystawienia) between (:fromDate) and date(:toDate)
+							and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)
                    union
                       select d.kontr_id,poz.poz_id, poz.koryg_id, poz.ilosc, poz.cena, d.kurs, d.skonto, poz.nr_stawki_vat, sv.procent_vat, 
                         a.prefiks, a.rodzaj, poz.srednia_cena_zakupu, poz.cena_przed, poz.ilosc_przed, 'G' as cancelled_doc_type 
@@ -222,7 +222,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 						  where d.rodzaj = 'J'
 							and d.status = 'W'
 							and d.filia_id = :branchId 
-							and date(d.data_wystawienia) between (:fromDate) and date(:toDate)",
+							and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)",
                 _dbConnection
             );
             // The same four named parameters are used in both halves of the UNION.
@@ -262,7 +262,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 								and d.filia_id = :branchId 
 								and poz.nr_magazynu_poz = :depotId
                                 --Paragony wystawione na os fizyczna
-								and date(d.data_wystawienia) between (:fromDate) and date(:toDate)",
+								and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)",
                 _dbConnection
             );
             command.Parameters.AddWithValue("fromDate", fromDate);
@@ -298,7 +298,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 										and POZ.STATUS =  'O'
 										and d.filia_id = :branchId 
 										and poz.nr_magazynu_poz = :depotId
-										and date(d.data_wystawienia) between (:fromDate) and date(:toDate)",
+										and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)",
                 _dbConnection
             );
             command.Parameters.AddWithValue("fromDate", fromDate);
@@ -332,7 +332,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow
 							and poz.status = 'K' 
 							and d.filia_id = :branchId 
 							and poz.nr_magazynu_poz = :depotId
-							and date(d.data_wystawienia) between (:fromDate) and date(:toDate)",
+							and date(d.data_wystawienia) between date(:fromDate) and date(:toDate)",
                 _dbConnection
             );
             command.Parameters.AddWithValue("fromDate", fromDate);

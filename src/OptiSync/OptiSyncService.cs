@@ -1,3 +1,4 @@
+using SelroTro.BelsaLin.OptiSync;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -460,9 +461,8 @@ namespace SelroTro.MotoDB.OptiSync
             else if (existingMapping.OptiSyncId == -1 || existingMapping.OptiSyncId == optiSyncEnity.DocelowyId.Value)
             {
                 var newMapping = GetOptiSyncMapping(optiSyncEnity.GetMPInterface(), optiSyncEnity);
-                FillMappingData(existingMapping, optiSyncEnity);
-                // The mapping built from the incoming entity is written, not existingMapping,
-                // which was only passed to FillMappingData.
+                FillMappingData(newMapping, optiSyncEnity);
+                // The mapping built from the incoming entity is written.
                 _mappingRepository.UpdateOptiSyncMapping(newMapping);
             }
             else

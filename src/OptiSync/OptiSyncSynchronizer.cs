@@ -1,6 +1,6 @@
+using SelroTro.BelsaLin.OptiSync;
 using OptiSync;
 using OptiSync.Enums;
-using SedgwickDB;
 using System;
 using System.Collections.Generic;
 using Devart.Data.PostgreSql;
@@ -20,12 +20,12 @@ namespace SelroTro.MotoDB.OptiSync
 		{
 			List<int> result = new List<int>();
 			// The MPInterface value is interpolated into the SQL text rather than bound as a
-			// parameter, so it is rendered through its ToString form.
+			// parameter, as its number.
 			string query = $@"SELECT kontr_id
 								FROM mbiz.kontrahent
 								where aktywny = 'T' and kontr_id not in 
 								(select om.pbr_id from optisync_mapping om
-								where om.mp_interface = {MPInterface.Contrahents})";
+								where om.mp_interface = {(int)MPInterface.Contrahents})";
 			using (PgSqlConnection conn = new SVDBManager().GetConnectionPostG())
 			{
 				PgSqlDataReader reader = new PgSqlCommand(query, conn).ExecuteReader();
@@ -67,7 +67,7 @@ namespace SelroTro.MotoDB.OptiSync
 			string query = $@"SELECT doksp_id, rodzaj FROM mbiz.dokument_sp 
 								where data_wystawienia >= cast(:startDate as date) and rodzaj = :type and doksp_id not in 
 								(select om.pbr_id from optisync_mapping om
-								where om.mp_interface = {MPInterface.SalesPackage})";
+								where om.mp_interface = {(int)MPInterface.SalesPackage})";
 			using (PgSqlConnection conn = new SVDBManager().GetConnectionPostG())
 			{
 				PgSqlCommand command = new PgSqlCommand(query, conn);
@@ -98,7 +98,7 @@ namespace SelroTro.MotoDB.OptiSync
 			string query = $@"SELECT doksp_id, rodzaj FROM mbiz.dokument_sp 
 								where data_wystawienia >= cast(:startDate as date) and rodzaj = :type and doksp_id not in 
 								(select om.pbr_id from optisync_mapping om
-								where om.mp_interface = {MPInterface.SalesPackageCorrection})";
+								where om.mp_interface = {(int)MPInterface.SalesPackageCorrection})";
 			using (PgSqlConnection conn = new SVDBManager().GetConnectionPostG())
 			{
 				PgSqlCommand command = new PgSqlCommand(query, conn);
@@ -127,7 +127,7 @@ namespace SelroTro.MotoDB.OptiSync
 			string query = $@"SELECT dokmag_id, rodzaj FROM mbiz.dokument_mag 
 								where data_wystawienia >= cast(:startDate as date) and rodzaj = :type and dokmag_id not in 
 								(select om.pbr_id from optisync_mapping om
-								where om.mp_interface = {MPInterface.MagazineDocument})";
+								where om.mp_interface = {(int)MPInterface.MagazineDocument})";
 			using (PgSqlConnection conn = new SVDBManager().GetConnectionPostG())
 			{
 				PgSqlCommand command = new PgSqlCommand(query, conn);
@@ -157,7 +157,7 @@ namespace SelroTro.MotoDB.OptiSync
 			string query = $@"SELECT dokmag_id, rodzaj FROM mbiz.dokument_mag 
 								where data_wystawienia >= cast(:startDate as date) and rodzaj = :type and dokmag_id not in 
 								(select om.pbr_id from optisync_mapping om
-								where om.mp_interface = {MPInterface.MagazineDocumentCorrection})";
+								where om.mp_interface = {(int)MPInterface.MagazineDocumentCorrection})";
 			using (PgSqlConnection conn = new SVDBManager().GetConnectionPostG())
 			{
 				PgSqlCommand command = new PgSqlCommand(query, conn);
@@ -180,7 +180,7 @@ namespace SelroTro.MotoDB.OptiSync
 								FROM mbiz.kasa_raport
 								where data_otwarcia >= cast(:startDate as date) and rap_id not in 
 								(select om.pbr_id from optisync_mapping om
-								where om.mp_interface = {MPInterface.StationaryCashRegisterReport})";
+								where om.mp_interface = {(int)MPInterface.StationaryCashRegisterReport})";
 			using (PgSqlConnection conn = new SVDBManager().GetConnectionPostG())
 			{
 				PgSqlCommand command = new PgSqlCommand(query, conn);

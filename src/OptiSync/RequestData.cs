@@ -1,3 +1,4 @@
+using SelroTro.BelsaLin.OptiSync;
 using System;
 using OptiSync;
 using OptiSync.Enums;

@@ -31,12 +31,37 @@ namespace Devart.Data.PostgreSql
                     int n = r.FieldCount;
                     var s = new Set { Names = new string[n], TypeNames = new string[n], Types = new Type[n] };
                     for (int i = 0; i < n; i++) { s.Names[i] = r.GetName(i); s.TypeNames[i] = r.GetDataTypeName(i); s.Types[i] = r.GetFieldType(i); }
-                    while (r.Read()) { var v = new object[n]; r.GetValues(v); s.Rows.Add(v); }
+                    while (r.Read()) { var v = new object[n]; try { r.GetValues(v); } catch (OverflowException) { ReadOneByOne(r, v); } s.Rows.Add(v); }
                     _sets.Add(s);
                 } while (r.NextResult());
                 r.Close();
                 _affected = r.RecordsAffected;
             }
+        }
+
+        // A numeric whose scale exceeds what System.Decimal holds (e.g. a product of several
+        // numeric columns and a division) is read as the nearest decimal, as Devart does.
+        static void ReadOneByOne(NpgsqlDataReader r, object[] v)
+        {
+            for (int i = 0; i < v.Length; i++)
+            {
+                try { v[i] = r.GetValue(i); }
+                catch (OverflowException) { v[i] = NumericFromBinary(r.GetStream(i)); }
+            }
+        }
+
+        // PostgreSQL's binary numeric: ndigits, weight, sign, dscale, then base-10000 digits.
+        static decimal NumericFromBinary(System.IO.Stream st)
+        {
+            var b = new System.IO.BinaryReader(st);
+            Func<int> i16 = () => (b.ReadByte() << 8) | b.ReadByte();
+            int n = i16(), weight = (short)i16(), sign = i16(), dscale = i16();
+            decimal v = 0, scale = 1;
+            for (int k = 0; k < weight; k++) scale *= 10000;
+            for (int k = weight; k < 0; k++) scale /= 10000;
+            for (int k = 0; k < n; k++, scale /= 10000) v += i16() * scale;
+            v = Math.Round(v, Math.Min(dscale, 20));
+            return sign == 0x4000 ? -v : v;
         }
 
         Set S => _sets[_set];

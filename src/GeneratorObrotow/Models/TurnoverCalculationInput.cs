@@ -135,11 +135,12 @@ namespace SelroTro.MotoDB.GeneratorObrotow.Models {
         }
 
         /// <summary>
-        /// Zero stands for a missing column, so callers cannot tell it apart from a real zero id.
+        /// Zero stands for a missing column or NULL, so callers cannot tell it apart from a real
+        /// zero id (a receipt without contractor has contractor id 0).
         /// </summary>
         private static int TryGetIntValueFromDR(IDataReader dataReader, string field) {
             var res = 0;
-            if (dataReader.HasColumn(field)) {
+            if (dataReader.HasColumn(field) && !dataReader.IsDBNull(dataReader.GetOrdinal(field))) {
                 res = dataReader.GetInt32(dataReader.GetOrdinal(field));
 
             }

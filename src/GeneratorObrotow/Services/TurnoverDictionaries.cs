@@ -29,7 +29,7 @@ namespace SelroTro.MotoDB.GeneratorObrotow.Services {
         /// </summary>
         public static int TryGetIntValueFromDRSafe(IDataReader dataReader, string field, IDictionary<string, bool> Columns) {
             int res = 0;
-            if (Columns.ContainsKey(field) && Columns[field]) {
+            if (Columns.ContainsKey(field) && Columns[field] && !dataReader.IsDBNull(dataReader.GetOrdinal(field))) {
                 res = dataReader.GetInt32(dataReader.GetOrdinal(field));
             }
             return res;

@@ -4,17 +4,12 @@ using System.Linq;
 using Dapper;
 
 using ProfiBiznesRynkowy;
-using ProfiBiznesRynkowy.Tools;
-using ProfiBiznesRynkowy.Gracz;
-using ProfiBiznesRynkowy.Integrations.OptiSyncIntegration.Definitions;
 
-using PBRRpt = ProfiBiznesRynkowy.Integrations.OptiSyncIntegration.Definitions.Dto.DTO.AddRaport;
 using SelroTro.MotoDB;
 using SelroTro.MotoDB.OptiSync.Repository.DBO;
 using SelroTro.MotoDB.OptiSync.Repository.MethodsConsts;
 using OptiSync.Dto.AddRaport;
 using OptiSync.Helpers;
-using AppConfigBaseLinker.Consts;
 using OptiSync.Dto;
 
 namespace SelroTro.MotoDB.OptiSync.Repository {
@@ -59,7 +54,7 @@ namespace SelroTro.MotoDB.OptiSync.Repository {
             msg.ZrodlowyId = cashRaport.Rap_Id;
             msg.NumerDokumentu = cashRaport.Numer;
             msg.DataOtwarcia = cashRaport.Data_Otwarcia.Date;
-            msg.DataZamkniecia = cashRaport.Data_Otwarcia.Date;
+            msg.DataZamkniecia = cashRaport.Data_Zamkniecia.Date;
             return msg;
         }
 

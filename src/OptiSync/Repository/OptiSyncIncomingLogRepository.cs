@@ -1,6 +1,5 @@
 using Devart.Data.PostgreSql;
 using SelroTro.MotoDB.Import.Log;
-using SelroTro.MotoDB.OptiSync.Repository.Entities;
 
 namespace SelroTro.MotoDB.OptiSync.Repository
 {

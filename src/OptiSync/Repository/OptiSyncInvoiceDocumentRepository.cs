@@ -1,7 +1,7 @@
+using SelroTro.BelsaLin.OptiSync;
 using Devart.Data.PostgreSql;
 using Dapper;
 using SelroTro.MotoDB.OptiSync.Repository.DBO;
-using SelroTro.MotoDB.OptiSync.Repository.Entities;
 using SelroTro.MotoDB.OptiSync.Repository.MethodsConsts;
 using OptiSync;
 using OptiSync.Dto.AddDocument;

@@ -1,3 +1,4 @@
+using SelroTro.BelsaLin.OptiSync;
 using Devart.Data.PostgreSql;
 using OptiSync.Enums;
 using System.Collections.Generic;

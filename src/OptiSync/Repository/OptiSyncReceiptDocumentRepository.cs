@@ -1,3 +1,4 @@
+using OptiSync;
 using Devart.Data.PostgreSql;
 using SelroTro.MotoDB.OptiSync.Repository;
 using OptiSync.Dto;

@@ -3,7 +3,6 @@ using Devart.Data.PostgreSql;
 using SelroTro.MotoDB.OptiSync.Repository.DBO;
 using SelroTro.MotoDB.OptiSync.Repository.MethodsConsts;
 using OptiSync.Dto.AddDocument;
-using OptiSync.Dto.RegularRaport;
 using OptiSync.Helpers;
 using System;
 using System.Collections.Generic;

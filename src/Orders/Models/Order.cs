@@ -15,8 +15,7 @@ namespace SelroTro.MotoDB.Orders.Models
         public int status_zamowienia { get; set; }
 
         /// <summary>
-        /// Copies only the buyer, the supplier and the number; SendDate and OrderStatus stay at
-        /// their defaults and must be set by the caller.
+        /// Copies the buyer, the supplier, the number, the send date and the order status.
         /// </summary>
         public OrderInfo Snapshot() =>
             new OrderInfo
@@ -27,7 +26,9 @@ namespace SelroTro.MotoDB.Orders.Models
                     SupplierId = kontr_id,
                     SupplierOrderId = kontr_id_zam
                 },
-                RefNo = numer
+                RefNo = numer,
+                SendDate = data_wyslania,
+                OrderStatus = status_zamowienia
             };
 
         public class OrderInfo

@@ -18,7 +18,7 @@ namespace MotoDB.Tests.AccountingSync
                 if (Dapper.SqlMapper.ExecuteScalar<int?>(c, "select 1 from pg_database where datname = 'xpertis'") == null)
                     Dapper.SqlMapper.Execute(c, "create database xpertis");
             }
-            var cs = System.Configuration.ConfigurationManager.ConnectionStrings["MotoDB"].ConnectionString.Replace("Database=motodb", "Database=xpertis");
+            var cs = TestConfig.ConnectionString.Replace("Database=motodb", "Database=xpertis");
             using (var c = new PgSqlConnection(cs))
             {
                 c.Open();

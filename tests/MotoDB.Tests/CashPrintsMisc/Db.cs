@@ -9,7 +9,7 @@ namespace MotoDB.Tests.CashPrintsMisc
     {
         public static NpgsqlConnection Open()
         {
-            var c = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["MotoDB"].ConnectionString);
+            var c = new NpgsqlConnection(TestConfig.ConnectionString);
             c.Open();
             return c;
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using Devart.Data.PostgreSql;
 using SelroTro.MotoDB;
 using SelroTro.Ogolne.Models.Documents;
+using SelroTro.MotoDB.WSAPI.Repositories;
 using Xunit;
 
 namespace MotoDB.Tests.Documents
@@ -62,6 +63,157 @@ namespace MotoDB.Tests.Documents
             Assert.Equal("T95/W/2", Sql("select numer from dokument_mag where dokmag_id = :p0", id));
             var notes = Convert.ToInt32(Sql("select count(*) from adnotacja a join s_adnotacja s on s.adn_id = a.adn_id where a.dokmag_id = :p0 and s.nazwa like 'T95-%'", id));
             Assert.Equal(1, notes);
+        }
+
+        [Fact]
+        public void NumberingRegisterIsEditedMadeDefaultAndCopied()
+        {
+            var sv = new SVDokument();
+            Sql("delete from dokumenty_numeracja where rodzaj = '~' or num_id >= 95000");
+            Sql("insert into dokumenty_numeracja(rodzaj, format, zerowanie, numer, num_id) values ('~', 'T95/{n}', 'R', 5, 95000)");
+            Assert.True(sv.EdytujNumeracjeDokumentu('~', "T95/{n}/A", 'M', 7, false, 95000));
+            Assert.Equal("T95/{n}/A|7", Sql("select format || '|' || numer from dokumenty_numeracja where rodzaj = '~' and num_id = 95000"));
+            Assert.Contains(95000, sv.ZwrocDostepneRejestryNumeracji());
+            // Making it the default leaves one row of the kind, under register 0.
+            Assert.True(sv.EdytujNumeracjeDokumentu('~', "T95/{n}/B", 'M', 8, true, 95000));
+            Assert.Equal("0|8", Sql("select string_agg(num_id || '|' || numer, ',') from dokumenty_numeracja where rodzaj = '~'"));
+            Sql("delete from dokumenty_numeracja where rodzaj = '~'");
+            Sql("insert into dokumenty_numeracja(rodzaj, format, zerowanie, numer, num_id) values ('~', 'T95', 'R', 9, 95001)");
+            // A new register copies the top one with its counter back at 1.
+            Assert.Equal(1, sv.UtworzNowyRejestrNumeracji());
+            Assert.Equal(1, Convert.ToInt32(Sql("select numer from dokumenty_numeracja where rodzaj = '~' and num_id = 95002")));
+            Assert.True(sv.UsunRejestrNumeracji(95002));
+            Assert.True(sv.UsunRejestrNumeracji(95001));
+            Assert.DoesNotContain(sv.ZwrocNumeracjeDokumenty().Rows.Cast<System.Data.DataRow>(), r => r["rodzaj"].ToString() == "~");
+        }
+
+        [Fact]
+        public void OtherNumberingGivesNextNumberUntilStored()
+        {
+            var repo = new SelroTro.MotoDB.Numeration.NumerationRepository();
+            Sql("delete from numeracja_inne where dok = 'T95'");
+            Sql("insert into numeracja_inne(dok, numer) values ('T95', 41)");
+            Assert.Equal(42, repo.GetNextNumberForCreatingDocument("T95"));
+            Assert.Equal(42, repo.GetNextNumberForCreatingDocument("T95"));
+            repo.UpdateNumberForCreatingDocument(42, "T95");
+            Assert.Equal(43, repo.GetNextNumberForCreatingDocument("T95"));
+            Assert.ThrowsAny<Exception>(() => repo.GetNextNumberForCreatingDocument("T95-none"));
+        }
+
+        static System.Data.DataRow Contractor(int id, string pobieranie, object data)
+        {
+            var t = new System.Data.DataTable();
+            t.Columns.Add("kontr_id", typeof(int)); t.Columns.Add("pobieranie_faktur"); t.Columns.Add("pobieranie_faktur_data", typeof(DateTime));
+            return t.Rows.Add(id, pobieranie, data ?? DBNull.Value);
+        }
+
+        [Fact]
+        public void SupplierPortalGivesNewInvoicesUntilDownloadConfirmed()
+        {
+            var sv = new SVDokument();
+            Clean("kontrahent", "kontr_id", 95006); Clean("dokument_sp_pobrane", "kontr_id", 95006); Clean("dokument_sp", "kontr_id", 95006);
+            Sql("insert into kontrahent(kontr_id, skrot, fiks, nr_cyvedor, pin) values (95006, 'T95P', 'F95006', 'C95006', '1234')");
+            Sql(@"insert into dokument_sp(doksp_id, kontr_id, numer, rodzaj, podtyp, status, data_wystawienia, netto) values
+                (95040, 95006, 'T95/FV/1', 'F', 'A', 'W', '2026-01-10', 100), (95041, 95006, 'T95/FV/2', 'F', 'A', 'W', '2025-12-01', 50),
+                (95042, 95006, 'T95/FV/3', 'F', 'A', 'W', '2026-01-11', 70)");
+            Sql("update dokument_sp set znacznik = 4 where doksp_id = 95042"); // cancelled
+            var dr = Contractor(95006, "T", new DateTime(2026, 1, 1));
+
+            Assert.Empty(sv.ZwrocNoweFaktury(Contractor(95006, "N", new DateTime(2026, 1, 1)), "10.9.5.1").Rows);
+            var first = sv.ZwrocNoweFaktury(dr, "10.9.5.1");
+            Assert.Equal("T95/FV/1|N", string.Join(",", first.Rows.Cast<System.Data.DataRow>().Select(r => r["numer"] + "|" + r["status_pob"])));
+            Assert.Equal("Z|10.9.5.1", Sql("select status_pob || '|' || ip_pobrania from dokument_sp_pobrane where doksp_id = 95040"));
+            Assert.Equal("Z", sv.ZwrocNoweFaktury(dr, "10.9.5.1").Rows[0]["status_pob"]);
+            sv.PotwierdzenieOdbioruDokumentu(dr, "T95/FV/1", "10.9.5.1", "W");
+            Assert.Empty(sv.ZwrocNoweFaktury(dr, "10.9.5.1").Rows);
+
+            Assert.Equal(95040, Convert.ToInt32(sv.ZwrocDaneFakturyDostawcy("T95/FV/1", "C95006", "F95006", "1234").Rows[0]["doksp_id"]));
+            Assert.Null(sv.ZwrocDaneFakturyDostawcy("T95/FV/1", "C95006", "F95006", "9999"));
+        }
+
+        [Theory]
+        [InlineData("F", "dokument_sp_pobrane", "doksp_id")]
+        [InlineData("W", "dokument_mag_pobrane", "dokmag_id")]
+        public void DownloadLogGoesFromInProgressToDoneAndIsRemoved(string kind, string table, string column)
+        {
+            var repo = new SelroTro.MotoDB.WSAPI.Repositories.DownloadLogRepository(kind);
+            Clean(table, column, 95050);
+            Assert.Equal(DownloadStatus.NONE, repo.GetDownloadStatusInfo(95050).Status);
+            repo.LockToDownload(95050, "10.9.5.2", 95006, DownloadStatus.INPROGRESS);
+            var log = repo.GetDownloadStatusInfo(95050);
+            Assert.Equal(DownloadStatus.INPROGRESS, log.Status);
+            Assert.Equal("10.9.5.2", log.IP);
+            repo.LockToDownload(95050, "10.9.5.2", 95006, DownloadStatus.DONE);
+            Assert.Equal("Pobrany", repo.GetDownloadStatusInfo(95050).GetStatusDescription());
+            repo.RemoveDownloadInfo(95050);
+            Assert.Equal(DownloadStatus.NONE, repo.GetDownloadStatusInfo(95050).Status);
+        }
+
+        [Fact]
+        public void InvoicePdfIsFoundInDatedFolderOrArchiveRoot()
+        {
+            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "t95pdf" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "2026"));
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(dir, "2026", "O_FA_7_A.pdf"), new byte[] { 1, 2 });
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(dir, "O_FA_8_A.pdf"), new byte[] { 3 });
+            var sv = new SVMotoFaktura();
+            Assert.Equal(new byte[] { 1, 2 }, sv.ZwrocFakturePdf(1, "FA 7/A", DateTime.Now.AddDays(-1), dir));
+            Assert.Equal(new byte[] { 3 }, sv.ZwrocFakturePdf(1, "FA 8/A", DateTime.Now.AddDays(-1), dir));
+            Assert.Null(sv.ZwrocFakturePdf(1, "FA 9/A", DateTime.Now.AddDays(-1), dir));
+            Assert.Null(sv.ZwrocFakturePdf(1, "PA 7/A", DateTime.Now.AddDays(-1), dir));
+            System.IO.Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void MppAndSplitPaymentTagsAreStoredOnDocument()
+        {
+            var sv = new SVDokument();
+            Clean("dokument_mpp", "dok_id", 95060);
+            Assert.Null(sv.GetMppSPtagFromDocument(95060));
+            using (var conn = sv.GetConnectionPostG()) sv.AddMppSPtagToDocument(95060, true, false, conn);
+            Assert.Equal("T|N", sv.GetMppSPtagFromDocument(95060));
+        }
+
+        [Fact]
+        public void DocumentReportListsInvoicesAndCollectiveCorrectionsOfContractor()
+        {
+            var sv = new SVDokument();
+            Clean("kontrahent", "kontr_id", 95007); Clean("dokument_sp", "kontr_id", 95007); Clean("korekta_zbiorcza", "kontr_id", 95007);
+            Sql("insert into s_waluta(nr_waluty, symbol) values (95, 'T95') on conflict do nothing");
+            Sql("insert into kontrahent(kontr_id, skrot, fiks) values (95007, 'T95R', 'F95007')");
+            Sql(@"insert into dokument_sp(kontr_id, numer, rodzaj, status, data_wystawienia, nr_waluty, netto, vat, termin_platnosci) values
+                (95007, 'T95/R/1', 'F', 'W', '2026-02-10 15:00', 95, 10.5, 2.42, '2026-02-24'), (95007, 'T95/R/2', 'F', 'W', '2026-02-28 18:00', 95, 1, 0, null),
+                (95007, 'T95/R/3', 'F', 'S', '2026-02-11', 95, 1, 0, null), (95007, 'T95/R/4', 'F', 'W', '2026-03-01', 95, 1, 0, null)");
+            Sql("insert into korekta_zbiorcza(kontr_id, numer, data_wystawienia, nr_waluty, netto, vat) values (95007, 'T95/R/0', '2026-02-12', 95, -3, 0)");
+
+            var rows = sv.RaportDokumenty("F95007", 0, new DateTime(2026, 2, 1), new DateTime(2026, 2, 28), "('F')", 0);
+            Assert.Equal(new[] { "T95/R/2", "T95/R/1" }, rows.Select(r => r.Split('|')[2]));
+            Assert.StartsWith("T95R|F95007|T95/R/1|10-02-2026|10.50|2.42|T95|24-02-2026|", rows[1]);
+            var withCorrections = sv.RaportDokumenty("T95R", 1, new DateTime(2026, 2, 1), new DateTime(2026, 2, 28), "('F','K')", 0);
+            Assert.Equal(new[] { "T95/R/2", "T95/R/1", "T95/R/0" }, withCorrections.Select(r => r.Split('|')[2]));
+            Assert.Throws<ArgumentException>(() => sv.RaportDokumenty("F95007", 0, DateTime.Today, DateTime.Today, "('F'); drop table x", 0));
+        }
+
+        [Fact]
+        public void WzReportSumsUnbilledGrossPerTarget()
+        {
+            var sv = new SVDokument();
+            Clean("kontrahent", "kontr_id", 95008); Clean("uzytkownik", "uzyt_id", 95008); Clean("dokument_mag", "kontr_id", 95008); Clean("pozycja", "kontr_id", 95008);
+            Sql("insert into s_stawka_vat(nr_stawki_vat, procent_vat, oznaczenie) values (95, 23, 'T95') on conflict do nothing");
+            Sql("insert into kontrahent(kontr_id, skrot, fiks, nr_obslugi) values (95008, 'T95W', 'F95008', 3)");
+            Sql("insert into uzytkownik(uzyt_id, nazwisko_imie) values (95008, 'Sprzedawca T95')");
+            int wz = Convert.ToInt32(Sql("insert into dokument_mag(kontr_id, numer, rodzaj, status, data_wystawienia, uzyt_id, filia_id, kurs, netto, vat) values (95008, 'T95/WZ/1', 'W', 'Z', '2026-02-10', 95008, 1, 1, 40, 9.2) returning dokmag_id"));
+            Sql(@"insert into pozycja(dokmag_id, kontr_id, ilosc, cena, nr_stawki_vat, status, docelowo, doksp_id) values
+                (:p0, 95008, 2, 10, 95, 'O', 'F', null), (:p0, 95008, 1, 20, 95, 'O', 'G', null), (:p0, 95008, 5, 1, 95, 'S', 'F', null), (:p0, 95008, 1, 3, 95, 'O', 'F', 95999)", wz);
+
+            var t = sv.ZwrocWzRaport(new DateTime(2026, 2, 10), new DateTime(2026, 2, 10), 3, ' ', false, 95008, true, new[] { 1 }, 95008);
+            var r = t.Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal("Sprzedawca T95", r["nazwisko_imie"]);
+            Assert.Equal(24.60m, Convert.ToDecimal(r["dozaplatyFA"]));
+            Assert.Equal(24.60m, Convert.ToDecimal(r["dozaplatyPG"]));
+            Assert.Equal(49.20m, Convert.ToDecimal(r["dozaplaty"]));
+            Assert.Empty(sv.ZwrocWzRaport(new DateTime(2026, 2, 11), new DateTime(2026, 2, 12), 0, ' ', false, 95008, false, null).Rows);
+            Assert.Single(sv.ZwrocWzRaport(DateTime.MinValue, DateTime.MinValue, 0, 'G', false, 95008, false, null).Rows);
         }
     }
 }

@@ -37,12 +37,12 @@ namespace MotoDB.Tests.Reports
         }
 
         /// <summary>Fresh document line; status 'O' for sales lines, 'K' for correction/cancellation lines.</summary>
-        public static void Line(int pozId, int? doksp, int artId, decimal ilosc, decimal cena, int uzyt, string status = "O", int? koryg = null, decimal iloscPrzed = 0, decimal cenaPrzed = 0, int? dokmag = null, decimal srednia = 0, int nrMag = 931)
+        public static void Line(int pozId, int? doksp, int artId, decimal ilosc, decimal cena, int uzyt, string status = "O", int? koryg = null, decimal iloscPrzed = 0, decimal cenaPrzed = 0, int? dokmag = null, decimal srednia = 0, int nrMag = 931, int znacznik = 0)
         {
             Exec("delete from pozycja where poz_id = :pozId", new { pozId });
-            Exec("insert into pozycja (poz_id, doksp_id, dokmag_id, art_id, ilosc, cena, uzyt_id, status, koryg_id, ilosc_przed, cena_przed, nr_stawki_vat, srednia_cena_zakupu, nr_magazynu_poz, data_modyfikacji) " +
-                 "values (:pozId, :doksp, :dokmag, :artId, :ilosc, :cena, :uzyt, :status, :koryg, :iloscPrzed, :cenaPrzed, 93, :srednia, :nrMag, timestamp '2031-01-15 10:20:00')",
-                new { pozId, doksp, dokmag, artId, ilosc, cena, uzyt, status, koryg, iloscPrzed, cenaPrzed, srednia, nrMag });
+            Exec("insert into pozycja (poz_id, doksp_id, dokmag_id, art_id, ilosc, cena, uzyt_id, status, koryg_id, ilosc_przed, cena_przed, nr_stawki_vat, srednia_cena_zakupu, nr_magazynu_poz, data_modyfikacji, znacznik) " +
+                 "values (:pozId, :doksp, :dokmag, :artId, :ilosc, :cena, :uzyt, :status, :koryg, :iloscPrzed, :cenaPrzed, 93, :srednia, :nrMag, timestamp '2031-01-15 10:20:00', :znacznik)",
+                new { pozId, doksp, dokmag, artId, ilosc, cena, uzyt, status, koryg, iloscPrzed, cenaPrzed, srednia, nrMag, znacznik });
         }
 
         /// <summary>VAT rate 93 (23%), currency 93 and payment methods 931 'Przelew' / 932 'Gotowka'.</summary>

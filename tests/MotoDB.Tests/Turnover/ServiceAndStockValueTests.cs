@@ -69,5 +69,26 @@ namespace MotoDB.Tests.Turnover
             Assert.Equal(new[] { 1010m, 51m, 28.82m, 5m }, sv.ZwrocMagazynNetto(day, F, mag));
             Assert.False(sv.ZapiszWartoscMagazynuZDok(day, F, mag + 1));
         }
+
+        [Fact]
+        public void DailyWarehouseIncreaseIsReceiptsLessSoldCostAndLockedDaysReturnMinusOne()
+        {
+            const int fil = 98005;
+            var day = new DateTime(2031, 3, 9);
+            Vat();
+            Article(98021, "WA9");
+            Exec(@"delete from pozycja_zrodlo where poz_id = 98025; delete from pozycja where dokmag_id = 98025; delete from dokument_mag where dokmag_id = 98025;
+                   insert into dokument_mag(dokmag_id,rodzaj,status,filia_id,kurs,data_wystawienia) values (98025,'P','W',:fil,1,:day);
+                   insert into pozycja(poz_id,dokmag_id,art_id,ilosc,ilosc_na_stanie,cena,status,nr_magazynu_poz) values (98024,98025,98021,3,2,4,'O',1)", new { fil, day });
+            SaleDoc(98025, 'F', null, day, fil);
+            Line(98025, 98025, 98021, 1, 10, zakup: 3);
+            Exec("update dokument_sp set data_wprowadzenia = :day where doksp_id = 98025; insert into pozycja_zrodlo(poz_id, pz_id, ilosc) values (98025, 98024, 1)", new { day });
+            Exec("delete from magazyn_wartosc where filia_id = :fil", new { fil });
+
+            var sv = new SVObroty();
+            Assert.Equal(new[] { 8m, 2m }, sv.ZwrocPrzyrostWartosciMagazynu(day, fil, 1));
+            Exec("insert into magazyn_wartosc(data,filia_id,nr_magazynu,tylkoodczyt) values (:day,:fil,1,'T')", new { day, fil });
+            Assert.Equal(new[] { -1m }, sv.ZwrocPrzyrostWartosciMagazynu(day, fil, 1));
+        }
     }
 }

@@ -41,6 +41,9 @@ namespace SelroTro.MotoCls.Common.CountryCodes
             return d;
         }
 
+        /// <summary>ISO 3166 alpha-2 code of a country as users enter it (code or Polish name); "" when unknown.</summary>
+        public static string GetCountryCode2(string country) => CountryCodes_ISO3166_ALPHA2.GetCountryCodeStatic(country);
+
         /// <summary>
         /// Adds the country names users enter in contractor cards (Polish names) with their alpha-3 codes.
         /// </summary>

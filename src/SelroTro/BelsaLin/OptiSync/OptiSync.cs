@@ -4,13 +4,10 @@ using Devart.Data.PostgreSql;
 using Microsoft.SqlServer.Server;
 using SelroTro.BelsaLin.OptiSync;
 using SelroTro.Ogolne.Consts;
-using SelroTro.Ogolne.Dto.OptiSync;
 using SelroTro.Ogolne.Dto.Prints;
-using SelroTro.Ogolne.Dto.Prints.Documents;
 using SelroTro.BelsaLin;
 using OptiSync;
 using OptiSync.Enums;
-using OptiSync.Sale;
 using System;
 using SelroTro.Ogolne.Prints;
 

@@ -1,0 +1,4 @@
+DROP TABLE IF EXISTS mbiz.s_gtu_dokument_sprzedazy CASCADE;
+CREATE TABLE mbiz.s_gtu_dokument_sprzedazy (
+    kod varchar(20), opis varchar(250), id serial PRIMARY KEY
+);

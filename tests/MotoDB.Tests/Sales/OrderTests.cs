@@ -1,0 +1,81 @@
+using System;
+using System.Data;
+using System.Linq;
+using SelroTro.MotoDB;
+using Xunit;
+using static MotoDB.Tests.Sales.Db;
+
+namespace MotoDB.Tests.Sales
+{
+    /// <summary>Purchase orders to suppliers (zamowienie / pozycja_zamowienia) and the on-order stock they keep.</summary>
+    public class OrderTests
+    {
+        static int NewOrder(SVZamowienie sv, out string numer)
+        {
+            Base();
+            Exec(@"delete from pozycja_zamowienia where art_id between 92001 and 92009; delete from zamowienie where filia_id = 92;
+                   insert into dokumenty_numeracja(rodzaj, numer, format, num_id, zerowanie) select 'E', 0, 'ZAM/{NR}', 0, 'N'
+                       where not exists (select 1 from dokumenty_numeracja where rodzaj = 'E' and num_id = 0)");
+            return sv.ZapiszZamowienia(92001, DateTime.Today, 1, "g92", 0, 92, false, 0, out numer);
+        }
+
+        [Fact]
+        public void OrderLinesKeepOrderValueAndOnOrderStock()
+        {
+            var sv = new SVZamowienie();
+            int zam = NewOrder(sv, out var numer);
+            Assert.True(zam > 0, Scalar<string>("select opis from log_bledow order by data desc limit 1"));
+            Assert.StartsWith("ZAM/", numer);
+            Assert.True(sv.ZapiszPozycjeZamowienia(92001, 92, zam, 3m, 10m, 1, null, 1, "u", -1));
+            Assert.True(sv.ZapiszPozycjeZamowienia(92002, 92, zam, 2m, 5m, 1, null, 1, "", -1));
+            Assert.Equal(40m, Scalar<decimal>("select wartosc from zamowienie where zam_id = :zam", new { zam }));
+            // Status 1 lines count as "being ordered" for the branch's main warehouse.
+            Assert.Equal(3m, Scalar<decimal>("select stan_zamawiany from magazyn where art_id = 92001 and nr_magazynu = 92"));
+            DataTable poz = sv.ZwrocPozycjeZamowienia(zam);
+            Assert.Equal(2, poz.Rows.Count);
+            int pozId = (int)poz.Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["art_id"]) == 92001)["id"];
+            // Confirmed as ordered (status 0): on order counts both; ordered counts the confirmed, undelivered part.
+            sv.AktualizujStatusPozycji(pozId, 92001, 92, 0);
+            Assert.True(sv.EdytujPozycjeZamowienia(92001, 92, pozId, zam, 3m, 3m, 0, "u2"));
+            var m = Scalar<string>("select stan_zamawiany || '/' || stan_zamowiony from magazyn where art_id = 92001 and nr_magazynu = 92");
+            Assert.Equal("3.0000/3.0000", m);
+            Assert.True(sv.UsunPozycjeZamowienia(92002, 92, (int)poz.Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["art_id"]) == 92002)["id"], zam, 2m, 5m));
+            Assert.Equal(30m, Scalar<decimal>("select wartosc from zamowienie where zam_id = :zam", new { zam }));
+        }
+
+        [Fact]
+        public void UndeliveredRestGoesToACancellationOrder()
+        {
+            var sv = new SVZamowienie();
+            int zam = NewOrder(sv, out var numer);
+            sv.ZapiszPozycjeZamowienia(92001, 92, zam, 5m, 10m, 0, null, 1, "", -1);
+            Exec("update pozycja_zamowienia set ilosc_zamowiona = 5, ilosc_zrealizowana = 2 where zam_id = :zam", new { zam });
+            sv.AktualizujStatusZamowienia(zam, 1, DateTime.Today);
+            Assert.True(sv.UsunNiezrealizowanaCzescZamownienia(zam, false, 92, 1), Scalar<string>("select opis from log_bledow order by data desc limit 1"));
+            // The original keeps the 2 delivered; the 3 missing go to a cancelled order with the same number and a suffix.
+            Assert.Equal(2m, Scalar<decimal>("select ilosc from pozycja_zamowienia where zam_id = :zam", new { zam }));
+            var canc = Scalar<string>("select numer || '|' || status_realizacji || '|' || status_zamowienia from zamowienie where filia_id = 92 and zam_id <> :zam", new { zam });
+            Assert.StartsWith(numer, canc);
+            Assert.EndsWith("|S|1", canc);
+            Assert.Equal(3m, Scalar<decimal>("select ilosc from pozycja_zamowienia p join zamowienie z on z.zam_id = p.zam_id where z.filia_id = 92 and z.zam_id <> :zam", new { zam }));
+        }
+    
+        [Fact]
+        public void ReorderProposalFromMinMaxStockAndPacks()
+        {
+            var sv = new SVZamowienie();
+            int zam = NewOrder(sv, out _);
+            sv.ZapiszPozycjeZamowienia(92001, 92, zam, 3m, 10m, 1, null, 1, "", -1);
+            Exec(@"update pozycja_zamowienia set ilosc_zamowiona = 3 where zam_id = :zam;
+                   update artykul set aktywny = 'T', id_zastepnika = null, ilosc_w_opakowaniu_a = 5, id_dostawcy_wiodacego = 92001 where art_id in (92001, 92002);
+                   update magazyn set stan_minimalny = 10, stan_maksymalny = 20, stan_calkowity = 4, stan_wz = 0 where art_id = 92001 and nr_magazynu = 92;
+                   update magazyn set stan_minimalny = 10, stan_maksymalny = 20, stan_calkowity = 11 where art_id = 92002 and nr_magazynu = 92", new { zam });
+            // Up to the maximum: 20 - 3 on order - 4 in stock = 13, rounded up to packs of 5 = 15; the article above its minimum is not proposed.
+            DataTable t = sv.ZwrocListeZamowieniaMinMax(92001, 92, "P92", true, true, true, false, false, DateTime.MinValue, DateTime.MinValue, 92, null);
+            Assert.Equal(15m, Convert.ToDecimal(t.Rows.Cast<DataRow>().Single()["ILOSC"]));
+            // Up to the minimum, no orders, no packs: 10 - 4 = 6.
+            t = sv.ZwrocListeZamowieniaMinMax(0, 92, "P92", false, false, false, false, false, DateTime.MinValue, DateTime.MinValue, 92, null);
+            Assert.Equal(6m, Convert.ToDecimal(t.Rows.Cast<DataRow>().Single()["ILOSC"]));
+        }
+}
+}
