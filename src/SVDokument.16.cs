@@ -190,7 +190,7 @@ namespace SelroTro.MotoDB
         }
 
         /// <summary>
-        /// Returns ten decimals joined with '|', in this order: the cmd result, the cmd2 result, WZ
+        /// Returns ten decimals joined with '|', in this order: inflows (cmd2), outflows (cmd, negated), WZ
         /// in progress, reservations, remaining on receipts, the 'V' total, the 'C' total, then
         /// stan_calkowity, stan_wz and stan_rezerwacji from the magazyn table. Any group whose flag
         /// is false stays 0 in its slot.
@@ -324,13 +324,13 @@ namespace SelroTro.MotoDB
                     // ToString(). This check keeps the field at 0 in that case.
                     if (s != null && s.ToString() != "")
                     {
-                        przychody = Convert.ToDecimal(s);
+                        rozchody = Convert.ToDecimal(s);
                     }
 
                     s = cmd2.ExecuteScalar();
                     if (s != null && s.ToString() != "")
                     {
-                        rozchody = Convert.ToDecimal(s);
+                        przychody = Convert.ToDecimal(s);
                     }
                 }
 

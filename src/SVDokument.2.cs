@@ -33,7 +33,7 @@ namespace SelroTro.MotoDB
 							poz.data_modyfikacji,
 							poz.status as status_poz,
 							poz.poz_id, 
-							0 as cena_zakupu ";
+							0::decimal as cena_zakupu ";
 
             string select_p_dsp = "";
             string select_p_dmag = "";

@@ -59,7 +59,7 @@ namespace SelroTro.MotoDB
 						poz.data_modyfikacji,
 						poz.status as status_poz,
 						poz.poz_id, 
-						0 as cena_zakupu,
+						0::decimal as cena_zakupu,
 						'N' as wz_komisowa,
 						0::decimal marzaWartosc,
 						-100000::decimal marzaProcent,

@@ -387,7 +387,7 @@ namespace SelroTro.MotoDB
 
 			// Only delivery notes of kind 'W' with status 'Z' are listed. pozostalo is a
 			// placeholder that is filled in per document below.
-			PgSqlDataAdapter da=new PgSqlDataAdapter(@"select dokmag_id, kontr_id, rodzaj,numer, data_wystawienia, docelowo, netto, vat, uwagi, 0 as pozostalo 
+			PgSqlDataAdapter da=new PgSqlDataAdapter(@"select dokmag_id, kontr_id, rodzaj,numer, data_wystawienia, docelowo, netto, vat, uwagi, 0::decimal as pozostalo 
 														from dokument_mag dm where dm.rodzaj = 'W' and dm.STATUS = 'Z' and dm.kontr_id in "+pstr,conn);
 			DataSet ds=new DataSet();
 			da.Fill(ds);

@@ -491,10 +491,10 @@ namespace SelroTro.MotoDB
 				USING (SELECT a.art_id, a.id_zastepnika FROM artykul a JOIN artykul z ON a.id_zastepnika = z.art_id  ) S
 				ON (p.art_id = S.art_id)
 				WHEN NOT MATCHED THEN
-					INSERT (p.art_id, p.id_zastepnika, p.datazmiany)
+					INSERT (art_id, id_zastepnika, datazmiany)
 					VALUES(S.art_id, S.id_Zastepnika, current_timestamp)
-				WHEN MATCHED THEN
-					UPDATE SET p.id_zastepnika = s.id_zastepnika, p.datazmiany = current_timestamp WHERE coalesce(p.id_zastepnika,0) <> s.id_zastepnika";
+				WHEN MATCHED AND coalesce(p.id_zastepnika,0) <> s.id_zastepnika THEN
+					UPDATE SET id_zastepnika = s.id_zastepnika, datazmiany = current_timestamp";
 
         const string DefAktualizujZastepnikiOdpiete = @"UPDATE zastepniki_przyrost 
 			  SET 

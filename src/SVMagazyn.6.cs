@@ -361,9 +361,7 @@ namespace SelroTro.MotoDB
 		/// <returns></returns>
 		public bool UsunBrakiDlaPozycjiPrzyjmowanychPodczasSprawdzania(int dokspId, int uzytId, out LokalizacjaZwroty[] lokalizacjaZwroty)
 		{
-			// The out value is overwritten on every deletion call. The results gathered in wyniki
-			// are not assigned to it, so after the loop it holds only the last call's result, or
-			// null if nothing was deleted.
+			// When the whole shortage document is cancelled, gets the return locations of all its lines; else null.
 			lokalizacjaZwroty = null;
 
 			using (PgSqlConnection polaczenie = GetConnectionPostG()) {
@@ -420,6 +418,7 @@ namespace SelroTro.MotoDB
 										}
 										
 									}
+									lokalizacjaZwroty = wyniki.ToArray();
 								} else {
 									using (var komendaArtykulyZBledemiloscia = new PgSqlCommand(@"SELECT poz_id FROM pozycja WHERE dokmag_id = :dokmagId AND ilosc <= 0;", polaczenie)) {
 										komendaArtykulyZBledemiloscia.Parameters.Add("dokmagId", docId);

@@ -177,17 +177,16 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
                     }
 
                     // Wpisanie artykułu do skanu MuPa
-                    PgSqlCommand polecenie = new PgSqlCommand("insert into mbiz.mupa_skan(POZ_ID, ILOSC, UZYT_ID, DATA_SKAN) values ( :POZID, :ILOSC, :UZYTID, sysdate)", polaczenie);
-                    // The insert relies on sysdate and leaves skan_id for the database to fill.
+                    PgSqlCommand polecenie = new PgSqlCommand("insert into mbiz.mupa_skan(POZ_ID, ILOSC, UZYT_ID, DATA_SKAN) values ( :POZID, :ILOSC, :UZYTID, localtimestamp)", polaczenie);
+                    // The insert stamps the current time and leaves skan_id for the database to fill.
                     polecenie.Parameters.Add(":pozid", PgSqlType.Int);
                     polecenie.Parameters.Add(":ilosc", PgSqlType.Numeric);
                     polecenie.Parameters.Add(":uzytid", uzyt_id);
 
-                    // Open items for the article with the quantity scanned so far. Only items that
-                    // already have scan rows can appear, because the query starts from mupa_skan.
+                    // Open items for the article with the quantity scanned so far (items not scanned yet too).
                     PgSqlCommand pPoz = new PgSqlCommand(@"select p.poz_id, d.kontr_skrot, p.ilosc, sum(coalesce(ms.ilosc, 0)) as ilosc_zeskan
-								from mbiz.dokument_mag d ,mbiz.mupa_skan ms 
-								 LEFT JOIN mbiz.pozycja p ON p.poz_id= ms.poz_id  
+								from mbiz.dokument_mag d ,mbiz.pozycja p 
+								 LEFT JOIN mbiz.mupa_skan ms ON p.poz_id= ms.poz_id  
 								 WHERE
 										p.ilosc - coalesce(ms.ilosc,0) > 0 and
 										d.dokmag_id=p.dokmag_id and 
@@ -374,7 +373,7 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
 
                     // Dodaj do skanu wszystkie pozycje nie dodane
                     PgSqlCommand polecenie = new PgSqlCommand(@"insert into mbiz.mupa_skan (skan_id, poz_id, ilosc, uzyt_id, data_skan)
-											select mbiz.seq_mupa_skan.nextval, p.poz_id, p.ilosc, " + uzyt_id.ToString() + @", sysdate 
+											select nextval('mbiz.seq_mupa_skan'), p.poz_id, p.ilosc, " + uzyt_id.ToString() + @", localtimestamp 
 												from mbiz.dokument_mag dm, mbiz.pozycja p, mbiz.dokument_mag_koszyk dmk 
 												where dm.dokmag_id=p.dokmag_id and p.poz_id_org is null and p.doksp_id is null and dm.rodzaj='W' and dm.dokmag_id=dmk.dokmag_wz_id and dm.kontr_id=" + kontr_id.ToString() +
                             " and not exists (select * from mbiz.mupa_skan where poz_id=p.poz_id)", polaczenie);
@@ -697,9 +696,7 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
                 iCmd.Parameters.Add(":EMAIL_1", PgSqlType.VarChar).Value = email;
                 iCmd.Parameters.Add(":MAILOWANIE_WZ", PgSqlType.Char).Value = mailowanie_wz;
                 iCmd.Parameters.Add(":NR_SPOSOBU_PLATNOSCI", PgSqlType.Numeric).Value = sposob_platnosci;
-                // The value of rodzaj_odblokowania goes into RODZAJ_BLOKADY and the value of
-                // rodzaj_blokady goes into RODZAJ_ODBLOKOWANIA.
-                iCmd.Parameters.Add(":RODZAJ_BLOKADY", PgSqlType.Char).Value = rodzaj_odblokowania;
+                iCmd.Parameters.Add(":RODZAJ_BLOKADY", PgSqlType.Char).Value = rodzaj_blokady;
                 iCmd.Parameters.Add(":BLOKADA_NIP", PgSqlType.Char).Value = blokada_nip;
                 iCmd.Parameters.Add(":F_NAZWA", PgSqlType.VarChar).Value = f_nazwa;
                 iCmd.Parameters.Add(":F_MIEJSCOWOSC", PgSqlType.VarChar).Value = miejscowosc;
@@ -707,14 +704,14 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
                 iCmd.Parameters.Add(":F_ULICA_NR", PgSqlType.VarChar).Value = ulicaNr;
                 iCmd.Parameters.Add(":NR_WALUTY", PgSqlType.Numeric).Value = nr_waluty;
                 iCmd.Parameters.Add(":WYLICZANIE_UJEMNEGO_RABATU", PgSqlType.Char).Value = wyliczanie_ujemnego_rabatu;
-                iCmd.Parameters.Add(":RODZAJ_ODBLOKOWANIA", PgSqlType.Char).Value = rodzaj_blokady;
+                iCmd.Parameters.Add(":RODZAJ_ODBLOKOWANIA", PgSqlType.Char).Value = rodzaj_odblokowania;
                 iCmd.Parameters.Add(":SPRZEDAZ_NIEOFEROWANYCH", PgSqlType.Char).Value = sprzedaz_nie_oferowanych;
                 iCmd.Parameters.Add(":SKONTO", PgSqlType.Numeric).Value = skonto;
                 iCmd.Parameters.Add(":RODZAJ_TERMINU_PLATNOSCI", PgSqlType.Char).Value = rodzaj_terminu_platnosci;
                 iCmd.Parameters.Add(":MIESIAC_PLATNOSCI", PgSqlType.Numeric).Value = miesiac_platnosci;
                 iCmd.Parameters.Add(":DZIEN_PLATNOSCI", PgSqlType.Numeric).Value = dzien_platnosci;
                 iCmd.Parameters.Add(":NIP", PgSqlType.VarChar).Value = nip;
-                iCmd.Parameters.Add(":FILIAID", PgSqlType.VarChar).Value = filiaId;
+                iCmd.Parameters.Add(":FILIAID", PgSqlType.Int).Value = filiaId;
 
                 string nipX = string.Empty;
                 if (!string.IsNullOrEmpty(nip))
@@ -773,7 +770,7 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
 
         private int ZwrocNoweKontrId(PgSqlConnection polaczenie)
         {
-            using (PgSqlCommand cmd1 = new PgSqlCommand(@"select mbiz.seq_kontrahent.NextVal from dual", polaczenie))
+            using (PgSqlCommand cmd1 = new PgSqlCommand(@"select nextval('mbiz.seq_kontrahent')", polaczenie))
             {
                 return int.Parse(cmd1.ExecuteScalar().ToString());
             }
@@ -875,7 +872,7 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
             string nip, bool domyslny)
         {
             int adresId = 0;
-            using (PgSqlCommand p = new PgSqlCommand("SELECT seq_adres.NEXTVAL FROM dual", polaczenie))
+            using (PgSqlCommand p = new PgSqlCommand("SELECT nextval('seq_adres')", polaczenie))
             {
                 adresId = Convert.ToInt32(p.ExecuteScalar());
             }

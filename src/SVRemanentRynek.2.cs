@@ -122,6 +122,7 @@ namespace SelroTro.MotoDB
                             decimal stanCal = reader.GetDecimal(p_stancal);
                             decimal stanWz = reader.GetDecimal(p_stanwz);
                             int migId = (int)reader.GetDecimal(p_migid);
+                            reader.Close();
 
                             decimal stanRzRyn = ZwrocStanRZDoRemRyn(art_id, nr_magazynu);
                             // The counted quantity may not be lower than the quantity reserved on

@@ -444,11 +444,8 @@ namespace SelroTro.MotoDB
                 {
                     var transaction = polaczenie.BeginTransaction();
 
-                    var ddr = polaczenie.ExecuteReader(sqlLokalizacja, new { lokalizacjaId = lokalizacjaId });
-
-                    while (ddr.Read())
+                    foreach (var artId in polaczenie.Query<int>(sqlLokalizacja, new { lokalizacjaId = lokalizacjaId }))
                     {
-                        var artId = ddr.GetInt(0);
 
                         if (!SprawdzCzyArtykulJuzWMigawce(artId, filia_id, nr_magazynu, polaczenie))
                         {

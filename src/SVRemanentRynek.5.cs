@@ -163,8 +163,7 @@ namespace SelroTro.MotoDB
         private bool SprawdzCzySaWztkiKomisoweNiewydane(PgSqlConnection polaczenie, int lokalizacjaId, int nrMagazynu)
         {
             // Any open issue item with no sales document whose issue is unhandled or has no
-            // issue-lock row blocks the snapshot. Unlike the other queries, this one looks at
-            // locations with komis = 'N'.
+            // issue-lock row blocks the snapshot, for the articles of this consignment location.
             using (var cmd = new PgSqlCommand(@"select 
 					d.dokmag_id 
 				from 
@@ -186,7 +185,7 @@ namespace SelroTro.MotoDB
 					join artykul a on p.art_id=a.art_id 
 					join magazyn m on m.art_id = a.art_id and m.nr_magazynu = d.nr_magazynu 
 					join mag_lokalizacja ml on ml.mag_id = m.mag_id 
-					join s_lokalizacja sl on sl.lokalizacja_id = ml.lokalizacja_id and sl.komis = 'N' 
+					join s_lokalizacja sl on sl.lokalizacja_id = ml.lokalizacja_id and sl.komis = 'T' 
 					where 
 					ml.lokalizacja_id = :lokalizacjaId)", polaczenie))
             {

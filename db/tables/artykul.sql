@@ -83,7 +83,7 @@ CREATE TABLE mbiz.artykul (
     narzut_cena_bazowa varchar(1) DEFAULT 'N',
     aktualizacja_cena_bazowa varchar(1),
     aktualizacja_kody_kreskowe varchar(1),
-    litraz numeric(14,4),
+    litraz numeric(14,4) DEFAULT 0,
     kod_gtu varchar(10),
     mpp varchar(1),
     ekoprofit varchar(1),

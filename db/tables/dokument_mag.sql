@@ -11,5 +11,5 @@ CREATE TABLE mbiz.dokument_mag (
     sprawdzona_mag varchar(1) DEFAULT 'N', sprawdzona_pm varchar(1) DEFAULT 'N', trasa_odbior varchar(200), pomijany_rotacja varchar(1) DEFAULT 'N',
     nr_zlecenia varchar(60), znacznik_mag integer DEFAULT 0, zbiorcze_wydanie varchar(1) DEFAULT 'N', priorytet_id integer, dok_sprzedazy_fgn varchar(40),
     kwota_pozostala numeric(14,2) DEFAULT 0, external_id varchar(100),
-    aktualizacja_pz varchar(1)
+    aktualizacja_pz varchar(3)
 );

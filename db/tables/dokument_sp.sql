@@ -10,5 +10,6 @@ CREATE TABLE mbiz.dokument_sp (
     stan_wydrukowania varchar(1) DEFAULT 'N', zafiskalizowany varchar(1) DEFAULT 'N', znacznik integer DEFAULT 0, sposob_przelicz varchar(1),
     sprawdzona_mag varchar(1) DEFAULT 'N', sprawdzona_pm varchar(1) DEFAULT 'N', trasa_odbior varchar(200), pomijany_rotacja varchar(1) DEFAULT 'N',
     elektroniczny varchar(1) DEFAULT 'N', nr_faktora integer, tytul_korekty_id integer, tytul_korekty varchar(200), pochodzenie_korekty varchar(1),
-    wartosc_faktury numeric(14,2), zbiorcza_id integer, numer_przewozowy varchar(60), numerksef varchar(100), dokmag_wz_id integer, numerxpertis varchar(100)
+    wartosc_faktury numeric(14,2), zbiorcza_id integer, numer_przewozowy varchar(60), numerksef varchar(100), dokmag_wz_id integer, numerxpertis varchar(100),
+    blokujacy varchar(1) DEFAULT 'T'
 );

@@ -18,5 +18,9 @@ CREATE TABLE mbiz.kontrahent (
     wyliczanie_ujemnego_rabatu varchar(1) DEFAULT 'N', mpf varchar(1) DEFAULT 'N', gp varchar(1) DEFAULT 'N', kontr_fk varchar(30), profiauto varchar(60), pin varchar(20),
     motoprofit varchar(30), motoprofitsegment varchar(30), motoprofitmnoznik numeric(12,4), kolor_id integer, edycja_id integer, uzyt_id integer,
     data_zalozenia timestamp DEFAULT current_timestamp, data_modyfikacji timestamp, record_update integer DEFAULT 0,
-    min_logistyczne numeric(14,2) DEFAULT 0, pobieranie_faktur_data timestamp
+    min_logistyczne numeric(14,2) DEFAULT 0, pobieranie_faktur_data timestamp, priorytet_id integer, powiat varchar(60),
+    mailowanie_wz varchar(1) DEFAULT 'N', sprzedaz_nieoferowanych varchar(1) DEFAULT 'N', zbiorcze_wydanie varchar(1) DEFAULT 'N'
 );
+-- ids of customers registered from the web shop (SVPartsMarket), kept apart from the serial's range
+DROP SEQUENCE IF EXISTS mbiz.seq_kontrahent;
+CREATE SEQUENCE mbiz.seq_kontrahent START 500000;

@@ -16,5 +16,6 @@ CREATE TABLE mbiz.magazyn (
     lokalizacja varchar(100) DEFAULT '',
     stan_zamowiony numeric(14,4) DEFAULT 0,
     blokadaremanent varchar(1) DEFAULT 'N',
-    data_pierwszej_pz timestamp
+    data_pierwszej_pz timestamp,
+    strefa varchar(20), lokalizacja_strefa varchar(20)
 );

@@ -13,5 +13,6 @@ CREATE TABLE mbiz.magazyn_wydanie (
     skan_mag_uzyt integer,
     skan_sp char(1) DEFAULT 'N',
     skan_sp_data date,
-    skan_sp_uzyt integer
+    skan_sp_uzyt integer,
+    doklp_id integer
 );

@@ -1,5 +1,5 @@
 DROP TABLE IF EXISTS mbiz.s_sposob_platnosci CASCADE;
 CREATE TABLE mbiz.s_sposob_platnosci (
     nr_sposobu_platnosci serial PRIMARY KEY, nazwa varchar(60), rozliczenia varchar(1), gotowka varchar(1) DEFAULT 'N', polcard varchar(1) DEFAULT 'N',
-    kasa varchar(1) DEFAULT 'N', nazwa_fk varchar(60)
+    kasa varchar(1) DEFAULT 'N', nazwa_fk varchar(60), zadluzajacy varchar(1) DEFAULT 'N', odblok_gotowka varchar(1) DEFAULT 'N'
 );

@@ -21,9 +21,14 @@ namespace SelroTro.Profil_WM
                 {
                     if (_pg == null)
                     {
-                        var cs = ConfigurationManager.ConnectionStrings["ProfilWM"] ?? ConfigurationManager.ConnectionStrings["MotoDB"];
-                        _pg = new PgSqlConnection(cs.ConnectionString);
-                        _pg.Open();
+                        var cs = ConfigurationManager.ConnectionStrings["ProfilWM"]?.ConnectionString;
+                        if (string.IsNullOrEmpty(cs))
+                            _pg = new SelroTro.MotoDB.SVDBManager().GetConnectionPostG();
+                        else
+                        {
+                            _pg = new PgSqlConnection(cs);
+                            _pg.Open();
+                        }
                     }
                     return _pg;
                 }

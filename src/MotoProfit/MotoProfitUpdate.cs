@@ -13,7 +13,8 @@ namespace SelroTro.MotoDB.MotoProfit
     public class MotoProfitUpdate
     {
         private RestClient _client;
-        private const string BASEURL =  "https://contracts-api.example:86/";
+        // The contracts API address: setting "MotoProfitBaseURL", by default the production address.
+        private static readonly string BASEURL = System.Configuration.ConfigurationManager.AppSettings["MotoProfitBaseURL"] ?? "https://contracts-api.example:86/";
         private const string URL = "MotoProfit/GetContracts";
         private string _fiks;
         private SVLog _sv = new SVLog();

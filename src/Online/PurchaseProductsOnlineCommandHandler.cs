@@ -11,7 +11,6 @@ namespace SelroTro.MotoDB.Online
 
     using global::OnlineSuppliers;
     using global::OnlineSuppliers.Dto;
-    using global::OnlineSuppliers.SupplierLogger;
 
     public class PurchaseProductsOnlineCommandHandler
     {

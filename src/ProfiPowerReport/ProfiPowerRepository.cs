@@ -58,7 +58,7 @@ namespace SelroTro.MotoDB.ProfiPowerReport
 								and date(p.data_modyfikacji) >= :startDate
 								and date(p.data_modyfikacji) <= :finishDate
 								and a.motoprofit = 'T'
-								and u.uzyt_id = :user";
+								and u.login = :user";
                 // A user without their own end date falls back to the promotion end date.
                 var endDate = profiPowerUser.EndDate ?? dataZakonczeniaPromocji;
                 var bonusValue = conn.QueryFirstOrDefault<decimal?>(query, new { prefixes = profiPowerPrefiks, user = profiPowerUser.UserName, startDate = profiPowerUser.StartDate, finishDate = endDate });
@@ -84,7 +84,7 @@ namespace SelroTro.MotoDB.ProfiPowerReport
 									and date(p.data_modyfikacji) >= :startDate
 									and date(p.data_modyfikacji) <= :finishDate
 									and a.motoprofit = 'T'
-									and u.uzyt_id = :profiPowerUser";
+									and u.login = :profiPowerUser";
                 var endDate = profiPowerUser.EndDate ?? dataZakonczeniaPromocji;
                 var bonusValue = conn.QueryFirstOrDefault<decimal?>(query, new { prefixes = profiPowerPrefiks, profiPowerUser = profiPowerUser.UserName, startDate = profiPowerUser.StartDate, finishDate = endDate });
                 return bonusValue ?? 0;

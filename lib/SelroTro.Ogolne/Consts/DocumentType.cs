@@ -15,13 +15,13 @@ namespace SelroTro.Ogolne.Consts
         ZESTAWIENIE_SPRZEDAZY = 'M',
         // warehouse documents (dokument_mag)
         WYDANIE_MAGAZYNOWE = 'W',
-        PRZYJECIE_MAGAZYNOWE = 'D',
+        PRZYJECIE_MAGAZYNOWE = 'P',
         BILANS_OTWARCIA = 'B',
-        REZERWACJA = 'O',
+        REZERWACJA = 'X',
         MIEJSCOWE_ZUZYCIE = 'Y',
-        PRZEMIESZCZENIE_MIEDZY_MAGAZYNOWE = 'P',
+        PRZEMIESZCZENIE_MIEDZY_MAGAZYNOWE = 'C',
         SPRZEDAZ_BEZ_WYDANIA = '3',
-        ZLECENIE_KLIENTA = 'X',
+        ZLECENIE_KLIENTA = 'O',
         // stock-source (goods receipt) kinds of dokument_mag that a release may take stock from
         Mieszany = 'P',
         BrakTransCiagla_Wyrzut = 'B',

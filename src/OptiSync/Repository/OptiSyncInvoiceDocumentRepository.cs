@@ -211,7 +211,8 @@ namespace SelroTro.MotoDB.OptiSync.Repository
 							   w.symbol as waluta,
 							   dsp.kurs,
 							   p.ilosc,
-							   p.cena
+							   p.cena,
+							   a.prefiks_indeks
 							   FROM pozycja p 
 							   left join artykul a on  a.art_id = p.art_id
 							   left	join dokument_sp dsp on p.doksp_id = dsp.doksp_id

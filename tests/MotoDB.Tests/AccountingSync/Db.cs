@@ -27,7 +27,7 @@ namespace MotoDB.Tests.AccountingSync
                    delete from korekta_zbiorcza where zbiorcza_id between 913000 and 913999; delete from optisync_mapping where pbr_id between 913000 and 913999 or pbr_id between 301150 and 301159; delete from kontrahent_hist where kontr_id = 913001;
                    delete from s_waluta where nr_waluty = 913; delete from s_sposob_platnosci where nr_sposobu_platnosci in (91301, 91302);
                    delete from s_stawka_vat where nr_stawki_vat = 913; delete from s_jednostka_miary where nr_jednostki_miary = 913;
-                   delete from artykul where art_id = 913001; delete from kontrahent where kontr_id = 913001; delete from s_filia where filia_id = 913;
+                   delete from artykul where art_id in (913001, 913002); delete from kontrahent where kontr_id = 913001; delete from s_filia where filia_id = 913;
                    insert into s_waluta (nr_waluty, symbol, nazwa) values (913, 'X13', 'test 13');
                    insert into s_sposob_platnosci (nr_sposobu_platnosci, nazwa, gotowka, polcard) values (91301, 'przelew 13', 'N', 'N'), (91302, 'GOTÓWKA', 'T', 'N');
                    insert into s_stawka_vat (nr_stawki_vat, procent_vat, oznaczenie) values (913, 23, '23');

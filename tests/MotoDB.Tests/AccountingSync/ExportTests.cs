@@ -59,6 +59,13 @@ namespace MotoDB.Tests.AccountingSync
             Assert.Equal("FV 13/11", k.numer_dokumentu_korygowanego);
             var ke = Assert.Single(repo.QueryAggregatedCorrectionInvoiceEntries(913112));
             Assert.Equal(-19.40m, ke.wartosc_netto);
+            SalesDoc(913122, "K", "KOR 13/2", D1);
+            Exec(@"insert into korekta_zbiorcza (zbiorcza_id, numer, rodzaj_zb, data_wystawienia, netto, vat) values (913121, 'KZ 13/1', 'S', :d, -19.40, -4.46);
+                   update dokument_sp set id_powiazanego = 913111, zbiorcza_id = 913121 where doksp_id = 913122; update pozycja set status = 'K', ilosc = 1, cena_przed = 10, ilosc_przed = 3 where poz_id = 913122", new { d = D1 });
+            var kz = Assert.Single(repo.QueryCollectiveCorrectionInvoices(D1), x => x.id == 913121);
+            Assert.Equal("FV 13/11", kz.numer_dokumentu_korygowanego);
+            Assert.Equal("S", kz.czy_skonto);
+            Assert.Equal(-19.40m, Assert.Single(repo.QueryAggregatedCollectiveCorrectionInvoiceEntries(913121)).wartosc_netto);
             var r = repo.QueryAggregatedReceiptEntries(D1).Where(x => x.filia_id == 913).OrderBy(x => x.numer_faktury).ToArray();
             Assert.Equal(new[] { "PAR 13/1", "PAR 13/2" }, r.Select(x => x.numer_faktury));
             Assert.All(r, x => Assert.Equal(29.10m, x.wartosc_netto));
@@ -81,6 +88,9 @@ namespace MotoDB.Tests.AccountingSync
             Assert.Equal("DOST/13", p.nr_fakt_dostawcy);
             Assert.Equal("przelew 13", p.platnosc_nazwa);
             Assert.Equal(30.00m, Assert.Single(repo.QueryAggregatedPurchaseInvoiceEntries(913201)).wartosc_netto);
+            SalesDoc(913203, "Z", "ZW 13/1", d);
+            Assert.Equal("ZW 13/1", Assert.Single(repo.QueryReturnToSupplierInvoices(d), x => x.id == 913203).numer);
+            Assert.Equal(30.00m, Assert.Single(repo.QueryAggregatedReturnToSupplierInvoiceEntries(913203)).wartosc_netto);
             var rk = Assert.Single(repo.QueryCashRegistryReports(d), x => x.id == 913301);
             Assert.Equal(913, rk.filia_id);
             var item = Assert.Single(repo.QueryCashRegistryReportItems(913301));
@@ -130,9 +140,15 @@ namespace MotoDB.Tests.AccountingSync
             Exec("delete from s_filia where filia_id = 913913; insert into s_filia (filia_id, num_id, nazwa, centrala) select 913913, 913, 'Centrala 913', 'T' where not exists (select 1 from s_filia where centrala = 'T')");
             Assert.Contains(gr.QueryDocuments(q), x => x.Number == "PZ 13/M" && x.InvoiceNumber == null && x.DocumentType == "P");
             Assert.Contains(gr.QueryDocumentEntries(q), x => x.DocumentNumber == "PZ 13/M" && x.Unit == "szt13");
-            var rel = Assert.Single(new JpkDepotReleaseRepository(SVDBManager.OpenConnection()).QueryDocumentEntries(q));
-            Assert.Equal("WZ 13/M", rel.DocumentNumber);
-            Assert.Equal("WZ-S 13/M", rel.SaleDocumentNumber);
+            // a deleted line of the release is left out; a price correction of it is listed at the price before
+            SalesDoc(913603, "P", "KC 13/M", D2);
+            Exec(@"update dokument_sp set nr_dok_powiazanego = 'WZ 13/M' where doksp_id = 913603; update pozycja set status = 'K', cena_przed = 8 where poz_id = 913603;
+                   insert into pozycja (poz_id, doksp_id, dokmag_id, art_id, ilosc, cena, nr_stawki_vat, status) values (913604, 913601, 913601, 913001, 1, 5, 913, 'S')");
+            var rel = new JpkDepotReleaseRepository(SVDBManager.OpenConnection()).QueryDocumentEntries(q).OrderBy(x => x.NetUnitPrice).ToArray();
+            Assert.Equal(new[] { 8m, 10m }, rel.Select(x => x.NetUnitPrice));
+            Assert.Equal("KC 13/M", rel[0].SaleDocumentNumber);
+            Assert.Equal("WZ-S 13/M", rel[1].SaleDocumentNumber);
+            Assert.All(rel, x => Assert.Equal("WZ 13/M", x.DocumentNumber));
         }
 
         [Fact]
@@ -150,8 +166,21 @@ namespace MotoDB.Tests.AccountingSync
             Assert.Equal(29.10m, line.Worth.Net);
             Assert.Equal("W", Scalar<string>("select status_pob from dokument_sp_pobrane where doksp_id = 913701"));
             Assert.Empty(new InvoiceWSAPIService().GetInvoice(913001, "127.0.0.1"));
+            SalesDoc(913702, "K", "KOR 13/W", d);
+            Exec("update dokument_sp set id_powiazanego = 913701 where doksp_id = 913702; update pozycja set status = 'K', ilosc = 1, ilosc_przed = 3, cena_przed = 10 where poz_id = 913702");
+            var kor = Assert.Single(new InvoiceCorrectionWSAPIService().GetInvoiceCorrection(913001, "127.0.0.1"));
+            Assert.Equal("FV 13/W", kor.InvoiceNumber);
+            Assert.Equal(3m, Assert.Single(kor.Entries).QuantityBefore);
+            Assert.Empty(new InvoiceCorrectionWSAPIService().GetInvoiceCorrection(913001, "127.0.0.1"));
             var gi = Assert.Single(new GoodsIssueWSAPIService().GetGoodsIssue(913001, "127.0.0.1"));
             Assert.Equal(30.00m, Assert.Single(gi.Entries).Worth.Net);
+            Assert.Empty(new GoodsIssueWSAPIService().GetGoodsIssue(913001, "127.0.0.1"));
+            // without the lock the caller confirms the download itself
+            Exec("insert into dokument_mag (dokmag_id, kontr_id, rodzaj, status, numer, data_wystawienia) values (913703, 913001, 'W', 'W', 'WZ 13/W2', :d)", new { d });
+            Assert.Single(new GoodsIssueWSAPIService().GetGoodsIssue(913001, "127.0.0.1", false));
+            Assert.Single(new GoodsIssueWSAPIService().GetGoodsIssue(913001, "127.0.0.1", false));
+            new DownloadLogService().SetDownloadStatusDone(913703, "127.0.0.1", 913001);
+            Assert.Equal("W", Scalar<string>("select status_pob from dokument_mag_pobrane where dokmag_id = 913703"));
             Assert.Empty(new GoodsIssueWSAPIService().GetGoodsIssue(913001, "127.0.0.1"));
         }
     }

@@ -47,10 +47,95 @@ namespace MotoDB.Tests.AccountingSync
             Assert.Equal("szt13", row["measureunitid"]);
             Assert.Equal("T", row["ee"]);
             Assert.Equal(0, ie.ReturnArticlesToExportPBR2("T13", true, true, false).Rows.Count);
-            Assert.Contains(ie.ReturnCategoriesToExportPBR2().Rows.Cast<System.Data.DataRow>(), r => (string)r["name"] == "Filtry 13");
-            Assert.Contains(ie.ReturnAttributesToExportPBR2().Rows.Cast<System.Data.DataRow>(), r => (string)r["name"] == "Srednica 13" && (int)r["categoryid"] == 913);
-            Assert.Contains(ie.ReturnContrahentsToExportPBR2().Rows.Cast<System.Data.DataRow>(), r => (string)r["shortname"] == "KONTR913");
+            Assert.Contains(ie.ReturnCategoriesToExportPBR2().Rows.Cast<System.Data.DataRow>(), r => r["name"] as string == "Filtry 13");
+            Assert.Contains(ie.ReturnAttributesToExportPBR2().Rows.Cast<System.Data.DataRow>(), r => r["name"] as string == "Srednica 13" && r["categoryid"] as int? == 913);
+            Assert.Contains(ie.ReturnContrahentsToExportPBR2().Rows.Cast<System.Data.DataRow>(), r => r["shortname"] as string == "KONTR913");
             Assert.Contains("PL", ie.ReturnContractorsCountries());
+        }
+            [Fact]
+        public void CdnOptimaExport_DocumentTotalsContractorsPurchasesAndPayments()
+        {
+            Base();
+            var d = new System.DateTime(2003, 4, 13);
+            SalesDoc(913881, "F", "FA 881/13", d);
+            SalesDoc(913882, "K", "KOR 882/13", d);
+            SalesDoc(913883, "D", "ZAK 883/13", d);
+            Exec(@"update pozycja set status = 'K', ilosc = 1, cena_przed = 10, ilosc_przed = 3 where poz_id = 913882;
+                   update dokument_sp set nr_fakt_dostawcy = 'DOST 883' where doksp_id = 913883; update kontrahent set nr_sposobu_platnosci = 91301, filia_glowna = 'T' where kontr_id = 913001;
+                   delete from wierzytelnosc where wierz_id = 913881; delete from wierzytelnosc_splata where splata_id = 913881;
+                   insert into wierzytelnosc (wierz_id, doksp_id, kontr_id, kontr_skrot, numer, typ, wartosc, wartoscpln, nr_sposobu_platnosci) values (913881, 913881, 913001, 'KONTR913', 'FA 881/13', 'W', 35.79, 35.79, 91301);
+                   insert into wierzytelnosc_splata (splata_id, wierz_id, data_splaty, wartosc, wartosc_pln, status) values (913881, 913881, :d, 20, 20, 'W')", new { d });
+            var ie = new SVImportEksport();
+            var fa = Assert.Single(ie.EksportCDNOPtimaPozycje(913881).Rows.Cast<System.Data.DataRow>());
+            Assert.Equal(29.10m, fa["netto"]);
+            Assert.Equal("T", fa["rodzaj"]);
+            Assert.Equal(-19.40m, Assert.Single(ie.EksportCDNOPtimaPozycje(913882).Rows.Cast<System.Data.DataRow>())["netto"]);
+            Assert.Contains(ie.EksportCDNOptimaKontrahent(d, d, false).Rows.Cast<System.Data.DataRow>(), r => (int)r["kontr_id"] == 913001);
+            Assert.Contains(ie.EksportCDNOPtimaZakup(d, d).Rows.Cast<System.Data.DataRow>(), r => (int)r["doksp_id"] == 913883 && (string)r["symbol"] == "X13");
+            var splata = Assert.Single(ie.ZwrocSplatyZaOkres(d, d).Rows.Cast<System.Data.DataRow>(), r => (int)r["dsp_doksp_id"] == 913881);
+            Assert.Equal(20m, splata["wartosc"]);
+            Assert.Equal(35.79m, Assert.Single(ie.ZwrocDaneDoZaplatyNew("FA 881/13", "N").Rows.Cast<System.Data.DataRow>())["wartoscpln"]);
+        }
+
+        [Fact]
+        public void GenericExport_ColumnsAndRowsOfChosenTable_RejectsInjectedCondition()
+        {
+            Base();
+            var ie = new SVImportEksport();
+            var kolumny = ie.ZwrocKolumny("Kontrahent").Rows.Cast<System.Data.DataRow>().Select(r => (string)r["column_name"]).ToList();
+            Assert.Contains("skrot", kolumny);
+            Assert.Contains("rodzaj_spolki", kolumny);
+            var rows = ie.ZwrocDaneDoExportu("kontrahent", "skrot, fiks, rodzaj_spolki", "where kontr_id = 913001");
+            Assert.Equal("91301", Assert.Single(rows.Rows.Cast<System.Data.DataRow>())["fiks"]);
+            Assert.ThrowsAny<System.Exception>(() => ie.ZwrocDaneDoExportu("kontrahent", "skrot", "where 1=1; delete from kontrahent"));
+        }
+
+        [Fact]
+        public void ImportKontrahentow_AddsNewAndUpdatesExistingContractors()
+        {
+            Base();
+            Exec(@"delete from kontrahent where skrot in ('IMP913A', 'IMP913B'); delete from historia where klucz = 913001;
+                   insert into h_tabele (nr_tabeli, nazwa, h_nazwa) select 913, 'KONTRAHENT', 'h_zmiany' where not exists (select 1 from h_tabele where nazwa = 'KONTRAHENT')");
+            var ie = new SVImportEksport();
+            string[] pola = { "nazwa", "nip", "termin_platnosci" }, typy = { "string", "string", "int" };
+            var wynik = ie.ImportKontrahentow(pola, typy, new[] { "imp913a|Firma a|913-11|14", "KONTR913|nowa nazwa|913-22|7" }, true, 1);
+            Assert.Empty(wynik);
+            Assert.Equal("FIRMA A|9131114", Scalar<string>("select nazwa || '|' || nipx || termin_platnosci from kontrahent where skrot = 'IMP913A'"));
+            Assert.Equal("NOWA NAZWA|913227", Scalar<string>("select nazwa || '|' || nipx || termin_platnosci from kontrahent where kontr_id = 913001"));
+            // the history is written on a thread of its own
+            string zmiana = null;
+            for (int i = 0; i < 50 && zmiana == null; i++, System.Threading.Thread.Sleep(100)) zmiana = Scalar<string>(@"select z.stara || '>' || z.nowa from historia h join h_tabele t on t.nr_tabeli = h.nr_tabeli and t.nazwa = 'KONTRAHENT'
+                join h_zmiany z on z.hist_id = h.hist_id where h.klucz = 913001 and z.nazwa_pola = 'nazwa'");
+            Assert.Equal("Kontrahent 913>nowa nazwa", zmiana);
+            var ids = ie.ZwrocDaneKontrahentaWgSkrotu(new[] { "KONTR913", "IMP913A", "BRAK913" });
+            Assert.Contains("913001|KONTR913", ids);
+            Assert.Equal(2, ids.Length);
+            Exec("delete from s_grupa_rabatowa where nazwa = 'GRUPA913'");
+            Assert.Empty(ie.ImportGrupRabatowych(new[] { "grupa913" }, false, 1));
+            Assert.Equal(1, Scalar<int>("select count(*) from s_grupa_rabatowa where nazwa = 'GRUPA913'"));
+            Assert.Equal(new[] { "BRAK913;Nie znaleziono klucza skrot" }, ie.AktualizacjaKontrahentow(pola, typy, new[] { "BRAK913|x|1|1" }, 1, "skrot"));
+        }
+
+        [Fact]
+        public void ZwrocZastepniki_FullListAndTodaysChanges()
+        {
+            Base();
+            Exec(@"delete from artykul where art_id = 913002; delete from zastepniki_przyrost where art_id in (913001, 913002);
+                   insert into artykul (art_id, prefiks, indeks, prefiks_indeks, nazwa) values (913002, 'T13', 'A2', 'T13A2', 'Filtr 13 zam');
+                   update artykul set id_zastepnika = 913002, mpp = 'T' where art_id = 913001");
+            var ie = new SVImportEksport();
+            var przyrost = new List<string>();
+            var pelna = ie.ZwrocZastepniki(przyrost, out var komunikat);
+            Assert.Null(komunikat);
+            Assert.Contains("T13;A1;Filtr 13;T13;A2;Filtr 13 zam", pelna);
+            Assert.Contains(przyrost, x => x.StartsWith("T13;A1;Filtr 13;T13;A2;Filtr 13 zam;"));
+            Exec("update artykul set id_zastepnika = null where art_id = 913001");
+            przyrost.Clear();
+            ie.ZwrocZastepniki(przyrost, out komunikat);
+            Assert.Null(Scalar<int?>("select id_zastepnika from zastepniki_przyrost where art_id = 913001"));
+            Assert.Contains(przyrost, x => x.StartsWith("T13;A1;Filtr 13;"));
+            SalesDoc(913891, "F", "FA 891/13", new System.DateTime(2003, 4, 14));
+            Assert.True(ie.CheckDocumentWithMpp(913891));
         }
     }
 }

@@ -89,6 +89,8 @@ namespace MotoDB.Tests.AccountingSync
             var line = fa["Elementy"].Single();
             Assert.Equal(30m, (decimal)line["Wartosc"]);
             Assert.Equal("23", (string)line["StawkaVAT"]);
+            Assert.Equal("T13A1", (string)line["Opis"]);
+            Assert.Equal("Filtr 13", (string)line["TowarNazwa"]);
             Assert.Equal("GTU_07", (string)fa["KodyJpk"].Single()["Wartosc"]);
             var fk = _opti.Stored("AddDocument", 913902);
             Assert.Equal("FA 13/01/2003", (string)fk["DokumentKorygowany"]);

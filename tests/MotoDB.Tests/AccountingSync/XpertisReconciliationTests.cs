@@ -33,12 +33,13 @@ namespace MotoDB.Tests.AccountingSync
             Base();
             SalesDoc(913801, "F", "FA 913/01/2003", new DateTime(2003, 1, 13));
             SalesDoc(913802, "F", "FA 914/01/2003", new DateTime(2003, 1, 13));
-            Exec("update dokument_sp set netto = 100, vat = 23 where doksp_id in (913801, 913802)");
+            SalesDoc(913803, "F", "FKZ 917/01/2003", new DateTime(2003, 1, 13));
+            Exec("update dokument_sp set netto = 100, vat = 23 where doksp_id in (913801, 913802, 913803)");
             Xpertis(@"insert into rej values (1, 'SP1'), (2, 'SP2'); insert into slo values (1, '23');
-                      insert into dok (reference, nk, rej) values (1, 'FA 00913/01/03', 1), (2, 'FA 00914/01/03', 1), (3, 'FA 00915/01/03', 1), (4, 'FA 00916/01/03', 2);
+                      insert into dok (reference, nk, rej) values (1, 'FA 00913/01/03', 1), (2, 'FA 00914/01/03', 1), (3, 'FA 00915/01/03', 1), (4, 'FA 00916/01/03', 2), (5, 'FKZ00917/01/03', 1);
                       insert into dvat (reference, dok, kh, nip, dat1) values (1, 1, 'KONTR913', '9130000001', '2003-01-13'), (2, 2, 'KONTR913', '9130000001', '2003-01-13'),
-                          (3, 3, 'OBCY', '1', '2003-01-14'), (4, 4, 'INNY REJESTR', '1', '2003-01-14');
-                      insert into pvat (dvat, stvat, sum1, sum2, vat, kurs, warw) values (1, 1, 123, 100, 23, 1, 100), (2, 1, 120, 100, 20, 1, 100), (3, 1, 1, 1, 0, 1, 1), (4, 1, 1, 1, 0, 1, 1)");
+                          (3, 3, 'OBCY', '1', '2003-01-14'), (4, 4, 'INNY REJESTR', '1', '2003-01-14'), (5, 5, 'KONTR913', '913 000 00 01', '2003-01-15');
+                      insert into pvat (dvat, stvat, sum1, sum2, vat, kurs, warw) values (1, 1, 123, 100, 23, 1, 100), (2, 1, 120, 100, 20, 1, 100), (3, 1, 1, 1, 0, 1, 1), (4, 1, 1, 1, 0, 1, 1), (5, 1, 100, 80, 18.40, 1, 80), (5, 1, 23, 20, 4.60, 1, 20)");
             var roznice = new SVEkspertis().ZwrocRoznice(new DateTime(2003, 1, 1), new DateTime(2003, 1, 31), "SP1");
             Assert.Collection(roznice,
                 r => Assert.StartsWith("FA 914/01/2003;KONTR913;Niezgodna kwota brutto (FIKS: 120", r),

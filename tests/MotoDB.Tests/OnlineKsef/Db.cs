@@ -14,6 +14,9 @@ namespace MotoDB.Tests.OnlineKsef
             return c;
         }
 
+        /// <summary>An opened connection of the library's own kind, for members that take one.</summary>
+        public static Devart.Data.PostgreSql.PgSqlConnection OpenPg() => new SelroTro.MotoDB.SVDBManager().GetConnectionPostG();
+
         public static int Exec(string sql, object p = null) { using (var c = Open()) return c.Execute(sql, p); }
         public static T Scalar<T>(string sql, object p = null) { using (var c = Open()) return c.ExecuteScalar<T>(sql, p); }
     }

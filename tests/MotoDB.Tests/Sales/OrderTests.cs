@@ -77,5 +77,33 @@ namespace MotoDB.Tests.Sales
             t = sv.ZwrocListeZamowieniaMinMax(0, 92, "P92", false, false, false, false, false, DateTime.MinValue, DateTime.MinValue, 92, null);
             Assert.Equal(6m, Convert.ToDecimal(t.Rows.Cast<DataRow>().Single()["ILOSC"]));
         }
+
+        [Fact]
+        public void OnlineSupplierSettingsAndAccountNumbers()
+        {
+            var sv = new SVZamowienie();
+            int zam = NewOrder(sv, out _);
+            Exec("delete from dost_online_numery where dos_id in (select dos_id from dostawca_online where kontr_id = 92001); delete from dostawca_online where kontr_id = 92001; update kontrahent set mpf = 'T', gp = 'N', aktywny = 'T' where kontr_id = 92001");
+            Assert.True(sv.ZapiszDostawceOnline(92001, "http://127.0.0.1/ws1", "", 'T', 'N', 92, "ref", "std", 'N', "f", "c", "p"));
+            Assert.True(sv.ZapiszDostawceOnline(92001, "http://127.0.0.1/ws2", "", 'T', 'T', 92, "ref", "std", 'N', "f", "c", "p"));
+            DataRow d = sv.ZwrocDaneDostawcyOnline(92001, 92).Rows.Cast<DataRow>().Single();
+            Assert.Equal("http://127.0.0.1/ws2", d["adres_ws1"]);
+            int dos = Convert.ToInt32(d["dos_id"]);
+            var dt = new DataTable();
+            foreach (var c in new[] { "dostnumery_id", "fiks", "cyvedor", "pin", "nazwa", "glowne" }) dt.Columns.Add(c);
+            dt.Rows.Add(0, "F1", "C1", "P1", "one", "T");
+            dt.Rows.Add(0, "F2", "C2", "P2", "two", "N");
+            Assert.True(sv.ZapiszNumeryDostawcyOnLine(dos, dt));
+            int two = Scalar<int>("select dostnumery_id from dost_online_numery where dos_id = :dos and nazwa = 'two'", new { dos });
+            Assert.True(sv.UstawGlowneNumery(dos, two));
+            Assert.Equal("F2", sv.ZwrocDostawceMPFGlowneNumery(92).Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["dos_id"]) == dos)["fiks"]);
+            // Numbers used by an order block removing the supplier.
+            sv.AktualizujDostNumery(zam, two);
+            Assert.True(sv.SprawdzUzycieNumerowDostawcyOnLine(two));
+            Assert.Equal(0, sv.UsunDostawceOnline(dos));
+            Exec("update zamowienie set dostnumery_id = null where zam_id = :zam", new { zam });
+            Assert.Equal(1, sv.UsunDostawceOnline(dos));
+            Assert.Equal(0, Scalar<int>("select count(*) from dost_online_numery where dos_id = :dos", new { dos }));
+        }
 }
 }

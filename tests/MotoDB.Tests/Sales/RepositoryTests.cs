@@ -98,5 +98,30 @@ namespace MotoDB.Tests.Sales
             repo.ZapiszDodatkoweProceduryDokumentZakupu(92130, new DodatkoweProceduryVATDokumentZak { I_42 = "T", I_63 = "N" }, 1);
             Assert.Equal("T", repo.PobierzDodatkoweProceduryDokumentZak(92130).I_42);
         }
-    }
+    
+        [Fact]
+        public void AutomaticGtuCodesAndSplitPayment()
+        {
+            Base();
+            Exec(@"delete from gtu_dokument where dok_id = 92300; delete from adnotacja where doksp_id = 92300; delete from dokument_mpp where dok_id = 92300;
+                   delete from pozycja_zrodlo where poz_id = 92301; delete from pozycja where poz_id in (92301, 92302); delete from dokument_sp where doksp_id = 92300;
+                   delete from dokument_mag where dokmag_id = 92302; delete from s_adnotacja where nazwa like 'A92%';
+                   delete from gtu_inne_kontrahent where kontr_id = 92001; delete from gtu_inne_artykul where art_id = 92001; delete from gtu_inne_dokument_zak where dokmag_id = 92302;
+                   insert into s_waluta(nr_waluty, symbol) select 92, 'PLN' where not exists (select 1 from s_waluta where nr_waluty = 92);
+                   insert into s_adnotacja(nazwa, tekst, aktywna, splitpayment_pln, splitpayment_wartosc) values ('A92 MPP', 'mechanizm podzielonej platnosci', 'T', 'T', 15000);
+                   update kontrahent set rodzaj_kraj = 'K' where kontr_id = 92001;
+                   insert into gtu_inne_kontrahent values (92001, 'T', 'T'); insert into gtu_inne_artykul values (92001, 'T', 'T'); insert into gtu_inne_dokument_zak values (92302, 'T', 'N');
+                   insert into dokument_sp(doksp_id, rodzaj, kontr_id, nr_waluty, kurs, netto, vat, filia_id) values (92300, 'F', 92001, 92, 1, 20000, 4600, 92);
+                   insert into dokument_mag(dokmag_id, rodzaj) values (92302, 'P');
+                   insert into pozycja(poz_id, doksp_id, dokmag_id, art_id, ilosc, status) values (92301, 92300, null, 92001, 1, 'O'), (92302, null, 92302, 92001, 1, 'O');
+                   insert into pozycja_zrodlo(poz_id, pz_id, ilosc) values (92301, 92302, 1)");
+            var sp = new SelroTro.MotoDB.SplitPayment.SplitPaymentService();
+            using (var c = new SVDBManager().GetConnectionPostG())
+                Assert.Equal(24600m, sp.GetSplitPaymentData(92300, c).WartoscPLN);
+            new GTUAutomat(92300, 92001, 92).SetGTUCode();
+            Assert.Equal(new[] { "B_SPV", "EE", "I_42", "MPP", "TP" }, new GTUCodeValueRepository().GetDocumentGTUValues(92300, "F").Select(k => k.kod).OrderBy(k => k).ToArray());
+            Assert.Equal(1, Scalar<int>("select count(*) from adnotacja a join s_adnotacja s on s.adn_id = a.adn_id where a.doksp_id = 92300 and s.nazwa = 'A92 MPP'"));
+            Assert.Equal("T|T", new SVDokument().GetMppSPtagFromDocument(92300));
+        }
+}
 }

@@ -36,7 +36,7 @@ namespace MotoDB.Tests.Turnover
 
         public static void Article(int id, string prefiks, char rodzaj = 'T', int? manager = null) =>
             Exec(@"delete from artykul where art_id=:id;
-                   insert into artykul(art_id,prefiks,indeks,nazwa,rodzaj,manager_uzyt_id,nr_stawki_vat) values (:id,:prefiks,'I'||:id,'Art '||:id,:rodzaj,:manager,98)",
+                   insert into artykul(art_id,prefiks,indeks,nazwa,rodzaj,manager_uzyt_id,nr_stawki_vat,litraz) values (:id,:prefiks,'I'||:id,'Art '||:id,:rodzaj,:manager,98,0)",
                 new { id, prefiks, rodzaj = rodzaj.ToString(), manager });
 
         public static void Vat() => Exec("delete from s_stawka_vat where nr_stawki_vat=98; insert into s_stawka_vat values (98,23,'23')");
@@ -44,8 +44,8 @@ namespace MotoDB.Tests.Turnover
         /// <summary>A sale document and returns its id.</summary>
         public static int SaleDoc(int id, char rodzaj, int? kontr, DateTime data, int filia, char status = 'W', decimal skonto = 0, char przelicz = 'F') =>
             Scalar<int>(@"delete from pozycja where doksp_id=:id; delete from dokument_sp where doksp_id=:id;
-                insert into dokument_sp(doksp_id,rodzaj,kontr_id,data_wystawienia,filia_id,status,skonto,kurs,numer,sposob_przelicz,nr_waluty,nr_sposobu_platnosci)
-                values (:id,:rodzaj,:kontr,:data,:filia,:status,:skonto,1,'DOC'||:id,:przelicz,1,1) returning doksp_id",
+                insert into dokument_sp(doksp_id,rodzaj,kontr_id,data_wystawienia,data_transakcji,filia_id,status,skonto,kurs,numer,sposob_przelicz,nr_waluty,nr_sposobu_platnosci)
+                values (:id,:rodzaj,:kontr,:data,:data,:filia,:status,:skonto,1,'DOC'||:id,:przelicz,1,1) returning doksp_id",
                 new { id, rodzaj = rodzaj.ToString(), kontr, data, filia, status = status.ToString(), skonto, przelicz = przelicz.ToString() });
 
         public static void Line(int id, int doksp, int art, decimal ilosc, decimal cena, char status = 'O', decimal iloscPrzed = 0, decimal cenaPrzed = 0, int mag = 1, decimal zakup = 0, int? koryg = null) =>

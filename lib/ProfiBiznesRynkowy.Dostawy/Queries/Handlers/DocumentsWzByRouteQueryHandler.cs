@@ -27,12 +27,11 @@ namespace ProfiBiznesRynkowy.Dostawy.Queries.Handlers
                 where d.rodzaj = 'W' and d.status = 'W'
                   and date(d.data_wystawienia) between date(:dateFrom) and date(:dateTo)
                   and (:branchId = 0 or d.filia_id = :branchId)
-                  and (:allRoutes or st.tr_id in :routes)
+                  " + (routes.Length > 0 ? "and st.tr_id in :routes" : "") + @"
                 order by st.symbol, d.data_wystawienia, d.numer";
             return _connection.Query<DocumentsWzByRouteQueryResultItem>(sql, new
             {
-                dateFrom = query.DateFrom, dateTo = query.DateTo, branchId = query.BranchId,
-                allRoutes = routes.Length == 0, routes
+                dateFrom = query.DateFrom, dateTo = query.DateTo, branchId = query.BranchId, routes
             }).ToArray();
         }
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ProfiBiznesRynkowy.Sprzedaz.Definitions.GoodReceiptEntryLocks.Dto;
 using ProfiBiznesRynkowy.Sprzedaz.Definitions.GoodReceiptEntryLocks.Repositories;
@@ -28,11 +29,16 @@ namespace ProfiBiznesRynkowy.Sprzedaz.GoodReceiptEntryLocks.Services
             }
         }
 
-        /// <summary>Releases in full every lock of the line made by events of lockedType, recording events of releaseType.</summary>
-        public void ReleaseLock(int lockSourceEntryId, GoodReceiptEntryLockEventType lockedType, GoodReceiptEntryLockEventType releaseType)
+        /// <summary>Releases in full (as Unlock events) every lock the line holds except the part made by events of the given kinds,
+        /// e.g. a stocktake lock is released while the locks of sales documents stay.</summary>
+        public void ReleaseLock(int lockSourceEntryId, params GoodReceiptEntryLockEventType[] keptTypes)
         {
-            foreach (var l in _locks.QueryActiveLocks(lockSourceEntryId, new[] { lockedType }).ToList())
-                Release(l, l.LockedQuantity, releaseType);
+            var kept = keptTypes.Length == 0 ? new List<GoodReceiptEntryLockDto>() : _locks.QueryActiveLocks(lockSourceEntryId, keptTypes).ToList();
+            foreach (var l in _locks.QueryActiveLocks(lockSourceEntryId).ToList())
+            {
+                var q = l.LockedQuantity - kept.Where(k => k.LockedGoodReceiptEntryId == l.LockedGoodReceiptEntryId).Sum(k => k.LockedQuantity);
+                if (q > 0) Release(l, q, GoodReceiptEntryLockEventType.Unlock);
+            }
         }
 
         private void Release(GoodReceiptEntryLockDto l, decimal quantity, GoodReceiptEntryLockEventType eventType)

@@ -93,11 +93,11 @@ where ds.rodzaj = :goodReceiptPriceCorrectionType
                     depotId = query.DepotId,
                     confirmedDocumentStatus = DocumentStatus.Confirmed.ToDbString(),
                     cancelledDocumentStatus = DocumentStatus.Cancelled.ToDbString(),
-                    cancelledEntryStatus = EntryStatus.Corrected.ToDbString(),
+                    cancelledEntryStatus = DocumentStatus.Cancelled.ToDbString(),
                     depotRelease = DocumentType.WarehouseRelease.ToDbString(),
                     releaseDocumentTypes = new[] { DocumentType.DepotRelease, DocumentType.Shipment, DocumentType.DepotMovement }.Select(x=>x.ToDbString()),
                     saleDocumentTypes = new[] {DocumentType.Invoice, DocumentType.WarehouseDispatch, DocumentType.SalesOrder, DocumentType.RetailSale, DocumentType.Destruction}.Select(x=>x.ToDbString()),
-                    correctionEntryStatus = DocumentStatus.Cancelled.ToDbString(),
+                    correctionEntryStatus = EntryStatus.Corrected.ToDbString(),
                     goodReceiptPriceCorrectionType = DocumentType.GoodsReceiptPriceCorrection.ToDbString()
                 }
             );

@@ -273,7 +273,7 @@ namespace SelroTro.MotoDB.Exports.Accounting.Xpertis.Repositories
                         ,(SELECT BTRIM ((LEFT(string_agg( DISTINCT a.kod_gtu, ','), 70)), ',')
                             FROM artykul a
                             JOIN pozycja p ON a.art_id = p.art_id
-                            WHERE p.doksp_id = d.dokmag_id ) AS GTU_InvoiceItems
+                            WHERE p.dokmag_id = d.dokmag_id ) AS GTU_InvoiceItems
                         ,(SELECT BTRIM ((LEFT(string_agg( DISTINCT gd.kod, ','), 25)), ',')
     			                        FROM mbiz.gtu_dokument gd 
     			                        WHERE gd.dok_id = d.dokmag_id AND gd.rodzaj = d.rodzaj 

@@ -4,6 +4,7 @@ using SelroTro.MotoDB;
 using SelroTro.MotoDB.Magazyn;
 using SelroTro.MotoDB.Sprzedaz.GoodReceiptEntryLocks;
 using SelroTro.Ogolne.Abstractions.Sprzedaz.Enums;
+using SelroTro.Ogolne.Consts;
 using SelroTro.Ogolne.Abstractions.Uzytkownik;
 using SelroTro.Ogolne.Exceptions.Sprzedaz.ZrodlaSprzedazy;
 using Xunit;
@@ -45,6 +46,32 @@ namespace MotoDB.Tests.Warehouse
                 Assert.Null(Db.Scalar<int?>("select poz_id_pz from pozycja where poz_id = 96103"));
                 Assert.Equal(0m, Db.Scalar<decimal>("select sum(blokada_zmiana) from pozycja_blokada_zdarzenie where poz_blokujaca_id = 96103"));
             }
+        }
+
+        // FIFO over receipts 96111 (2 @ 10, older) and 96112 (5 @ 20); 96113 is a 'P' flagged 4096 and is skipped. Sale line 96114, article 96111.
+        [Fact]
+        public void AssignSourceOfSale_TakesOldestReceiptsFirstAndStoresWeightedPrice()
+        {
+            Db.Article(96111, 964, 7);
+            Db.Article(96112, 964, 0);
+            Db.Exec("update artykul set cena_bazowa = 7.5 where art_id = 96112");
+            Db.Exec("delete from pozycja_zrodlo where poz_id between 96111 and 96116 or pz_id between 96111 and 96116");
+            Db.Exec("delete from pozycja where poz_id between 96111 and 96116; delete from dokument_mag where dokmag_id between 96111 and 96114");
+            Db.Exec(@"insert into dokument_mag (dokmag_id, numer, rodzaj, status, kurs, znacznik_mag, data_wystawienia) values (96111, 'PZ/96111', 'P', 'O', 1, 0, '2025-01-01'),
+                (96112, 'PZ/96112', 'P', 'O', 1, 0, '2025-01-02'), (96113, 'PZ/96113', 'P', 'O', 1, 4096, '2024-12-01'), (96114, 'WZ/96114', 'W', 'O', 1, 0, '2025-01-03')");
+            Db.Exec(@"insert into pozycja (poz_id, dokmag_id, art_id, ilosc, ilosc_na_stanie, ilosc_na_stanie_blokada, cena, status, nr_magazynu_poz) values
+                (96111, 96111, 96111, 2, 2, 0, 10, 'O', 964), (96112, 96112, 96111, 5, 5, 0, 20, 'O', 964), (96113, 96113, 96111, 5, 5, 0, 99, 'O', 964),
+                (96114, 96114, 96111, 5, 0, 0, 30, 'O', 964), (96115, 96114, 96112, 1, 0, 0, 30, 'O', 964)");
+            using (var c = new SVMagazyn().GetConnectionPostG())
+            {
+                var locks = new GoodReceiptEntryLocksRepository(new SimpleCurrentUserProvider(96101), c);
+                var repo = new ZrodloSprzedazyPozycjiRepozytorium(c, new SVPozycje(), locks, new LockReleaseService(locks, locks));
+                repo.AssignSourceOfSale(964, 96111, 96114, 5, 0, 0, 0, 0, 0, new[] { DocumentType.DOSTAWCA_REGULARNA });
+                repo.AssignSourceOfSale(964, 96112, 96115, 1, 0, 0, 0, 0, 0, new[] { DocumentType.DOSTAWCA_REGULARNA });   // no receipt: base price
+            }
+            Assert.Equal("96111:2,96112:3", Db.Scalar<string>("select string_agg(pz_id || ':' || trim_scale(ilosc), ',' order by pz_id) from pozycja_zrodlo where poz_id = 96114"));
+            Assert.Equal("0,2,5", Db.Scalar<string>("select string_agg(trim_scale(ilosc_na_stanie)::text, ',' order by poz_id) from pozycja where poz_id between 96111 and 96113"));
+            Assert.Equal("16|7.5", Db.Scalar<string>("select string_agg(trim_scale(srednia_cena_zakupu)::text, '|' order by poz_id) from pozycja where poz_id in (96114, 96115)"));
         }
     }
 }

@@ -135,5 +135,24 @@ namespace MotoDB.Tests.Warehouse
             Assert.Equal(1, Db.Scalar<int>("select count(*) from historia_stanu_lokalizacji_artykulu where magazyn_id = 96051 and lokalizacja_id = 96051 and status = 'ZB' and nowa_ilosc = 0 and poprzednia_ilosc = 1"));
             Assert.Equal(8m, Db.Scalar<decimal>("select nowa_ilosc from historia_stanu_lokalizacji_artykulu where magazyn_id = 96051 and lokalizacja_id = 96052 order by id desc limit 1"));
         }
+
+        // PrzeniesLokalizacje (SVInne) turns the old magazyn.lokalizacja names of warehouse 968 into dictionary locations; articles 96301..96303.
+        [Fact]
+        public void OldLocationNames_MovedOnceIntoDictionaryAsDefaultLocations()
+        {
+            Db.Branch(963, 968);
+            Db.Exec("delete from mag_lokalizacja where mag_id between 96301 and 96303; delete from s_lokalizacja where nr_magazynu = 968");
+            Db.Article(96301, 968, 5); Db.Article(96302, 968, 3); Db.Article(96303, 968, 1);
+            Db.Exec("update magazyn set lokalizacja = case art_id when 96303 then '' else 'R-' || (art_id % 2) end, stan_wz = 1 where art_id between 96301 and 96303");
+            var inne = new SVInne();
+            Assert.False(inne.SprawdzCzyLokalizacjePrzeniesione(968));
+            inne.PrzeniesLokalizacje(968);
+            Assert.Equal("R-0|968|1|N|N|N|N,R-1|968|1|N|N|N|N", Db.Scalar<string>("select string_agg(concat_ws('|', nazwa, nr_magazynu, kolejnosc, komis, lada, zwroty, komis_temp), ',' order by nazwa) from s_lokalizacja where nr_magazynu = 968"));
+            Assert.Equal("96301:R-1:4:T,96302:R-0:2:T", Db.Scalar<string>(@"select string_agg(ml.art_id || ':' || l.nazwa || ':' || trim_scale(ml.stan_calkowity) || ':' || ml.domyslna, ',' order by ml.art_id)
+                from mag_lokalizacja ml join s_lokalizacja l using (lokalizacja_id) where ml.mag_id between 96301 and 96303"));
+            Assert.True(inne.SprawdzCzyLokalizacjePrzeniesione(968));
+            inne.PrzeniesLokalizacje(968);   // second run does nothing
+            Assert.Equal(2, Db.Scalar<int>("select count(*) from s_lokalizacja where nr_magazynu = 968"));
+        }
     }
 }

@@ -131,5 +131,52 @@ namespace MotoDB.Tests.Warehouse
             Assert.Null(sv.ZwrocNaglowekPzdDokumentuSprzedazy("PBR96071X", 96));
             Assert.Equal("FD-2", sv.ZwrocNaglowekPzdDokumentuSprzedazyPoArtId(96071, 96).NrFakturyDostawcy);
         }
+
+        // Delivery PZD/96081 (lines 96081/96084 from receipt 96081), its shortage document 96082 ('C', lines 96082/96083 from 96081, 96085 from 96084), article 96081.
+        [Fact]
+        public void ShortagesOfCheckedDelivery_ZeroLinesRemovedAndEmptyDocumentCancelled()
+        {
+            Db.Branch(96, 964);
+            Db.Exec("delete from s_lokalizacja where nr_magazynu = 964");
+            Db.Location(96081, 964, "ZWROTY", "zwroty = 'T'");
+            Db.Article(96081, 964, 5);
+            Db.Exec("delete from mag_lokalizacja where mag_id = 96081");
+            Db.Exec("delete from pozycja_zrodlo where poz_id between 96081 and 96085 or pz_id between 96081 and 96085; delete from pozycja where poz_id between 96081 and 96085");
+            Db.Exec("delete from dokument_sp where doksp_id = 96081; delete from dokument_mag where dokmag_id in (96081, 96082)");
+            Db.Exec("insert into dokument_sp (doksp_id, numer, rodzaj, status, filia_id, nr_dok_powiazanego) values (96081, 'PZD/96081', 'D', 'P', 96, 'FD81')");
+            Db.Exec("insert into dokument_mag (dokmag_id, numer, rodzaj, status, nr_magazynu, kurs, kontr_id, nr_dok_powiazanego, data_wystawienia) values (96081, 'PZ/96081', 'P', 'O', 964, 1, 0, 'PZD/96081', now()), (96082, 'BR/96082', 'C', 'O', 964, 1, 0, 'FD81-PZD/96081', now())");
+            Db.Exec(@"insert into pozycja (poz_id, doksp_id, dokmag_id, art_id, ilosc, ilosc_w_dostawie, ilosc_na_stanie, cena, status, nr_magazynu_poz) values
+                (96081, 96081, 96081, 96081, 5, 3, 3, 10, 'O', 964), (96084, 96081, 96081, 96081, 2, 1, 1, 10, 'O', 964),
+                (96082, null, 96082, 96081, 2, 0, 0, 10, 'O', 964), (96083, null, 96082, 96081, 0, 0, 0, 10, 'O', 964)");
+            Db.Exec("insert into pozycja_zrodlo (poz_id, pz_id, data_pz, ilosc) values (96082, 96081, now(), 2), (96083, 96081, now(), 1)");
+            var sv = new SVMagazyn();
+            Assert.True(sv.UsunBrakiDlaPozycjiPrzyjmowanychPodczasSprawdzania(96081, 96071, out var zwroty));
+            Assert.Null(zwroty);
+            Assert.Equal("96082", Db.Scalar<string>("select string_agg(poz_id::text, ',') from pozycja where dokmag_id = 96082"));
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from pozycja_zrodlo where poz_id = 96083"));
+
+            // all shortages arrived: every line of the document is cancelled and its delivery line counted as fully delivered
+            Db.Exec("update pozycja set ilosc = 0 where poz_id = 96082; insert into pozycja (poz_id, dokmag_id, art_id, ilosc, cena, status, nr_magazynu_poz) values (96085, 96082, 96081, 0, 10, 'O', 964)");
+            Db.Exec("insert into pozycja_zrodlo (poz_id, pz_id, data_pz, ilosc) values (96085, 96084, now(), 1)");
+            Assert.True(sv.UsunBrakiDlaPozycjiPrzyjmowanychPodczasSprawdzania(96081, 96071, out zwroty));
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from pozycja where dokmag_id = 96082"));
+            Assert.Equal("5,2", Db.Scalar<string>("select string_agg(trim_scale(ilosc_w_dostawie)::text, ',' order by poz_id) from pozycja where poz_id in (96081, 96084)"));
+            Assert.Equal(2, zwroty.Length);
+        }
+
+        // A scanned article code (bare barcode or with its type in front) gives "prefix|index"; an unknown code gives "|". Article 96079.
+        [Fact]
+        public void ScannedArticleCode_ResolvesToPrefixAndIndex()
+        {
+            Db.Article(96079, 964, 0);
+            Db.Exec("delete from artykul_kodkreskowy where art_id = 96079 or kod_kreskowy in ('5909600079', '96079MP'); insert into artykul_kodkreskowy (art_id, kod_kreskowy, typ) values (96079, '5909600079', 'EAN'), (96079, '96079MP', 'MP')");
+            using (var c = new SVMagazyn().GetConnectionPostG())
+            {
+                var sv = new SVMagazyn();
+                Assert.Equal("W6|I96079", sv.WeryfikujKodArtykulu("5909600079", c));
+                Assert.Equal("W6|I96079", sv.WeryfikujKodArtykulu("MP96079MP", c));
+                Assert.Equal("|", sv.WeryfikujKodArtykulu("NIEMA-96079", c));
+            }
+        }
     }
 }

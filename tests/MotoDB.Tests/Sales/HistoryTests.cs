@@ -1,0 +1,60 @@
+using System;
+using System.Data;
+using System.Linq;
+using SelroTro.MotoDB;
+using Xunit;
+using static MotoDB.Tests.Sales.Db;
+
+namespace MotoDB.Tests.Sales
+{
+    /// <summary>Line history: the '|'-joined history text, scans, waybill number and the non-returnable flag.</summary>
+    public class HistoryTests
+    {
+        [Fact]
+        public void HistoryOfAnIssuedAndOfAReceivedLine()
+        {
+            Base();
+            Exec(@"delete from wydanie_wz_poz_term_skan where poz_id between 92400 and 92409; delete from wydanie_wz_blokada where dokmag_id between 92400 and 92409;
+                   delete from pozycja_skanowanie_wz where poz_id between 92400 and 92409; delete from pozycja_zrodlo where pz_id between 92400 and 92409;
+                   delete from magazyn_wydanie where dokmag_id = 92401; delete from magazyn_lista_przewozowa where doklp_id = 92400; delete from s_lokalizacja where lokalizacja_id = 92400;
+                   delete from pozycja where poz_id between 92400 and 92409; delete from dokument_mag where dokmag_id between 92400 and 92409;
+                   delete from dokument_sp where doksp_id between 92400 and 92409; delete from uzytkownik where uzyt_id = 92400;
+                   insert into uzytkownik(uzyt_id, login, nazwisko_imie) values (92400, 'u92', 'Jan 92');
+                   insert into s_lokalizacja(lokalizacja_id, nr_magazynu, nazwa) values (92400, 92, 'L-92');
+                   insert into dokument_mag(dokmag_id, numer, rodzaj, kontr_id, kontr_skrot, uzyt_id, data_wystawienia) values
+                       (92400, 'PZ/92/4', 'P', 92001, 'K92', 92400, '2024-01-01'), (92401, 'WZ/92/4', 'W', 92001, 'K92', 92400, '2024-01-05');
+                   insert into dokument_sp(doksp_id, numer, rodzaj, kontr_id, uzyt_id, data_wystawienia) values (92400, 'F/92/4', 'F', 92001, 92400, '2024-01-06'), (92401, 'K/92/4', 'K', 92001, 92400, '2024-01-07');
+                   insert into pozycja(poz_id, dokmag_id, doksp_id, art_id, ilosc, ilosc_przed, ilosc_na_stanie, ilosc_w_dostawie, cena, uzyt_id, niezwracalny, koryg_id) values
+                       (92400, 92400, null, 92001, 10, 0, 8, 10, 5, 92400, 'N', null), (92401, 92401, 92400, 92001, 2, 0, 0, 0, 9, 92400, 'T', null),
+                       (92402, null, 92401, 92001, 1, 2, 0, 0, 9, 92400, 'N', 92401);
+                   insert into pozycja_zrodlo(poz_id, pz_id, ilosc) values (92401, 92400, 2);
+                   insert into wydanie_wz_blokada(dokmag_id, uzyt_id, obsluzono) values (92401, 92400, 'T');
+                   insert into wydanie_wz_poz_term_skan(poz_id, ilosc, uzyt_id, lokalizacja_id) values (92401, 2, 92400, 92400);
+                   insert into pozycja_skanowanie_wz(poz_id, ilosc, uzyt_id) values (92401, 2, 92400);
+                   insert into magazyn_lista_przewozowa(doklp_id, numer) values (92400, 'LP/92'); insert into magazyn_wydanie(dokmag_id, doklp_id) values (92401, 92400)");
+            var sv = new SVPozycje();
+            // A correction line shows the history of the line it corrects.
+            string[] h = sv.HistoriaPozycji(92402, out DataSet inne);
+            Assert.Equal("S", h[0]);
+            Assert.Equal("P92I1     Art 92 1   -   NZW_dla_pozycji", h[1]);
+            Assert.StartsWith("Program PeldaRen|Jan 92|", string.Join("|", h[2].Split('|').Skip(1)));
+            Assert.Equal("WZ/92/4|K92|Jan 92", string.Join("|", h[3].Split('|').Skip(1)));
+            Assert.StartsWith("F/92/4|", string.Join("|", h[4].Split('|').Skip(1)));
+            Assert.Equal(1m, Convert.ToDecimal(inne.Tables["korekty"].Rows.Cast<DataRow>().Single()["ilosc"]));
+
+            h = sv.HistoriaPozycji(92400, out inne);
+            Assert.Equal(new[] { "D", "P92I1     Art 92 1|10.000|10.000|8.000" }, h);
+            Assert.Equal("F/92/4", inne.Tables["rozchody"].Rows.Cast<DataRow>().Single()["numer"]);
+
+            var skan = sv.ZwrocHistorieSkanowania(92401).Single();
+            Assert.Equal("L-92", skan.NazwaLokalizacji);
+            Assert.True(skan.Zeskanowano);
+            Assert.Equal("u92", sv.ZwrocHistorieSkanowaniaWz(92401).UserName);
+            Assert.Null(sv.ZwrocHistorieSkanowaniaWz(92400).UserName);
+            Assert.Equal("LP/92", sv.ZwrocNumerLp(92401));
+            Assert.Equal("", sv.ZwrocNumerLp(92400));
+            Assert.True(sv.SprawdzCzyPozycjaZeskanowana(92401));
+            Assert.False(sv.SprawdzCzyPozycjaZeskanowana(92400));
+        }
+    }
+}

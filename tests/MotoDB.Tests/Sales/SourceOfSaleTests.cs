@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using ProfiBiznesRynkowy.Sprzedaz.Definitions.GoodReceiptEntryLocks.Dto;
+using SelroTro.MotoDB;
+using SelroTro.MotoDB.Sprzedaz;
+using Xunit;
+using static MotoDB.Tests.Sales.Db;
+
+namespace MotoDB.Tests.Sales
+{
+    /// <summary>Sale lines sourced from goods-receipt lines: purchase price, margin, delivery link and its lock.</summary>
+    public class SourceOfSaleTests
+    {
+        /// <summary>Receipt 92200 ('P', rate 1) with lines 92201 (10.00, 10 in stock) and 92202 (20.00); issue 92210 ('W') with sale line 92210 (5 x 20.00).</summary>
+        static void Fixture()
+        {
+            Base();
+            Exec(@"delete from pozycja_zrodlo where poz_id between 92200 and 92299; delete from pozycja_blokada_zdarzenie where poz_blokujaca_id between 92200 and 92299;
+                   delete from pozycja where poz_id between 92200 and 92299; delete from dokument_mag where dokmag_id between 92200 and 92299;
+                   insert into dokument_mag(dokmag_id, numer, rodzaj, status, kurs, data_wystawienia, nr_magazynu) values (92200, 'PZ/92', 'P', 'Z', 1, '2024-01-02', 92), (92210, 'WZ/92', 'W', 'Z', 1, '2024-02-01', 92);
+                   insert into pozycja(poz_id, dokmag_id, art_id, ilosc, ilosc_na_stanie, cena, status, nr_magazynu_poz) values
+                       (92201, 92200, 92001, 10, 10, 10, 'O', 92), (92202, 92200, 92001, 10, 10, 20, 'O', 92), (92210, 92210, 92001, 5, 0, 20, 'O', 92);
+                   update magazyn set cena_zakupu_fifo = 7 where art_id = 92001 and nr_magazynu = 92");
+        }
+
+        [Fact]
+        public void PurchasePriceAndMarginComeFromTheSources()
+        {
+            Fixture();
+            using (var c = SVDBManager.OpenConnection())
+            {
+                var repo = new PurchasePriceRepository(c);
+                // No source yet: the FIFO price of the warehouse.
+                Assert.Equal(7m, repo.QueryEntryPurchasePrice(92210));
+                Exec("insert into pozycja_zrodlo(poz_id, pz_id, ilosc) values (92210, 92201, 2), (92210, 92202, 3)");
+                // 2 x 10 + 3 x 20 = 80 over 5 = 16 a unit; the position price is the total.
+                Assert.Equal(16m, repo.QueryEntryPurchasePrice(92210));
+                Assert.Equal(80m, repo.QueryPositionPurchasePrice(92210));
+            }
+            new SVPozycje().AktualizujMarze(92210, null);
+            // (20 - 16) / 20 = 20% margin, (20 - 16) / 16 = 25% markup.
+            Assert.Equal("20.00|25.00", Scalar<string>("select marza_wz || '|' || narzut_wz from pozycja where poz_id = 92210"));
+        }
+
+        [Fact]
+        public void LinkToADeliveryLocksItsStockAndCanBeMoved()
+        {
+            Fixture();
+            var sv = new SVPozycje();
+            var r = sv.AktualizujPowiazaniePozycjiZDostawaIAktualizujMarze(92210, 92201, 1);
+            Assert.False(r.HasError, r.Error);
+            Assert.Equal(92201, Scalar<int>("select poz_id_pz from pozycja where poz_id = 92210"));
+            Assert.Equal(50m, Scalar<decimal>("select marza_wz from pozycja where poz_id = 92210"));
+            sv.AktualizujPowiazaniePozycjiZDostawa(92210, 92202, 1);
+            // The lock moved with the link: nothing left on 92201, 5 on 92202.
+            Assert.Equal("92201:0.000|92202:5.000", Scalar<string>(@"select string_agg(poz_blokowana_id || ':' || s, '|' order by poz_blokowana_id)
+                from (select poz_blokowana_id, sum(blokada_zmiana) s from pozycja_blokada_zdarzenie where poz_blokujaca_id = 92210 group by 1) x"));
+            // Not enough free stock on the receipt line: a business error, nothing changes.
+            Exec("update pozycja set ilosc_na_stanie = 1 where poz_id = 92201");
+            Assert.ThrowsAny<Exception>(() => sv.AktualizujPowiazaniePozycjiZDostawa(92210, 92201, 1));
+            Assert.Equal(92202, Scalar<int>("select poz_id_pz from pozycja where poz_id = 92210"));
+        }
+    
+        [Fact]
+        public void ActiveLocksSumTheirEventsByType()
+        {
+            Fixture();
+            using (var c = SVDBManager.OpenConnection())
+            {
+                var repo = new SelroTro.MotoDB.Sprzedaz.GoodReceiptEntryLocks.GoodReceiptEntryLocksRepository(new SelroTro.Ogolne.Abstractions.Uzytkownik.SimpleCurrentUserProvider(1), c);
+                repo.Add(new GoodReceiptEntryLockEventDto { LockSourceEntryId = 92210, LockedGoodReceiptEntryId = 92201, LockedQuantityDiff = 3, EventType = GoodReceiptEntryLockEventType.Lock });
+                repo.Add(new GoodReceiptEntryLockEventDto { LockSourceEntryId = 92210, LockedGoodReceiptEntryId = 92201, LockedQuantityDiff = -1, EventType = GoodReceiptEntryLockEventType.Unlock });
+                repo.Add(new GoodReceiptEntryLockEventDto { LockSourceEntryId = 92210, LockedGoodReceiptEntryId = 92202, LockedQuantityDiff = 2, EventType = GoodReceiptEntryLockEventType.Lock });
+                repo.Add(new GoodReceiptEntryLockEventDto { LockSourceEntryId = 92210, LockedGoodReceiptEntryId = 92202, LockedQuantityDiff = -2, EventType = GoodReceiptEntryLockEventType.Unlock });
+                var all = repo.QueryActiveLocks(92210).ToList();
+                Assert.Equal(92201, all.Single().LockedGoodReceiptEntryId);
+                Assert.Equal(2m, all.Single().LockedQuantity);
+                // Counting only lock events, both receipt lines are held.
+                Assert.Equal(5m, repo.QueryActiveLocks(92210, new[] { GoodReceiptEntryLockEventType.Lock }).Sum(l => l.LockedQuantity));
+            }
+        }
+}
+}
