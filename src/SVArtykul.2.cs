@@ -449,7 +449,7 @@ namespace SelroTro.MotoDB {
 				foreach (string ss in ListaUpdate) {
 					SprawdzSQLInjection(ss);
 					string[] s = ss.Split('|');
-					cmd_str += s[0];
+					cmd_str += (cmd_str.EndsWith("set ") ? "" : ",") + s[0];
 				}
 				cmd_str += " where rot_id= '"+rot_id+"'";
 				cmd = new Devart.Data.PostgreSql.PgSqlCommand(cmd_str, db);

@@ -106,7 +106,7 @@ namespace SelroTro.MotoDB
 				}
 
 				string socQueryTxt = @"select t.*,"+kolumnyMagazyn+@",
-											rownum from (
+											row_number() over () rownum from (
 											select " + kolumnyArtykul + @"
                             , (select SUM(assap.stock) from alternative_suppliers_stock_and_prices assap where assap.art_id = a.art_id) AS stan_dost_alternatywnych
 											from artykul a

@@ -106,7 +106,7 @@ namespace SelroTro.MotoDB
 
                     SVHistoria sh = new SVHistoria();
                     List<string> zmiany = new List<string>();
-                    zmiany.Add("termin_platnosci=" + data_dok_old.ToString() + "|" + termin_Plat.ToString());
+                    zmiany.Add("termin_platnosci=" + termin_Plat.ToString() + "|" + data_dok_old.ToString());
                     sh.ZapiszWHistorii(uzyt_id, "DOKUMENT_SP", doksp_id, zmiany, conn);
                     trans.Commit();
                     return true;

@@ -1104,7 +1104,7 @@ namespace SelroTro.MotoDB
 		#region Nota kaucyjna
 		public void StworzDokumentKasowyDlaKaucji(int nota_id, int uzyt_id, PgSqlConnection conn)
 		{
-			string q = @"select nk.nota_id, nk.numer, nk.wartosc,nk.rodzaj, sp.kasa , sf.kasa_id , ds.filia_id   ,ds.kontr_id
+			string q = @"select nk.nota_id, nk.numer, nk.wartosc,nk.rodzaj, sp.kasa , sf.kasa_id , ds.filia_id   ,ds.kontr_id, nk.doksp_id
 								from nota_kaucyjna nk,dokument_sp ds, s_filia sf, s_sposob_platnosci sp 
                                 where nk.doksp_id = ds.doksp_id
 								and sf.filia_id = DS.FILIA_ID  
@@ -1119,6 +1119,7 @@ namespace SelroTro.MotoDB
 			string kasa = "";
 			string rodzaj = "";
 			int filia_id = 0;
+			int doksp_id = 0;
 
 			PgSqlCommand com = new PgSqlCommand(q, conn);
 			com.Parameters.AddWithValue("nt_id", nota_id);
@@ -1133,6 +1134,7 @@ namespace SelroTro.MotoDB
 				kasa = dr.GetValue(dr.GetOrdinal("kasa")).ToString();
 				rodzaj = dr.GetValue(dr.GetOrdinal("rodzaj")).ToString();
 				filia_id = int.Parse(dr.GetValue(dr.GetOrdinal("filia_id")).ToString());
+				doksp_id = dr.GetValue(dr.GetOrdinal("doksp_id")).ToInt();
 				kontrahent_id = 0;
 				if (!dr.IsDBNull(dr.GetOrdinal("kontr_id")))
 					kontrahent_id = int.Parse(dr.GetValue(dr.GetOrdinal("kontr_id")).ToString());
@@ -1160,7 +1162,7 @@ namespace SelroTro.MotoDB
 
 			int poz_id = 0;
 			int poz_nr = 0;
-			this.ZapiszPozycjeDokumenuKasowego(dok_id, nota_id, numer_nota, wartosc, uzyt_id, 
+			this.ZapiszPozycjeDokumenuKasowego(dok_id, doksp_id, numer_nota, wartosc, uzyt_id, 
 										out  poz_id, out  poz_nr,conn);
 
 		}

@@ -220,9 +220,8 @@ namespace SelroTro.MotoDB
 
 		/// <summary>
 		/// Lists each user's rights for one branch. Direct grants that the user's profile already
-		/// gives are left out, and profile rights that a direct grant already covers in this branch
-		/// are left out too, so each right shows up once per user. Direct rows have null profile
-		/// columns.
+		/// gives are left out, so such a right shows up once, as a profile row. Direct rows have
+		/// null profile columns.
 		/// </summary>
 		public DataTable RaportUprawnieniaUzytkownikow(bool TylkoAktywni, int filiaId)
 		{
@@ -257,16 +256,6 @@ namespace SelroTro.MotoDB
 												 where u.nr_profilu_uzyt = p.nr_profilu_uzyt
 												   and p.nr_profilu_uzyt = uu.nr_profilu_uzyt
 												   and upr.nr_uprawnienia = uu.nr_uprawnienia " + sql_dod + @"
-								   AND NOT EXISTS (
-									SELECT 
-									  1 
-									FROM 
-									  u_uprawnienie_uzytkownik uuz 
-									WHERE 
-									  uuz.uzyt_id = u.uzyt_id and 
-									  uuz.nr_uprawnienia = upr.nr_uprawnienia and 
-									  uuz.filia_id = :filiaId
-									  )
 									order by nazwisko_imie
 				", conn);
 				cmd.Parameters.AddWithValue("filiaId", filiaId);

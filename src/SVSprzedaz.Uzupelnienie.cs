@@ -846,7 +846,7 @@ namespace SelroTro.MotoDB
 				conn.Execute("update pozycja set doksp_id=:ds where poz_id=:p", new { ds = doksp_id, p });
 			var svp = new SVPozycje();
 			foreach (int dm in dokmag_ids.Distinct())
-				svp.AnalizujPodpieciePozycji(dm, doksp_id, true, uzyt_id, conn);
+				svp.AnalizujPodpieciePozycji(dm, 0, true, uzyt_id, conn);
 		}
 
 		/// <summary>

@@ -19,7 +19,9 @@ CREATE TABLE mbiz.kontrahent (
     motoprofit varchar(30), motoprofitsegment varchar(30), motoprofitmnoznik numeric(12,4), kolor_id integer, edycja_id integer, uzyt_id integer,
     data_zalozenia timestamp DEFAULT current_timestamp, data_modyfikacji timestamp, record_update integer DEFAULT 0,
     min_logistyczne numeric(14,2) DEFAULT 0, pobieranie_faktur_data timestamp, priorytet_id integer, powiat varchar(60),
-    mailowanie_wz varchar(1) DEFAULT 'N', sprzedaz_nieoferowanych varchar(1) DEFAULT 'N', zbiorcze_wydanie varchar(1) DEFAULT 'N'
+    mailowanie_wz varchar(1) DEFAULT 'N', sprzedaz_nieoferowanych varchar(1) DEFAULT 'N', zbiorcze_wydanie varchar(1) DEFAULT 'N',
+    skonto_internet numeric(8,2) DEFAULT 0, automatycznie_wystaw_wz_z_rezerw_internet varchar(1) DEFAULT 'N',
+    nr_zr varchar(30), nr_dostawcy varchar(30), rodzaj_wydruku_wz varchar(1), adres_dostawy_na_wz varchar(1) DEFAULT 'N'
 );
 -- ids of customers registered from the web shop (SVPartsMarket), kept apart from the serial's range
 DROP SEQUENCE IF EXISTS mbiz.seq_kontrahent;

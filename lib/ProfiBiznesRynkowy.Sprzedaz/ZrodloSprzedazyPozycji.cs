@@ -53,6 +53,8 @@ namespace ProfiBiznesRynkowy.Sprzedaz
             var pozycja = _repozytorium.ZwrocZrodloSprzedazyPozycji(_pozycjaId);
             if (pozycja == null)
                 throw new System.InvalidOperationException($"Nie znaleziono pozycji [{_pozycjaId}]");
+            // the line now takes the stock itself, so what it held locked on the receipts is freed first
+            _lockReleaseService.ReleaseLock(_pozycjaId, ilosc, Definitions.GoodReceiptEntryLocks.Dto.GoodReceiptEntryLockEventType.Unlock);
             _repozytorium.AssignSourceOfSale(nrMagazynu, pozycja.art_id, _pozycjaId, ilosc, 0, 0, regeneracjaArtId, regeneracjaPozId, regeneracjaPozId > 0 ? ilosc : 0, rodzaje);
         }
     }

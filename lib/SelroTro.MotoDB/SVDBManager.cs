@@ -298,10 +298,11 @@ namespace SelroTro.MotoDB
 
         static readonly string RodzajeMagazynowe = "WXYVABCPIOS34(";
 
-        /// <summary>True when the document kind (its first letter; "W|A" style suffixes ignored) is a warehouse document kept in dokument_mag.</summary>
+        /// <summary>True when the document kind (its first letter; "W|A" style suffixes and the quotes of SQL lists like "'W'" ignored) is a warehouse document kept in dokument_mag.</summary>
         public static bool SprawdzMagSp(string rodzaj)
         {
-            return !string.IsNullOrEmpty(rodzaj) && RodzajeMagazynowe.IndexOf(rodzaj[0]) != -1;
+            string r = (rodzaj ?? "").TrimStart('\'', ' ');
+            return r.Length > 0 && RodzajeMagazynowe.IndexOf(r[0]) != -1;
         }
 
         /// <summary>The contractor's factor number from a row with column nr_faktora; 0 when none.</summary>

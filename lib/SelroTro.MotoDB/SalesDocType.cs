@@ -6,7 +6,7 @@ namespace SelroTro.MotoDB
     {
         /// <summary>A receipt with its invoice, and that invoice (set by UtworzFaktureDlaParagonu).</summary>
         RECEIPT_INVOICE = 2,
-        /// <summary>A cancelled document; left out of sales lists and totals.</summary>
-        CANCELLED_DOCUMENT = 4,
+        /// <summary>A cancelled document (ZnacznikDokSp.DOK_ANULOWANY, bit 32); left out of sales lists and totals.</summary>
+        CANCELLED_DOCUMENT = 32,
     }
 }

@@ -1,9 +1,13 @@
+using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 using SelroTro.MotoDB;
 using Xunit;
+using Xunit.Abstractions;
 
 // All tests share one database: run them one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("MotoDB.Tests.SoapLastOrderer", "MotoDB.Tests")]
 
 namespace MotoDB.Tests
 {
@@ -19,6 +23,16 @@ namespace MotoDB.Tests
         internal static void Init()
         {
             SVDBManager.OpenConnection().Dispose();
+        }
+    }
+
+    /// <summary>Runs the test classes of collection "Soap" (those that call a SOAP stand-in through a proxy) last,
+    /// since after them the App.config settings can no longer be read (see TestConfig).</summary>
+    public class SoapLastOrderer : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => c.DisplayName == "Soap");
         }
     }
 }

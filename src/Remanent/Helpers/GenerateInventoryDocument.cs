@@ -176,8 +176,7 @@ namespace SelroTro.MotoDB.Remanent.Helpers
                 return;
             }
 
-            // Any exception is logged and swallowed. The document created before the failure stays
-            // in rem.GeneratedDoc, and the caller still sees true from GenerateDocument.
+            // Any exception is logged and passed on, so the caller rolls the whole document back.
             try
             {
                 // The document header is created before its positions.
@@ -202,6 +201,7 @@ namespace SelroTro.MotoDB.Remanent.Helpers
             {
                 var EnLog = new SVLog();
                 EnLog.ZapiszBlad("GeneratePlusRDocument", "Metoda generująca dokument remanentowy,", ex);
+                throw;
             }
         }
 
@@ -252,6 +252,7 @@ namespace SelroTro.MotoDB.Remanent.Helpers
             {
                 var EnLog = new SVLog();
                 EnLog.ZapiszBlad("GenerateMinusRDocument", "Metoda generująca dokument remanentowy,", ex);
+                throw;
             }
         }
 

@@ -104,5 +104,82 @@ namespace MotoDB.Tests.CashPrintsMisc
             var rows = Db.Scalar<string>("select string_agg(pc_id||':'||coalesce(filia_id::text,'-')||':'||rodzaj_dokumentu||status, ',' order by druk_id) from kolejka_wydruku where dok_id=@rapId", new { rapId });
             Assert.Equal($"PC-CPM:{Filia}:UN,PC-CPM:-:UN", rows);
         }
+            [Fact]
+        public void InternalDrawersTransferCashAndCloseWithCountProtocol()
+        {
+            Setup();
+            Db.Exec(@"delete from kasa_wewnetrzna where filia_id=@f; delete from kasa_numeracja where dok in ('K','R');
+                insert into kasa_numeracja(dok,numer,data) values ('K',0,now()),('R',3,now() - interval '1 year');", new { f = Filia });
+            var sv = new SVKasa();
+            Assert.True(sv.DodajKaseWewnetrzna("CPM-A", "PC-CPM-A", Filia, Kasa));
+            Assert.True(sv.DodajKaseWewnetrzna("CPM-B", "PC-CPM-B", Filia, Kasa));
+            int kA = (int)sv.ZwrocKaseDlaPC("PC-CPM-A").Rows[0]["kasa_id"], kB = (int)sv.ZwrocKaseDlaPC("PC-CPM-B").Rows[0]["kasa_id"];
+            Assert.Equal(2, sv.ZwrocDostepneKasyWewFilii(Filia).Rows.Count);
+            int rapId = (int)sv.ZwrocOtwartyLubNowyRaport(Kasa, Filia, Uzyt, true).Rows[0]["rap_id"];
+            int rwA = (int)sv.OtworzNowyRaportKasowy(0, Uzyt, kA, rapId).Rows[0]["rapwew_id"];
+            int rwB = (int)sv.OtworzNowyRaportKasowy(0, Uzyt, kB, rapId).Rows[0]["rapwew_id"];
+            Assert.Equal(rwA, (int)sv.ZwrocOtwartyRaportKasowyWew(kA).Rows[0]["rapwew_id"]);
+            Assert.True(sv.ZapiszDokumentKasowy(rapId, DateTime.Now, 0, Uzyt, 'P', Filia, false, 0, rwA, 'W', "", out int dok, out _));
+            Assert.True(sv.ZapiszPozycjeDokumenuKasowego(dok, 0, "wplata", 500m, Uzyt, out _, out _));
+
+            var nr = sv.StworzDokumentPrzesunieciaKasowego(rapId, Uzyt, Filia, rwA, rwB, "przesuniecie", 200m, "PC-CPM");
+            Assert.Equal(2, nr.Length);
+            Assert.Equal($"1/{DateTime.Now.Year}", Db.Scalar<string>("select numer from kasa_protokol_kasa where dok_docelowo_id=(select dok_id from kasa_dokument where rapwew_id=@rwB)", new { rwB }));
+            Assert.Equal(2, sv.ZwrocDokumentyKasowe(rapId, kA, rwA, null, null).Rows.Count);
+
+            // Closing drawer A: 0 + 500 - 200; the next report opens with that value.
+            var nowyA = sv.OtworzNowyRaportKasowy(rwA, Uzyt, kA, rapId).Rows[0];
+            Assert.Equal(300m, (decimal)nowyA["wartosc_otwarcia"]);
+            Assert.Equal("Z|300.00", Db.Scalar<string>("select status||'|'||wartosc_zamkniecia from kasa_raport_wewnetrzny where rapwew_id=@rwA", new { rwA }));
+            Assert.Single(sv.ZwrocRaportKasowyWew(kA, rapId, true).Rows);
+            Assert.Equal(2, sv.ZwrocRaportKasowyWew(kA, rapId, false).Rows.Count);
+
+            Db.Exec("delete from kasa_protokol_raport where raport_zrodlo_id=@rwA", new { rwA });
+            sv.ZapiszProtokolRaportowy(rwA, (int)nowyA["rapwew_id"], Uzyt, 290m, Filia, "PC-CPM|");
+            // The counter of an earlier year restarts at 1.
+            Assert.Equal($"1/{DateTime.Now.Year}|290.00|300.00", Db.Scalar<string>(
+                "select numer||'|'||wartosc_stwierdzona||'|'||wartosc_wyliczona from kasa_protokol_raport where raport_zrodlo_id=@rwA", new { rwA }));
+            Assert.True(sv.EdytujKaseWewnetrzna(kB, "CPM-B2", "PC-CPM-C"));
+            Assert.Null(sv.ZwrocKaseDlaPC("PC-CPM-B"));
+            Assert.True(sv.UsunKaseWewnetrzna(kB));
+            Assert.Single(sv.ZwrocDostepneKasyWewFilii(Filia).Rows);
+        }
+
+        [Theory]
+        [InlineData("K", 'P')]
+        [InlineData("$", 'W')]
+        public void DepositNoteGetsCashDocumentLinkedToItsSalesDocument(string rodzaj, char kind)
+        {
+            Setup();
+            Db.Exec(@"delete from nota_kaucyjna where nota_id=99311; delete from dokument_sp where doksp_id=99312; delete from s_sposob_platnosci where nr_sposobu_platnosci=99313;
+                insert into s_sposob_platnosci(nr_sposobu_platnosci,nazwa,kasa) values (99313,'CPM got','T');
+                insert into dokument_sp(doksp_id,kontr_id,filia_id,numer,rodzaj) values (99312,null,@f,'FV CPM','F');
+                insert into nota_kaucyjna(nota_id,doksp_id,numer,rodzaj,nr_sposobu_platnosci,wartosc) values (99311,99312,'NK CPM',@r,99313,40)", new { f = Filia, r = rodzaj });
+            var sv = new SVKasa();
+            using (var conn = sv.GetConnectionPostG()) sv.StworzDokumentKasowyDlaKaucji(99311, Uzyt, conn);
+            Assert.Equal($"{kind}|40.00|99312|NK CPM", Db.Scalar<string>(@"select kd.rodzaj||'|'||kd.wartosc||'|'||kp.doksp_id||'|'||kp.opis from kasa_dokument kd join kasa_pozycja kp on kp.dok_id=kd.dok_id
+                join kasa_raport kr on kr.rap_id=kd.rap_id where kr.kasa_id=@k", new { k = Kasa }));
+        }
+
+        [Fact]
+        public void CashExportListsLivePositionsAndDeletedRepaymentsReport()
+        {
+            Setup();
+            var sv = new SVKasa();
+            int rapId = (int)sv.ZwrocOtwartyLubNowyRaport(Kasa, Filia, Uzyt, true).Rows[0]["rap_id"];
+            Dokument(sv, rapId, 'P', 100m, out _);
+            int dok2 = Dokument(sv, rapId, 'W', 30m, out _);
+            Assert.True(sv.ZapiszPozycjeDokumenuKasowego(dok2, 0, "druga", 5m, Uzyt, out int poz, out _));
+            Assert.True(sv.UsunPozycjeDokumentuKasowego(poz, dok2, Uzyt, true));
+            var t = sv.ZwrocRaportyKasoweEksport(rapId, Kasa, DateTime.Today, DateTime.Today);
+            Assert.Equal("P:100.00,W:30.00", string.Join(",", t.Rows.Cast<DataRow>().Select(r => $"{r["rodzaj"]}:{r["wartosc"]}")));
+            Assert.Empty(sv.ZwrocRaportyKasoweEksport(0, Kasa, DateTime.Today.AddDays(-3), DateTime.Today.AddDays(-2)).Rows);
+
+            Db.Exec(@"delete from wierzytelnosc_splata where wierz_id=99321; delete from wierzytelnosc where wierz_id=99321;
+                insert into wierzytelnosc(wierz_id,numer,filia_id,kontr_skrot) values (99321,'FV CPM',@f,'KCPM');
+                insert into wierzytelnosc_splata(wierz_id,wartosc,status,uzyt_id,uzyt_id_skasowal,data_skasowania) values (99321,12,'S',@u,@u,now()),(99321,13,'W',@u,null,null)", new { f = Filia, u = Uzyt });
+            var s = sv.RaportSkasowaneSplaty(DateTime.Today, DateTime.Today, Filia);
+            Assert.Equal("FV CPM|12.00|Kasjer CPM", string.Join(",", s.Rows.Cast<DataRow>().Select(r => $"{r["numer"]}|{r["wartosc"]}|{r["uzyt_skas"]}")));
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace MotoDB.Tests.Contractors
         public static void Contractor(int id, string skrot, string extraSet = null)
         {
             Exec("delete from kontrahent where kontr_id = :id; delete from contrahents_central where central_id = :id or sub_contrahent_id = :id", new { id });
-            Exec("insert into kontrahent (kontr_id, skrot, nazwa, fiks, nr_cyvedor, nip, nipx) values (:id, :skrot, :skrot || ' sp. z o.o.', 'F' || :id, 'C' || :id, '', '')", new { id, skrot });
+            Exec("insert into kontrahent (kontr_id, skrot, nazwa, fiks, nr_cyvedor, nip, nipx) values (:id, :skrot, :nazwa, :fiks, :cyv, '', '')", new { id, skrot, nazwa = skrot + " sp. z o.o.", fiks = "F" + id, cyv = "C" + id });
             if (extraSet != null) Exec("update kontrahent set " + extraSet + " where kontr_id = :id", new { id });
         }
     }

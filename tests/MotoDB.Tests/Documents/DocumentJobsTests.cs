@@ -28,6 +28,7 @@ namespace MotoDB.Tests.Documents
             // "W" is a warehouse kind: the lock goes on dokument_mag, not on the sales document with the same id.
             Assert.Equal("", sv.ZablokujDokumentDoEdycji(95001, "W", 95001));
             Assert.Equal(95001, Convert.ToInt32(Sql("select edycja_id from dokument_mag where dokmag_id = 95001")));
+            Assert.Contains(sv.ZaladujZablokowaneDokumenty().Rows.Cast<System.Data.DataRow>(), r => r["numer"].ToString() == "T95/W/1" && r["nazwisko_imie"].ToString() == "Lock Holder");
 
             sv.ZwolnijDokumentDoEdycji(95001, "F", false, 95001);
             Assert.Equal(DBNull.Value, Sql("select edycja_id from dokument_sp where doksp_id = 95001"));
@@ -100,19 +101,20 @@ namespace MotoDB.Tests.Documents
         }
 
         // A contractor, an article in warehouse 95 and an invoice (F, 95xx1) with its WZ (95xx1) carrying one line of 2 x 10.00.
-        static int Setup(int k, decimal purchase = 6m, string docelowo = "F")
+        internal static int Setup(int k, decimal purchase = 6m, string docelowo = "F")
         {
             Sql(@"insert into h_tabele(nr_tabeli, nazwa, h_nazwa) select 95901, 'DOKUMENT_MAG', 'h_zmiany' where not exists (select 1 from h_tabele where nazwa = 'DOKUMENT_MAG');
                   insert into h_tabele(nr_tabeli, nazwa, h_nazwa) select 95902, 'DOKUMENT_SP', 'h_zmiany' where not exists (select 1 from h_tabele where nazwa = 'DOKUMENT_SP')");
             foreach (var t in new[] { "dokument_sp", "dokument_mag", "pozycja", "magazyn" }) Clean(t, t == "magazyn" ? "art_id" : "kontr_id", k);
             Clean("kontrahent", "kontr_id", k); Clean("artykul", "art_id", k); Clean("uzytkownik", "uzyt_id", k);
+            Clean("dokument_sp", "doksp_id", k); Clean("dokument_mag", "dokmag_id", k);
             Sql("insert into uzytkownik(uzyt_id, nazwisko_imie) values (:p0, 'User ' || :p0)", k);
             Sql("insert into s_stawka_vat(nr_stawki_vat, procent_vat, oznaczenie) values (95, 23, 'T95') on conflict do nothing");
             Sql("insert into s_magazyn(nr_magazynu, filia_id, nazwa) values (95, 95, 'Mag T95') on conflict do nothing");
             Sql("insert into s_waluta(nr_waluty, symbol) values (95, 'T95') on conflict do nothing");
             Sql("insert into s_sposob_platnosci(nr_sposobu_platnosci, nazwa, rozliczenia, gotowka) values (95, 'T95 przelew', 'T', 'N') on conflict do nothing");
             Sql("insert into kontrahent(kontr_id, skrot, nazwa, fiks, nr_waluty, termin_platnosci) values (:p0, 'T95K' || :p0, 'Kontrahent ' || :p0, 'F' || :p0, 1, 14)", k);
-            Sql("insert into artykul(art_id, prefiks, indeks, nazwa, rodzaj) values (:p0, 'T95', 'A' || :p0, 'Art ' || :p0, 'T')", k);
+            Sql("insert into artykul(art_id, prefiks, indeks, nazwa, rodzaj, nr_stawki_vat) values (:p0, 'T95', 'A' || :p0, 'Art ' || :p0, 'T', 95)", k);
             Sql("insert into magazyn(art_id, nr_magazynu, stan_calkowity) values (:p0, 95, 10)", k);
             Sql("insert into dokument_sp(doksp_id, kontr_id, kontr_skrot, numer, rodzaj, status, data_wystawienia, nr_waluty, netto, vat, kurs, filia_id, uwagi, uzyt_id, pomijany_rotacja, nr_sposobu_platnosci) values (:p0, :p0, 'T95K' || :p0, 'T95/F/' || :p0, 'F', 'W', '2026-03-05', 95, 20, 4.6, 1, 95, 'T95 list', :p0, 'N', 95)", k);
             Sql("insert into dokument_mag(dokmag_id, kontr_id, kontr_skrot, numer, rodzaj, status, data_wystawienia, nr_waluty, netto, vat, kurs, filia_id, nr_magazynu, docelowo, uzyt_id) values (:p0, :p0, 'T95K' || :p0, 'T95/WZ/' || :p0, 'W', 'Z', '2026-03-04', 95, 20, 4.6, 1, 95, 95, :p1, :p0)", k, docelowo);
@@ -133,6 +135,11 @@ namespace MotoDB.Tests.Documents
             // Without a contractor each row carries the contractor's data after {<->}.
             var all = sv.ZaladujDokumentySpMag(0, "'F'", "", 0, true, 10, "", "", 95, DateTime.MinValue, DateTime.MinValue, 0, "T95 list", 0, false);
             Assert.Contains(all, r => r.StartsWith("T95/F/95101|") && r.Contains("{<->}T95K95101|95101|"));
+            // Search by number prefix starts the page at the document found.
+            Assert.StartsWith("T95/F/95101|", sv.ZaladujDokumentSpMagKlawisz("T95/F/951", 95101, "'F'", "", 10, "", "", 95, DateTime.MinValue, DateTime.MinValue, "", 0, false)[0]);
+            // A quoted warehouse kind reads dokument_mag.
+            var wz = sv.ZaladujDokumentySpMag(95101, "'W'|1", "", 0, true, 10, "", "", 0, DateTime.MinValue, DateTime.MinValue, 0, "", 0, false);
+            Assert.StartsWith("T95/WZ/95101|", wz[0]);
         }
 
         [Fact]
@@ -207,9 +214,10 @@ namespace MotoDB.Tests.Documents
         public void ArticleMovementListsSalesAndWarehouseLinesAndStockTotals()
         {
             var sv = new SVDokument();
-            int poz = Setup(95110, 6.40m);
+            int poz = Setup(95110, 0m);
             Sql("insert into dokument_mag(dokmag_id, kontr_id, numer, rodzaj, status, data_wystawienia, kurs, filia_id, nr_magazynu, uzyt_id) values (95111, 95110, 'T95/PZ/95111', 'P', 'W', '2026-03-01', 1, 95, 95, 95110)");
-            Sql("insert into pozycja(dokmag_id, art_id, kontr_id, nr_magazynu_poz, ilosc, ilosc_na_stanie, cena, nr_stawki_vat, status, zrodlo) values (95111, 95110, 95110, 95, 5, 3, 6, 95, 'O', 'P')");
+            int pz = Convert.ToInt32(Sql("insert into pozycja(dokmag_id, art_id, kontr_id, nr_magazynu_poz, ilosc, ilosc_na_stanie, cena, nr_stawki_vat, status, zrodlo) values (95111, 95110, 95110, 95, 5, 3, 6.40, 95, 'O', 'P') returning poz_id"));
+            Sql("delete from pozycja_zrodlo where poz_id = :p0; insert into pozycja_zrodlo(poz_id, pz_id, ilosc) values (:p0, :p1, 2)", poz, pz);
             var t = sv.ZwrocDokumentyArt(95110, "'W','P'", "'F'", "'K'", 95, 95, DateTime.MinValue, DateTime.MaxValue, "", 0, false, false);
             Assert.Equal("F,P,W", string.Join(",", t.Rows.Cast<System.Data.DataRow>().Select(r => r["rodzaj"].ToString()).OrderBy(x => x)));
             var f = t.Rows.Cast<System.Data.DataRow>().Single(r => r["rodzaj"].ToString() == "F");
@@ -238,6 +246,11 @@ namespace MotoDB.Tests.Documents
             Assert.Equal("T95 edited|T|FD/1|2026-04-30", Sql("select uwagi || '|' || drukowanie_uwag || '|' || nr_fakt_dostawcy || '|' || to_char(termin_platnosci, 'YYYY-MM-DD') from dokument_sp where doksp_id = 95112"));
             Assert.True(sv.AktualizujTerminPlatnosci(95112, true, new DateTime(2026, 5, 15), 95112));
             Assert.Equal(new DateTime(2026, 5, 15), Convert.ToDateTime(Sql("select termin_platnosci from dokument_sp where doksp_id = 95112")));
+            // History keeps the new date as "nowa" and the previous one as "stara".
+            var h = (string)Sql("select h_nazwa from h_tabele where nazwa = 'DOKUMENT_SP' order by nr_tabeli limit 1");
+            var nowaStara = (string)Sql($"select z.nowa || '#' || z.stara from historia hi join {h} z on z.hist_id = hi.hist_id join h_tabele t on t.nr_tabeli = hi.nr_tabeli and t.nazwa = 'DOKUMENT_SP' where hi.klucz = 95112 and z.nazwa_pola = 'termin_platnosci' order by hi.hist_id desc limit 1");
+            Assert.Contains(new DateTime(2026, 5, 15).ToString(), nowaStara.Split('#')[0]);
+            Assert.Contains(new DateTime(2026, 4, 30).ToString(), nowaStara.Split('#')[1]);
             Assert.Equal(-1, sv.EdytujDokumentSp(95999, 0m, -1, DateTime.MinValue, "", 'N', 1, 0, -1, "", DateTime.MinValue, 0, 'N', "", "", false, true));
         }
 
@@ -272,7 +285,7 @@ namespace MotoDB.Tests.Documents
         }
 
         // Branch 95 numbers its documents from register 95950: "T95/<kind>/<n>".
-        static void Numbering(params char[] kinds)
+        internal static void Numbering(params char[] kinds)
         {
             Sql("insert into s_filia(filia_id, num_id, nazwa) values (95, 95950, 'Filia T95') on conflict (filia_id) do update set num_id = 95950");
             foreach (var k in kinds)
@@ -418,6 +431,7 @@ namespace MotoDB.Tests.Documents
             Numbering('X');
             Sql("update s_filia set centrala = case when filia_id = 95 then 'T' else 'N' end where centrala = 'T' or filia_id = 95");
             Sql("update s_magazyn set glowny_dla_filii = 'T', filia_id = 95 where nr_magazynu = 95");
+            Sql("update s_waluta set domyslna = case when nr_waluty = 95 then 'T' else 'N' end where domyslna = 'T' or nr_waluty = 95");
             Sql("update pozycja set doksp_id = null where kontr_id = 95141");
             var item = new SelroTro.Ogolne.Dto.Magazyn.PozycjaUsuwanaDokumentWz
             {
@@ -427,6 +441,47 @@ namespace MotoDB.Tests.Documents
             sv.UsunBrakiMagazynowe(new SelroTro.MotoDB.Documents.Commands.UsunBrakiMagazynoweCommand { KontrahentId = 95141, UserId = 95141, DokMagId = 95141, PozycjeWzDoUsuniecia = new[] { item } });
             Assert.Equal(1m, Convert.ToDecimal(Sql("select ilosc from pozycja where poz_id = :p0", poz)));
             Assert.Equal(1m, Convert.ToDecimal(Sql("select sum(p.ilosc) from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where d.rodzaj = 'X' and d.kontr_id = 95141")));
+        }
+
+        [Fact]
+        public void ReceiptIsFollowedToSalesDocumentsItFed()
+        {
+            var sv = new SVDokument();
+            Setup(95150);
+            Sql("insert into dokument_mag(dokmag_id, kontr_id, numer, rodzaj, status, kurs, nr_magazynu) values (95151, 95150, 'T95/PZ/95151', 'P', 'W', 1, 95)");
+            Sql("insert into dokument_sp(doksp_id, kontr_id, numer, rodzaj, status, nr_waluty, kurs, data_wystawienia) values (95152, 95150, 'T95/Z/95152', 'Z', 'W', 95, 1, '2026-03-06')");
+            int pz = Convert.ToInt32(Sql("insert into pozycja(dokmag_id, art_id, kontr_id, nr_magazynu_poz, ilosc, cena, status) values (95151, 95150, 95150, 95, 5, 6, 'O') returning poz_id"));
+            int pfa = Convert.ToInt32(Sql("insert into pozycja(doksp_id, art_id, kontr_id, nr_magazynu_poz, ilosc, cena, status, zrodlo, docelowo) values (95152, 95150, 95150, 95, 1, 9, 'O', 'W', 'N') returning poz_id"));
+            // A line of the same document taken from a receipt ('P') is the bridge for target 'N'.
+            Sql("insert into pozycja(doksp_id, art_id, kontr_id, nr_magazynu_poz, ilosc, cena, status, zrodlo) values (95152, 95150, 95150, 95, 1, 9, 'O', 'P')");
+            Sql("delete from pozycja_zrodlo where poz_id = :p0; insert into pozycja_zrodlo(poz_id, pz_id, ilosc) values (:p0, :p1, 1)", pfa, pz);
+            var docs = sv.ZwrocDokumentyDoceloweDlaPZ(95151);
+            Assert.StartsWith("T95/Z/95152|", docs.Single());
+        }
+
+        [Fact]
+        public void WzIsRepricedForItsContractor()
+        {
+            var sv = new SVDokument();
+            Setup(95137);
+            Sql("update ustawienia set marza_minimalna = coalesce(marza_minimalna, 0)");
+            Sql(@"delete from kurs where id_tabeli = 95951; delete from tabela_kursow where id_tabeli = 95951;
+                  insert into tabela_kursow(id_tabeli, rodzaj, numer_tabeli, data_obowiazywania) values (95951, 'B', 'T95', current_date);
+                  insert into kurs(id_tabeli, nr_waluty, kurs) values (95951, 1, 1), (95951, 95, 1)");
+            Sql("update artykul set cena_bazowa = 12, podstawowa_cena_zbytu = 12 where art_id = 95137");
+            Sql("update pozycja set doksp_id = null where kontr_id = 95137");
+            Assert.True(sv.PrzeliczCenyNaWZ(95137, 95137, 95137, 0));
+            Assert.Equal("12.0000|5.52|29.52", Sql("select cena || '|' || wartosc_vat || '|' || wartosc_brutto from pozycja where kontr_id = 95137"));
+        }
+
+        [Fact]
+        public void SplitPaymentArticleMarksWarehouseDocument()
+        {
+            var sv = new SVDokument();
+            Setup(95138);
+            Assert.False(sv.CheckDocumentWithMpp(95138));
+            Sql("update artykul set mpp = 'T' where art_id = 95138");
+            Assert.True(sv.CheckDocumentWithMpp(95138));
         }
     }
 }

@@ -69,21 +69,20 @@ namespace MotoDB.Tests.Documents
         public void NumberingRegisterIsEditedMadeDefaultAndCopied()
         {
             var sv = new SVDokument();
-            Sql("delete from dokumenty_numeracja where rodzaj = '~' or num_id >= 95000");
-            Sql("insert into dokumenty_numeracja(rodzaj, format, zerowanie, numer, num_id) values ('~', 'T95/{n}', 'R', 5, 95000)");
-            Assert.True(sv.EdytujNumeracjeDokumentu('~', "T95/{n}/A", 'M', 7, false, 95000));
-            Assert.Equal("T95/{n}/A|7", Sql("select format || '|' || numer from dokumenty_numeracja where rodzaj = '~' and num_id = 95000"));
-            Assert.Contains(95000, sv.ZwrocDostepneRejestryNumeracji());
-            // Making it the default leaves one row of the kind, under register 0.
-            Assert.True(sv.EdytujNumeracjeDokumentu('~', "T95/{n}/B", 'M', 8, true, 95000));
-            Assert.Equal("0|8", Sql("select string_agg(num_id || '|' || numer, ',') from dokumenty_numeracja where rodzaj = '~'"));
             Sql("delete from dokumenty_numeracja where rodzaj = '~'");
-            Sql("insert into dokumenty_numeracja(rodzaj, format, zerowanie, numer, num_id) values ('~', 'T95', 'R', 9, 95001)");
+            int top = Convert.ToInt32(Sql("select coalesce(max(num_id), 0) + 1 from dokumenty_numeracja"));
+            Sql("insert into dokumenty_numeracja(rodzaj, format, zerowanie, numer, num_id) values ('~', 'T95/{n}', 'R', 5, :p0)", top);
+            Assert.True(sv.EdytujNumeracjeDokumentu('~', "T95/{n}/A", 'M', 7, false, top));
+            Assert.Equal("T95/{n}/A|7", Sql("select format || '|' || numer from dokumenty_numeracja where rodzaj = '~' and num_id = :p0", top));
+            Assert.Contains(top, sv.ZwrocDostepneRejestryNumeracji());
             // A new register copies the top one with its counter back at 1.
             Assert.Equal(1, sv.UtworzNowyRejestrNumeracji());
-            Assert.Equal(1, Convert.ToInt32(Sql("select numer from dokumenty_numeracja where rodzaj = '~' and num_id = 95002")));
-            Assert.True(sv.UsunRejestrNumeracji(95002));
-            Assert.True(sv.UsunRejestrNumeracji(95001));
+            Assert.Equal(1, Convert.ToInt32(Sql("select numer from dokumenty_numeracja where rodzaj = '~' and num_id = :p0", top + 1)));
+            Assert.True(sv.UsunRejestrNumeracji(top + 1));
+            // Making it the default leaves one row of the kind, under register 0.
+            Assert.True(sv.EdytujNumeracjeDokumentu('~', "T95/{n}/B", 'M', 8, true, top));
+            Assert.Equal("0|8", Sql("select string_agg(num_id || '|' || numer, ',') from dokumenty_numeracja where rodzaj = '~'"));
+            Sql("delete from dokumenty_numeracja where rodzaj = '~'");
             Assert.DoesNotContain(sv.ZwrocNumeracjeDokumenty().Rows.Cast<System.Data.DataRow>(), r => r["rodzaj"].ToString() == "~");
         }
 
@@ -116,7 +115,7 @@ namespace MotoDB.Tests.Documents
             Sql(@"insert into dokument_sp(doksp_id, kontr_id, numer, rodzaj, podtyp, status, data_wystawienia, netto) values
                 (95040, 95006, 'T95/FV/1', 'F', 'A', 'W', '2026-01-10', 100), (95041, 95006, 'T95/FV/2', 'F', 'A', 'W', '2025-12-01', 50),
                 (95042, 95006, 'T95/FV/3', 'F', 'A', 'W', '2026-01-11', 70)");
-            Sql("update dokument_sp set znacznik = 4 where doksp_id = 95042"); // cancelled
+            Sql("update dokument_sp set znacznik = 32 where doksp_id = 95042"); // cancelled (bit 32)
             var dr = Contractor(95006, "T", new DateTime(2026, 1, 1));
 
             Assert.Empty(sv.ZwrocNoweFaktury(Contractor(95006, "N", new DateTime(2026, 1, 1)), "10.9.5.1").Rows);

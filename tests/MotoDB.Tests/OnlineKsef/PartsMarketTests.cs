@@ -78,5 +78,53 @@ namespace MotoDB.Tests.OnlineKsef
             sv.ZaktualizujZamowienie("g97299", true, false, 2.5m, 3);
             Assert.Equal("T|N|2.5|3", Db.Scalar<string>("select czy_fa_papierowa||'|'||osoba_prywatna||'|'||skonto||'|'||nr_sposobu_platnosci from dokument_mag_koszyk where guid='g97299'"));
         }
+    
+        static void SeedShopOrder()
+        {
+            Db.Exec(@"delete from mupa_skan where poz_id between 97700 and 97799; delete from pozycja where poz_id between 97700 and 97799 or doksp_id in (select doksp_id from dokument_sp where kontr_id = 97700);
+                delete from dokument_sp where kontr_id = 97700; delete from dokument_mag where dokmag_id between 97700 and 97799;
+                delete from dokument_mag_koszyk where guid like 'g977%'; delete from kontrahent where kontr_id = 97700; delete from artykul where art_id = 97701;
+                delete from kurs where id_tabeli between 97700 and 97799; delete from tabela_kursow where id_tabeli between 97700 and 97799;
+                delete from s_stawka_vat where nr_stawki_vat = 97; delete from s_waluta where nr_waluty = 97;
+                insert into s_stawka_vat(nr_stawki_vat, procent_vat, oznaczenie) values (97, 23, '23%');
+                insert into s_waluta(nr_waluty, symbol) values (97, 'P97');
+                insert into tabela_kursow(id_tabeli, rodzaj, numer_tabeli, data_obowiazywania) select 97700 + n, 'K', 'T97/' || n, current_date - n from generate_series(1, 10) n;
+                insert into kurs(id_tabeli, nr_waluty, kurs) select 97700 + n, 97, 1 from generate_series(1, 10) n;
+                insert into kontrahent(kontr_id, skrot, nazwa, nr_waluty, skonto, nr_sposobu_platnosci, termin_platnosci, rodzaj_kraj, filia_id)
+                    values (97700, 'MUPA97', 'Klient sklepu', 97, 0, 1, 14, 'K', 1);
+                insert into artykul(art_id, prefiks, indeks, prefiks_indeks, nazwa, rodzaj, nr_stawki_vat) values (97701, 'MP', '97701', 'MP97701', 'Swieca', 'T', 97);
+                insert into dokument_mag(dokmag_id, kontr_id, kontr_skrot, numer, rodzaj, status, data_wystawienia, filia_id) values (97701, 97700, 'MUPA97', 'WZ/977/1', 'W', 'Z', now(), 1);
+                insert into dokument_mag_koszyk(guid, dokmag_wz_id, kontr_id) values ('g97701', 97701, 97700);
+                insert into pozycja(poz_id, dokmag_id, art_id, ilosc, cena, rabat_procentowy, nr_stawki_vat, zmieniona_nazwa, docelowo, sztywna_cena, status)
+                    values (97701, 97701, 97701, 2, 10, 0, 97, '', 'F', 'N', 'O');
+                insert into mupa_skan(poz_id, ilosc, uzyt_id, data_skan) values (97701, 2, 7, now());");
+        }
+
+        [Fact]
+        public void Scanned_shop_orders_are_invoiced_and_the_shop_is_told_they_are_prepared()
+        {
+            SeedShopOrder();
+            using (var shop = new Stubs.ShopApi.ShopApiStandIn(System.Configuration.ConfigurationManager.AppSettings["xpAdresSerwera"], "sklep97", "haslo97"))
+            {
+                shop.Orders["g97701"] = "Nowe";
+                Assert.True(new SVPartsMarket().ZafakturujZeskanowaneMuPa(97700, 7, 1, 1));
+                Assert.Equal("Przygotowane", shop.Orders["g97701"]);
+            }
+            int doksp = Db.Scalar<int>("select doksp_id from pozycja where poz_id = 97701");
+            Assert.Equal("F|97700", Db.Scalar<string>("select rodzaj || '|' || kontr_id from dokument_sp where doksp_id = @doksp", new { doksp }));
+        }
+
+        [Fact]
+        public void Invoicing_is_rolled_back_when_the_shop_refuses_the_status_change()
+        {
+            SeedShopOrder();
+            using (var shop = new Stubs.ShopApi.ShopApiStandIn(System.Configuration.ConfigurationManager.AppSettings["xpAdresSerwera"], "sklep97", "inne"))
+            {
+                shop.Orders["g97701"] = "Nowe";
+                Assert.False(new SVPartsMarket().ZafakturujZeskanowaneMuPa(97700, 7, 1, 1));
+                Assert.Equal("Nowe", shop.Orders["g97701"]);
+            }
+            Assert.Null(Db.Scalar<int?>("select doksp_id from pozycja where poz_id = 97701"));
+        }
     }
 }

@@ -20,7 +20,8 @@ namespace MotoDB.Tests.OnlineKsef
                 insert into s_magazyn(nr_magazynu, nazwa, filia_id, glowny_dla_filii) values (9761, 'M9761', 9761, 'T');
                 insert into artykul(art_id, prefiks, indeks, prefiks_indeks, nazwa, nr_cyvedor, rodzaj, aktywny, podstawowa_cena_zbytu, nr_waluty_zbytu, nr_stawki_vat, ilosc_sprzedazna) values
                     (97601, 'SC97', 'A', 'SC97A', 'Olej', 'SC97A', 'T', 'T', 40, 97, 97, 1), (97602, 'SC97', 'K', 'SC97K', 'Komplet', 'SC97K', 'K', 'T', 40, 97, 97, 1);
-                insert into magazyn(art_id, nr_magazynu, stan_calkowity, stan_rezerwacji, stan_wz) values (97601, 9761, 20, 2, 1);");
+                insert into magazyn(art_id, nr_magazynu, stan_calkowity, stan_rezerwacji, stan_wz) values (97601, 9761, 20, 2, 1);
+                insert into ustawienia(zaokr_detal) select '2' where not exists (select 1 from ustawienia);");
             var t = new DataTable();
             foreach (var c in new[] { "kontr_id", "filia_id", "nr_waluty" }) t.Columns.Add(c, typeof(int));
             foreach (var c in new[] { "wyliczanie_ujemnego_rabatu", "rodzaj_kraj" }) t.Columns.Add(c, typeof(string));

@@ -25,8 +25,8 @@ namespace MotoDB.Tests.Sales
                    delete from magazyn where art_id between 92001 and 92009;
                    insert into s_stawka_vat(nr_stawki_vat, procent_vat, oznaczenie) values (92, 23, '23');
                    insert into kontrahent(kontr_id, skrot, nazwa) values (92001, 'K92', 'Klient 92');
-                   insert into artykul(art_id, prefiks, indeks, nazwa, rodzaj, nr_stawki_vat, regeneracja_id) values
-                       (92001, 'P92', 'I1', 'Art 92 1', 'T', 92, null), (92002, 'P92', 'I2', 'Art 92 2', 'T', 92, null);
+                   insert into artykul(art_id, prefiks, indeks, prefiks_indeks, nazwa, rodzaj, nr_stawki_vat, regeneracja_id) values
+                       (92001, 'P92', 'I1', 'P92I1', 'Art 92 1', 'T', 92, null), (92002, 'P92', 'I2', 'P92I2', 'Art 92 2', 'T', 92, null);
                    insert into magazyn(art_id, nr_magazynu, stan_rezerwacji) values (92001, 92, 0), (92002, 92, 0);
                    delete from s_magazyn where nr_magazynu = 92; insert into s_magazyn(nr_magazynu, filia_id, nazwa, glowny_dla_filii) values (92, 92, 'M92', 'T')");
         }

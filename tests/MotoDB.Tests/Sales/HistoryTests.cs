@@ -56,5 +56,23 @@ namespace MotoDB.Tests.Sales
             Assert.True(sv.SprawdzCzyPozycjaZeskanowana(92401));
             Assert.False(sv.SprawdzCzyPozycjaZeskanowana(92400));
         }
-    }
+    
+        [Fact]
+        public void ArticleFlagsOfALineAndMotoProfitBonus()
+        {
+            Base();
+            Exec(@"delete from pozycja where poz_id between 92410 and 92411;
+                   update artykul set motoprofit = 'T', ekoprofit = 'N', wyprzedaz = 'T', niezwracalny = 'N', motoprofit_bonus_war = 2.5 where art_id = 92001;
+                   update artykul set motoprofit = 'N', ekoprofit = 'T', wyprzedaz = 'N', niezwracalny = 'T', motoprofit_bonus_war = null where art_id = 92002;
+                   insert into pozycja(poz_id, doksp_id, art_id, ilosc) values (92410, 92410, 92001, 1), (92411, 92410, 92002, 1)");
+            var sv = new SVPozycje();
+            Assert.Equal(new[] { true, false, true, false }, new[] { sv.SprawdzCzyPozycjaJestArtykulemMotoProfitu(92410), sv.SprawdzCzyPozycjaJestArtykulemEkoProfitu(92410),
+                sv.SprawdzCzyPozycjaJestArtykulemWyprzedazy(92410), sv.SprawdzCzyPozycjaJestArtykulemNZW(92410) });
+            Assert.Equal(new[] { false, true, false, true }, new[] { sv.SprawdzCzyPozycjaJestArtykulemMotoProfitu(92411), sv.SprawdzCzyPozycjaJestArtykulemEkoProfitu(92411),
+                sv.SprawdzCzyPozycjaJestArtykulemWyprzedazy(92411), sv.SprawdzCzyPozycjaJestArtykulemNZW(92411) });
+            // The workshop bonus is multiplied by the customer's multiplier; an article without a bonus is left alone.
+            sv.UpdatePositionMotoProfit(92410, "S1", 1.2m);
+            Assert.Equal("S1|3.0000;|", Scalar<string>("select string_agg(coalesce(motoprofitsegment, '') || '|' || coalesce(przemnozonybonuswarsztat::text, ''), ';' order by poz_id) from pozycja where poz_id in (92410, 92411)"));
+        }
+}
 }

@@ -48,7 +48,6 @@ namespace MotoDB.Tests.Sales
         {
             Base();
             Exec(@"delete from zaliczka where kontr_id = 92001; delete from pozycja where poz_id between 92110 and 92111; delete from dokument_sp where doksp_id = 92110;
-                   update artykul set prefiks_indeks = 'P92I1' where art_id = 92001;
                    insert into dokument_sp(doksp_id, rodzaj, kontr_id) values (92110, 'F', 92001);
                    insert into pozycja(poz_id, art_id, doksp_id, dokmag_id, ilosc) values (92110, 92001, 92110, 92110, 1), (92111, 92001, null, 92110, 1)");
             var repo = new ZaliczkaRepository();

@@ -13,11 +13,11 @@ namespace MotoDB.Tests.Turnover
     /// <summary>Receivables reports (contractors 98007/98008 of fiks group FX98007, branch 98007).</summary>
     public class ReceivablesTests
     {
-        const int F = 98007, K = 98007;
+        internal const int F = 98007, K = 98007;
         static readonly DateTime Day = DateTime.Today.AddDays(-20);
 
         /// <summary>Invoice 123 paid 23 and due 10 days ago (main branch); invoice 50 paid in full (second branch).</summary>
-        static void Documents()
+        internal static void Documents()
         {
             User(K, "Opiekun W98");
             Contractor(K, "T98W", K, fiks: "FX98007");

@@ -154,9 +154,8 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
                 var notInLocalisation = articles.Where(w => !positions.Any(a => a.ArticleId == w.Key)); //select not in, in cs
                 InsertArticleIntoLocalisation(documentId, notInLocalisation);
             }
-            // Inserted rows already carry their quantity. The positions returned come from the
-            // earlier read, so for an inserted article that read would also carry its quantity,
-            // and the addition would apply it a second time.
+            // Only articles already in the location are returned here, so the inserted ones are not
+            // added a second time.
             commandText = commandText.Replace('-', '+');
             return positions;
         }
@@ -170,11 +169,13 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
         /// <param name="notInLocalisation"></param>
         private void InsertArticleIntoLocalisation(int documentId, IEnumerable<KeyValuePair<int, decimal>> notInLocalisation)
         {
-            // The mag_id column receives the document id, not a warehouse number. The location
+            // mag_id is the article's stock row in the location's warehouse. The location
             // subquery must return a single row, otherwise PostgreSQL raises an error.
             const string query = @"INSERT INTO mbiz.mag_lokalizacja
                                (lokalizacja_id, mag_id, art_id, stan_calkowity, domyslna)
-                               VALUES((SELECT lokalizacja_id FROM remanent_cz_dokumenty_powiazanie WHERE dokument_id = :documentId), :documentId2, :articleId, :qty, 'N'::bpchar);";
+                               VALUES((SELECT lokalizacja_id FROM remanent_cz_dokumenty_powiazanie WHERE dokument_id = :documentId),
+                               (SELECT m.mag_id FROM magazyn m JOIN s_lokalizacja l ON l.nr_magazynu = m.nr_magazynu JOIN remanent_cz_dokumenty_powiazanie r ON r.lokalizacja_id = l.lokalizacja_id WHERE r.dokument_id = :documentId2 AND m.art_id = :articleId),
+                               :articleId, :qty, 'N'::bpchar);";
 
             using (var conn = new SVDBManager().GetConnectionPostG())
             {
@@ -229,12 +230,13 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
         /// <returns></returns>
         private LocalisationQtyDTO[] GetLocalisationWarehouseData_dokument_sp(int docId)
         {
-            // The dokument_mag join contributes no columns. LocalisationId is null, and maps to 0,
-            // when no link row exists.
+            // The dokument_mag join contributes no columns. Only articles already in the linked
+            // location are returned.
             const string query = @"SELECT poz.art_id as ArticleId, poz.ilosc as Qty, rem.lokalizacja_id as LocalisationId
                               FROM pozycja poz
                               LEFT JOIN dokument_mag dmag ON dmag.dokmag_id = poz.dokmag_id
                               LEFT JOIN remanent_cz_dokumenty_powiazanie rem ON rem.dokument_id = poz.doksp_id
+                              JOIN mag_lokalizacja ml ON ml.lokalizacja_id = rem.lokalizacja_id AND ml.art_id = poz.art_id
                               WHERE poz.doksp_id = :docId;";
             try
             {

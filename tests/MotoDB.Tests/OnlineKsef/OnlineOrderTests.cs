@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using SelroTro.MotoDB.Cls;
+using SelroTro.MotoDB.Online;
+using SelroTro.ProfiBiznesWS;
+using Xunit;
+
+namespace MotoDB.Tests.OnlineKsef
+{
+    /// <summary>The customer web service's order (ZamowTowaryPH) as the service host calls it.</summary>
+    public class OnlineOrderTests
+    {
+        /// <summary>The host's log, as the web service passes it in: here it keeps the answers and errors.</summary>
+        sealed class HostLog : IWebServiceLogger
+        {
+            public readonly List<string> Errors = new List<string>();
+            public List<CLZamowienie> Answered;
+            public void ZapiszPytanieWsLog(List<CLZamowienie> l, int k, string m, string n, string g, string z, string h) { }
+            public void ZapiszPytanieWsLog(List<CLZamowienie> l, int k, string m, string n, string g, string z) { }
+            public void ZapiszPytanieWsLog(string p, string o, int k, string m, string n, string g) { }
+            public void ZapiszOdpowiedzWsLog(List<CLZamowienie> l) => Answered = l;
+            public void ZapiszPytOdpWsLog(List<string> p, List<string> o, int k, string m, string n, string g) { }
+            public void ZapiszWLoguBlad(string f, string o, Exception ex) => Errors.Add(f + ": " + o + " " + ex?.Message);
+        }
+
+        static void Seed()
+        {
+            Db.Exec(@"delete from kontrahent where kontr_id = 97800; delete from s_filia where filia_id = 9781; delete from s_magazyn where nr_magazynu = 9781;
+                delete from magazyn where art_id = 97801; delete from artykul where art_id = 97801;
+                delete from s_stawka_vat where nr_stawki_vat = 97; delete from s_waluta where nr_waluty = 97;
+                insert into s_stawka_vat(nr_stawki_vat, procent_vat, oznaczenie) values (97, 23, '23%');
+                insert into s_waluta(nr_waluty, symbol) values (97, 'P97');
+                insert into s_filia(filia_id, nazwa) values (9781, 'F9781');
+                insert into s_magazyn(nr_magazynu, nazwa, filia_id, glowny_dla_filii) values (9781, 'M9781', 9781, 'T');
+                insert into artykul(art_id, prefiks, indeks, prefiks_indeks, nazwa, nr_cyvedor, rodzaj, aktywny, podstawowa_cena_zbytu, nr_waluty_zbytu, nr_stawki_vat, ilosc_sprzedazna)
+                    values (97801, 'ON97', 'A', 'ON97A', 'Amortyzator', 'ON97A', 'T', 'T', 100, 97, 97, 1);
+                insert into magazyn(art_id, nr_magazynu, stan_calkowity) values (97801, 9781, 3);
+                insert into kontrahent(kontr_id, skrot, nazwa, fiks, nr_cyvedor, aktywny, filia_id, nr_waluty, rodzaj_blokady, rodzaj_kraj, skonto_internet, wyliczanie_ujemnego_rabatu)
+                    values (97800, 'ONL97', 'Warsztat online', 'FX97', 'CY97', 'T', 9781, 97, 'Z', 'K', 0, 'N');
+                insert into ustawienia(zaokr_detal) select '2' where not exists (select 1 from ustawienia);");
+        }
+
+        static PurchaseProductsOnlineCommand Order(string fiks) =>
+            new PurchaseProductsOnlineCommand(fiks, "CY97", new List<string> { "ON97A|2|F", "ON97NONE|1", "GUID|g97801|G" }, false, "test", "", false, "127.0.0.1");
+
+        [Fact]
+        public void A_blocked_customer_is_answered_with_stock_and_prices_only()
+        {
+            Seed();
+            var log = new HostLog();
+            var answer = new PurchaseProductsOnlineCommandHandler(log, null, new IPv4Provider()).Handle(Order("FX97"));
+            Assert.Equal(new[] { "Z|3.0000|0|100.00|100.00|23", "Z|-2|-2|-2|-2|-2" }, answer);
+            Assert.Equal(2, log.Answered.Count);
+            Assert.Empty(log.Errors);
+        }
+
+        [Fact]
+        public void An_unknown_customer_gets_one_authorisation_error_line()
+        {
+            Seed();
+            var log = new HostLog();
+            var answer = new PurchaseProductsOnlineCommandHandler(log, null, new IPv4Provider()).Handle(Order("NOFX97"));
+            Assert.Equal("Błąd autoryzacji użytkownika. Fiks: NOFX97 Nr kontrahenta: CY97", Assert.Single(answer));
+            Assert.Single(log.Errors);
+        }
+
+        [Fact]
+        public void The_callers_ipv4_address_is_resolved()
+        {
+            Assert.Equal("127.0.0.1", new IPv4Provider().GetAddress("127.0.0.1"));
+            Assert.Matches(@"^\d+\.\d+\.\d+\.\d+$", new IPv4Provider().GetAddress("localhost"));
+        }
+    }
+}
