@@ -559,10 +559,10 @@ namespace SelroTro.MotoDB
                         decimal ilosc_sprzedazna = decimal.Parse(dr_art.GetValue(dr_art.GetOrdinal("ilosc_sprzedazna")).ToString());
 
                         // In this mode articles are skipped unless the ownership read from
-                        // s_prefiks@mpstany is "G"; the reader is left open by continue.
+                        // mpstany.s_prefiks (the other database "mpstany", here a schema) is "G"; the reader is left open by continue.
                         if (geparts && !kejparts)
                         {
-                            if (new PgSqlCommand("select wlasnosc from s_prefiks@mpstany", conn).ExecuteScalar().ToString() != "G")
+                            if (new PgSqlCommand("select wlasnosc from mpstany.s_prefiks", conn).ExecuteScalar().ToString() != "G")
                                 continue;
                         }
 

@@ -536,14 +536,13 @@ namespace SelroTro.MotoDB
 
                 PgSqlCommand command2 = new PgSqlCommand("select ilosc from DOSTAWA_POZ_SKANOWANIE ps where Ps.poz_skan_ID = :psid", polaczenie);
                 command2.Parameters.AddWithValue("psid", poz_skan_id);
-                int ilos = 0;
+                decimal ilos = 0;
                 result = command2.ExecuteScalar();
                 // A missing scan id leaves ilos at 0, so the delete and updates below change
-                // nothing. Int32.Parse throws on a fractional quantity, and the catch reports
-                // failure.
+                // nothing.
                 if (result != null && result.ToString() != "")
                 {
-                    ilos = Int32.Parse(result.ToString());
+                    ilos = decimal.Parse(result.ToString());
                 }
 
                 command2.CommandText = "delete from DOSTAWA_POZ_SKANOWANIE where POZ_skan_ID = :psid";

@@ -92,17 +92,16 @@ namespace SelroTro.MotoDB
                 {
                     if (ZwrocCeneIloscPoKorektach(regPozId, 0, out regCenaPoKorektach, out regIlosc, true, conn))
                     {
-                        // Quantity to return against the linked line. When its current quantity
-                        // covers the return, all of it goes there; otherwise only the shortfall
-                        // does. Example: regIlosc 3 and do_zwrotu 5 give zwrotReg 2 and iloscReg
-                        // 1.
+                        // Quantity to return against the linked line: the whole return when its
+                        // current quantity covers it, otherwise all it holds. Example: regIlosc 3
+                        // and do_zwrotu 5 give zwrotReg 3 and iloscReg 0.
                         if (regIlosc >= do_zwrotu)
                         {
                             zwrotReg = do_zwrotu;
                         }
                         else
                         {
-                            zwrotReg = do_zwrotu - regIlosc;
+                            zwrotReg = regIlosc;
                         }
                         iloscReg = regIlosc - zwrotReg;
                     }

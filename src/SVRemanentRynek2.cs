@@ -40,9 +40,9 @@ namespace SelroTro.MotoDB
                             unikalnyDok_id = (int)reader.GetDecimal(0);
                             reader.Close();
                             polecenie = new Devart.Data.PostgreSql.PgSqlCommand(@"update pozycja set doksp_id=" + unikalnyDok_id.ToString() + @" where doksp_id in 
-																					(select doksp_id from dokument_sp where rodzaj='N' and status='Z' and filia_id=" + filia_id.ToString() + " and doksp_id<>" + unikalnyDok_id.ToString() + ")", conn);
+																					(select doksp_id from dokument_sp where rodzaj='N' and status='Z' and filia_id=" + filia_id.ToString() + " and doksp_id<>" + unikalnyDok_id.ToString() + string.Format(" AND znacznik != {0} ", 16384) + ")", conn);
                             polecenie.ExecuteNonQuery();
-                            polecenie = new Devart.Data.PostgreSql.PgSqlCommand(@"delete from dokument_sp where rodzaj='N' and status='Z' and filia_id=" + filia_id.ToString() + " and doksp_id<>" + unikalnyDok_id.ToString(), conn);
+                            polecenie = new Devart.Data.PostgreSql.PgSqlCommand(@"delete from dokument_sp where rodzaj='N' and status='Z' and filia_id=" + filia_id.ToString() + " and doksp_id<>" + unikalnyDok_id.ToString() + string.Format(" AND znacznik != {0} ", 16384), conn);
                             polecenie.ExecuteNonQuery();
                         }
                         else
@@ -57,7 +57,7 @@ namespace SelroTro.MotoDB
                     {
                         // After the merge, normally a single document remains. Each one is
                         // summarised again after its surplus is booked.
-                        Devart.Data.PostgreSql.PgSqlDataAdapter da = new Devart.Data.PostgreSql.PgSqlDataAdapter("select * from dokument_sp where rodzaj='N' and status='Z' and filia_id=" + filia_id.ToString(), conn);
+                        Devart.Data.PostgreSql.PgSqlDataAdapter da = new Devart.Data.PostgreSql.PgSqlDataAdapter("select * from dokument_sp where rodzaj='N' and status='Z' and filia_id=" + filia_id.ToString() + string.Format(" AND znacznik != {0} ", 16384), conn);
                         DataSet ds = new DataSet();
                         da.Fill(ds);
                         foreach (DataRow Dr in ds.Tables[0].Rows)
@@ -379,8 +379,8 @@ namespace SelroTro.MotoDB
 
                     // With dok_id 0, all open stocktaking shortage documents of the branch are
                     // merged into the one with the lowest id: lines are moved first, then the
-                    // emptied headers are deleted. Documents flagged 16384 are not picked as the
-                    // target, but the move and delete cover every open one.
+                    // emptied headers are deleted. Documents flagged 16384 (partial stocktake) are
+                    // left out.
                     if (dok_id == 0)
                     {
                         polecenieS = @"select dokmag_id from dokument_mag where rodzaj='Y' and status='Z' and filia_id=" + filia_id.ToString() + string.Format(" AND znacznik_mag != {0} ", 16384) + " order by dokmag_id";
@@ -397,9 +397,9 @@ namespace SelroTro.MotoDB
                             unikalnyDok_id = (int)reader.GetDecimal(0);
                             reader.Close();
                             polecenieS = @"update pozycja set dokmag_id=" + unikalnyDok_id.ToString() + @" where dokmag_id in 
-																					(select dokmag_id from dokument_mag where rodzaj='Y' and status='Z' and filia_id=" + filia_id.ToString() + " and dokmag_id<>" + unikalnyDok_id.ToString() + ")";
+																					(select dokmag_id from dokument_mag where rodzaj='Y' and status='Z' and filia_id=" + filia_id.ToString() + " and dokmag_id<>" + unikalnyDok_id.ToString() + string.Format(" AND znacznik_mag != {0} ", 16384) + ")";
                             new Devart.Data.PostgreSql.PgSqlCommand(polecenieS, conn).ExecuteNonQuery();
-                            polecenieS = @"delete from dokument_mag where rodzaj='Y' and status='Z' and filia_id=" + filia_id.ToString() + " and dokmag_id<>" + unikalnyDok_id.ToString();
+                            polecenieS = @"delete from dokument_mag where rodzaj='Y' and status='Z' and filia_id=" + filia_id.ToString() + " and dokmag_id<>" + unikalnyDok_id.ToString() + string.Format(" AND znacznik_mag != {0} ", 16384);
                             new Devart.Data.PostgreSql.PgSqlCommand(polecenieS, conn).ExecuteNonQuery();
                             dok_id = unikalnyDok_id;
                         }

@@ -506,6 +506,8 @@ namespace SelroTro.MotoDB
 						if (int.Parse(r[0]) > 0)
 							zam.PozIdWiazanieOczek = int.Parse(r[0]);
 						zam.IloscOczekujacychDoZalozenia = ilosc - zam.IloscZamowionaPH;
+						// the shortfall is what the caller orders further from its supplier (MP)
+						zam.IloscDoZamowieniaMP = zam.IloscOczekujacychDoZalozenia;
 					}
 					ZalozRezerwacjeOczekujace(zamowienia, dr_kontr, odblok_czas, uwagiMco, odbiorOsobisty, login, conn);
 					if (odblok_czas)

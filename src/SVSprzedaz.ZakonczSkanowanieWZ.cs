@@ -405,9 +405,8 @@ select p.*, d.filia_id, p.nr_magazynu_poz as nr_magazynu from pozycja p, dokumen
 						return 0;
 					}
 
-					// Depends on how GetInt handles a NULL max();
-					// ZwrocRezerwacjeKontrahentTechniczny is meant to return 0 when none is found.
-					return reader.GetInt(0);
+					// max() of no rows is NULL: no reservation yet gives 0.
+					return reader.IsDBNull(0) ? 0 : reader.GetInt(0);
 				}
 			}
 		}

@@ -430,7 +430,7 @@ namespace SelroTro.MotoDB
             cmd.Parameters.AddWithValue("nrProf", nrProfilu);
             // One command is reused for every statement; only nrUp changes between executions, and
             // nrProf stays bound.
-            cmd.Parameters.Add("nrUp", PgSqlType.VarChar);
+            cmd.Parameters.Add("nrUp", PgSqlType.Int);
 
             List<string> zmiany = new List<string>();
 
@@ -524,7 +524,7 @@ namespace SelroTro.MotoDB
                 cmd.ExecuteNonQuery();
 
                 cmd.Parameters.Add("filiaId", PgSqlType.Int);
-                cmd.Parameters.Add("nrUp", PgSqlType.VarChar);
+                cmd.Parameters.Add("nrUp", PgSqlType.Int);
 
                 cmd.CommandText = "insert into u_uprawnienie_uzytkownik (uzyt_id,nr_uprawnienia, filia_id) values (:uzytid,:nrUp, :filiaId)";
 

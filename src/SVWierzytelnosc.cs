@@ -1311,7 +1311,7 @@ namespace SelroTro.MotoDB
 								  and w.typ = 'W'	
 								  and W.ZBIORCZA_ID = zk.zbiorcza_id 
 								  and w.KONTR_id in " + contratori + s_plat +
-               "order by wierz_id  desc", conn).Fill(ds);
+               " order by wierz_id  desc", conn).Fill(ds);
 										
 
 			return ds.Tables[0];

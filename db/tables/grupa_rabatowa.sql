@@ -5,5 +5,5 @@ CREATE TABLE mbiz.grupa_rabatowa (
     domyslny_rabat numeric(9,2),
     rodzic_id integer,
     czy_nowa boolean DEFAULT true,
-    min_marza numeric(9,2)
+    min_marza numeric(9,2), edit boolean DEFAULT true, przedzial_cenowy_id integer
 );

@@ -22,5 +22,9 @@ CREATE TABLE mbiz.s_filia (
     kod_us varchar(10),
     email varchar(100),
     skrot varchar(20), kasa_id integer, filia_id_nadrzedna integer, zamowienie_od time, zamowienie_do time, weekend_zamowienie_od time, weekend_zamowienie_do time, obsluga_magazyn varchar(1) DEFAULT 'N', lp_bez_obsl_mag varchar(1) DEFAULT 'N', rozdzielanie_wz_obsluga_magazynowa varchar(1) DEFAULT 'N', obsluga_zamawiania_godzinowego varchar(1) DEFAULT 'N', rachunek varchar(60),
-    nr_telefonu varchar(30), bank varchar(100), info_punkt varchar(500)
+    nr_telefonu varchar(30), bank varchar(100), info_punkt varchar(500),
+    kontrola_dostaw_skan varchar(1) DEFAULT 'N'
 );
+-- new branch ids (SVUzytkownik.ZapiszFilie)
+DROP SEQUENCE IF EXISTS mbiz.s_filia_filia_id_seq;
+CREATE SEQUENCE mbiz.s_filia_filia_id_seq;

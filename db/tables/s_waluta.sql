@@ -6,5 +6,5 @@ CREATE TABLE mbiz.s_waluta (
     aktywna varchar(1) DEFAULT 'T',
     domyslna varchar(1) DEFAULT 'N',
     nr_waluty_org integer,
-    nr_waluty_akt integer, kurs_przejscia numeric(14,6)
+    nr_waluty_akt integer, kurs_przejscia numeric(14,6), panstwo varchar(60)
 );

@@ -38,7 +38,7 @@ namespace SelroTro.MotoDB.Utilities
                                                      left outer join pozycja_zrodlo pzr using(poz_id)
                                                      left outer join artykul a 
                                                         on a.art_id = p.art_id 
-                                                     where (p.poz_id = :entryId and p.poz_id_pz is not null) or pzr.poz_id = :entryId or a.rodzaj in ('Z','U'))";
+                                                     where (p.poz_id = :entryId and p.poz_id_pz is not null) or pzr.poz_id = :entryId or (p.poz_id = :entryId and a.rodzaj in ('Z','U')))";
       if (_dbConnection.QuerySingleOrDefault<bool>(selectPelnaPozycja, new { entryId }))
       {
         return true;

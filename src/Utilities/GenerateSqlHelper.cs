@@ -47,10 +47,9 @@ namespace SelroTro.MotoDB.Utilities
         throw new Exception("Nie powiodło się konstruowanie zapytania do bazy (Weryfikacja stanow lokalizacji)");
 
       }
-      // The branch filter is appended with AND, so -1 is the only value that skips it; with
-      // neither other filter set, the SQL has AND without WHERE.
+      // -1 is the only value that skips the branch filter; it opens the WHERE when no other filter did.
       if (selectedBranch != -1)
-        sql += "AND smag.filia_id = :selectedBranch ";
+        sql += (sql.Length == 0 ? " WHERE " : "AND ") + "smag.filia_id = :selectedBranch ";
 
       return sql;
     }

@@ -25,7 +25,9 @@ namespace Devart.Data.PostgreSql
         public override bool DesignTimeVisible { get; set; }
         public override UpdateRowSource UpdatedRowSource { get; set; } = UpdateRowSource.Both;
         public new PgSqlConnection Connection { get; set; }
-        public new PgSqlTransaction Transaction { get; set; }
+        PgSqlTransaction _transaction;
+        // As with Devart, a command on a connection with an open transaction takes part in it and reports it.
+        public new PgSqlTransaction Transaction { get => _transaction ?? Connection?.OpenTransaction; set => _transaction = value; }
         public new PgSqlParameterCollection Parameters => _parameters;
 
         protected override DbConnection DbConnection { get => Connection; set => Connection = (PgSqlConnection)value; }

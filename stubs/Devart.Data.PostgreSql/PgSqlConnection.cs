@@ -49,6 +49,7 @@ namespace Devart.Data.PostgreSql
         public override void ChangeDatabase(string databaseName) => Inner.ChangeDatabase(databaseName);
 
         PgSqlTransaction _transaction;
+        internal PgSqlTransaction OpenTransaction => _transaction?.Connection != null ? _transaction : null;
 
         public new PgSqlTransaction BeginTransaction() => BeginTransaction(IsolationLevel.Unspecified);
         public new PgSqlTransaction BeginTransaction(IsolationLevel isolationLevel) => _transaction = new PgSqlTransaction(this, Inner.BeginTransaction(isolationLevel));

@@ -1,4 +1,5 @@
 // Stand-in for the Devart dotConnect for PostgreSQL driver: hands on to Npgsql.
+using System;
 using System.Data;
 using System.Data.Common;
 using Npgsql;
@@ -12,7 +13,13 @@ namespace Devart.Data.PostgreSql
 
         internal PgSqlTransaction(PgSqlConnection connection, NpgsqlTransaction inner) { _connection = connection; Inner = inner; }
 
-        public new PgSqlConnection Connection => Inner.Connection == null ? null : _connection;
+        bool _disposed;
+
+        // null once the transaction has ended (committed, rolled back or disposed)
+        public new PgSqlConnection Connection
+        {
+            get { try { return _disposed || Inner.Connection == null ? null : _connection; } catch (ObjectDisposedException) { return null; } }
+        }
         protected override DbConnection DbConnection => Connection;
         public override IsolationLevel IsolationLevel => Inner.IsolationLevel;
 
@@ -21,7 +28,7 @@ namespace Devart.Data.PostgreSql
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing) Inner.Dispose();
+            if (disposing) { _disposed = true; Inner.Dispose(); }
             base.Dispose(disposing);
         }
     }

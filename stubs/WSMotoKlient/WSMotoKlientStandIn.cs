@@ -1,7 +1,7 @@
 // Stand-in for the group's WSMotoKlient SOAP service (ASMX, namespace http://parts-wholesale.example/), called by
 // MotoDB through WSMotoKlientRef.WSMotoKlient (address: setting MotoDB_WSMotoKlientRef_WSMotoKlient, or the
 // caller's "adres" + "WSMotoKlient.asmx"). It keeps its own data: registered clients (fiks, cyvedor number, pin),
-// an article catalogue, each client's consignment ("komis") stock, its consignment invoices and the consignment
+// an article catalogue with the centre's stock (sold by ZamowTowaryPH), each client's consignment ("komis") stock, its consignment invoices and the consignment
 // lines deleted at the centre; it runs the operations that MotoDB calls on that data. Other operations answer
 // with a SOAP fault.
 using System;
@@ -18,7 +18,7 @@ namespace Stubs.WSMotoKlient
         public sealed class Article
         {
             public string Prefiks, Indeks, Nazwa, Symbol, Rodzaj = "T";
-            public decimal CenaBrutto;
+            public decimal CenaBrutto, CenaNetto, Vat = 23, Stan;
             public int ArtId, NrDostawcy, NrJednostkiMiary = 1, NrStawkiVat = 1, RegeneracjaId;
         }
 
@@ -93,6 +93,24 @@ namespace Stubs.WSMotoKlient
                         ? string.Join("|", a.Prefiks, a.Indeks, a.Nazwa, Dec(a.CenaBrutto), a.Symbol, a.NrDostawcy, a.NrJednostkiMiary,
                             a.NrStawkiVat, a.ArtId, a.RegeneracjaId, a.Rodzaj)
                         : "-2|-2").ToArray()) };
+                case "ZamowTowaryPH":
+                {
+                    // An order "number|quantity[|target]" (+ "GUID|..|G") is sold from the centre's stock; one answer line per
+                    // article as the group's service gives it: retail|net|VAT|sold|ordered further|still to order|sale unit.
+                    if (!_clients.ContainsKey(Str(req, "fiks") + "/" + Str(req, "nr_kontrahenta_cyvedor")))
+                        return new[] { R("ZamowTowaryPHResult", new[] { "Błąd autoryzacji użytkownika. Fiks: " + Str(req, "fiks") }) };
+                    var answer = new List<string>();
+                    foreach (var f in Arr(req, "lista_nr_cyvedor_ilosc").Select(l => l.Split('|')).Where(f => !f[0].Equals("GUID", StringComparison.OrdinalIgnoreCase)))
+                    {
+                        var a = _articles.Values.FirstOrDefault(x => x.Symbol == f[0] || x.Prefiks + x.Indeks == f[0]);
+                        if (a == null) { answer.Add("-2|-2|-2|-2|-2|-2|-2"); continue; }
+                        decimal sold = System.Math.Min(a.Stan, decimal.Parse(f[1], CultureInfo.InvariantCulture));
+                        a.Stan -= sold;
+                        answer.Add(string.Join("|", Dec(a.CenaBrutto), Dec(a.CenaNetto), a.Vat.ToString(CultureInfo.InvariantCulture),
+                            sold.ToString(CultureInfo.InvariantCulture), "0", "0", "1"));
+                    }
+                    return new[] { R("ZamowTowaryPHResult", answer.ToArray()) };
+                }
                 case "ZwrocWartoscKomisu":
                 {
                     var c = Auth(req);

@@ -72,14 +72,11 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
             }
         }
 
-        /// <summary>
-        /// Filters on rodzic_id, while the other queries in this class use grupa_id.
-        /// </summary>
         public RotacjaDTO[] GetAllPositions(int idOfSubGroup)
         {
             string selectQuery = @"SELECT rot_id, grupa_id, nazwa_rotacji, wartosc_domyslna  
                                 FROM Rotacja
-                                WHERE rodzic_id = :rodzicId";
+                                WHERE grupa_id = :rodzicId";
             try
             {
                 using (PgSqlConnection connection = _conn.Open())

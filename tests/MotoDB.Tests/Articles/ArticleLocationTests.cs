@@ -20,14 +20,17 @@ namespace MotoDB.Tests.Articles
             Assert.All(read, l => Assert.Equal("A-01", l.Location));
             Assert.Empty(sv.ZwrocLokalizacjeArtykulow(new int[0], 1));
 
-            Db.Exec("delete from s_magazyn where nr_magazynu = 96490; insert into s_magazyn (nr_magazynu, nazwa, obsluga_terminali) values (96490, 'T96 terminal', 'T')");
+            Db.Exec(@"delete from s_magazyn where nr_magazynu in (96490, 96491); insert into s_magazyn (nr_magazynu, nazwa, obsluga_terminali) values (96490, 'T96 terminal', 'T'), (96491, 'T96', 'N');
+                      insert into magazyn (art_id, nr_magazynu, stan_calkowity, stan_wz) values (96401, 96491, 5, 2)");
             try
             {
                 Assert.Throws<NotSupportedException>(() => sv.UstawLokalizacjeArtykulow("B", 96490, new[] { 96401 }));
                 Assert.Empty(sv.ZwrocLokalizacjeArtykulow(new[] { 96401 }, 96490));
+                var stock = sv.ReturnStockStatusForItem(new System.Collections.Generic.List<int> { 96401 }).Single();
+                Assert.Equal(3m, stock.Stock);
+                Assert.Equal("T96", stock.WarehouseName);
             }
-            finally { Db.Exec("delete from s_magazyn where nr_magazynu = 96490"); }
-            Assert.Equal(3m, sv.ReturnStockStatusForItem(new System.Collections.Generic.List<int> { 96401 }).Where(s => s.ArtId == 96401).Sum(s => 3m));
+            finally { Db.Exec("delete from s_magazyn where nr_magazynu in (96490, 96491)"); }
         }
 
         [Fact]

@@ -61,5 +61,50 @@ namespace MotoDB.Tests.Articles
             Assert.Contains(kit, r => r.Split('$')[1].StartsWith("96111|") && decimal.Parse(r.Split('$')[0]) == 2m);
             Assert.Empty(sv.ZwrocArtykulySzukaj(0, "%LIST%", 'B', "prefiks_indeks", true, 1, 1, 1, false, 0, prz, ke, kd, false, false));
         }
+        [Fact]
+        public void OtherReadsAndWritesListsLostSalesSalesPriceWithHistoryAndExport()
+        {
+            Db.Article(96121, "T9I", "O1", 10m, 20m);
+            Db.Article(96122, "T9I", "O2", 10m, 30m);
+            Db.Exec(@"update artykul set tecdoc_nr = 'TD1', dl_nr = 'DL1', nr_cyvedor = 'T9IO1', niezwracalny = 'T' where art_id = 96121;
+                      update artykul set regeneracja_id = 96122 where art_id = 96121; update artykul set nr_waluty_zbytu = 961 where art_id = 96122;
+                      delete from kurs where nr_waluty = 961; insert into kurs (id_tabeli, nr_waluty, kurs) values (96100, 961, 2);
+                      delete from tabela_kursow where id_tabeli = 96100; insert into tabela_kursow (id_tabeli, rodzaj, numer_tabeli, data_obowiazywania) values (96100, 'P', 'T96/O', '2001-02-01');
+                      update magazyn set cena_zakupu_fifo = 7 where art_id = 96121;
+                      delete from sprzedaz_utracona where art_id = 96121;
+                      insert into sprzedaz_utracona (art_id, ilosc, data_utraty) values (96121, 2, '2026-03-01 10:00'), (96121, 3, '2026-03-31 23:00'), (96121, 4, '2026-04-01');
+                      insert into h_tabele (nr_tabeli, nazwa, h_nazwa) select 96100, 'ARTYKUL', 'h_zmiany' where not exists (select 1 from h_tabele where nazwa = 'ARTYKUL')");
+            var sv = new SVArtykul();
+            Assert.Equal(5m, sv.UtraconaSprzedaz(96121, new DateTime(2026, 3, 1), new DateTime(2026, 3, 31)));
+            Assert.Equal(0m, sv.UtraconaSprzedaz(96121, new DateTime(2025, 1, 1), new DateTime(2025, 1, 2)));
+
+            Assert.True(sv.ZapiszCeneZbytu(new[] { "96121|25.5", "96122|30" }, 7));
+            Assert.Equal(25.5m, Db.Scalar<decimal>("select podstawowa_cena_zbytu from artykul where art_id = 96121"));
+            // History is written on its own thread.
+            string hist = null;
+            for (int i = 0; i < 50 && hist == null; i++, System.Threading.Thread.Sleep(100)) hist = Db.Scalar<string>(@"select z.nowa || '|' || trim(trailing '.' from trim(trailing '0' from z.stara)) from historia h join h_tabele t on t.nr_tabeli = h.nr_tabeli and t.nazwa = 'ARTYKUL'
+                join h_zmiany z on z.hist_id = h.hist_id where h.klucz = 96121 and h.uzyt_id = 7 and h.czas_zmiany > now() - interval '1 minute' order by h.hist_id desc limit 1");
+            Assert.Equal("25.5|20", hist.Replace(',', '.'));
+            Assert.False(sv.ZapiszCeneZbytu(new[] { "96121" }, 7));
+
+            var td = sv.GetTDShopsExportArticle().Single(a => a.NrCyvedor == "T9IO1");
+            Assert.Equal("TD1", td.TecDocnr);
+            Assert.False(td.Return);
+
+            string[] dane = sv.ZwrocDaneArtykulu(new[] { "T9IO2", "T9INONE" });
+            Assert.Equal("T9I|O2|Art O2|60.00", string.Join("|", dane[0].Split('|').Take(4)));
+            Assert.Equal("-2|-2", dane[1]);
+            Assert.Equal(new[] { "T9INONE" }, sv.WeryfikujListeArtykulow(new[] { "T9IO1", "T9INONE" }));
+            Assert.Equal(96122, Convert.ToInt32(sv.ZwrocWierszArtykulu("T9I", "O2")["art_id"]));
+            Assert.Equal("Art O1", sv.GetArticleName("T9I", "O1"));
+            Assert.Equal(96121, sv.GetArticleId("T9I", "O1"));
+            Assert.Equal(0, sv.GetArticleId("T9I", "NONE"));
+            Assert.Equal(new[] { "T9I - O1 - Art O1" }, sv.GetArticlesShortInfo(new[] { 96121 }));
+            Assert.Equal("O2", sv.ZwrocPrefiksIndeks(96122).Indeks);
+            Assert.StartsWith("96121|", sv.DajArtykul(96121));
+            var marza = sv.ZwrocArtykulDlaMarzy("T9IO1", 1);
+            Assert.Equal(7m, marza.Cena_zakupu_fifo);
+            Assert.Equal("a b''c", sv.WyczyscNiedozwoloneZnakiXml("a\u0001b\"c"));
+        }
     }
 }

@@ -75,5 +75,88 @@ namespace MotoDB.Tests.Contractors
             Assert.Equal(91401, sv.ZwrocIDUzytkownika("TEST91401"));
             Assert.Equal(2000, sv.ZwrocIDUzytkownika("NIEMA91401"));
         }
+
+        [Fact]
+        public void UserIsCreatedLogsInAndItsSessionIsTracked()
+        {
+            Db.Exec("delete from mb_zalogowani where uzyt_id in (select uzyt_id from uzytkownik where login = 'JAN91611'); delete from uzytkownik where login = 'JAN91611'");
+            Db.Exec("select setval('uzytkownik_uzyt_id_seq', greatest((select max(uzyt_id) from uzytkownik), 1))");
+            var sv = new SVUzytkownik();
+            Assert.Equal('o', sv.ZapiszUzytkownika(new[] { "login|JAN91611|s", "haslo|SEKRET|s", "nazwisko_imie|Jan Test|s" }, "JAN91611", "SEKRET", out int id));
+            Assert.Equal('s', sv.ZapiszUzytkownika(new[] { "login|JAN91611|s" }, "JAN91611", "SEKRET", out _));
+            var row = Assert.Single(sv.ZwrocDaneUzytkownika("JAN91611", "", "SEKRET").Rows.Cast<System.Data.DataRow>());
+            Assert.Equal(id, System.Convert.ToInt32(row["uzyt_id"]));
+            Assert.Matches("^UZ[0-9]{13}$", row["kod_kreskowy"].ToString());
+            Assert.Empty(sv.ZwrocDaneUzytkownika("JAN91611", "", "ZLE").Rows);
+            Assert.Null(sv.ZapiszSprawdzLogowanieUzytkownika(id, "Jan", "PC1", "g91611"));
+            Assert.Equal("PC1", sv.ZapiszSprawdzLogowanieUzytkownika(id, "Jan", "PC2", "g2").Rows[0]["pc"]);
+            Assert.False(sv.CzyUzytkownikUbity(id, "g91611"));
+            sv.UsunLogowanieUzytkownika(id);
+            Assert.True(sv.CzyUzytkownikUbity(id, "g91611"));
+        }
+
+        [Fact]
+        public void PermissionIsProfileRightToggledByBranchOverrideAndAlwaysGrantedToAdmin()
+        {
+            Db.Exec("delete from uzytkownik where uzyt_id in (91621, 91622); delete from u_uprawnienie_uzytkownik where uzyt_id in (91621, 91622); delete from u_uprawnienie_profil where nr_profilu_uzyt = 91620");
+            Db.Exec("delete from u_s_uprawnienie where nr_uprawnienia between 91621 and 91623; delete from u_s_profil where nr_profilu_uzyt = 91620");
+            Db.Exec("insert into u_s_profil values (91620, 'P91620'); insert into u_s_uprawnienie (nr_uprawnienia, identyfikator, kod) values (91621, 'A', 'K91621'), (91622, 'B', 'K91622'), (91623, 'C', 'K91623')");
+            Db.Exec("insert into uzytkownik (uzyt_id, login, nr_profilu_uzyt, admin) values (91621, 'u91621', 91620, 'N'), (91622, 'u91622', 91620, 'T')");
+            var sv = new SVUprawnienia();
+            Assert.True(sv.ZapiszUprawnienia(new[] { "91621", "91622" }, new string[0], 91620, 1));
+            Assert.True(sv.ZapiszUprawnieniaUzytkownika(new[] { "91623_5" }, new[] { "91622_5" }, 91621));
+            Assert.True(sv.SprawdzUprawnienie(91621, "K91621", 5));
+            Assert.False(sv.SprawdzUprawnienie(91621, "K91622", 5));
+            Assert.True(sv.SprawdzUprawnienie(91621, "K91622", 6));
+            Assert.True(sv.SprawdzUprawnienie(91621, "K91623", 5));
+            Assert.False(sv.SprawdzUprawnienie(91621, "K91623", 6));
+            Assert.True(sv.SprawdzUprawnienie(91622, "K91623", 6));
+            Assert.True(sv.ZapiszUprawnienia(new string[0], new[] { "91621" }, 91620, 1));
+            Assert.False(sv.SprawdzUprawnienie(91621, "K91621", 5));
+        }
+
+        [Fact]
+        public void EShopContractorIsCreatedWithNewFiksBranchFromSettingsAndAddresses()
+        {
+            Db.Exec("delete from kontrahent where skrot = 'E91131'; delete from ecommerce_settings where setting_key = 'filia_id_new_kontr'");
+            Db.Exec("insert into ecommerce_settings (setting_key, setting_value) values ('filia_id_new_kontr', '91131')");
+            try
+            {
+                var cmd = new ContractorECommerceDBCommands();
+                var c = cmd.CreateNewContractor(new SelroTro.MotoCls.Models.Contractor.Contractor
+                {
+                    Name = "E-sklep 91131", ShortName = "E91131", NIP = "913-113-11-31", Document = "F",
+                    CommonAddress = new AddressBase { City = "Radom", PostCode = "26-600", StreetName = "Krótka", BuildingNumber = "5", FlatNumber = "" },
+                    InvoiceAddress = new AddressBase { Name = "Fak", City = "Kielce", PostCode = "25-001" }
+                });
+                Assert.StartsWith("I", c.FiksNumber);
+                Assert.Equal("9131131131|91131|T|Krótka 5", Db.Scalar<string>("select nipx || '|' || filia_id || '|' || filia_glowna || '|' || ulica_nr from kontrahent where kontr_id = :id", new { id = c.Id }));
+                Assert.Equal("Radom,Kielce", Db.Scalar<string>("select string_agg(city, ',' order by address_type) from address where kontr_id = :id", new { id = c.Id }));
+                Assert.True(cmd.ContractorShortNameExists("E91131"));
+                Db.Exec("delete from address where kontr_id = :id", new { id = c.Id });
+            }
+            finally { Db.Exec("delete from ecommerce_settings where setting_key = 'filia_id_new_kontr'; delete from kontrahent where skrot = 'E91131'"); }
+        }
+
+        [Fact]
+        public void MinMarginIsContractorsUnlessUncontrolledThenGroupsThenGlobal()
+        {
+            Db.Exec("delete from kontr_min_marza where kontr_id = 91701; delete from bezpiecznik_brak where kontr_id = 91701; delete from s_grupa_rabatowa where nr_grupy_rabatowej between 91701 and 91703");
+            Db.Exec("insert into kontr_min_marza values (91701, 91701, 8); insert into s_grupa_rabatowa (nr_grupy_rabatowej, nazwa, min_marza) values (91701, 'G91701', 3), (91702, 'G91702', 6)");
+            try
+            {
+                KontrahentMinMarza.Odswiez();
+                using (var c = new SVDBManager().GetConnectionPostG())
+                {
+                    Assert.Equal(8m, KontrahentMinMarza.ZwrocMarzeDlaKontrahenta(91701, 91701, c));
+                    Assert.Equal(6m, KontrahentMinMarza.ZwrocMarzeDlaKontrahenta(91701, 91702, c));
+                    Assert.Equal(SelroTro.Ogolne.CLOgolne.MarzaMinimalna, KontrahentMinMarza.ZwrocMarzeDlaKontrahenta(91701, 91703, c));
+                    Db.Exec("insert into bezpiecznik_brak (kontr_id, nr_grupy_rabatowej) values (91701, 91701)");
+                    KontrahentMinMarza.Odswiez();
+                    Assert.Equal(3m, KontrahentMinMarza.ZwrocMarzeDlaKontrahenta(91701, 91701, c));
+                }
+            }
+            finally { KontrahentMinMarza.Odswiez(); }
+        }
     }
 }

@@ -429,18 +429,29 @@ namespace MotoDB.Tests.Documents
             var sv = new SVDokument();
             int poz = Setup(95141);
             Numbering('X');
-            Sql("update s_filia set centrala = case when filia_id = 95 then 'T' else 'N' end where centrala = 'T' or filia_id = 95");
             Sql("update s_magazyn set glowny_dla_filii = 'T', filia_id = 95 where nr_magazynu = 95");
-            Sql("update s_waluta set domyslna = case when nr_waluty = 95 then 'T' else 'N' end where domyslna = 'T' or nr_waluty = 95");
             Sql("update pozycja set doksp_id = null where kontr_id = 95141");
-            var item = new SelroTro.Ogolne.Dto.Magazyn.PozycjaUsuwanaDokumentWz
+            // Branch 95 is made the head office and currency 95 the default for this test; the previous ones come back after it.
+            var centrala = Sql("select string_agg(filia_id::text, ',') from s_filia where centrala = 'T'") as string;
+            var waluta = Sql("select string_agg(nr_waluty::text, ',') from s_waluta where domyslna = 'T'") as string;
+            Sql("update s_filia set centrala = case when filia_id = 95 then 'T' else 'N' end where centrala = 'T' or filia_id = 95");
+            Sql("update s_waluta set domyslna = case when nr_waluty = 95 then 'T' else 'N' end where domyslna = 'T' or nr_waluty = 95");
+            try
             {
-                IdPozycji = poz, DokMagId = 95141, IloscPozostala = 1, IloscUsuwana = 1, CenaNetto = 10, VatProcent = 23, Nazwa = "Art 95141",
-                Docelowo = 'F', NumerCyvedor = new SelroTro.Ogolne.ValueObjects.Artykuly.NumerCyvedor("T95", "A95141")
-            };
-            sv.UsunBrakiMagazynowe(new SelroTro.MotoDB.Documents.Commands.UsunBrakiMagazynoweCommand { KontrahentId = 95141, UserId = 95141, DokMagId = 95141, PozycjeWzDoUsuniecia = new[] { item } });
-            Assert.Equal(1m, Convert.ToDecimal(Sql("select ilosc from pozycja where poz_id = :p0", poz)));
-            Assert.Equal(1m, Convert.ToDecimal(Sql("select sum(p.ilosc) from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where d.rodzaj = 'X' and d.kontr_id = 95141")));
+                var item = new SelroTro.Ogolne.Dto.Magazyn.PozycjaUsuwanaDokumentWz
+                {
+                    IdPozycji = poz, DokMagId = 95141, IloscPozostala = 1, IloscUsuwana = 1, CenaNetto = 10, VatProcent = 23, Nazwa = "Art 95141",
+                    Docelowo = 'F', NumerCyvedor = new SelroTro.Ogolne.ValueObjects.Artykuly.NumerCyvedor("T95", "A95141")
+                };
+                sv.UsunBrakiMagazynowe(new SelroTro.MotoDB.Documents.Commands.UsunBrakiMagazynoweCommand { KontrahentId = 95141, UserId = 95141, DokMagId = 95141, PozycjeWzDoUsuniecia = new[] { item } });
+                Assert.Equal(1m, Convert.ToDecimal(Sql("select ilosc from pozycja where poz_id = :p0", poz)));
+                Assert.Equal(1m, Convert.ToDecimal(Sql("select sum(p.ilosc) from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where d.rodzaj = 'X' and d.kontr_id = 95141")));
+            }
+            finally
+            {
+                Sql("update s_filia set centrala = case when ',' || :p0 || ',' like '%,' || filia_id || ',%' then 'T' else 'N' end", centrala ?? "");
+                Sql("update s_waluta set domyslna = case when ',' || :p0 || ',' like '%,' || nr_waluty || ',%' then 'T' else 'N' end", waluta ?? "");
+            }
         }
 
         [Fact]
@@ -470,8 +481,12 @@ namespace MotoDB.Tests.Documents
                   insert into kurs(id_tabeli, nr_waluty, kurs) values (95951, 1, 1), (95951, 95, 1)");
             Sql("update artykul set cena_bazowa = 12, podstawowa_cena_zbytu = 12 where art_id = 95137");
             Sql("update pozycja set doksp_id = null where kontr_id = 95137");
-            Assert.True(sv.PrzeliczCenyNaWZ(95137, 95137, 95137, 0));
-            Assert.Equal("12.0000|5.52|29.52", Sql("select cena || '|' || wartosc_vat || '|' || wartosc_brutto from pozycja where kontr_id = 95137"));
+            try
+            {
+                Assert.True(sv.PrzeliczCenyNaWZ(95137, 95137, 95137, 0));
+                Assert.Equal("12.0000|5.52|29.52", Sql("select cena || '|' || wartosc_vat || '|' || wartosc_brutto from pozycja where kontr_id = 95137"));
+            }
+            finally { Sql("delete from kurs where id_tabeli = 95951; delete from tabela_kursow where id_tabeli = 95951"); }
         }
 
         [Fact]
@@ -482,6 +497,63 @@ namespace MotoDB.Tests.Documents
             Assert.False(sv.CheckDocumentWithMpp(95138));
             Sql("update artykul set mpp = 'T' where art_id = 95138");
             Assert.True(sv.CheckDocumentWithMpp(95138));
+        }
+
+        [Fact]
+        public void PreparedCorrectionIsRemovedAndInvoiceUnmarked()
+        {
+            var sv = new SVDokument();
+            int poz = Setup(95139);
+            Sql("update dokument_sp set znacznik = 7 where doksp_id = 95139");
+            Sql("insert into dokument_sp(doksp_id, kontr_id, numer, rodzaj, status, id_powiazanego, skonto) values (95160, 95139, 'T95/K/95160', 'K', 'Z', 95139, 0)");
+            Sql("insert into pozycja(doksp_id, art_id, kontr_id, nr_magazynu_poz, ilosc, ilosc_przed, cena, cena_przed, nr_stawki_vat, status, koryg_id) values (95160, 95139, 95139, 95, 2, 2, 9, 10, 95, 'K', :p0)", poz);
+            Assert.True(sv.UsunKorektePrzygot(95160, 95139, 95139, 0, 95));
+            Assert.Equal(0L, Sql("select count(*) from dokument_sp where doksp_id = 95160"));
+            Assert.Equal(6, Convert.ToInt32(Sql("select znacznik from dokument_sp where doksp_id = 95139")));
+        }
+
+        [Fact]
+        public void PurchaseDocumentEditReachesReceiptAndSupplierInvoice()
+        {
+            var sv = new SVDokument();
+            Setup(95161);
+            // The receipt 95161 (as 'P') is linked through its line to the purchase document 95161 (as 'D').
+            Sql("update dokument_mag set rodzaj = 'P' where dokmag_id = 95161; update dokument_sp set rodzaj = 'D' where doksp_id = 95161");
+            Assert.True(sv.EdytujDokumentPZ(95161, 95, new DateTime(2026, 6, 1), "T95 pz", 'T', "FD/95161", DateTime.MinValue, 95161));
+            Assert.Equal("FD/95161|2026-06-01", Sql("select nr_fakt_dostawcy || '|' || to_char(termin_platnosci, 'YYYY-MM-DD') from dokument_sp where doksp_id = 95161"));
+            Assert.Equal("T95 pz|FD/95161", Sql("select uwagi || '|' || nr_fakt_dostawcy from dokument_mag where dokmag_id = 95161"));
+            Assert.False(sv.EdytujDokumentPZ(95999, 95, DateTime.MinValue, "", 'N', "", DateTime.MinValue, 95161));
+        }
+
+        [Fact]
+        public void SupplierPortalInvoiceLinesCarryDiscountedPrice()
+        {
+            var sv = new SVDokument();
+            Setup(95162);
+            Sql("update dokument_sp set skonto = 2.5 where doksp_id = 95162");
+            var line = sv.ZwrocPozycjeFakturyDostawcy(null, 95162).Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal(9.75m, Convert.ToDecimal(line["cena"]));
+            Assert.Equal("A95162", line["indeks"]);
+        }
+
+        [Fact]
+        public void SourceReceiptAndSupplierInvoiceOfLineAreTraced()
+        {
+            var sv = new SVDokument();
+            int poz = Setup(95163);
+            // Purchase document (D) 95164 with its receipt (P) 95164 holding the source line.
+            Sql("insert into dokument_sp(doksp_id, kontr_id, numer, rodzaj, status, nr_waluty, kurs, nr_fakt_dostawcy) values (95164, 95163, 'T95/PZD/95164', 'D', 'W', 95, 1, 'FD/95164')");
+            Sql("insert into dokument_mag(dokmag_id, kontr_id, numer, rodzaj, status, kurs, nr_magazynu, nr_fakt_dostawcy, data_wystawienia) values (95164, 95163, 'T95/PZ/95164', 'P', 'W', 1, 95, 'FD/95164', '2026-02-01')");
+            int pz = Convert.ToInt32(Sql("insert into pozycja(doksp_id, dokmag_id, art_id, kontr_id, nr_magazynu_poz, ilosc, cena, status) values (95164, 95164, 95163, 95163, 95, 5, 6, 'O') returning poz_id"));
+            Sql("delete from pozycja_zrodlo where poz_id = :p0; insert into pozycja_zrodlo(poz_id, pz_id, ilosc) values (:p0, :p1, 2)", poz, pz);
+
+            var d = sv.ZwrocDaneDostawyPozycji(poz).Single();
+            Assert.Equal(pz, d.PzId);
+            Assert.Equal("T95/PZ/95164|FD/95164|6", d.NumerPz + "|" + d.NumerFaDost + "|" + d.CenaZakupu.ToString("0"));
+
+            // The invoice line treated as a ZD line: its source is the receipt and the supplier invoice behind it.
+            var zd = sv.ZwrocDaneZrodloweDokumentuZD(95163).Single();
+            Assert.EndsWith("|T95|FD/95164|T95/PZ/95164", zd);
         }
     }
 }

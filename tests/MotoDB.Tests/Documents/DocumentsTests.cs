@@ -133,6 +133,7 @@ namespace MotoDB.Tests.Documents
         [Theory]
         [InlineData("F", "dokument_sp_pobrane", "doksp_id")]
         [InlineData("W", "dokument_mag_pobrane", "dokmag_id")]
+        [InlineData("K", "dokument_sp_pobrane", "doksp_id")]
         public void DownloadLogGoesFromInProgressToDoneAndIsRemoved(string kind, string table, string column)
         {
             var repo = new SelroTro.MotoDB.WSAPI.Repositories.DownloadLogRepository(kind);

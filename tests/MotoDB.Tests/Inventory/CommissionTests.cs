@@ -162,5 +162,34 @@ namespace MotoDB.Tests.Inventory
             Assert.Equal("94053:2", Db.Scalar<string>("select string_agg(pz_id || ':' || round(ilosc), ',') from pozycja_zrodlo where poz_id = 94052"));
             Assert.Equal(2m, Db.Scalar<decimal>("select ilosc from pozycja_zrodlo_komis_arch where poz_id = 94052"));
         }
+
+        [Fact]
+        public void AdminIntake_ReceivesTodaysConsignmentDeliveriesOntoConsignment()
+        {
+            Prepare();
+            Db.Exec("update dokument_sp set status = 'W' where rodzaj = 'D' and status = 'P' and (znacznik & 256) > 0 and data_wystawienia > current_date - 1");
+            Db.Exec(@"insert into dokument_sp (doksp_id, numer, rodzaj, status, filia_id, uzyt_id, data_wystawienia, kurs, nr_waluty, znacznik) values
+                        (94055, 'PZD/94055', 'D', 'P', 946, 94051, now(), 1, 1, 256);
+                      insert into pozycja (poz_id, doksp_id, art_id, ilosc, cena, status, nr_magazynu_poz) values (94055, 94055, 94052, 3, 2, 'O', 946)");
+            // consignment receipts are numbered by the numbering shared by all branches
+            Db.Exec("insert into dokumenty_numeracja (rodzaj, format, zerowanie, numer, num_id) select '(', 'KOM/{NR}', 'N', 0, 0 where not exists (select 1 from dokumenty_numeracja where rodzaj = '(' and num_id = 0)");
+            Assert.True(new SVKomis().PrzyjmijDostawyKomisoweAdmin());
+            Assert.Equal("(:3", Db.Scalar<string>("select d.rodzaj || ':' || round(sum(p.ilosc_na_stanie)) from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where p.art_id = 94052 group by d.rodzaj"));
+        }
+
+        [Fact]
+        public void MotoFactoryDelivery_BecomesAReceiptWithItsPaymentDate()
+        {
+            Prepare();
+            Db.Exec(@"delete from s_sposob_platnosci where nr_sposobu_platnosci = 946; insert into s_sposob_platnosci (nr_sposobu_platnosci, nazwa, rozliczenia, gotowka) values (946, 'przelew', 'T', 'N');
+                      insert into dokument_sp (doksp_id, numer, rodzaj, status, filia_id, uzyt_id, data_wystawienia, nr_fakt_dostawcy, wartosc_faktury, kurs, nr_waluty, znacznik, nr_sposobu_platnosci, data_transakcji) values
+                        (94056, 'PZD/94056', 'D', 'P', 946, 94051, now(), 'MF/94056', 6, 1, 1, 0, 946, now());
+                      insert into pozycja (poz_id, doksp_id, art_id, ilosc, cena, status, nr_magazynu_poz) values (94056, 94056, 94052, 2, 3, 'O', 946)");
+            var termin = DateTime.Today.AddDays(30);
+            Assert.True(new SVKomis().UtworzPZMotoFactory(94056, "PZD/94056", termin, out int dm));
+            Assert.Equal(dm, Db.Scalar<int>("select dokmag_id from pozycja where poz_id = 94056"));
+            Assert.Equal(termin, Db.Scalar<DateTime>("select termin_platnosci from dokument_sp where doksp_id = 94056"));
+            Assert.False(new SVKomis().UtworzPZMotoFactory(94099, "PZD/94099", termin, out _));
+        }
     }
 }

@@ -47,7 +47,7 @@ namespace MotoDB.Tests.Inventory
             Exec("delete from s_filia where filia_id = :filiaId; delete from s_magazyn where nr_magazynu = :nrMag or filia_id = :filiaId", new { filiaId, nrMag });
             Exec("insert into s_filia (filia_id, num_id, nazwa, skrot) values (:filiaId, :filiaId, :nazwa, :nazwa)", new { filiaId, nazwa = "F" + filiaId });
             Exec("delete from dokumenty_numeracja where num_id = :filiaId", new { filiaId });
-            foreach (var r in new[] { "N", "Y", "B", "P", "D" })
+            foreach (var r in new[] { "N", "Y", "B", "P", "D", "(" })
                 Exec("insert into dokumenty_numeracja (rodzaj, format, zerowanie, numer, num_id) values (:r, :f, 'N', 0, :filiaId)", new { r, f = r + "/I4/{NR}", filiaId });
             Exec("insert into s_magazyn (nr_magazynu, nazwa, filia_id, glowny_dla_filii, obsluga_terminali) values (:nrMag, :nazwa, :filiaId, 'T', 'T')", new { nrMag, nazwa = "MAG" + nrMag, filiaId });
         }

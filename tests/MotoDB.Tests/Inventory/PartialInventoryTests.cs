@@ -44,6 +44,8 @@ namespace MotoDB.Tests.Inventory
             Assert.Equal("94011:5,94012:2", Db.Scalar<string>("select string_agg(art_id || ':' || round(stan_lokalizacja), ',' order by art_id) from remanent_cz_snapshot where lokalizacja_id = 94011 and uzyt_id = 94011"));
             Assert.Equal("A", Db.Scalar<string>("select status from remanent_cz_lokalizacje where lokalizacja_id = 94011"));
             Assert.True(s.IsDuringPartialInventory());
+            // the location's articles are locked for sale while it is counted
+            Assert.Equal("T,T", Db.Scalar<string>("select string_agg(blokadaremanent, ',') from magazyn where art_id in (94011, 94012)"));
             Assert.Equal("OK", s.CheckIfPartialRemanentCanBeStarted(94011, 94011));
             Assert.StartsWith("Lokalizacja w trakcie remanentu", s.CheckIfPartialRemanentCanBeStarted(94011, 94012));
             // starting again does not double the snapshot
@@ -128,6 +130,7 @@ namespace MotoDB.Tests.Inventory
             Assert.Equal(0, Db.Scalar<int>("select count(*) from remanent_cz_snapshot where lokalizacja_id = 94011"));
             Assert.Equal(0, Db.Scalar<int>("select count(*) from remanent_cz_skan where lokalizacja_id = 94011"));
             Assert.Equal("F", Db.Scalar<string>("select status from remanent_cz_lokalizacje where lokalizacja_id = 94011"));
+            Assert.Equal("N,N", Db.Scalar<string>("select string_agg(blokadaremanent, ',') from magazyn where art_id in (94011, 94012)"));
 
             int minus = Db.Scalar<int>("select dokument_id from remanent_cz_dokumenty_powiazanie where lokalizacja_id = 94011 and rodzaj_dokumentu = 'M'");
             s.ClosePartialInventory(new ClosePartialInventoryDTO { DocumentType = GenerateDocumentType.MinusZewnetrzny, DocumentId = minus, BranchId = 942, UserId = 94011 });
@@ -151,6 +154,14 @@ namespace MotoDB.Tests.Inventory
             // an article found in the location but not listed there is placed in it
             Assert.Equal("94013:2:N", Db.Scalar<string>("select mag_id || ':' || round(stan_calkowity) || ':' || domyslna from mag_lokalizacja where lokalizacja_id = 94011 and art_id = 94013"));
             Assert.Equal(0, Db.Scalar<int>("select count(*) from remanent_cz_dokumenty_powiazanie where dokument_id = :plus", new { plus }));
+        }
+
+        [Fact]
+        public void ArticleFoundInALocation_IsAddedToIt()
+        {
+            var s = Started();
+            Assert.Equal(1, s.AddNewArticleToLocalisationPartialInventory(94013, 94011, 94013, 94011));
+            Assert.Equal(1, Db.Scalar<int>("select count(*) from mag_lokalizacja where lokalizacja_id = 94011 and art_id = 94013"));
         }
     }
 }

@@ -83,5 +83,19 @@ namespace MotoDB.Tests.Inventory
             Assert.Contains("945|F945", r.ZwrocFilie());
             Assert.Equal(new[] { "945|MAG945" }, r.ZwrocMagazynyFilii(945));
         }
+
+        [Fact]
+        public void Reader_PlacesANewArticleInALocationAndTheSnapshot()
+        {
+            var r = Prepare();
+            Db.Location(94042, 945, "S-02");
+            Assert.Equal(1, r.DodajArtDoLokalizacjiIdoMigawkiCzytnik(94041, 94041, 945, 945, 94041, 94042));
+            Assert.Equal(1, r.DodajArtDoLokalizacjiIdoMigawkiCzytnik(94043, 94043, 945, 945, 94041, 94042));
+            Assert.Equal(1, Db.Scalar<int>("select count(*) from mag_lokalizacja where lokalizacja_id = 94042 and art_id = 94043"));
+            Assert.True(r.SprawdzCzyArtykulJuzWMigawce(94043, 945, 945));
+            int rsId = Db.Scalar<int>("select rs_id from remanent_snapshot where art_id = 94043 and ostatni = 'T'");
+            Assert.Equal(1, r.UpdateLokalizacji(94043, 945, 94041, "S-02", rsId));
+            Assert.Equal("S-02", Db.Scalar<string>("select strefa_rem from remanent_snapshot where rs_id = :rsId", new { rsId }));
+        }
     }
 }

@@ -14,8 +14,8 @@ namespace MotoDB.Tests.Inventory
         static void Prepare()
         {
             Db.Exec("delete from remanent_skan where rs_id in (select rs_id from remanent_snapshot where nr_magazynu = 943); delete from remanent_snapshot where nr_magazynu = 943 or filia_id = 943");
-            Db.Exec("delete from pozycja_zrodlo where poz_id in (select poz_id from pozycja where art_id between 94021 and 94024) or pz_id in (select poz_id from pozycja where art_id between 94021 and 94024)");
-            Db.Exec("delete from pozycja where art_id between 94021 and 94024 or dokmag_id in (select dokmag_id from dokument_mag where filia_id = 943) or doksp_id in (select doksp_id from dokument_sp where filia_id = 943)");
+            Db.Exec("delete from pozycja_zrodlo where poz_id in (select poz_id from pozycja where art_id between 94021 and 94026) or pz_id in (select poz_id from pozycja where art_id between 94021 and 94026)");
+            Db.Exec("delete from pozycja where art_id between 94021 and 94026 or dokmag_id in (select dokmag_id from dokument_mag where filia_id = 943) or doksp_id in (select doksp_id from dokument_sp where filia_id = 943)");
             Db.Exec("delete from dokument_sp where filia_id = 943; delete from dokument_mag where filia_id = 943");
             Db.Branch(943, 943);
             Db.User(94021, "Remanent Jeden");
@@ -135,7 +135,11 @@ namespace MotoDB.Tests.Inventory
                       insert into pozycja (poz_id, dokmag_id, art_id, ilosc, ilosc_na_stanie, cena, status, nr_magazynu_poz) values (94021, 94021, 94021, 10, 10, 2, 'O', 943)");
             Documents(r);
             int minus = Db.Scalar<int>("select dokmag_id from dokument_mag where filia_id = 943 and rodzaj = 'Y'");
+            // an open MINUS-R of a partial (per-location) stocktake is not merged in
+            Db.Exec(@"insert into dokument_mag (dokmag_id, numer, rodzaj, status, filia_id, nr_magazynu, znacznik_mag) values (94029, 'MINR-CZ/94029', 'Y', 'Z', 943, 943, 16384);
+                      insert into pozycja (poz_id, dokmag_id, art_id, ilosc, cena, status, nr_magazynu_poz) values (94029, 94029, 94022, 1, 5, 'O', 943)");
             Assert.Equal(minus, r.ZamknijMinusRemRyn(0, 94021, 1, 943, false));
+            Assert.Equal("Z:94029", Db.Scalar<string>("select d.status || ':' || p.dokmag_id from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where p.poz_id = 94029"));
             Assert.Equal("W", Db.Scalar<string>("select status from dokument_mag where dokmag_id = :minus", new { minus }));
             Assert.Equal("8:0", Db.Scalar<string>("select round(stan_calkowity) || ':' || round(stan_rezerwacji) from magazyn where art_id = 94021"));
             Assert.Equal(8m, Db.Scalar<decimal>("select ilosc_na_stanie from pozycja where poz_id = 94021"));
@@ -239,6 +243,22 @@ namespace MotoDB.Tests.Inventory
             Db.Exec("delete from remanent_komis where nr_magazynu = 943; insert into remanent_komis (art_id, mag_id, nr_magazynu, lokalizacja_id, stan_calkowity, stan_stwierdzony) values (94021, 94021, 943, 94021, 10, 7), (94022, 94022, 943, 94021, 4, 5)");
             try { Assert.Equal(new[] { -3m, -6m, 1m, 6m }, Parts(new SVRemanentRynek().PodsumowanieRemKomis(943))); }
             finally { Db.Exec("delete from remanent_komis where nr_magazynu = 943"); }
+        }
+
+        [Fact]
+        public void CoreReturnLines_AreAddedToOpenStocktakeDocuments()
+        {
+            Prepare();
+            Db.Article(94026, 943, 0, 1m);
+            Db.Article(94025, 943, 5, 2m, 94026);
+            Db.Exec("update artykul set podstawowa_cena_zbytu = 7, nr_waluty_zbytu = 1, rodzaj = 'K' where art_id = 94026");
+            Db.Exec(@"insert into dokument_mag (dokmag_id, numer, rodzaj, status, filia_id, nr_magazynu) values (94025, 'MINR/94025', 'Y', 'Z', 943, 943);
+                      insert into dokument_sp (doksp_id, numer, rodzaj, status, filia_id, kontr_id) values (94025, 'PLUSR/94025', 'N', 'Z', 943, 0);
+                      insert into pozycja (poz_id, dokmag_id, doksp_id, art_id, ilosc, cena, status, nr_magazynu_poz) values
+                        (94025, 94025, null, 94025, 3, 2, 'O', 943), (94026, null, 94025, 94025, 2, 2, 'O', 943)");
+            Assert.True(new SVRemanentRynek().UzupelnijREGNaRemanencieRyn(94021, new[] { "94025|1" }));
+            Assert.Equal("94026:2", Db.Scalar<string>("select r.art_id || ':' || round(r.ilosc) from pozycja p join pozycja r on r.poz_id = p.reg_id where p.poz_id = 94025 and r.dokmag_id = 94025"));
+            Assert.Equal("94026:2", Db.Scalar<string>("select r.art_id || ':' || round(r.ilosc) from pozycja p join pozycja r on r.poz_id = p.reg_id where p.poz_id = 94026 and r.doksp_id = 94025"));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Linq;
 using SelroTro.MotoDB;
 using Xunit;
@@ -80,6 +81,47 @@ namespace MotoDB.Tests.OnlineKsef
             Assert.DoesNotContain("xmlns:xsi", xml);
             Assert.Equal(Fa + "Faktura", XElement.Parse(xml).Name);
             Assert.Equal(xml, Db.Scalar<string>("select xml from ksef_faktura_xml where numer = 'FV/973/9'"));
+        }
+    
+        [Theory]
+        [InlineData("U", "DE123456789", "Niemcy", "KodUE=DE NrVatUE=123456789 KodKraju=DE P_12=0 WDT")]
+        [InlineData("N", "", "USA", "BrakID=1 KodKraju=US P_12=0 EX")]
+        [InlineData("N", "", "Atlantyda", null)]          // unknown country: no XML
+        [InlineData("K", "12-34", "Polska", null)]        // NIP without 10 digits: no XML
+        public void Buyer_kind_decides_its_identification_country_and_zero_rate(string rodzajKraj, string nip, string panstwo, string expected)
+        {
+            Seed();
+            Db.Exec(@"delete from s_stawka_vat where nr_stawki_vat = 98; insert into s_stawka_vat(nr_stawki_vat, procent_vat, oznaczenie) values (98, 0, '0%');
+                update pozycja set nr_stawki_vat = 98 where poz_id = 97301;
+                update kontrahent set rodzaj_kraj = @rodzajKraj, nip = @nip, panstwo = @panstwo where kontr_id = 97300", new { rodzajKraj, nip, panstwo });
+            new KSeFFactory().UtworzFakture(97301, false);
+            if (expected == null)
+            {
+                Assert.Equal(0, Db.Scalar<int>("select count(*) from ksef_faktura_xml where numer = 'FV/973/1'"));
+                Assert.Equal(0, Db.Scalar<int>("select count(*) from kolejka_ksef where doksp_id = 97301"));
+                return;
+            }
+            var x = Stored("FV/973/1");
+            var p2 = x.Element(Fa + "Podmiot2");
+            var id = p2.Element(Fa + "DaneIdentyfikacyjne");
+            string Val(XElement e, string n) => e.Element(Fa + n) == null ? null : n + "=" + (string)e.Element(Fa + n);
+            var got = string.Join(" ", new[] { Val(id, "KodUE"), Val(id, "NrVatUE"), Val(id, "BrakID"), Val(p2.Element(Fa + "Adres"), "KodKraju"),
+                Val(x.Element(Fa + "Fa").Element(Fa + "FaWiersz"), "P_12") }.Where(v => v != null));
+            Assert.Equal(expected, got);
+        }
+    
+        [Theory]
+        [InlineData("F", 0.02)]   // VAT from the net total of the rate: 0.09 * 23 % = 0.0207
+        [InlineData("P", 0.03)]   // VAT summed over the lines: 3 x round(0.0069)
+        public void Without_a_stored_vat_table_the_totals_are_worked_out_the_documents_way(string sposob, double vat)
+        {
+            Seed();
+            Db.Exec(@"update dokument_sp set sposob_przelicz = @sposob where doksp_id = 97301;
+                update pozycja set ilosc = 1, cena = 0.03 where poz_id = 97301;
+                insert into pozycja(poz_id, doksp_id, art_id, ilosc, cena, status, nr_stawki_vat) values (97303, 97301, 97301, 1, 0.03, 'O', 97), (97304, 97301, 97301, 1, 0.03, 'O', 97)", new { sposob });
+            new KSeFFactory().UtworzFakture(97301, false);
+            var fa = Stored("FV/973/1").Element(Fa + "Fa");
+            Assert.Equal((0.09m, (decimal)vat), ((decimal)fa.Element(Fa + "P_13_1"), (decimal)fa.Element(Fa + "P_14_1")));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace MotoDB.Tests.OnlineKsef
             public void ZapiszPytanieWsLog(string p, string o, int k, string m, string n, string g) { }
             public void ZapiszOdpowiedzWsLog(List<CLZamowienie> l) => Answered = l;
             public void ZapiszPytOdpWsLog(List<string> p, List<string> o, int k, string m, string n, string g) { }
-            public void ZapiszWLoguBlad(string f, string o, Exception ex) => Errors.Add(f + ": " + o + " " + ex?.Message);
+            public void ZapiszWLoguBlad(string f, string o, Exception ex) => Errors.Add(f + ": " + o + " " + ex);
         }
 
         static void Seed()
@@ -30,10 +30,12 @@ namespace MotoDB.Tests.OnlineKsef
                 delete from s_stawka_vat where nr_stawki_vat = 97; delete from s_waluta where nr_waluty = 97;
                 insert into s_stawka_vat(nr_stawki_vat, procent_vat, oznaczenie) values (97, 23, '23%');
                 insert into s_waluta(nr_waluty, symbol) values (97, 'P97');
-                insert into s_filia(filia_id, nazwa) values (9781, 'F9781');
+                insert into s_filia(filia_id, nazwa, num_id) values (9781, 'F9781', 97800);
+                delete from dokumenty_numeracja where num_id = 97800;
+                insert into dokumenty_numeracja(rodzaj, format, zerowanie, numer, num_id) select r, r || '97 {NR}', 'N', 0, 97800 from unnest(array['X','W','Z','O']) r;
                 insert into s_magazyn(nr_magazynu, nazwa, filia_id, glowny_dla_filii) values (9781, 'M9781', 9781, 'T');
-                insert into artykul(art_id, prefiks, indeks, prefiks_indeks, nazwa, nr_cyvedor, rodzaj, aktywny, podstawowa_cena_zbytu, nr_waluty_zbytu, nr_stawki_vat, ilosc_sprzedazna)
-                    values (97801, 'ON97', 'A', 'ON97A', 'Amortyzator', 'ON97A', 'T', 'T', 100, 97, 97, 1);
+                insert into artykul(art_id, prefiks, indeks, prefiks_indeks, nazwa, nr_cyvedor, rodzaj, aktywny, podstawowa_cena_zbytu, nr_waluty_zbytu, nr_stawki_vat, ilosc_sprzedazna, nr_grupy_rabatowej, cena_bazowa)
+                    values (97801, 'ON97', 'A', 'ON97A', 'Amortyzator', 'ON97A', 'T', 'T', 100, 97, 97, 1, 0, 80);
                 insert into magazyn(art_id, nr_magazynu, stan_calkowity) values (97801, 9781, 3);
                 insert into kontrahent(kontr_id, skrot, nazwa, fiks, nr_cyvedor, aktywny, filia_id, nr_waluty, rodzaj_blokady, rodzaj_kraj, skonto_internet, wyliczanie_ujemnego_rabatu)
                     values (97800, 'ONL97', 'Warsztat online', 'FX97', 'CY97', 'T', 9781, 97, 'Z', 'K', 0, 'N');
@@ -69,6 +71,38 @@ namespace MotoDB.Tests.OnlineKsef
         {
             Assert.Equal("127.0.0.1", new IPv4Provider().GetAddress("127.0.0.1"));
             Assert.Matches(@"^\d+\.\d+\.\d+\.\d+$", new IPv4Provider().GetAddress("localhost"));
+        }
+    
+        [Fact]
+        public void An_order_is_reserved_from_stock_and_the_shortfall_bought_from_an_online_supplier()
+        {
+            Seed();
+            Db.Exec(@"update kontrahent set rodzaj_blokady = 'O' where kontr_id = 97800;
+                delete from dostawca_online where kontr_id = 97801; delete from kontrahent where kontr_id = 97801; delete from zamowienie where kontr_id = 97801;
+                insert into kontrahent(kontr_id, skrot, nazwa, aktywny) values (97801, 'DOST97', 'Dostawca online 97', 'T');");
+            string auto = Db.Scalar<string>("select online_suppliers_auto_order from ustawienia limit 1");
+            using (var ws = new Stubs.WSMotoKlient.WSMotoKlientStandIn())
+            {
+                ws.AddClient("SUPF97", "SUPC97", "");
+                var art = new Stubs.WSMotoKlient.WSMotoKlientStandIn.Article { Prefiks = "ON97", Indeks = "A", Symbol = "ON97A", CenaBrutto = 90, CenaNetto = 80, Stan = 10 };
+                ws.AddArticle(art);
+                Db.Exec(@"insert into dostawca_online(kontr_id, filia_id, interfejs_id, aktywny, skladaj_zamowienia_automatycznie, zamowienia_automatyczne_priorytet, dostawa_online_adresy)
+                    values (97801, 9781, 1, 'T', 'T', 1, jsonb_build_object('WS1', @url::text, 'Fiks', 'SUPF97', 'Cyvedor', 'SUPC97', 'Pin', ''))", new { url = ws.Url });
+                Db.Exec("update ustawienia set online_suppliers_auto_order = 'T'");
+                try
+                {
+                    var log = new HostLog();
+                    var answer = new PurchaseProductsOnlineCommandHandler(log, null, new IPv4Provider()).Handle(
+                        new PurchaseProductsOnlineCommand("FX97", "CY97", new List<string> { "ON97A|5|F", "GUID|g97802|G" }, false, "test", "", false, "127.0.0.1"));
+                    Assert.True(log.Errors.Count == 0, string.Join("\n", log.Errors));
+                    var f = Assert.Single(answer).Split('|');
+                    // 3 reserved from stock here, 2 bought from the supplier (its stock 10 -> 8), one purchase order to it
+                    Assert.Equal((3m, 2m), (decimal.Parse(f[3], System.Globalization.CultureInfo.InvariantCulture), decimal.Parse(f[4], System.Globalization.CultureInfo.InvariantCulture)));
+                    Assert.Equal(1, Db.Scalar<int>("select count(*) from zamowienie where kontr_id = 97801"));
+                    Assert.Equal(8m, art.Stan);
+                }
+                finally { Db.Exec("update ustawienia set online_suppliers_auto_order = @auto", new { auto }); }
+            }
         }
     }
 }

@@ -5,6 +5,7 @@ namespace SelroTro.Ogolne.Models.Inventory
     {
         Lock,
         Unlock,
-        Remanent,
+        /// <summary>A location being counted: its articles are locked for sale.</summary>
+        Remanent = Lock,
     }
 }

@@ -209,7 +209,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
     
     internal class ArticlesOnMinR
     {
-        public int Ilosc { get; set; } 
+        public decimal Ilosc { get; set; } 
         public int ArtId { get; set; }
         public int MagId { get; set; }
     }

@@ -1,0 +1,48 @@
+using System;
+using System.Data;
+using System.Linq;
+using SelroTro.MotoDB;
+using Xunit;
+using static MotoDB.Tests.Sales.Db;
+
+namespace MotoDB.Tests.Sales
+{
+    /// <summary>Reservations ('X') and waiting (back-order, 'O') lines.</summary>
+    public class ReservationTests
+    {
+        [Fact]
+        public void WaitingLinesAreCoveredByOutstandingOrdersInTurn()
+        {
+            Base();
+            Exec(@"delete from pozycja where poz_id between 92700 and 92709; delete from dokument_mag where dokmag_id = 92700;
+                   delete from pozycja_zamowienia where art_id = 92001; delete from zamowienie where filia_id = 92;
+                   insert into dokument_mag(dokmag_id, rodzaj, kontr_id, filia_id) values (92700, 'O', 92001, 92);
+                   insert into pozycja(poz_id, dokmag_id, art_id, ilosc, znacznik, nr_magazynu_poz, data_modyfikacji) values
+                       (92700, 92700, 92001, 2, 0, 92, '2024-01-01'), (92701, 92700, 92001, 3, 2, 92, '2024-01-02');
+                   insert into zamowienie(zam_id, filia_id, uzyt_id, status_zamowienia) values (92700, 92, 1, 1);
+                   insert into pozycja_zamowienia(zam_id, art_id, ilosc, ilosc_zamowiona, ilosc_zrealizowana, status) values (92700, 92001, 4, 4, 0, 0)");
+            var sv = new SVSprzedaz();
+            Assert.True(sv.AnalizujStatusOczekujacych(92));
+            // 4 on order: the older line (2) is covered and flagged, the next one (3) is not.
+            Assert.Equal("2|0", Scalar<string>("select string_agg((znacznik & 2)::text, '|' order by poz_id) from pozycja where poz_id in (92700, 92701)"));
+            var lines = new SVPozycje().ZaladujPozycjeOczekujace(92001, 92).Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r["poz_id"]) >= 92700).ToList();
+            Assert.Equal(new[] { 92700, 92701 }, lines.Select(r => Convert.ToInt32(r["poz_id"])).ToArray());
+            Assert.Equal("Klient 92", lines[0]["kontrahent_nazwa"]);
+        }
+
+        [Fact]
+        public void ReservationDocumentIsCreatedLockedAndClosed()
+        {
+            Base();
+            Exec(@"delete from dokument_mag where kontr_id = 92001 and rodzaj = 'X';
+                   insert into dokumenty_numeracja(rodzaj, numer, format, num_id, zerowanie) select 'X', 0, 'RZ/{NR}', 0, 'N'
+                       where not exists (select 1 from dokumenty_numeracja where rodzaj = 'X' and num_id = 0)");
+            var sv = new SVSprzedaz();
+            int dm = sv.UtworzNowaRezerwacje(92, 92001, 'N', 1, 1m, 1, 92, 0, 'F', true);
+            Assert.True(dm > 0, Scalar<string>("select opis from log_bledow order by data desc limit 1"));
+            Assert.Equal("X|Z|92|F", Scalar<string>("select rodzaj || '|' || status || '|' || nr_magazynu || '|' || docelowo from dokument_mag where dokmag_id = :dm", new { dm }));
+            Assert.True(sv.ZamknijRezerwacjeInternetowa(dm, 5));
+            Assert.Equal("Z|5", Scalar<string>("select status || '|' || uzyt_id from dokument_mag where dokmag_id = :dm", new { dm }));
+        }
+    }
+}
