@@ -706,7 +706,7 @@ namespace SelroTro.MotoDB
             PgSqlCommand cmd = new PgSqlCommand();
             SVArtykul svArtykul = new SVArtykul();
             string sql = @"SELECT ZA.ART_ID, AR.INDEKS
-                                FROM ZAMIENNIKI ZA, ARTYKUL AR
+                                FROM ZAMIENNIK ZA, ARTYKUL AR
                                 WHERE ZA.ZAM_ID = AR.ART_ID ";
             if (prefiksy.Length > 0)
             {

@@ -460,7 +460,8 @@ namespace SelroTro.MotoDB
             var qryNotNullItems = String.Format(@"select 
                 poz_id as {0},
                 art_id as {1},
-                ilosc as {2}
+                ilosc as {2},
+                nr_magazynu_poz as StoreId
                 from pozycja where doksp_id = {3} and status = 'O'", "PositionId", "ArtId", "Amount", dokspId);
 
             var pozycje = conn.Query<PositionSourceDto>(qryNotNullItems).ToList();

@@ -54,7 +54,7 @@ namespace SelroTro.MotoDB
             SVHistoria historia = new SVHistoria();
             // History entries are written as "field=value|value" pairs.
             zmiany.Add("ilosc=" + (stara_ilosc - nowa_ilosc).ToString() + "|" + (stara_ilosc).ToString());
-            zmiany.Add("wartosc_vat=" + vat.ToString() + "|" + vatMinusSprzedane.ToString());
+            zmiany.Add("wartosc_vat=" + vatMinusSprzedane.ToString() + "|" + vat.ToString());
             historia.ZapiszWHistorii(uzyt_id, "POZYCJA", poz_id, zmiany);
 
             // VAT for the new line's share. It is kept in the same variable as before, so the

@@ -601,7 +601,7 @@ namespace SelroTro.MotoDB
 		#region Wydanie, korekty i anulowanie
 
 		/// <summary>
-		/// Deletes lines of an issue document (WZ): their stock leaves stan_wz, the returned quantity
+		/// Deletes lines of an issue document (WZ): their stock leaves stan_wz, their receipt sources give the stock back, the returned quantity
 		/// is booked on the returns location (outputMagLokalizacja), the deletion is recorded in
 		/// poz_skasowane_wzd_zd, and the WZ and the given sales documents are summed again. With
 		/// zwolnijNumer a WZ left without lines is removed. Returns 0.
@@ -632,6 +632,7 @@ namespace SelroTro.MotoDB
 						zwroty.Add(zwrot);
 				}
 				connection.Execute("delete from nota_pozycja where poz_id=:pid", new { pid = poz });
+				svp.UsunZrodloSprzedazy(poz, connection);
 				svp.UsunPozycje(poz, connection);
 			}
 			bool pusty = connection.ExecuteScalar<long>("select count(*) from pozycja where dokmag_id=:did", new { did = dokmag_id }) == 0;
@@ -646,7 +647,7 @@ namespace SelroTro.MotoDB
 		}
 
 		/// <summary>
-		/// Takes the lines of a sales document (an MM with mm) off stock: each goods line is linked
+		/// Takes the lines of a sales document (an MM with mm) off stock (not the lines bound for a receipt, docelowo 'D'): each goods line is linked
 		/// first-in-first-out to receipt lines with stock left (pozycja_zrodlo), gets the weighted
 		/// purchase price and its receipt line (poz_id_pz), and its quantity leaves stan_calkowity.
 		/// Throws when the receipts do not cover a line.
@@ -656,7 +657,7 @@ namespace SelroTro.MotoDB
 			var svp = new SVPozycje();
 			var poz = Tabela(conn, @"select p.poz_id, p.art_id, p.ilosc, coalesce(p.nr_magazynu_poz, dm.nr_magazynu) as nr_magazynu from pozycja p
 				join artykul a on a.art_id=p.art_id left join dokument_mag dm on dm.dokmag_id=p.dokmag_id
-				where p.doksp_id=:did and p.status='O' and a.rodzaj <> 'U' and not exists (select 1 from pozycja_zrodlo z where z.poz_id=p.poz_id)", "did", doksp_id);
+				where p.doksp_id=:did and p.status='O' and a.rodzaj <> 'U' and coalesce(p.docelowo, '') <> 'D' and not exists (select 1 from pozycja_zrodlo z where z.poz_id=p.poz_id)", "did", doksp_id);
 			foreach (DataRow r in poz.Rows)
 			{
 				int pozId = r["poz_id"].ToInt(), art = r["art_id"].ToInt(), nrMag = r["nr_magazynu"].ToInt();

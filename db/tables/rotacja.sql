@@ -5,5 +5,5 @@ CREATE TABLE mbiz.rotacja (
     nazwa_rotacji varchar(100),
     wartosc_domyslna numeric(9,2),
     rodzic_id integer,
-    min_marza numeric(9,2)
+    min_marza numeric(9,2), przedzial_cenowy_id integer
 );

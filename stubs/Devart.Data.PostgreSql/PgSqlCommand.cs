@@ -34,7 +34,6 @@ namespace Devart.Data.PostgreSql
         protected override DbTransaction DbTransaction { get => Transaction; set => Transaction = (PgSqlTransaction)value; }
         protected override DbParameterCollection DbParameterCollection => _parameters;
         protected override DbParameter CreateDbParameter() => new PgSqlParameter();
-        public new PgSqlParameter CreateParameter() => new PgSqlParameter();
 
         // The Npgsql command for one run: ":name" placeholders become "@name", parameters are copied.
         NpgsqlCommand Build()

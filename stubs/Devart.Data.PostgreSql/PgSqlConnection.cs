@@ -17,7 +17,6 @@ namespace Devart.Data.PostgreSql
         string _connectionString = "";
         internal NpgsqlConnection Inner { get; private set; } = new NpgsqlConnection();
 
-        public PgSqlConnection() { }
         public PgSqlConnection(string connectionString) { ConnectionString = connectionString; }
 
         public override string ConnectionString

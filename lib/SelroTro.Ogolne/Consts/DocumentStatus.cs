@@ -7,7 +7,8 @@ namespace SelroTro.Ogolne.Consts
         ODRZUCONY = 'S',
         WYKONANE = 'W',
         ZAFAKTUROWANE = 'Z',
-        ROBOCZY = 'R',
+        /// <summary>Draft sales document (prepared, not issued yet).</summary>
+        ROBOCZY = 'Z',
         POTWIERDZONY = 'O',
         STORNO = 'S',
         Confirmed = 'W',

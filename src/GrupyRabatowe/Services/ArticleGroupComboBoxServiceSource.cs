@@ -136,9 +136,7 @@ namespace SelroTro.MotoDB.GrupyRabatowe.Services
             foreach (PrzedzialCenowyDTO item in pricesource.GetPositions(dgp))
             {
                 PriceIntervals priceinter = JsonConvert.DeserializeObject<PriceIntervals>(item.data);
-                // Both bounds are exclusive: with PriceFrom 10 and PriceTO 20, a price of exactly
-                // 10 or 20 matches no interval.
-                if (priceinter.PriceFrom < basePrice && basePrice < priceinter.PriceTO)
+                if (priceinter.PriceFrom <= basePrice && basePrice < priceinter.PriceTO)
                 {
                     // If several intervals match, the last one enumerated wins; with none, 0 is
                     // returned.

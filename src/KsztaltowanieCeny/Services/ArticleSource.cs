@@ -205,10 +205,8 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
         public PriceDTO[] GetArticles(int[] articleID, int warehouseID, string position)
         {
             var newPosition = JsonConvert.DeserializeObject<DiscountTreePositionDTO>(position);
-            // The cena_zakupu_ostatnia column is aliased as SalesPriceAverage and
-            // cena_zakupu_srednia as SalesPriceLast.
             string query = @"SELECT a.art_id as Id, a.art_id_org as IdOrg, a.prefiks as Prefix, a.indeks as Index, a.cena_bazowa as BasePrice, a.nazwa as Name, 
-                a.podstawowa_cena_zbytu as BaseSalesPrice, m.cena_zakupu_fifo as SalesPriceFIFO, m.cena_zakupu_ostatnia as SalesPriceAverage, m.cena_zakupu_srednia as SalesPriceLast  
+                a.podstawowa_cena_zbytu as BaseSalesPrice, m.cena_zakupu_fifo as SalesPriceFIFO, m.cena_zakupu_ostatnia as SalesPriceLast, m.cena_zakupu_srednia as SalesPriceAverage  
                FROM artykul as a
                LEFT JOIN magazyn as m ON (a.art_id = m.art_id)
                LEFT JOIN mbiz.grupa_artykul ag ON a.art_id = ag.article_id

@@ -350,12 +350,12 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
             // With no article ids there is nothing to copy, and no number is generated.
             if (articlesIDs.Any() == false) { return; }
 
-            // Only rows of the given batch whose article is in the list are copied under a fresh
-            // change id, stamped with the current time and user.
+            // Only rows of the given batch whose article is in the list are copied, with old and
+            // new value swapped, under a fresh reverting change id, stamped with the current time and user.
             string Query = @"INSERT INTO ksztaltowanie_ceny_historia (date_time ,index, prefix, name, 
                                 new_value, old_value, user_id, change_id, article_id ) 
-                                SELECT :currentDate, index, prefix, name, new_value, 
-                                old_value, :userID, :newChange, article_id
+                                SELECT :currentDate, index, prefix, name, old_value, 
+                                new_value, :userID, :newChange, article_id
                                 FROM ksztaltowanie_ceny_historia 
                                 WHERE change_id = :oldChangeID AND article_id IN :articlesIDs ; ";
 
@@ -363,7 +363,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
             {
                 using (var c = (PgSqlConnection)new SVDBManager().GetConnectionPostG())
                 {
-                    string changeId = GenerateNumber(MotoDB.KsztaltowanieCeny.Models.DocumentType.History);
+                    string changeId = GenerateNumber(MotoDB.KsztaltowanieCeny.Models.DocumentType.RevertHistory);
 
                     c.Execute(Query,
                         new

@@ -105,9 +105,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
             }
             catch (Exception ex)
             {
-                // transaction is still null if opening the connection or BeginTransaction throws.
-                // Rollback would then raise NullReferenceException and hide the original error.
-                transaction.Rollback();
+                if (transaction?.Connection != null) transaction.Rollback();
                 _log.ZapiszBlad("SaveNewPrices", "Zapis nowych cen", ex);
                 throw new DbOperationException(ex.Message);
             }
@@ -147,7 +145,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
             }
             catch (Exception ex)
             {
-                transaction.Rollback();
+                if (transaction?.Connection != null) transaction.Rollback();
                 _log.ZapiszBlad("ChangePrice", $@"Zmiana pozycji {"podstawowa_cena_zbytu"} w tabeli {"artykul"}, 
                                                         index = {index}, prefix = {prefix}, wartosc = {el} ",
                     ex);
@@ -170,9 +168,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
             List<HistoriaDTO> elementsToChange =
                 GetArticelIDsNeedeToBeChange(changes.Values.Distinct());
 
-            // With && this guard can never stop execution. A null list throws on Any(), and an
-            // empty list passes through, so the method commits an empty transaction.
-            if (elementsToChange is null && !elementsToChange.Any())
+            if (elementsToChange is null || !elementsToChange.Any())
             {
                 _log.ZapiszBlad("ReverPriceChange", "Zmiana ceny w tabeli artykul",
                     new ArgumentNullException("Nie znaleziono artykulow ktorym nalezy przywrocic poprzednie ceny"));
@@ -202,7 +198,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
             }
             catch (Exception ex)
             {
-                transaction.Rollback();
+                if (transaction?.Connection != null) transaction.Rollback();
                 // If the failure happens after the loop, for example in Commit, eltoReset equals
                 // the list length and this indexer throws ArgumentOutOfRangeException.
                 _log.ZapiszBlad("ReverPriceChange", $"Zmiana ceny w tabeli artykul, artykul = {elementsToChange[eltoReset].article_id}, prefiks = {elementsToChange[eltoReset].prefix}, indeks = {elementsToChange[eltoReset].index}",
@@ -225,7 +221,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
 
             List<HistoriaDTO> elementsToChange = GetArticelIDsNeedeToBeChange(changesIDs);
 
-            if (elementsToChange is null && !elementsToChange.Any())
+            if (elementsToChange is null || !elementsToChange.Any())
             {
                 _log.ZapiszBlad("ReverPriceChange", $"Zmiana ceny w tabeli artykul, po {"change_id"} = {changesIDs.InClause()} ",
                     new ArgumentNullException("Nie znaleziono artykulow ktorym nalezy przywrocic poprzednie ceny"));
@@ -248,7 +244,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
             }
             catch (Exception ex)
             {
-                transaction.Rollback();
+                if (transaction?.Connection != null) transaction.Rollback();
                 _log.ZapiszBlad("ReverPriceChange", $"Zmiana ceny w tabeli artykul, artykul = {elementsToChange[eltoReset].article_id}, prefiks = {elementsToChange[eltoReset].prefix}, indeks = {elementsToChange[eltoReset].index}",
                     ex);
                 throw new DbOperationException(ex.Message);

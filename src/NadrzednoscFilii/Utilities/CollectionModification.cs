@@ -158,8 +158,7 @@ namespace SelroTro.MotoDB.NadrzednoscFilii.Utilities
             List<ArticleAvailability> result = GetArtAvailability(lookingArticles, dbResult, mainBranchId, currentBranchId);
 
             int i = 0;
-            // The bound Count - 1 leaves the last order line out of onStock.
-            while (i < lookingArticles.Count - 1)
+            while (i < lookingArticles.Count)
             {
                 decimal.TryParse(lookingArticles[i][1], out decimal qty);
                 string lookingArticle = $"{lookingArticles[i][0]}|{qty}|{lookingArticles[i][2]}";

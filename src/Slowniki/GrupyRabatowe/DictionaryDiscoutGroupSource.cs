@@ -27,21 +27,17 @@ namespace SelroTro.MotoDB.Slowniki.GrupyRabatowe
             _slowniki_grupy_rabatowe = new DiscoutGroupCrossModuleSource(conn);
         }
 
-        /// <summary>
-        /// This overload matches rows by the Position object nested inside stored. It writes the
-        /// whole unit as JSON, not just its PositionValues.
-        /// </summary>
         internal void Edit(DiscoutGroupsUnit position)
         {
             string query = $@"UPDATE slowniki_grupy_rabatowe 
                                 SET stored = :pos, modified_date = now(), min_marza = :margin 
-                                WHERE stored -> 'Position' ->> 'RotationId' = :v1 AND stored -> 'Position' ->> 'SubGroupId' = :v2  
-                                AND stored -> 'Position' ->> 'DiscoutGroupId' = :v3 AND stored -> 'Position' ->> 'PriceIntervalId' = :v4;";
+                                WHERE slgr_id ->> 'RotationId' = :v1 AND slgr_id ->> 'SubGroupId' = :v2  
+                                AND slgr_id ->> 'DiscoutGroupId' = :v3 AND slgr_id ->> 'PriceIntervalId' = :v4;";
 
             // All key ids are sent as strings because ->> yields text.
             var parameters = QueryAndCommandHelper.GenerateDynamicParameters(_conn, new Dictionary<string, object>()
             {
-                { "pos", JsonConvert.SerializeObject(position) },
+                { "pos", JsonConvert.SerializeObject(position.PositionValues) },
                 { "v1", position.Position.RotationId.ToString() },
                 { "v2", position.Position.SubGroupId.ToString() },
                 { "v3", position.Position.DiscoutGroupId.ToString() },

@@ -54,6 +54,10 @@ namespace MotoDB.Tests.Articles
             Assert.Equal(0m, Db.Scalar<decimal>("select stan_calkowity from mag_lokalizacja where lokalizacja_id = 96410 and art_id = 96412"));
             Assert.True(sv.RemoveArticlesWithZeroLocation(96410, 1, false));
             Assert.Equal(new[] { 96411 }, Db.Scalar<int[]>("select array_agg(art_id) from mag_lokalizacja where lokalizacja_id = 96410"));
+            Db.Exec("insert into mag_lokalizacja (lokalizacja_id, mag_id, art_id, stan_calkowity, domyslna) values (96410, :m2, 96412, 0, 'N')", new { m2 });
+            Assert.True(sv.RemoveArticlesFromLocation(96410, 1, true));
+            Assert.Equal(new[] { 96411 }, Db.Scalar<int[]>("select array_agg(art_id) from mag_lokalizacja where lokalizacja_id = 96410"));
+            Assert.Null(sv.RemoveAllArticlesWithZeroLication(new System.Collections.Generic.List<int> { 96410 }, 1));
             Assert.True(sv.RemoveArticleFromLocalisation(new Article { ArtID = 96411, MagID = m1 }, 96410, 1));
             Assert.Equal(0, Db.Scalar<long>("select count(*) from mag_lokalizacja where lokalizacja_id = 96410"));
         }

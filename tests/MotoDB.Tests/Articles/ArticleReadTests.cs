@@ -32,6 +32,15 @@ namespace MotoDB.Tests.Articles
             Assert.Equal(96102, SVArtykul.ZwrocArtykulRegenerowanyId(96101));
             Assert.Equal("96101", sv.ZwrocArtykulRegenerowany(96102, 0, 0, false, 1, false).Split('|')[0]);
             Assert.Equal(96101, sv.ZwrocArtId("5900000096101"));
+
+            // On clearance (flag, dates around today, free stock) the customer price is the clearance price; field 68 keeps the regular one.
+            Db.Exec("update artykul set wyprzedaz = 'T', wyp_cena = 80, wyp_data_od = current_date - 1, wyp_data_do = current_date + 1 where art_id = 96101");
+            row = sv.ZwrocArtykul(96101, 0, 0, true, 1, false).Split('|');
+            Assert.Equal("T", row[55]);
+            Assert.Equal(80m, decimal.Parse(row[39], System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal(100m, decimal.Parse(row[68], System.Globalization.CultureInfo.InvariantCulture));
+            Db.Exec("update artykul set wyp_data_do = current_date - 1 where art_id = 96101");
+            Assert.Equal("N", sv.ZwrocArtykul(96101, 0, 0, true, 1, false).Split('|')[55]);
         }
         [Fact]
         public void ArticleListPagesByKeysetAndSearchesByTextNumberAndKit()
@@ -55,6 +64,10 @@ namespace MotoDB.Tests.Articles
             Assert.Equal("96112", page(0, "", true, "filtr oleju", TrybFiltrowaniaDanych.FTS, false).Single().Split('|')[0]);
             Assert.Equal("96113", page(0, "", true, "OEM96113", TrybFiltrowaniaDanych.OEM, false).Single().Split('|')[0]);
             Assert.Equal("96113", page(0, "", true, "", TrybFiltrowaniaDanych.Brak, true).Single().Split('|')[0]);
+            Db.Exec("delete from artykul_kodkreskowy where art_id = 96111; insert into artykul_kodkreskowy (art_id, kod_kreskowy, typ) values (96111, '596111', 'EAN')");
+            Assert.Equal("96111", page(0, "", true, "596111", TrybFiltrowaniaDanych.KodKreskowy, false).Single().Split('|')[0]);
+            Assert.Equal("96111", page(0, "", true, "EAN596111", TrybFiltrowaniaDanych.KodKreskowy, false).Single().Split('|')[0]);
+            Assert.Equal(new[] { "96111", "96113" }, page(0, "", true, "%6111%", TrybFiltrowaniaDanych.Wszystkie, false).Concat(page(0, "", true, "OEM96113", TrybFiltrowaniaDanych.Wszystkie, false)).Select(r => r.Split('|')[0]));
 
             var kit = sv.ZwrocListeSkladowychZestawu(96110, 1, 1, 1, prz, ke, kd, false);
             Assert.Equal(2, kit.Length);

@@ -35,6 +35,7 @@ namespace MotoDB.Tests.Articles
             var rabaty = new Dictionary<int, string> { { 96701, "12,5|T|5|2026-01-02|3" }, { 96702, "7|N" } };
             Assert.True(sv.ZapiszRabatyKontrahenta(96700, rabaty, new[] { 96702 }, new[] { "96701|15", "96702|0" }));
             Assert.Equal(5m, Db.Scalar<decimal>("select rabat_stan_poprzedni from historia_rabat where kontr_id = 96700 and uzyt_id = 3"));
+            Assert.Equal(new[] { 96702 }, new SVCeny().ZaladujGrupyBezKontroliMarzy(96700));
             var lines = sv.ZwrocRabatyKontrahenta(96700, 0, false).Where(l => l.StartsWith("9670")).OrderBy(l => l).ToList();
             Assert.Equal("96701|12.5|T|R|T|15", N(lines[0]));
             Assert.Equal("96702|-3|N|P|N|0", N(lines[1]));
@@ -79,6 +80,13 @@ namespace MotoDB.Tests.Articles
             Assert.Equal('o', sv.UsunGrupeRabatowa(gr));
             Assert.Equal("0|0|0", sv.SprawdzPodpiecieGrupyRabatowej(gr));
             Assert.True(sv.UsunProfilRabatowy(prof));
+
+            // Price-shaping groups: new ones are counted, and their minimum margin is kept on grupa_rabatowa.
+            Db.Exec("delete from grupa_rabatowa where nazwa_grupy = 'T96 PS'");
+            int ps = Db.Scalar<int>("insert into grupa_rabatowa (nazwa_grupy, czy_nowa) values ('T96 PS', true) returning gr_id");
+            Assert.True(sv.CountNewDiscountGroups() >= 1);
+            Assert.True(sv.EdytujMinMarzeNaGrupie(ps, 9m));
+            Assert.Equal(9m, Db.Scalar<decimal>("select min_marza from grupa_rabatowa where gr_id = :ps", new { ps }));
             Assert.Null(sv.ZwrocZnacznik("T96 Q2"));
         }
     }

@@ -35,6 +35,8 @@ namespace MotoDB.Tests.Articles
             Assert.Equal(10m, Db.Scalar<decimal>("select cena_zakupu_ostatnia from magazyn where art_id = 96301"));
             Assert.Equal(8m, Db.Scalar<decimal>("select cena_zakupu_fifo from magazyn where art_id = 96301"));
             Assert.Equal(8.8m, Db.Scalar<decimal>("select cena_zakupu_srednia from magazyn where art_id = 96301"));
+            Assert.Equal(8.8m, new SVCeny().ZwrocCeneSredniaArt(96301, 1, null));
+            Assert.Equal(8m, new SVCeny().ZwrocCeneFIFOArt(96301, 1, null));
 
             // With no stock left on any receipt, FIFO and average fall back to the last price.
             Db.Exec("update pozycja set ilosc_na_stanie = 0 where art_id = 96301");

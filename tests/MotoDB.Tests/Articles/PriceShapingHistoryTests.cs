@@ -52,7 +52,7 @@ namespace MotoDB.Tests.Articles
         }
 
         [Fact]
-        public void RevertOfSelectedArticlesCopiesOnlyThoseRows()
+        public void RevertOfSelectedArticlesRecordsOnlyThoseRowsSwapped()
         {
             Setup();
             var src = new HistorySource();
@@ -64,8 +64,11 @@ namespace MotoDB.Tests.Articles
             string change = Db.Scalar<string>("select change_id from ksztaltowanie_ceny_historia where article_id = 96102 order by id desc limit 1");
             src.RevertChanges(new[] { 96102 }, User, change);
             string copy = Db.Scalar<string>("select change_id from ksztaltowanie_ceny_historia where article_id = 96102 order by id desc limit 1");
-            Assert.NotEqual(change, copy);
-            Assert.Equal(96102, src.GetAllPositions(copy).Single().article_id);
+            Assert.StartsWith("Rev_ZM/", copy);
+            var row = src.GetAllPositions(copy).Single();
+            Assert.Equal(96102, row.article_id);
+            Assert.Equal(30m, row.new_value);
+            Assert.Equal(31m, row.old_value);
         }
 
         [Fact]

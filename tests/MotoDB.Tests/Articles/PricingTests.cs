@@ -13,7 +13,7 @@ namespace MotoDB.Tests.Articles
         /// <summary>Customer 96500 (branch 96500, main warehouse 96590) in the default currency, with its own discount row for group 96501.</summary>
         static DataRow Customer(int waluta)
         {
-            Db.Exec(@"delete from kontrahent where kontr_id = 96500; delete from rabat where kontr_id = 96500; delete from s_magazyn where nr_magazynu = 96590;
+            Db.Exec(@"delete from kontrahent where kontr_id = 96500; delete from rabat where kontr_id = 96500; delete from s_magazyn where nr_magazynu = 96590; delete from kontr_min_marza where kontr_id = 96500; delete from cennik_kontrahenta where kontr_id = 96500;
                       insert into s_magazyn (nr_magazynu, filia_id, nazwa, glowny_dla_filii) values (96590, 96500, 'T96 main', 'T');
                       insert into kontrahent (kontr_id, skrot, nr_waluty, filia_id, wyliczanie_ujemnego_rabatu, skonto_internet, rodzaj_kraj)
                       values (96500, 'K96500', :waluta, 96500, 'B', 0, 'K');
@@ -41,6 +41,9 @@ namespace MotoDB.Tests.Articles
                 Assert.Equal(23m, lines[0].Vat);
                 Assert.Equal(-2m, lines[2].IloscSprzedazna);
                 Assert.NotEqual(90m, lines[1].CenaKontrahent);
+                // The article row for this customer carries the same prices: 14 retail, 38 discount %, 39 customer price.
+                string[] row = new SVArtykul().ZwrocArtykul(96501, 96500, waluta, true, 96590, false).Split('|');
+                Assert.Equal(new[] { 100m, 10m, 90m }, new[] { row[14], row[38], row[39] }.Select(v => decimal.Parse(v, System.Globalization.CultureInfo.InvariantCulture)));
             }
             finally { Db.Exec("delete from s_magazyn where nr_magazynu = 96590"); }
         }

@@ -103,6 +103,12 @@ namespace MotoDB.Tests.CashPrintsMisc
             Assert.True(sv.DrukujRaportKasowy(rapId, Uzyt, Filia, "PC-CPM|"));
             var rows = Db.Scalar<string>("select string_agg(pc_id||':'||coalesce(filia_id::text,'-')||':'||rodzaj_dokumentu||status, ',' order by druk_id) from kolejka_wydruku where dok_id=@rapId", new { rapId });
             Assert.Equal($"PC-CPM:{Filia}:UN,PC-CPM:-:UN", rows);
+
+            // A KW document goes to the queue as kind 'H', marked printed, with the PDF flag.
+            int dok = Dokument(sv, rapId, 'W', 10m, out _);
+            Db.Exec("delete from kolejka_wydruku where dok_id=@dok", new { dok });
+            Assert.True(sv.WydrukujDokumentKasowy(dok, 'W', Uzyt, "PC-CPM", Filia, true));
+            Assert.Equal($"H|{Filia}|Y|T", Db.Scalar<string>("select k.rodzaj_dokumentu||'|'||k.filia_id||'|'||k.druk_pdf||'|'||d.stan_wydruku from kolejka_wydruku k join kasa_dokument d on d.dok_id=k.dok_id where k.dok_id=@dok and k.rodzaj_dokumentu='H'", new { dok }));
         }
             [Fact]
         public void InternalDrawersTransferCashAndCloseWithCountProtocol()

@@ -53,5 +53,35 @@ namespace MotoDB.Tests.CashPrintsMisc
             }
             Assert.ThrowsAny<System.Exception>(() => h.GetLocalisationStatusBasedOnWarehouseNameQuery("CPM-MAG", -1, new[] { A }));
         }
+            [Fact]
+        public void OldLocationTextIsMovedToLocationRowsOnceWhenTerminalsAreOn()
+        {
+            Db.Exec(@"delete from mag_lokalizacja where mag_id in (select mag_id from magazyn where nr_magazynu in (@m,@m+1)); delete from s_lokalizacja where nr_magazynu in (@m,@m+1);
+                delete from s_magazyn where nr_magazynu in (@m,@m+1); insert into s_magazyn(nr_magazynu,nazwa,obsluga_terminali) values (@m,'CPM-T','T'),(@m+1,'CPM-N','N');
+                delete from magazyn where nr_magazynu in (@m,@m+1); insert into magazyn(art_id,nr_magazynu,lokalizacja,stan_calkowity,stan_wz) values (@a,@m,'A-1',10,2),(@a+1,@m,'A-1',3,0),(@a+2,@m,'B-2',1,0),(@a,@m+1,'C-3',5,0);", new { a = A, m = Mag });
+            var sv = new SVInne();
+            Assert.False(sv.SprawdzCzyLokalizacjePrzeniesione(Mag));
+            sv.PrzeniesLokalizacje(Mag);
+            sv.PrzeniesLokalizacje(Mag);
+            Assert.True(sv.SprawdzCzyLokalizacjePrzeniesione(Mag));
+            Assert.Equal("A-1:8.0000,A-1:3.0000,B-2:1.0000", Db.Scalar<string>(@"select string_agg(sl.nazwa||':'||ml.stan_calkowity, ',' order by ml.art_id) from mag_lokalizacja ml
+                join s_lokalizacja sl on sl.lokalizacja_id=ml.lokalizacja_id where sl.nr_magazynu=@m", new { m = Mag }));
+            // Terminals off: reported as done, nothing moved.
+            Assert.True(sv.SprawdzCzyLokalizacjePrzeniesione(Mag + 1));
+            sv.PrzeniesLokalizacje(Mag + 1);
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from s_lokalizacja where nr_magazynu=@m", new { m = Mag + 1 }));
+        }
+
+        [Fact]
+        public void OpeningBalanceLinesAreStoredForKnownArticlesAndCleared()
+        {
+            Db.Exec(@"delete from bo_pozycje where nr_magazynu=@m; delete from artykul where art_id=@a; insert into artykul(art_id,prefiks,indeks,prefiks_indeks,rodzaj) values (@a,'CPM','B1','CPMB1','T')", new { a = A, m = Mag });
+            var sv = new SVInne();
+            Assert.Equal(new[] { "CPM;NONE" }, sv.ZapiszDaneDoBO(new[] { "CPM|B1|12,50|3", "CPM|NONE|1|1" }, Mag));
+            Assert.Equal("99951|12.5000|3.000", Db.Scalar<string>("select art_id||'|'||cena||'|'||ilosc from bo_pozycje where nr_magazynu=@m", new { m = Mag }));
+            Assert.Equal(new[] { "blad" }, sv.ZapiszDaneDoBO(new[] { "CPM|B1" }, Mag));
+            Assert.True(sv.WyczyscDaneBO(Mag));
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from bo_pozycje where nr_magazynu=@m", new { m = Mag }));
+        }
     }
 }

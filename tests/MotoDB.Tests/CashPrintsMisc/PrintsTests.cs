@@ -21,6 +21,11 @@ namespace MotoDB.Tests.CashPrintsMisc
             var head = sv.GetDocumentsHeaders(99401, "F", DateTime.Now.Month, DateTime.Now.Year).Single();
             Assert.Equal("<p>2</p>", sv.GetByID(99401, head.Id).DocumentText);
             Assert.Empty(sv.GetDocumentsHeaders(99401, "K", 0, 0));
+            var inne = new SVInne();
+            Assert.Equal("<p>2</p>|FV 1", inne.GetHtml("99402") + "|" + inne.GetDocumentNumber("99402"));
+            Db.Exec("update prints set document_type='W' where contractor_id=99401");
+            Assert.Contains(99402, inne.GetWzIDFromPrints(DateTime.Now.AddMinutes(-5)));
+            Db.Exec("update prints set document_type='F' where contractor_id=99401");
             Assert.True(sv.Delete(new PrintsDTO { Id = head.Id }));
             Assert.Null(sv.GetByDocIdAndType(99402, 'F'));
         }

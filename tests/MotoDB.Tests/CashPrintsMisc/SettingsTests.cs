@@ -10,7 +10,7 @@ namespace MotoDB.Tests.CashPrintsMisc
     /// <summary>The single ustawienia row and payment methods; every changed value is put back.</summary>
     public class SettingsTests
     {
-        const string Cols = "mail_adres_od_opis, drukuj_kod_gtu, automatyczne_zamawianie_bl, logo_krd, komunikat_wersja, komunikat_data, nowosc_ile_dni";
+        const string Cols = "external_services_address, przeliczanie_dok, mail_adres_od_opis, drukuj_kod_gtu, automatyczne_zamawianie_bl, logo_krd, komunikat_wersja, komunikat_data, nowosc_ile_dni";
 
         static void WithSettingsRestored(Action body)
         {
@@ -60,8 +60,16 @@ namespace MotoDB.Tests.CashPrintsMisc
 
                 Assert.True(sv.ZapiszLogoKrd(new byte[] { 1, 2, 3 }));
                 Assert.Equal(new byte[] { 1, 2, 3 }, sv.ZwrocLogoKrd());
+                var ps = new SelroTro.MotoDB.Prints.SVPrintSettings().GetSettings();
+                Assert.Equal(new byte[] { 1, 2, 3 }, ps.LogoKrd);
+                Assert.Equal(Db.Scalar<string>("select wydruk_fa_bez_podzialu_dost from ustawienia") == "T", ps.WydrukFaBezPodzialuNaDostawy);
                 Assert.True(sv.ZapiszLogoKrd(null));
                 Assert.Null(sv.ZwrocLogoKrd());
+
+                sv.ZapiszWartoscUstawienia("external_services_address", "http://127.0.0.1:9/ext");
+                sv.ZapiszWartoscUstawienia("przeliczanie_dok", "S");
+                Assert.Equal("http://127.0.0.1:9/ext", sv.ReturnEksternalServicesConfig().Last());
+                Assert.Equal("S", sv.GetDocumentConversionMethod());
 
                 var os = sv.CheckIfUserInTableOperationSystem();
                 Assert.Equal("2026-12-31|True", os.EndOfSubscription + "|" + os.Message);
@@ -88,6 +96,25 @@ namespace MotoDB.Tests.CashPrintsMisc
             finally
             {
                 Db.Exec("delete from s_sposob_platnosci where nazwa like 'CPM-%'; update s_sposob_platnosci set gotowka='T' where nr_sposobu_platnosci::text = any(string_to_array(@cash, ','))", new { cash = cash ?? "" });
+            }
+        }
+    }
+}
+
+namespace MotoDB.Tests.CashPrintsMisc
+{
+    [Collection("Soap")]
+    public class ServiceTestTests
+    {
+        [Fact]
+        public void TestWSAsksTheCustomerServiceForTheTestArticle()
+        {
+            using (var ws = Stubs.WSMotoKlient.WSMotoKlientStandIn.StartAtSetting())
+            {
+                ws.AddClient("98888", "9999", "p");
+                ws.AddArticle(new Stubs.WSMotoKlient.WSMotoKlientStandIn.Article { Prefiks = "FEB", Indeks = "01079", Nazwa = "Filtr CPM", CenaBrutto = 9.5m, ArtId = 7 });
+                var r = Assert.Single(new SVInne().TestWS());
+                Assert.Equal(new[] { "FEB", "01079", "Filtr CPM", "9.50" }, r.Split('|').Take(4));
             }
         }
     }

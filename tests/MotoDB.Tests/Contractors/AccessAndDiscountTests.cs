@@ -40,7 +40,7 @@ namespace MotoDB.Tests.Contractors
         public void GroupPermissionChangeClearsOverridesOfGroupMembersOnly()
         {
             Db.Exec("delete from uzytkownik where uzyt_id in (91201, 91202); delete from u_uprawnienie_uzytkownik where uzyt_id in (91201, 91202); delete from u_uprawnienie_profil where nr_profilu_uzyt = 91200");
-            Db.Exec("insert into uzytkownik (uzyt_id, login, nr_profilu_uzyt) values (91201, 'u91201', 91200), (91202, 'u91202', 91299)");
+            Db.Exec("insert into uzytkownik (uzyt_id, login, nazwisko_imie, nr_profilu_uzyt) values (91201, 'u91201', 'U 91201', 91200), (91202, 'u91202', 'U 91202', 91299)");
             Db.Exec("insert into u_uprawnienie_uzytkownik values (91201, 91250, 1), (91202, 91250, 1)");
             new PermissionListConnectionHandler().SaveGroupPermissionInDb(new List<ModifiedGroupPermissions>
             {
@@ -93,6 +93,12 @@ namespace MotoDB.Tests.Contractors
             Assert.False(sv.CzyUzytkownikUbity(id, "g91611"));
             sv.UsunLogowanieUzytkownika(id);
             Assert.True(sv.CzyUzytkownikUbity(id, "g91611"));
+            Assert.Equal('o', sv.AktualizujUzytkownika(new[] { "nazwisko_imie='Jan Nowy'", "data_waznosci_hasla|31-12-2030|d" }, id, "JAN91611", "SEKRET", true));
+            Assert.True(sv.ZmienHasloUzytkownika(id, "NOWE"));
+            row = Assert.Single(sv.ZwrocDaneUzytkownika("JAN91611", "", "NOWE").Rows.Cast<System.Data.DataRow>());
+            Assert.Equal(("Jan Nowy", new System.DateTime(2030, 12, 31)), (row["nazwisko_imie"], (System.DateTime)row["data_waznosci_hasla"]));
+            Assert.True(sv.UsunUzytkownika(id));
+            Assert.Equal(0, sv.ZwrocUzytkownika(id).Rows.Count);
         }
 
         [Fact]
@@ -101,7 +107,7 @@ namespace MotoDB.Tests.Contractors
             Db.Exec("delete from uzytkownik where uzyt_id in (91621, 91622); delete from u_uprawnienie_uzytkownik where uzyt_id in (91621, 91622); delete from u_uprawnienie_profil where nr_profilu_uzyt = 91620");
             Db.Exec("delete from u_s_uprawnienie where nr_uprawnienia between 91621 and 91623; delete from u_s_profil where nr_profilu_uzyt = 91620");
             Db.Exec("insert into u_s_profil values (91620, 'P91620'); insert into u_s_uprawnienie (nr_uprawnienia, identyfikator, kod) values (91621, 'A', 'K91621'), (91622, 'B', 'K91622'), (91623, 'C', 'K91623')");
-            Db.Exec("insert into uzytkownik (uzyt_id, login, nr_profilu_uzyt, admin) values (91621, 'u91621', 91620, 'N'), (91622, 'u91622', 91620, 'T')");
+            Db.Exec("insert into uzytkownik (uzyt_id, login, nazwisko_imie, nr_profilu_uzyt, admin) values (91621, 'u91621', 'U 91621', 91620, 'N'), (91622, 'u91622', 'U 91622', 91620, 'T')");
             var sv = new SVUprawnienia();
             Assert.True(sv.ZapiszUprawnienia(new[] { "91621", "91622" }, new string[0], 91620, 1));
             Assert.True(sv.ZapiszUprawnieniaUzytkownika(new[] { "91623_5" }, new[] { "91622_5" }, 91621));
@@ -111,6 +117,14 @@ namespace MotoDB.Tests.Contractors
             Assert.True(sv.SprawdzUprawnienie(91621, "K91623", 5));
             Assert.False(sv.SprawdzUprawnienie(91621, "K91623", 6));
             Assert.True(sv.SprawdzUprawnienie(91622, "K91623", 6));
+            using (var c = new SVDBManager().GetConnectionPostG())
+            {
+                var checker = new SelroTro.MotoDB.Permissions.PermissionCheckerFactory(new User { CurrentUserId = 91621 }, c).Create(5);
+                Assert.True(checker.HasPermission("K91621", "K91623"));
+                Assert.False(checker.HasPermission("K91621", "K91622"));
+            }
+            Assert.True(new SVUzytkownik().KopiujUprawnienia(91621, 91622, 5, 5));
+            Assert.False(sv.SprawdzUprawnienie(91622, "K91622", 5));
             Assert.True(sv.ZapiszUprawnienia(new string[0], new[] { "91621" }, 91620, 1));
             Assert.False(sv.SprawdzUprawnienie(91621, "K91621", 5));
         }
@@ -158,5 +172,69 @@ namespace MotoDB.Tests.Contractors
             }
             finally { KontrahentMinMarza.Odswiez(); }
         }
+
+        [Fact]
+        public void DiscountSyncCopiesOldDiscountsToEveryPositionOfTheGroup()
+        {
+            Db.Exec("delete from rabat where kontr_id = 91801; delete from rabat_ksztaltowanieceny where kontr_id = 91801; delete from slowniki_grupy_rabatowe where slgr_id ->> 'DiscoutGroupId' = '91801'");
+            Db.Exec("insert into rabat values (91801, 91801, 4.5, 'T')");
+            Db.Exec(@"insert into slowniki_grupy_rabatowe (slgr_id) values ('{""DiscoutGroupId"":91801,""SubGroupId"":1,""RotationId"":0,""PriceIntervalId"":0}'),
+                ('{""DiscoutGroupId"":91801,""SubGroupId"":2,""RotationId"":0,""PriceIntervalId"":0}')");
+            var conn = new SimpleConnectionHandler();
+            var h = new DiscoutGroupHandler(conn);
+            new DiscoutSynchronizationSource(conn, h).Synchronize();
+            var all = h.GetAllContractorDiscouts(91801);
+            Assert.Equal(new[] { 1, 2 }, all.Select(x => x.DiscoutPosition.SubGroupId).OrderBy(x => x).ToArray());
+            Assert.All(all, x => Assert.True(x.SpecialRate && x.DiscoutPercentageValue == 4.5m));
+            Db.Exec("delete from rabat where kontr_id = 91801; delete from slowniki_grupy_rabatowe where slgr_id ->> 'DiscoutGroupId' = '91801'");
+        }
+
+        [Fact]
+        public void DiscountProfileChangeIsStoredAndListed()
+        {
+            Db.Contractor(91802, "T91802");
+            var sv = new SVKontrahent();
+            sv.ZmienProfilRabatKontr(91802, 7, 1, 0);
+            var row = sv.ReturnContractorDiscountProfile(false).Rows.Cast<System.Data.DataRow>().Single(r => System.Convert.ToInt32(r["kontr_id"]) == 91802);
+            Assert.Equal(7, System.Convert.ToInt32(row["nr_profilu_rabat"]));
+            sv.ZmienProfilRabatKontr(91802, 0, 1, 7);
+            Assert.DoesNotContain(sv.ReturnContractorDiscountProfile(false).Rows.Cast<System.Data.DataRow>(), r => System.Convert.ToInt32(r["kontr_id"]) == 91802);
+        }
+
+        [Fact]
+        public void PermissionProfilesAndPrefixRightsAreSaved()
+        {
+            Db.Exec("delete from u_s_profil where nazwa like 'P9163%'; delete from u_prefiks_uzytkownik where uzyt_id = 91631");
+            var sv = new SVUprawnienia();
+            Assert.True(sv.ZapiszProfilUprawnien("P91631"));
+            int nr = Db.Scalar<int>("select nr_profilu_uzyt from u_s_profil where nazwa = 'P91631'");
+            Assert.Equal(nr, Db.Scalar<int>("select max(nr_profilu_uzyt) from u_s_profil"));
+            Assert.True(sv.EdytujProfilUprawnien(nr, "P91632"));
+            Assert.Contains(nr + "|P91632", sv.ZwrocSlownikUprawnien());
+            Assert.True(sv.UsunProfilUprawnien(nr));
+            Assert.DoesNotContain(nr + "|P91632", sv.ZwrocSlownikUprawnien());
+            Assert.True(sv.ZapiszUprawnieniaPrefiks(91631, new List<string> { "AB", "C'D" }));
+            Assert.True(sv.ZapiszUprawnieniaPrefiks(91631, new List<string> { "AB", "EF" }));
+            Assert.Equal(new[] { "AB", "EF" }, sv.ZwrocUprawnieniaPrefiks(91631).OrderBy(x => x).ToArray());
+        }
+
+        [Fact]
+        public void EShopFindsContractorsByNipMainBranchAndDocumentsAndReadsLockInfo()
+        {
+            Db.Contractor(91141, "T91141", "nipx = '9114100000', filia_glowna = 'T', max_kwota_niesplacona = 500, rodzaj_blokady = 'Z'");
+            Db.Contractor(91142, "T91142", "nipx = '9114100000', filia_glowna = 'N'");
+            Db.Exec("delete from dokument_mag where numer = 'WZ/91141'; delete from dokument_sp where numer = 'FV/91142'");
+            Db.Exec("insert into dokument_mag (kontr_id, numer, rodzaj, status) values (91141, 'WZ/91141', 'W', 'Z'); insert into dokument_sp (kontr_id, numer) values (91142, 'FV/91142')");
+            var cmd = new ContractorECommerceDBCommands();
+            Assert.Equal(new[] { 91141 }, cmd.GetContractorIdsByNip("911-410-00-00"));
+            Assert.Equal(new[] { 91142 }, cmd.GetContractorIdsByNip("9114100000", false));
+            Assert.Throws<System.ArgumentException>(() => cmd.GetContractorIdsByNip("brak"));
+            Assert.Equal(new[] { 91141, 91142 }, cmd.GetContractorsByDocumentNumbers(new[] { "WZ/91141", "FV/91142" }).Select(c => c.Id).OrderBy(x => x).ToArray());
+            var l = cmd.GetContractorLockInfo(91141);
+            Assert.Equal(("9114100000", "Z", 500m), (l.NIP, l.LockKind, l.MaxDebtAmount));
+            Db.Exec("delete from dokument_mag where numer = 'WZ/91141'; delete from dokument_sp where numer = 'FV/91142'");
+        }
+
+        class User : SelroTro.Ogolne.Abstractions.Uzytkownik.ICurrentUserProvider { public int CurrentUserId { get; set; } }
     }
 }

@@ -25,25 +25,34 @@ namespace MotoDB.Tests.Contractors
         {
             Db.Exec("delete from kontrahent where skrot like 'Nowy9150%' or skrot like 'Zmieniony9150%'; delete from s_grupa_rabatowa where nr_grupy_rabatowej = 91501");
             Db.Exec("insert into s_grupa_rabatowa (nr_grupy_rabatowej, nazwa, edycja) values (91501, 'G91501', 'T')");
+            Db.Exec("insert into h_tabele (nr_tabeli, nazwa, h_nazwa) select 91501, 'KONTRAHENT', 'h_zmiany' where not exists (select 1 from h_tabele where nazwa = 'KONTRAHENT')");
             var sv = new SVKontrahent();
-            var values = new[] { I("skrot", "Nowy91501"), I("nazwa", "Nowy 91501"), I("fiks", "F91501"), I("nip", "9150100000") };
+            Db.Contractor(91502, "T91502", "mpf = 'T'");
+            var values = new[] { I("skrot", "Nowy91501"), I("nazwa", "Nowy 91501"), I("fiks", "F91501"), I("nip", "9150100000"), I("mpf", "T") };
             Assert.Equal('o', sv.ZapiszKontrahenta(values, "Nowy91501", new Dictionary<int, string> { { 91501, "7,5|T" } }, new int[0], new[] { "91501|4" }, 1, null, out int id));
             Assert.Equal('s', sv.ZapiszKontrahenta(values, "Nowy91501", new Dictionary<int, string>(), new int[0], new string[0], 1, null, out _));
             Assert.Equal(7.5m, Db.Scalar<decimal>("select rabat_procentowy from rabat where kontr_id = :id and kurs_specjalny = 'T'", new { id }));
             Assert.Equal(4m, Db.Scalar<decimal>("select min_marza from kontr_min_marza where kontr_id = :id", new { id }));
+            Assert.Equal("N", Db.Scalar<string>("select mpf from kontrahent where kontr_id = 91502"));
+            Assert.Equal(id, new SVKontrahent().ZwrocKontrahentaMpf());
 
             Db.Exec("insert into dokument_mag (kontr_id, kontr_skrot, rodzaj, status) values (:id, 'Nowy91501', 'W', 'S')", new { id });
             var upd = new List<ContractorUpdateParameterDto> { U("skrot", "Zmieniony91501", "Nowy91501") };
             Assert.Equal('o', sv.AktualizujKontrahenta(id, upd, "Zmieniony91501", "Nowy91501", true, 0, 1, null, null));
             Assert.Equal('z', sv.AktualizujKontrahenta(id, upd, "Zmieniony91501", "Nowy91501", false, 0, 1, null, null));
             Assert.Equal("Zmieniony91501", Db.Scalar<string>("select kontr_skrot from dokument_mag where kontr_id = :id", new { id }));
+            string hist = null;
+            for (int i = 0; i < 50 && hist == null; i++, System.Threading.Thread.Sleep(100))
+                hist = Db.Scalar<string>(@"select z.stara || '>' || z.nowa from historia h join h_tabele t on t.nr_tabeli = h.nr_tabeli and t.nazwa = 'KONTRAHENT'
+                    join h_zmiany z on z.hist_id = h.hist_id where h.klucz = :id and z.nazwa_pola = 'skrot'", new { id });
+            Assert.Equal("Nowy91501>Zmieniony91501", hist);
 
             int copy = sv.KopiujKontrahenta(id, 1);
             Assert.True(copy > id);
             Assert.Equal("Zmieniony91501_1", Db.Scalar<string>("select skrot from kontrahent where kontr_id = :copy and fiks = ''", new { copy }));
             Assert.Equal(7.5m, Db.Scalar<decimal>("select rabat_procentowy from rabat where kontr_id = :copy", new { copy }));
             Assert.Equal(0, Db.Scalar<int>("select count(*) from pg_tables where tablename = 'kt_z'"));
-            Db.Exec("delete from dokument_mag where kontr_id = :id; delete from rabat where kontr_id in (:id, :copy); delete from kontr_min_marza where kontr_id = :id", new { id, copy });
+            Db.Exec("delete from dokument_mag where kontr_id = :id; delete from rabat where kontr_id in (:id, :copy); delete from kontr_min_marza where kontr_id = :id; delete from kontrahent where kontr_id in (:id, :copy, 91502)", new { id, copy });
         }
 
         [Fact]
@@ -62,6 +71,17 @@ namespace MotoDB.Tests.Contractors
             var sv = new SVKontrahent();
             Assert.Equal("10|110.00|0|6", sv.ZwrocAktualnePrzeterminowanie(91511, "9151100000", false, 0, out _));
             Assert.Equal("3|50.00|0|6", sv.ZwrocAktualnePrzeterminowanie(91512, "", false, 0, out _));
+            Assert.False(sv.CzyBlokadaKontrahenta(91511));
+            Db.Exec("update kontrahent set max_kwota_niesplacona = 70 where kontr_id = 91511");
+            Assert.False(sv.CzyBlokadaKontrahenta(91511));
+            Assert.True(sv.ZwrocLimityKupieckie(sv.ZwrocKontrahenta(91511), out decimal limit, out decimal debt));
+            Assert.Equal((70m, 60m), (limit, debt));
+            Db.Exec("update kontrahent set blokada_nip = 'T' where kontr_id = 91511");
+            Assert.True(sv.CzyBlokadaKontrahenta(91511));
+            Db.Exec("update kontrahent set blokada_nip = 'N', max_kwota_niesplacona = 0, max_przeterminowanie_faktury = 9 where kontr_id = 91511");
+            Assert.True(sv.CzyBlokadaKontrahenta(91511));
+            Db.Exec("update kontrahent set rodzaj_blokady = 'U', rodzaj_odblokowania = 'T', data_odblokowania = current_date + 1 where kontr_id = 91511");
+            Assert.False(sv.CzyBlokadaKontrahenta(91511));
             Db.Exec("delete from dokument_mag where kontr_id in (91511, 91512)");
         }
 
@@ -71,7 +91,7 @@ namespace MotoDB.Tests.Contractors
             Db.Exec("delete from wierzytelnosc_splata where wierz_id in (select wierz_id from wierzytelnosc where kontr_id = :id); delete from wierzytelnosc where kontr_id = :id; delete from dokument_sp where doksp_id = :id; delete from s_sposob_platnosci where nr_sposobu_platnosci = :id", new { id });
             Db.Exec("insert into s_sposob_platnosci (nr_sposobu_platnosci, nazwa, zadluzajacy) values (:id, 'przelew', 'T')", new { id });
             Db.Exec("insert into dokument_sp (doksp_id, kontr_id, numer, nr_sposobu_platnosci, netto, vat) values (:id, :id, :numer, :id, :kwota, 0)", new { id, numer, kwota });
-            Db.Exec("insert into wierzytelnosc (doksp_id, kontr_id, kontr_skrot, numer, typ, rodzaj, wartosc, wartoscpln, data_wystawienia, termin_platnosci, nr_sposobu_platnosci) values (:id, :id, 'T' || :id::text, :numer, 'W', 'F', :kwota, :kwota, current_date, current_date + 14, :id)", new { id, numer, kwota });
+            Db.Exec("insert into wierzytelnosc (doksp_id, kontr_id, kontr_skrot, numer, typ, rodzaj, wartosc, wartoscpln, data_wystawienia, termin_platnosci, nr_sposobu_platnosci, filia_id) values (:id, :id, 'T' || :id::text, :numer, 'W', 'F', :kwota, :kwota, current_date, current_date + 14, :id, :id)", new { id, numer, kwota });
         }
 
         [Fact]
@@ -85,11 +105,19 @@ namespace MotoDB.Tests.Contractors
             var open = sv.ZwrocWierzytelnosciKontrahenta(new[] { 91521 }, 0, 91521);
             Assert.Equal(50m, Convert.ToDecimal(open.Rows[0]["wartosc"]));
             Assert.Equal("C", Db.Scalar<string>("select splacona from wierzytelnosc where wierz_id = :wierz", new { wierz }));
+            var page = sv.ZwrocWierzytelnosciStrona(0, "numer", "", true, 'W', 10, 91521, 'N', false, new[] { 91521 }, false, 0, true, "", "", "");
+            Assert.Contains("FV/91521", Assert.Single(page));
+            Assert.Empty(sv.ZwrocWierzytelnosciStrona(0, "numer", "", true, 'W', 10, 91521, 'T', false, new[] { 91521 }, false, 0, true, "", "", ""));
             int splata = Db.Scalar<int>("select splata_id from wierzytelnosc_splata where wierz_id = :wierz", new { wierz });
             Assert.True(sv.UsunSplate(splata, wierz, 'C', 1));
             Assert.Equal(0m, Db.Scalar<decimal>("select splacona_kwota from wierzytelnosc where wierz_id = :wierz", new { wierz }));
             Assert.True(sv.ZapiszSplate(wierz, 200, 200, DateTime.Today, true, 'N', 1, 91521));
             Assert.Equal(0, sv.ZwrocWierzytelnosciKontrahenta(new[] { 91521 }, 0, 0).Rows.Count);
+            sv.ZapiszNadplateKontrahenta(91521, 25);
+            sv.ZapiszNadplateKontrahenta(91521, 40);
+            Assert.Equal(40m, sv.ZwrocNadplateKontrahenta(91521));
+            sv.AktualizujNadplateKontrahenta(91521, 0, 'T');
+            Assert.Equal(0m, sv.ZwrocNadplateKontrahenta(91521));
         }
 
         [Fact]
@@ -140,7 +168,7 @@ namespace MotoDB.Tests.Contractors
         {
             Db.Exec("delete from s_filia where skrot in ('B91561', 'B91562'); delete from uzyt_filia where uzyt_id = 91561; delete from uzytkownik where uzyt_id = 91561; delete from filia_kontrahent_tech where filia_id_nadrzedna = 91560");
             Db.Exec("select setval('s_filia_filia_id_seq', greatest((select max(filia_id) from s_filia), 1))");
-            Db.Exec("insert into uzytkownik (uzyt_id, login) values (91561, 'u91561')");
+            Db.Exec("insert into uzytkownik (uzyt_id, login, nazwisko_imie) values (91561, 'u91561', 'U 91561')");
             var sv = new SVUzytkownik();
             Assert.Equal('o', sv.ZapiszFilie(new List<string> { "skrot|B91561|s", "nazwa|Oddział 91561|s", "filia_id_nadrzedna|91560|i" }, "B91561"));
             Assert.Equal('s', sv.ZapiszFilie(new List<string> { "skrot|B91561|s" }, "B91561"));
@@ -154,6 +182,10 @@ namespace MotoDB.Tests.Contractors
             var rows = sv.ZwrocFilieDlaUzytkownika(91561, false);
             Assert.Equal("Zmieniony 91561", Assert.Single(rows.Rows.Cast<System.Data.DataRow>())["nazwa"]);
             Assert.Equal(filia, Db.Scalar<int>("select filia_id from uzytkownik where uzyt_id = 91561"));
+            using (var c = SVDBManager.OpenConnection())
+                Assert.Equal(new[] { 91561 }, new SelroTro.MotoDB.Uzytkownik.UsersRepository(c).ZwrocUzytkownikow(filia).Keys.ToArray());
+            var dto = new SelroTro.MotoDB.DanePodmiotu.DanePodmiotuDB(new SelroTro.MotoDB.DanePodmiotu.Queries()).ZwrocDane().Single(f => f.FiliaId == filia);
+            Assert.Equal(("B91561", 91560), (dto.Skrot, dto.FiliaIdNadrzedna));
             sv.UsunFilie(filia);
             Db.Exec("delete from filia_kontrahent_tech where filia_id = :filia", new { filia });
             Assert.Equal(0, Db.Scalar<int>("select count(*) from s_filia where filia_id = :filia", new { filia }));
@@ -205,6 +237,9 @@ namespace MotoDB.Tests.Contractors
                 Assert.Equal("R91", repo.ZwrocTraseDoKontrahentaDlaDokumentuMagazynowego(dok));
                 Assert.Equal(12.5m, repo.GetSpecialPrice(91591, 7));
                 Assert.Equal(0m, repo.GetSpecialPrice(91591, 8));
+                Db.Exec("update dokument_mag set edycja_id = 5 where dokmag_id = :dok", new { dok });
+                new SelroTro.MotoDB.Blokady.BlokadyManager(c, new SVDokument()).ZwolnijDokumentMagDoEdycjiBezLogowania(dok);
+                Assert.Null(Db.Scalar<int?>("select edycja_id from dokument_mag where dokmag_id = :dok", new { dok }));
             }
             var e = new SVKontrahent().GetEnovaContractor("F91591");
             Assert.Equal("KRAJOWY|PL|00-091|14", $"{e.RodzajPodmiotu}|{e.AdresKodKraju}|{e.AdresKodPocztowy}|{e.Termin}");

@@ -57,6 +57,25 @@ namespace MotoDB.Tests.Contractors
         }
 
         [Fact]
+        public void BranchesShareNipOrFiksAndCyvedorNumbersSkipTakenOnes()
+        {
+            Db.Contractor(91011, "T91011", "nip = '910-11', fiks = 'F91011'");
+            Db.Contractor(91012, "T91012", "nip = '910-11', fiks = 'F91011', nr_cyvedor = 'Q9ZZ'");
+            var sv = new SVKontrahent();
+            Assert.Equal(new[] { "91011|T91011", "91012|T91012" }, sv.ZwrocFilieKontrahentaNIP(91011));
+            Assert.Equal(new[] { "91011|T91011", "91012|T91012" }, sv.ZwrocFilieKontrahentaFIKS(91012));
+            Db.Exec("insert into ustawienia (ostatni_cyvedor) select '0000' where not exists (select 1 from ustawienia)");
+            string old = Db.Scalar<string>("select ostatni_cyvedor from ustawienia");
+            try
+            {
+                Db.Exec("update ustawienia set ostatni_cyvedor = 'Q9ZZ'");
+                Assert.Equal("QA00", sv.WyznaczNrCyvedor());
+                Assert.Equal("QA00", Db.Scalar<string>("select ostatni_cyvedor from ustawienia"));
+            }
+            finally { Db.Exec("update ustawienia set ostatni_cyvedor = :old", new { old }); }
+        }
+
+        [Fact]
         public void PeselNumbersAreReplacedAsAWhole()
         {
             Db.Contractor(91006, "T91006");
@@ -100,6 +119,10 @@ namespace MotoDB.Tests.Contractors
             int id = sv.ZapiszEdiTransmisja("U91008", "D96A", DateTime.Now, DateTime.Now, 91008, 1, "ORDERS", "UNA", "N", 0, 0, 1);
             Assert.True(id > 0);
             Assert.Equal(1, sv.ZwrocEdiTransmisje(0, "U91008", 0, 0, null, null, 0, 0).Rows.Count);
+            Db.Exec("delete from edi_s_jednostka_miary where kontrid = 91008");
+            sv.ZapiszEdiMapowanieJednostekMiar(91008, 3, "PCE");
+            sv.ZapiszEdiMapowanieJednostekMiar(91008, 3, "SZT");
+            Assert.Equal("SZT", Assert.Single(sv.ZwrocEdiMapowanieJednostekMiar(91008).Rows.Cast<System.Data.DataRow>())["nazwa"]);
         }
 
         [Fact]
@@ -142,6 +165,23 @@ namespace MotoDB.Tests.Contractors
             Assert.StartsWith("91010|", page[0]);
             var names = sv.ZaladujNazwyWszystkichKontrahentow(91010);
             Assert.Equal("T91010", Assert.Single(names.Rows.Cast<System.Data.DataRow>())["skrot"]);
+            var export = sv.EksportKontrahentow(true, 91010, true);
+            Assert.Equal("C91010", Assert.Single(export.Rows.Cast<System.Data.DataRow>())["nr_cyvedor"]);
+            Assert.False(sv.EksportKontrahentow(true, 91010, false).Columns.Contains("nr_cyvedor"));
+        }
+
+        [Fact]
+        public void WaitingLineMovesToTheWaitingDocumentOfAnotherContractor()
+        {
+            Db.Contractor(91014, "T91014");
+            Db.Contractor(91015, "T91015");
+            Db.Exec("delete from pozycja where dokmag_id in (select dokmag_id from dokument_mag where kontr_id in (91014, 91015)); delete from dokument_mag where kontr_id in (91014, 91015)");
+            int from = Db.Scalar<int>("insert into dokument_mag (kontr_id, rodzaj, status, filia_id, nr_magazynu) values (91014, 'O', 'Z', 91014, 1) returning dokmag_id");
+            int to = Db.Scalar<int>("insert into dokument_mag (kontr_id, rodzaj, status, filia_id, nr_magazynu) values (91015, 'O', 'Z', 91014, 1) returning dokmag_id");
+            int poz = Db.Scalar<int>("insert into pozycja (dokmag_id, art_id, ilosc, cena) values (:from, 7, 1, 12) returning poz_id", new { from });
+            Assert.Equal(0m, new SVKontrahent().ZmienKontrahentaOczek(poz, 91015, 1, 1, false));
+            Assert.Equal("12.00", Db.Scalar<string>("select cena::numeric(12,2)::text from pozycja where poz_id = :poz and dokmag_id = :to", new { poz, to }));
+            Db.Exec("delete from pozycja where poz_id = :poz; delete from dokument_mag where kontr_id in (91014, 91015)", new { poz });
         }
     }
 }

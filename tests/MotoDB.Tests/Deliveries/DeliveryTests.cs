@@ -106,12 +106,28 @@ namespace MotoDB.Tests.Deliveries
             Exec(@"delete from pozycja where doksp_id in (select doksp_id from dokument_sp where numer = 'BOD 985') or dokmag_id in (select dokmag_id from dokument_mag where nr_magazynu = 985);
                    delete from dokument_sp where numer = 'BOD 985'; delete from dokument_mag where nr_magazynu = 985;
                    insert into uzytkownik (uzyt_id, login, nazwisko_imie) select 98509, 'ADMIN', 'Admin 985' where not exists (select 1 from uzytkownik where login = 'ADMIN');
+                   delete from s_magazyn where filia_id is null;   -- every warehouse is read, each must have its branch
                    insert into bo_pozycje (art_id, nr_magazynu, cena, ilosc) values (98501, 985, 7.5, 4), (98502, 985, 2, 10)");
             Assert.True(new SVDostawa().UtworzBilansOtwarcia(), Err("UtworzBilansOtwarcia"));
             Assert.Equal("4|10", Scalar<string>("select string_agg(trim_scale(stan_calkowity)::text, '|' order by mag_id) from magazyn where mag_id in (98501, 98502)"));
             Assert.Equal("P|BO 985|2", Scalar<string>("select d.rodzaj || '|' || d.numer || '|' || count(*) from dokument_mag d join pozycja p on p.dokmag_id = d.dokmag_id where d.nr_magazynu = 985 group by d.rodzaj, d.numer"));
             Assert.Equal(1, Scalar<int>("select count(*) from dokument_sp where numer = 'BOD 985' and rodzaj = 'D'"));
             Assert.Equal(0, Scalar<int>("select count(*) from bo_pozycje"));
+        }
+    
+        [Fact]
+        public void ReceiptServesWaitingCustomerOrderAsReservation()
+        {
+            Branch(); Article(98501);
+            Exec(@"delete from pozycja where dokmag_id = 98510; delete from dokument_mag where kontr_id = 98510 or dokmag_id = 98510;
+                   delete from kontrahent where kontr_id = 98510; insert into kontrahent (kontr_id, skrot, nazwa) values (98510, 'KL985', 'Klient 985');
+                   insert into dokument_mag (dokmag_id, numer, rodzaj, status, kontr_id, kontr_skrot, nr_magazynu, filia_id, nr_waluty, kurs) values (98510, 'O985 1', 'O', 'O', 98510, 'KL985', 985, 985, 1, 1);
+                   insert into pozycja (poz_id, dokmag_id, art_id, ilosc, cena, nr_stawki_vat, status, docelowo, sztywna_cena, rabat_procentowy, znacznik, uzyt_id, data_modyfikacji, nr_magazynu_poz, kontr_id)
+                       values (98510, 98510, 98501, 2, 20, 985, 'O', 'W', 'N', 0, 0, 98500, now(), 985, 98510)");
+            int pz = Received(out _, Line(98501, 3, 10m));
+            Assert.True(pz > 0, Err("UtworzCzesciowePZ"));
+            Assert.Equal(0, Scalar<int>("select count(*) from pozycja where poz_id = 98510"));
+            Assert.Equal("X|2|20", Scalar<string>("select d.rodzaj || '|' || trim_scale(p.ilosc) || '|' || trim_scale(p.cena) from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where d.kontr_id = 98510 and p.art_id = 98501"));
         }
     }
 }

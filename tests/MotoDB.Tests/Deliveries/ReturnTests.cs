@@ -28,14 +28,79 @@ namespace MotoDB.Tests.Deliveries
             Assert.Equal("V|20", Scalar<string>("select rodzaj || '|' || trim_scale(netto) from dokument_mag where dokmag_id = :wz", new { wz }));
             Assert.Equal(0, Scalar<int>("select count(*) from dokument_mag where dokmag_id = :wzd", new { wzd }));
 
-            int przyg = Scalar<int>(@"insert into dokument_sp (kontr_id, numer, rodzaj, status, filia_id, nr_waluty, kurs, skonto, uwagi, drukowanie_uwag, elektroniczny, wartosc_faktury, nr_fakt_dostawcy, nr_sposobu_platnosci, numerksef)
-                values (98500, 'Z PRZYGOTOWANIE', 'Z', 'Z', 985, 1, 1, 0, '', 'N', 'N', 0, 'KOR/985', 98500, 'KSEF-Z') returning doksp_id");
+            int przyg = Scalar<int>(@"insert into dokument_sp (kontr_id, numer, rodzaj, status, filia_id, nr_waluty, kurs, skonto, uwagi, drukowanie_uwag, elektroniczny, wartosc_faktury, nr_fakt_dostawcy, nr_sposobu_platnosci, numerksef, termin_platnosci)
+                values (98500, 'Z PRZYGOTOWANIE', 'Z', 'Z', 985, 1, 1, 0, '', 'N', 'N', 0, 'KOR/985', 98500, 'KSEF-Z', current_date + 14) returning doksp_id");
             Exec("update pozycja set doksp_id = :przyg where poz_id = :poz", new { przyg, poz });
             int kor = sv.ZapiszDokumentZwrotu(przyg, Uzyt, "PC985", 0, false);
             Assert.True(kor > 0, Err("ZapiszDokumentZwrotu"));
             Assert.Equal("Z985 1|W|KSEF-Z|20", Scalar<string>("select numer || '|' || status || '|' || numerksef || '|' || trim_scale(netto) from dokument_sp where doksp_id = :kor", new { kor }));
             Assert.Equal(kor, Scalar<int>("select doksp_id from pozycja where poz_id = :poz", new { poz }));
             Assert.Equal(1, Scalar<int>("select count(*) from wierzytelnosc where doksp_id = :kor", new { kor }));
+        }
+    
+        [Fact]
+        public void ShortageDocumentFollowsTheReceiptAndIsDeleted()
+        {
+            Branch(); Article(98501);
+            var sv = new SVDostawa();
+            int pzd = sv.UtworzNowePzD(new[] { Line(98501, 5, 10m) }, Kontr, DateTime.Today, 1, 1m, Plat, DateTime.Today, "", 'N', Uzyt, "FV/985", 1, 0m, 0,
+                'N', Filia, 'P', false, false, false, false, true, "", out string nrPzd);
+            Exec("update pozycja set ilosc_w_dostawie = 3 where doksp_id = :pzd", new { pzd });
+            sv.UtworzCzesciowePZ(new int[0], pzd, Uzyt, 0, true, 'N', "", 'N', Mag, true, 'P', false, false, out int pz);
+            int c = Scalar<int>("select dokmag_id from dokument_mag where rodzaj = 'C' and nr_magazynu = 985 and kontr_id = 98500");
+            Assert.Equal("C985 1|2|2", Scalar<string>("select d.numer || '|' || trim_scale(p.ilosc) || '|' || trim_scale(m.stan_wz) from dokument_mag d, pozycja p, magazyn m where d.dokmag_id = :c and p.dokmag_id = d.dokmag_id and m.mag_id = 98501", new { c }));
+
+            Exec("update pozycja set ilosc_w_dostawie = 4 where dokmag_id = :pz", new { pz });
+            Assert.True(sv.EdytujDokumentBrakow(pzd, pz, c, DateTime.Today, 1, Kontr, Uzyt, Mag, Filia, 0, "FV/985", nrPzd, "P985 1"), Err("EdytujDokumentBrakow"));
+            Assert.Equal("1|1", Scalar<string>("select trim_scale(p.ilosc) || '|' || trim_scale(m.stan_wz) from pozycja p, magazyn m where p.dokmag_id = :c and m.mag_id = 98501", new { c }));
+
+            Exec("update pozycja set ilosc_w_dostawie = 3 where dokmag_id = :pz", new { pz });
+            Assert.True(sv.EdytujDokumentBrakow(pzd, pz, c, DateTime.Today, 1, Kontr, Uzyt, Mag, Filia, 0, "FV/985", nrPzd, "P985 1"));
+            Assert.Equal("2|2", Scalar<string>("select trim_scale(p.ilosc) || '|' || trim_scale(m.stan_wz) from pozycja p, magazyn m where p.dokmag_id = :c and m.mag_id = 98501", new { c }));
+            Assert.Equal(1, sv.SkasujDokumentBraki_WZD(c, Uzyt, 0, Filia, true, "", out _));
+            Assert.Equal("0|0", Scalar<string>("select trim_scale(stan_wz) || '|' || (select count(*) from dokument_mag where dokmag_id = :c) from magazyn where mag_id = 98501", new { c }));
+        }
+    
+        [Fact]
+        public void GoodsExchangeDraftThenFinalWithReturnAndReceipt()
+        {
+            Branch(); Article(98501); Article(98502);
+            int pz = Received(out _, Line(98501, 5, 10m));
+            int pozPz = Scalar<int>("select poz_id from pozycja where dokmag_id = :pz", new { pz });
+            var sv = new SVDostawa();
+            Assert.True(sv.ZapiszDokumentZamianyTowarowej(0, 0, Uzyt, "PC985", Filia, "zt", Kontr, Kontr, Mag, 0, 1, false, false, 'N', true, out int zt, out int wzd, out _), Err("ZapiszDokumentZamianyTowarowej"));
+            Assert.StartsWith("?985 PRZYGOTOWANIE", Scalar<string>("select numer from dokument_sp where doksp_id = :zt", new { zt }));
+            Assert.Equal("V985 PRZYGOTOWANIE", Scalar<string>("select numer from dokument_mag where dokmag_id = :wzd", new { wzd }));
+            Assert.True(sv.UtworzPozycjeZwrotu(98501, pozPz, DateTime.Today, 2, 10m, 985, Uzyt, Mag, wzd, "", Kontr, zt) > 0);
+            Exec(@"insert into pozycja (art_id, doksp_id, ilosc, ilosc_w_dostawie, cena, nr_stawki_vat, status, docelowo, kontr_id, uzyt_id)
+                   values (98502, :zt, 2, 2, 10, 985, 'O', 'D', 98500, 98500)", new { zt });
+
+            Assert.True(sv.ZapiszDokumentZamianyTowarowej(wzd, zt, Uzyt, "PC985", Filia, "zt", Kontr, Kontr, Mag, 0, 1, true, true, 'N', false, out int zt2, out int wzd2, out int pzk), Err("ZapiszDokumentZamianyTowarowej"));
+            Assert.Equal("?985 1|V985 1|?985 1|B985 1", Scalar<string>("select s.numer || '|' || m.numer || '|' || m.nr_dok_powiazanego || '|' || b.numer from dokument_sp s, dokument_mag m, dokument_mag b where s.doksp_id = :zt2 and m.dokmag_id = :wzd2 and b.dokmag_id = :pzk", new { zt2, wzd2, pzk }));
+            Assert.Equal("98502:2", Scalar<string>("select string_agg(art_id || ':' || trim_scale(ilosc), ',') from pozycja where dokmag_id = :pzk", new { pzk }));
+            Assert.Equal("2|2", Scalar<string>("select string_agg(trim_scale(case mag_id when 98501 then stan_wz else stan_calkowity end)::text, '|' order by mag_id) from magazyn where mag_id in (98501, 98502)"));
+
+            Assert.True(sv.UsunDokumentZT(zt2, wzd2));
+            Assert.Equal(0, Scalar<int>("select count(*) from dokument_sp where doksp_id = :zt2", new { zt2 }));
+        }
+    
+        [Fact]
+        public void ConsignmentReleaseBindsTheIssueLineToConsignmentStock()
+        {
+            Branch(); Article(98501, stan: 5);
+            Exec(@"delete from mag_lokalizacja where mag_id = 98501; delete from s_lokalizacja where lokalizacja_id = 98502;
+                   insert into s_lokalizacja (lokalizacja_id, nr_magazynu, nazwa, komis) values (98502, 985, 'K985', 'T');
+                   insert into mag_lokalizacja (lokalizacja_id, mag_id, art_id, stan_calkowity) values (98502, 98501, 98501, 5);
+                   insert into dokument_mag (dokmag_id, numer, rodzaj, status, kontr_id, nr_magazynu, filia_id, data_wystawienia, kurs) values
+                       (98501, '(985 1', '(', 'W', 98500, 985, 985, now() - interval '1 day', 1), (98502, 'W985 1', 'W', 'Z', 98500, 985, 985, now(), 1);
+                   insert into pozycja (poz_id, dokmag_id, art_id, ilosc, ilosc_na_stanie, ilosc_na_stanie_blokada, cena, nr_stawki_vat, status, nr_magazynu_poz, kontr_id, docelowo, sztywna_cena, rabat_procentowy) values
+                       (98501, 98501, 98501, 5, 5, 0, 10, 985, 'O', 985, 98500, 'D', 'N', 0), (98502, 98502, 98501, 3, 0, 0, 15, 985, 'O', 985, 98500, 'W', 'N', 0)");
+            Assert.Equal(0m, new SVDostawa().PrzypiszDostaweKomis(98501, 98502, 98502, 3, Uzyt));
+            Assert.Equal("98501:3", Scalar<string>("select w.poz_id_pz || ':' || trim_scale(k.ilosc_na_stanie_blokada) from pozycja w, pozycja k where w.poz_id = 98502 and k.poz_id = 98501"));
+            Assert.Equal("2", Scalar<string>("select trim_scale(stan_calkowity)::text from mag_lokalizacja where lokalizacja_id = 98502"));
+            Exec("update artykul set nr_cyvedor = 'CV98501' where art_id = 98501");
+            new SVDostawa().AktualizujCenyPzw(new[] { "CV98501" }, new[] { 12.5m });
+            Assert.Equal("12.5|15", Scalar<string>("select string_agg(trim_scale(cena)::text, '|' order by poz_id) from pozycja where poz_id in (98501, 98502)"));   // only the consignment receipt line
         }
     }
 }

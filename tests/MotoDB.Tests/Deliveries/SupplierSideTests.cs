@@ -116,5 +116,18 @@ namespace MotoDB.Tests.Deliveries
             Assert.Equal(97040, sv.GetPBRArticleId("TSTM97"));
             Assert.Equal(0, sv.GetPBRArticleId("NONE97"));
         }
+    
+        [Fact]
+        public void DeliveryMappingsUpsertBySymbolAndSkipUnmapped()
+        {
+            Exec("delete from df_artykul_mapowanie where kontr_id = 98500");
+            Article(98501); Article(98502);
+            var sv = new SelroTro.MotoDB.SVDostawa();
+            sv.ZapiszMapowania(98500, new[] { new SelroTro.MotoDB.Dtos.DostawcaArtMapDto { Symbol = "S1", ArtId = 98501 }, new SelroTro.MotoDB.Dtos.DostawcaArtMapDto { Symbol = "S2", ArtId = -1 } });
+            Assert.Equal("D98|I98501", sv.ZwrocArtykulNaPodstawieSymbolu(98500, "S1"));
+            Assert.Null(sv.ZwrocArtykulNaPodstawieSymbolu(98500, "S2"));
+            sv.ZapiszMapowania(98500, new[] { new SelroTro.MotoDB.Dtos.DostawcaArtMapDto { Symbol = "S1", ArtId = 98502 } });
+            Assert.Equal("D98|I98502", sv.ZwrocArtykulNaPodstawieSymbolu(98500, "S1"));
+        }
     }
 }

@@ -132,6 +132,9 @@ namespace MotoDB.Tests.Documents
             Assert.Equal(2, rows.Length);
             Assert.StartsWith("T95/F/95101|", rows[0]);
             Assert.StartsWith("ZLICZ|1|20.00|20.00|4.6", rows[1].Replace(',', '.'));
+            // An invoice without a KSeF number shows the last rejection message from the KSeF queue instead.
+            Sql("delete from kolejka_ksef where doksp_id = 95101; insert into kolejka_ksef(doksp_id, status, komunikat) values (95101, 'B', 'T95 odrzucona')");
+            Assert.Contains("|T95 odrzucona|", sv.ZaladujDokumentySpMag(95101, "'F'", "", 0, true, 10, "", "", 0, new DateTime(2026, 3, 1), new DateTime(2026, 3, 31), 0, "", 0, false)[0]);
             // Without a contractor each row carries the contractor's data after {<->}.
             var all = sv.ZaladujDokumentySpMag(0, "'F'", "", 0, true, 10, "", "", 95, DateTime.MinValue, DateTime.MinValue, 0, "T95 list", 0, false);
             Assert.Contains(all, r => r.StartsWith("T95/F/95101|") && r.Contains("{<->}T95K95101|95101|"));
@@ -158,6 +161,11 @@ namespace MotoDB.Tests.Documents
             Assert.Equal("Mag T95", line["nazwa_mag"]);
             // The WZ gives the same line through dokmag_id.
             Assert.Single(sv.ZaladujPozycjeDokumentu(95102, "W", "").Rows);
+            // An issued invoice prices the line at its own rate and discount; a draft one at the WZ rate without discount.
+            Sql("update dokument_sp set kurs = 2, skonto = 10 where doksp_id = 95102");
+            Assert.Equal(18m, Convert.ToDecimal(sv.ZaladujPozycjeDokumentu(95102, "F", "").Rows[0]["cena_sprzedazy"]));
+            Sql("update dokument_sp set status = 'Z' where doksp_id = 95102");
+            Assert.Equal(10m, Convert.ToDecimal(sv.ZaladujPozycjeDokumentu(95102, "F", "").Rows[0]["cena_sprzedazy"]));
         }
 
         [Fact]
@@ -244,13 +252,15 @@ namespace MotoDB.Tests.Documents
             Setup(95112);
             Assert.Equal(1, sv.EdytujDokumentSp(95112, 0m, -1, new DateTime(2026, 4, 30), "T95 edited", 'T', 95112, 0, -1, "FD/1", DateTime.MinValue, 0, 'N', "", "", false, true));
             Assert.Equal("T95 edited|T|FD/1|2026-04-30", Sql("select uwagi || '|' || drukowanie_uwag || '|' || nr_fakt_dostawcy || '|' || to_char(termin_platnosci, 'YYYY-MM-DD') from dokument_sp where doksp_id = 95112"));
+            long last = Convert.ToInt64(Sql("select coalesce(max(hist_id), 0) from historia"));
             Assert.True(sv.AktualizujTerminPlatnosci(95112, true, new DateTime(2026, 5, 15), 95112));
             Assert.Equal(new DateTime(2026, 5, 15), Convert.ToDateTime(Sql("select termin_platnosci from dokument_sp where doksp_id = 95112")));
-            // History keeps the new date as "nowa" and the previous one as "stara".
+            // History (written on its own thread) keeps the new date as "nowa" and the previous one as "stara".
             var h = (string)Sql("select h_nazwa from h_tabele where nazwa = 'DOKUMENT_SP' order by nr_tabeli limit 1");
-            var nowaStara = (string)Sql($"select z.nowa || '#' || z.stara from historia hi join {h} z on z.hist_id = hi.hist_id join h_tabele t on t.nr_tabeli = hi.nr_tabeli and t.nazwa = 'DOKUMENT_SP' where hi.klucz = 95112 and z.nazwa_pola = 'termin_platnosci' order by hi.hist_id desc limit 1");
-            Assert.Contains(new DateTime(2026, 5, 15).ToString(), nowaStara.Split('#')[0]);
-            Assert.Contains(new DateTime(2026, 4, 30).ToString(), nowaStara.Split('#')[1]);
+            object stara = null;
+            for (int i = 0; i < 50 && stara == null; i++, System.Threading.Thread.Sleep(100))
+                stara = Sql($"select z.stara from historia hi join {h} z on z.hist_id = hi.hist_id where hi.hist_id > :p0 and hi.klucz = 95112 and z.nazwa_pola = 'termin_platnosci' and z.nowa = :p1", last, new DateTime(2026, 5, 15).ToString());
+            Assert.Equal(new DateTime(2026, 4, 30).ToString(), stara);
             Assert.Equal(-1, sv.EdytujDokumentSp(95999, 0m, -1, DateTime.MinValue, "", 'N', 1, 0, -1, "", DateTime.MinValue, 0, 'N', "", "", false, true));
         }
 
@@ -336,6 +346,11 @@ namespace MotoDB.Tests.Documents
             Assert.True(id > 0);
             Assert.Equal("X|T95B|95123", Sql("select rodzaj || '|' || kontr_skrot || '|' || edycja_id from dokument_mag where dokmag_id = :p0", id));
             Assert.StartsWith("T95/X/", (string)Sql("select numer from dokument_mag where dokmag_id = :p0", id));
+            // Personal pickup marks the reservation (bit 512) and its route; a chosen delivery slot is stored once.
+            int odbior = new SVKoszyk().UtworzNowaRezerwacjeWKoszyku(95, 95123, 'N', 95123, 1m, 95, 95, 0, 'F', true, "", 0, 0);
+            Assert.Equal("512|Odbiór osobisty", Sql("select (znacznik_mag & 512) || '|' || trasa_odbior from dokument_mag where dokmag_id = :p0", odbior));
+            int slot = new SVKoszyk().UtworzNowaRezerwacjeWKoszyku(95, 95123, 'N', 95123, 1m, 95, 95, 0, 'F', false, "", 7, 3);
+            Assert.Equal(1L, Sql("select count(*) from dokument_mag_dostawy where dokmag_id = :p0", slot));
         }
 
         [Fact]
@@ -355,11 +370,15 @@ namespace MotoDB.Tests.Documents
             Setup(95132);
             Numbering('F');
             Sql("update dokument_sp set rodzaj = 'G', numer = 'T95/PA/95132', znacznik = 0 where doksp_id = 95132");
+            Clean("dokument_tabela_vat", "doksp_id", 95132);
             var r = sv.UtworzFaktureDlaParagonu(95132, 95132, "PC95", false);
             Assert.Matches(@"^\d+\|T95/F/\d+$", r);
             int fa = int.Parse(r.Split('|')[0]);
             Assert.Equal("F|95132|2", Sql("select rodzaj || '|' || id_powiazanego || '|' || (znacznik & 2) from dokument_sp where doksp_id = :p0", fa));
             Assert.Equal(fa, Convert.ToInt32(Sql("select id_powiazanego from dokument_sp where doksp_id = 95132")));
+            // The receipt got its VAT table first, and the invoice waits in the KSeF queue.
+            Assert.Equal(24.60m, Convert.ToDecimal(Sql("select sum(brutto_pln) from dokument_tabela_vat where doksp_id = 95132")));
+            Assert.Equal("N", Sql("select status from kolejka_ksef where doksp_id = :p0", fa));
         }
 
         [Fact]
@@ -395,6 +414,8 @@ namespace MotoDB.Tests.Documents
             Assert.Equal(numer, Sql("select numer from korekta_zbiorcza where zbiorcza_id = :p0", fkz));
             Assert.Equal(1L, Sql("select count(*) from dokument_sp where zbiorcza_id = :p0 and id_powiazanego = 95135", fkz));
             Assert.Equal(-24.60m, pln);
+            // The collective correction is listed with the '@' kind.
+            Assert.StartsWith(numer + "|", sv.ZaladujDokumentySpMag(95135, "'@'", "", 0, true, 10, "", "", 0, DateTime.MinValue, DateTime.MinValue, 0, "", 0, false)[0]);
         }
 
         [Fact]
@@ -475,7 +496,7 @@ namespace MotoDB.Tests.Documents
         {
             var sv = new SVDokument();
             Setup(95137);
-            Sql("update ustawienia set marza_minimalna = coalesce(marza_minimalna, 0)");
+            Sql("insert into ustawienia(marza_minimalna) select 0 where not exists (select 1 from ustawienia); update ustawienia set marza_minimalna = coalesce(marza_minimalna, 0)");
             Sql(@"delete from kurs where id_tabeli = 95951; delete from tabela_kursow where id_tabeli = 95951;
                   insert into tabela_kursow(id_tabeli, rodzaj, numer_tabeli, data_obowiazywania) values (95951, 'B', 'T95', current_date);
                   insert into kurs(id_tabeli, nr_waluty, kurs) values (95951, 1, 1), (95951, 95, 1)");
@@ -554,6 +575,17 @@ namespace MotoDB.Tests.Documents
             // The invoice line treated as a ZD line: its source is the receipt and the supplier invoice behind it.
             var zd = sv.ZwrocDaneZrodloweDokumentuZD(95163).Single();
             Assert.EndsWith("|T95|FD/95164|T95/PZ/95164", zd);
+        }
+
+        [Fact]
+        public void InvoiceLinesMoveToReceiptAndBothAreTotalled()
+        {
+            var sv = new SVDokument();
+            Setup(95165);
+            Sql("insert into dokument_sp(doksp_id, kontr_id, numer, rodzaj, status, nr_waluty, kurs, skonto, filia_id) values (95166, 95165, 'T95/PA/95166', 'G', 'W', 95, 1, 0, 95)");
+            Assert.True(sv.ZmienDokumentFakturaParagon(95165, 95166, "G", 0, 95165));
+            Assert.Equal("95166|G", Sql("select doksp_id || '|' || docelowo from pozycja where kontr_id = 95165"));
+            Assert.Equal("0.00|20.00", Sql("select (select netto from dokument_sp where doksp_id = 95165) || '|' || (select netto from dokument_sp where doksp_id = 95166)"));
         }
     }
 }

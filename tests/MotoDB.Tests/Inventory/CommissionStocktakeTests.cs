@@ -81,6 +81,10 @@ namespace MotoDB.Tests.Inventory
             var item = Assert.Single(r.GetCommissionInventoryItems(944));
             Assert.Equal("KOMIS-1:I94031:5:5:Komis Jeden", $"{item.LocalisationName}:{item.Index}:{item.TotalInventory:0}:{item.ConfirmedInventory:0}:{item.UserName}");
             Assert.NotNull(item.Date);
+            var eksport = Assert.Single(r.ZaladujArtykulyDoEksportuRemanentKomis(944, false));
+            Assert.StartsWith("94031||I4|I94031|", eksport);
+            Assert.Equal(17, eksport.Split('|').Length);
+            Assert.Empty(r.ZaladujArtykulyDoEksportuRemanentKomis(944, true));
 
             Assert.True(r.LiczOdNowaKomisArt(94031, 944, 94031, 94031));
             Assert.Equal(0m, r.ZwrocIloscJuzZeskanowanaRemanentKomis(94031, 94031));

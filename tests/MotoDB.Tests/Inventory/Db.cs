@@ -20,7 +20,8 @@ namespace MotoDB.Tests.Inventory
         public static void Article(int artId, int nrMag, decimal stan = 0, decimal fifo = 0, int? regId = null)
         {
             Exec("delete from artykul where art_id = :artId; delete from magazyn where art_id = :artId or mag_id = :artId", new { artId });
-            Exec("insert into artykul (art_id, prefiks, indeks, prefiks_indeks, nazwa, rodzaj, aktywny, regeneracja_id, nr_stawki_vat) values (:artId, 'I4', :indeks, :pi, :nazwa, 'T', 'T', :regId, 1)",
+            Exec("insert into s_stawka_vat (nr_stawki_vat, procent_vat, oznaczenie) values (94, 23, 'I4') on conflict do nothing");
+            Exec("insert into artykul (art_id, prefiks, indeks, prefiks_indeks, nazwa, rodzaj, aktywny, regeneracja_id, nr_stawki_vat) values (:artId, 'I4', :indeks, :pi, :nazwa, 'T', 'T', :regId, 94)",
                 new { artId, indeks = "I" + artId, pi = "I4I" + artId, nazwa = "ART " + artId, regId });
             Exec("insert into magazyn (mag_id, art_id, nr_magazynu, stan_calkowity, cena_zakupu_fifo, cena_zakupu_ostatnia) values (:artId, :artId, :nrMag, :stan, :fifo, :fifo)", new { artId, nrMag, stan, fifo });
         }

@@ -14,7 +14,7 @@ namespace MotoDB.Tests.Inventory
         {
             Db.Exec("delete from remanent_cz_snapshot where nr_magazynu = 942; delete from remanent_cz_skan where lokalizacja_id between 94011 and 94012; delete from remanent_cz_lokalizacje where lokalizacja_id between 94011 and 94012");
             Db.Exec("delete from remanent_cz_dokumenty_powiazanie where lokalizacja_id between 94011 and 94012");
-            Db.Exec("delete from pozycja where dokmag_id in (select dokmag_id from dokument_mag where filia_id = 942) or doksp_id in (select doksp_id from dokument_sp where filia_id = 942) or art_id between 94011 and 94013");
+            Db.Exec("delete from pozycja where dokmag_id in (select dokmag_id from dokument_mag where filia_id = 942) or doksp_id in (select doksp_id from dokument_sp where filia_id = 942) or art_id between 94011 and 94014");
             Db.Exec("delete from dokument_sp where filia_id = 942; delete from dokument_mag where filia_id = 942");
             Db.Branch(942, 942);
             Db.User(94011, "Liczacy Jeden");
@@ -162,6 +162,34 @@ namespace MotoDB.Tests.Inventory
             var s = Started();
             Assert.Equal(1, s.AddNewArticleToLocalisationPartialInventory(94013, 94011, 94013, 94011));
             Assert.Equal(1, Db.Scalar<int>("select count(*) from mag_lokalizacja where lokalizacja_id = 94011 and art_id = 94013"));
+        }
+
+        [Fact]
+        public void StartCheck_AnswersByTheLocationStatus()
+        {
+            Prepare();
+            var s = new PartialInventoryService();
+            Assert.Equal("OK", s.CheckIfPartialRemanentCanBeStarted(94011, 94012));
+            foreach (var (status, wynik) in new[] { ("S", "Lokalizacja została zeskanowana"), ("F", "Lokalizacja została zeskanowana"), ("D", "OK"), ("N", "OK"),
+                                                    ("C", "Lokalizacja w trakcie remanentu"), ("A", "Lokalizacja w trakcie remanentu") })
+            {
+                Db.Exec("delete from remanent_cz_lokalizacje where lokalizacja_id = 94011; insert into remanent_cz_lokalizacje (lokalizacja_id, uzyt_id, status) values (94011, 94011, :status)", new { status });
+                Assert.StartsWith(wynik, s.CheckIfPartialRemanentCanBeStarted(94011, 94012));
+            }
+            // the user who started the count may go on
+            Assert.Equal("OK", s.CheckIfPartialRemanentCanBeStarted(94011, 94011));
+        }
+
+        [Fact]
+        public void AFailingLine_LeavesNoHalfBuiltDocument()
+        {
+            var s = Started();
+            Db.Article(94014, 941, 0, 1m);   // stock row in another warehouse only
+            s.AddPositionToLocalisationPartialInventory(94011, 94011, 4, 94011);
+            s.AddPositionToLocalisationPartialInventory(94011, 94014, 1, 94011);
+            Assert.False(s.GeneratePartialRemanentDocument(94011, 94011));
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from dokument_sp where filia_id = 942") + Db.Scalar<int>("select count(*) from dokument_mag where filia_id = 942"));
+            Assert.Equal(0m, Db.Scalar<decimal>("select stan_rezerwacji from magazyn where art_id = 94011"));
         }
     }
 }

@@ -45,6 +45,13 @@ namespace MotoDB.Tests.Sales
             Assert.Equal("2.000|8.0000|10.0000", Scalar<string>("select ilosc || '|' || cena || '|' || cena_przed from pozycja where poz_id = :p", new { p = c.EntryId }));
             // The correction document is summed as the difference: (2 x 8) - (5 x 10) - 3 x 2 on the twin.
             Assert.Equal(-40m, Scalar<decimal>("select netto from dokument_sp where doksp_id = 92801"));
+            // Removing the price correction line brings the document back to the quantity correction alone.
+            Assert.True(sv.UsunPozycjeKorekty(92801, c.EntryId, 0, 1, 0, 92), Scalar<string>("select opis from log_bledow order by data desc limit 1"));
+            Assert.Equal(0, Scalar<int>("select count(*) from pozycja where poz_id = :p", new { p = c.EntryId }));
+            Assert.Equal(-36m, Scalar<decimal>("select netto from dokument_sp where doksp_id = 92801"));
+            Exec("update dokument_sp set id_powiazanego = 92800, stan_wydrukowania = 'N' where doksp_id = 92801");
+            Assert.True(new SVSprzedaz().SprawdzCzyMoznaWystawicKorekte(92801, 92800));
+            Assert.False(new SVSprzedaz().SprawdzCzyMoznaWystawicKorekte(92800, 92800));
         }
     
         [Fact]

@@ -74,5 +74,23 @@ namespace MotoDB.Tests.Sales
             sv.UpdatePositionMotoProfit(92410, "S1", 1.2m);
             Assert.Equal("S1|3.0000;|", Scalar<string>("select string_agg(coalesce(motoprofitsegment, '') || '|' || coalesce(przemnozonybonuswarsztat::text, ''), ';' order by poz_id) from pozycja where poz_id in (92410, 92411)"));
         }
+
+        [Fact]
+        public void LineAndDocumentLookups()
+        {
+            HistoryOfAnIssuedAndOfAReceivedLine();
+            Exec("update dokument_mag set nr_magazynu = 92 where dokmag_id = 92400; update pozycja set status = 'O' where poz_id = 92400; delete from pozycja_uwagi where poz_id = 92401");
+            var sv = new SVPozycje();
+            Assert.Equal(92401, Convert.ToInt32(sv.ZaladujPozycje(92401).Rows[0]["poz_id"]));
+            Assert.NotNull(sv.ZaladujZrodlaPozycjiDokumentu(92401));
+            Assert.Empty(sv.ZaladujPozycjeKaucji(92401).Rows);
+            Assert.Equal(8m, Convert.ToDecimal(sv.ZwrocPozycjePozostaleNaPZ(92400).Rows.Cast<DataRow>().Single()["ilosc"]));
+            Assert.NotNull(sv.ZwrocPozycjeDokumentuDostawy(92400, 0, false, false));
+            Assert.NotNull(sv.ZwrocPozycjeDokumentuZwrotu(92401));
+            Assert.NotNull(sv.ZaladujSkasowanePozycjeWZ(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31)));
+            sv.ZapiszUwagiPozycji(92401, "uwaga 92");
+            sv.ZapiszUwagiPozycji(92401, "uwaga 92b");
+            Assert.Equal("uwaga 92b", Scalar<string>("select string_agg(uwagi, '|') from pozycja_uwagi where poz_id = 92401"));
+        }
 }
 }

@@ -82,5 +82,28 @@ namespace MotoDB.Tests.Sales
             Assert.Equal("1.0000|0.0000", Scalar<string>("select string_agg(stan_rezerwacji::text, '|' order by art_id) from magazyn where art_id in (92001, 92002) and nr_magazynu = 92"));
             Assert.Equal(0, Scalar<int>("select count(*) from pozycja where doksp_id = 92650"));
         }
+
+        [Fact]
+        public void SplittingALineMovesPartOfItToANewLine()
+        {
+            Fixture();
+            Assert.True(new SVPozycje().RozdzielPozycje(92600, 2m, 1m, 10m, 23m, 0m, "", 'N', 'F', 0, 1, 92), Scalar<string>("select opis from log_bledow order by data desc limit 1"));
+            // The original keeps 2 - 1 with its VAT; the new line on the same WZ and invoice holds 1.
+            Assert.Equal("1.000|2.30", Scalar<string>("select ilosc || '|' || wartosc_vat from pozycja where poz_id = 92600"));
+            Assert.Equal(1m, Scalar<decimal>("select ilosc from pozycja where dokmag_id = 92600 and doksp_id = 92600 and art_id = 92001 and poz_id <> 92600 and status = 'O'"));
+            Assert.Equal(55m, Scalar<decimal>("select netto from dokument_mag where dokmag_id = 92600"));
+        }
+
+        [Fact]
+        public void ChangingTargetAndEditingALine()
+        {
+            Fixture();
+            var sv = new SVPozycje();
+            // The line and its given twin take the new target; the link summary follows.
+            Assert.True(sv.ZmienDocelowoPozycji(new[] { "92602|F|0", "92600|N|92601" }, 92600, "W", 1), Scalar<string>("select opis from log_bledow order by data desc limit 1"));
+            Assert.Equal("N|N|F", Scalar<string>("select string_agg(docelowo, '|' order by poz_id) from pozycja where poz_id in (92600, 92601, 92602)"));
+            Assert.True(sv.EdytujPozycjeRezerwacji(92602, 7m, 10m, 'F', "Inna", 'T', 1, 0, false), Scalar<string>("select opis from log_bledow order by data desc limit 1"));
+            Assert.Equal("7.0000|10.00|Inna|T", Scalar<string>("select cena || '|' || rabat_procentowy || '|' || zmieniona_nazwa || '|' || sztywna_cena from pozycja where poz_id = 92602"));
+        }
 }
 }

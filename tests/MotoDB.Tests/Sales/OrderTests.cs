@@ -105,5 +105,30 @@ namespace MotoDB.Tests.Sales
             Assert.Equal(1, sv.UsunDostawceOnline(dos));
             Assert.Equal(0, Scalar<int>("select count(*) from dost_online_numery where dos_id = :dos", new { dos }));
         }
+
+        [Fact]
+        public void OrderListsLocksNotesAndSupplierAnswers()
+        {
+            var sv = new SVZamowienie();
+            int zam = NewOrder(sv, out var numer);
+            Exec("delete from uzytkownik where uzyt_id = 92400; insert into uzytkownik(uzyt_id, login, nazwisko_imie) values (92400, 'u92', 'Jan 92')");
+            sv.ZapiszPozycjeZamowienia(92001, 92, zam, 3m, 10m, 0, null, 1, "", -1);
+            Assert.Equal(1, sv.ZwrocIloscZamowien('N', 92, true));
+            Assert.Single(sv.ZwrocListeZamowien('N', 92, true, null, true, "zam_id", 1, 10, 0));
+            Assert.Equal(numer, sv.ZwrocZamowienie(0, numer)[1]);
+            Assert.Single(sv.ZwrocHistorieZamownienArtykulu(92001).Rows);
+            // The first user takes the lock; the next one is told who holds it.
+            Assert.Equal("", sv.ZablokujZamowienieDoEdycji(zam, 92400));
+            Assert.Equal("Jan 92", sv.ZablokujZamowienieDoEdycji(zam, 1));
+            sv.OdblokujZamowienieDoEdycji(zam, 92400, false);
+            Assert.Equal("", sv.ZablokujZamowienieDoEdycji(zam, 1));
+            Assert.True(sv.ZapiszUwagiZamowienia(zam, "pilne"));
+            int poz = Scalar<int>("select id from pozycja_zamowienia where zam_id = :zam", new { zam });
+            Assert.True(sv.ZapiszSzczegolyOdpowiedziPozycji(new System.Collections.Generic.List<SelroTro.MotoDB.Dtos.ZamowienieSzczegolyOdpowiedziDto> {
+                new SelroTro.MotoDB.Dtos.ZamowienieSzczegolyOdpowiedziDto { ZamId = zam, PozycjaId = poz, MagazynZrodlowyNazwa = "L", Centrala = false, CzyAktywny = true, CzyIstnieje = true, Ilosc = 7 },
+                new SelroTro.MotoDB.Dtos.ZamowienieSzczegolyOdpowiedziDto { ZamId = zam, PozycjaId = poz, MagazynZrodlowyNazwa = "C", Centrala = true, CzyAktywny = true, CzyIstnieje = true, Ilosc = 40 } }));
+            DataRow r = sv.ZwrocPozycjeZamowienia(zam).Rows.Cast<DataRow>().Single();
+            Assert.Equal("7.000|40.000", r["stanlokalny"] + "|" + r["stancentralny"]);
+        }
 }
 }

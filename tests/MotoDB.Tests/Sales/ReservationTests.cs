@@ -44,5 +44,25 @@ namespace MotoDB.Tests.Sales
             Assert.True(sv.ZamknijRezerwacjeInternetowa(dm, 5));
             Assert.Equal("Z|5", Scalar<string>("select status || '|' || uzyt_id from dokument_mag where dokmag_id = :dm", new { dm }));
         }
-    }
+    
+        [Fact]
+        public void WaitingLinesFromAnOrderAndTheirRemoval()
+        {
+            Base();
+            Exec(@"delete from pozycja where dokmag_id in (select dokmag_id from dokument_mag where kontr_id = 92001 and rodzaj = 'O'); delete from dokument_mag where kontr_id = 92001 and rodzaj = 'O';
+                   update kontrahent set filia_id = 92, nr_waluty = 1 where kontr_id = 92001; update artykul set nr_cyvedor = 'CY92A' where art_id = 92001;
+                   insert into dokumenty_numeracja(rodzaj, numer, format, num_id, zerowanie) select 'O', 0, 'OCZ/{NR}', 0, 'N'
+                       where not exists (select 1 from dokumenty_numeracja where rodzaj = 'O' and num_id = 0)");
+            var dr = new SVKontrahent().ZaladujKontrahenta(92001).Rows[0];
+            var zam = new SelroTro.MotoDB.Cls.CLZamowienie { NrCyvedor = "CY92A", IloscOczekujacychDoZalozenia = 2, CenaKontrahent = 15m, Docelowo = "F" };
+            var missing = new SelroTro.MotoDB.Cls.CLZamowienie { NrCyvedor = "NIE-MA-92", IloscOczekujacychDoZalozenia = 1 };
+            var sv = new SVSprzedaz();
+            Assert.True(sv.ZalozRezerwacjeOczekujace(new System.Collections.Generic.List<SelroTro.MotoDB.Cls.CLZamowienie> { zam, missing }, dr, false, "mco", false, 1),
+                Scalar<string>("select opis from log_bledow where funkcja = 'ZalozRezerwacjeOczekujace' order by data desc limit 1"));
+            Assert.Equal("2.000|15.0000|92|O", Scalar<string>("select p.ilosc || '|' || p.cena || '|' || p.nr_magazynu_poz || '|' || d.rodzaj from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where p.poz_id = :p", new { p = zam.PozId }));
+            Assert.Equal(0, missing.PozId);
+            Assert.True(new SVPozycje().UsunPozycjeOczekujaca(zam.PozId, 1, 0, 92));
+            Assert.Equal(0, Scalar<int>("select count(*) from pozycja where poz_id = :p", new { p = zam.PozId }));
+        }
+}
 }

@@ -15,7 +15,7 @@ namespace MotoDB.Tests.Sales
         static void Fixture()
         {
             Base();
-            Exec(@"delete from pozycja_zrodlo where poz_id between 92200 and 92299; delete from pozycja_blokada_zdarzenie where poz_blokujaca_id between 92200 and 92299;
+            Exec(@"delete from pozycja_zrodlo where poz_id between 92200 and 92299 or pz_id between 92200 and 92299; delete from pozycja_blokada_zdarzenie where poz_blokujaca_id between 92200 and 92299;
                    delete from pozycja where poz_id between 92200 and 92299; delete from dokument_mag where dokmag_id between 92200 and 92299;
                    insert into dokument_mag(dokmag_id, numer, rodzaj, status, kurs, data_wystawienia, nr_magazynu) values (92200, 'PZ/92', 'P', 'Z', 1, '2024-01-02', 92), (92210, 'WZ/92', 'W', 'Z', 1, '2024-02-01', 92);
                    insert into pozycja(poz_id, dokmag_id, art_id, ilosc, ilosc_na_stanie, cena, status, nr_magazynu_poz) values
@@ -78,6 +78,47 @@ namespace MotoDB.Tests.Sales
                 // Counting only lock events, both receipt lines are held.
                 Assert.Equal(5m, repo.QueryActiveLocks(92210, new[] { GoodReceiptEntryLockEventType.Lock }).Sum(l => l.LockedQuantity));
             }
+        }
+
+        [Fact]
+        public void UnsourcedLinesOfAnInvoiceTakeTheOldestDeliveryOfTheirWarehouse()
+        {
+            Fixture();
+            Exec(@"delete from pozycja where doksp_id = 92290; insert into pozycja(poz_id, doksp_id, art_id, ilosc, status, nr_magazynu_poz) values
+                   (92290, 92290, 92001, 4, 'O', 92), (92291, 92290, 92002, 1, 'O', 92);
+                   update pozycja set data_modyfikacji = '2024-01-02' where poz_id = 92201; update pozycja set data_modyfikacji = '2024-01-03' where poz_id = 92202");
+            // 92002 has no delivery: it is the one reported; 92001 is sourced from the oldest receipt line.
+            var left = new SVPozycje().SprawdzPrzypisanieZrodla(92290);
+            Assert.Equal(new[] { 92291 }, left.Select(p => p.PositionId).ToArray());
+            Assert.Equal("92201:4.000", Scalar<string>("select pz_id || ':' || ilosc from pozycja_zrodlo where poz_id = 92290"));
+            Assert.Equal(6m, Scalar<decimal>("select ilosc_na_stanie from pozycja where poz_id = 92201"));
+        }
+
+        [Fact]
+        public void SourcesAreListedAndRemovedWhenTheLineIsCut()
+        {
+            Fixture();
+            Exec("update dokument_mag set nr_fakt_dostawcy = 'FV-92' where dokmag_id = 92200");
+            var sv = new SVPozycje();
+            using (var c = new SVDBManager().GetConnectionPostG())
+            {
+                sv.ZapiszZrodloSprzedazy(92210, 92201, new DateTime(2024, 1, 2), 2m, 0, 92001, c);
+                sv.ZapiszZrodloSprzedazy(92210, 92202, new DateTime(2024, 1, 2), 3m, 0, 92001, c);
+            }
+            Assert.Equal("8.000|7.000", Scalar<string>("select string_agg(ilosc_na_stanie::text, '|' order by poz_id) from pozycja where poz_id in (92201, 92202)"));
+            var src = sv.ZnajdzZrodloSprzedazy(92210);
+            Assert.Equal(new[] { "FV-92:2.000", "FV-92:3.000" }, src.Select(z => z.NrFaktDostawcy + ":" + z.Ilosc.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture)).OrderBy(x => x).ToArray());
+            Assert.Equal(16m, sv.QueryEntryPurchasePrice(92210));
+            Assert.Equal(20m, sv.QueryGoodsReceiptEntryPurchasePrice(92202));
+            Exec("update pozycja set poz_id_pz = 92202 where poz_id = 92210");
+            Assert.Equal(92202, sv.OdczytajPowiazanieZDostawa(92210));
+            Assert.Equal("PZ/92", sv.ZwrocNumerDokumentuZrodlaSprzedazyPozycji(92210));
+            // Cutting the whole line: the sources go and the receipt lines get their stock back.
+            Exec("update pozycja set poz_id_pz = null where poz_id = 92210; update magazyn set stan_wz = 5, stan_calkowity = 20 where art_id = 92001 and nr_magazynu = 92");
+            Exec("update pozycja set zrodlo = 'W', docelowo = 'N', nr_stawki_vat = 92, wartosc_vat = 0, uzyt_id = 1, zmieniona_nazwa = '' where poz_id = 92210");
+            Assert.Equal(0, sv.UpdatePozycjiNaWz(92210, 20m, 0m, 0m, 0m, "", 'N', 'N', 1, 0, 92, false, out _));
+            Assert.Equal(0, Scalar<int>("select count(*) from pozycja_zrodlo where poz_id = 92210"));
+            Assert.Equal("10.000|10.000", Scalar<string>("select string_agg(ilosc_na_stanie::text, '|' order by poz_id) from pozycja where poz_id in (92201, 92202)"));
         }
 }
 }

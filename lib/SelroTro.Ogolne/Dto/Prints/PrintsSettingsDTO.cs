@@ -4,7 +4,7 @@ namespace SelroTro.Ogolne.Dto.Prints
     public class PrintsSettingsDTO
     {
         public string Logo { get; set; }
-        public string LogoKrd { get; set; }
+        public byte[] LogoKrd { get; set; }
         /// <summary>The 'T'/'N' column as read.</summary>
         public string WydrukFaBezPodzialuNaDostawyProxy { get; set; }
         public bool WydrukFaBezPodzialuNaDostawy => WydrukFaBezPodzialuNaDostawyProxy == "T";

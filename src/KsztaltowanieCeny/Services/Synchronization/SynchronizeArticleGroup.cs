@@ -87,10 +87,8 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Synchronization
 
                 foreach (var pi in baseTree.First(w => w.DiscoutGroupId == el.DiscountGroup).PriceIntervals)
                 { 
-                    // Both bounds are exclusive, so a price exactly equal to PriceFrom or PriceTo
-                    // matches no interval. The first matching interval wins, and an unmatched
-                    // article keeps PriceIntervals at 0.
-                    if(el.BasePrice > pi.PriceFrom && el.BasePrice < pi.PriceTo)
+                    // The first matching interval wins, and an unmatched article keeps PriceIntervals at 0.
+                    if(el.BasePrice >= pi.PriceFrom && el.BasePrice < pi.PriceTo)
                     {
                         el.PriceIntervals = pi.PriceIntervalsId;
                         break;
@@ -133,15 +131,9 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Synchronization
 
         decimal ConvertToNumberDecimal(dynamic d)
         {
-            string? result = Convert.ToString(d);
-            if(!string.IsNullOrEmpty(result))
-            {
-                // The dot becomes a comma before parsing with the current culture, so this reads
-                // correctly only where the culture uses a comma as the decimal separator. Null,
-                // empty or unparseable input yields 0.
-                result= result.Replace('.', ',');
-            }
-            decimal.TryParse(result, out var d1);
+            // Null, empty or unparseable input yields 0.
+            string? result = Convert.ToString(d, System.Globalization.CultureInfo.InvariantCulture);
+            decimal.TryParse(result, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var d1);
             return d1;
 
         }
@@ -252,12 +244,8 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Synchronization
             }
             decimal ConvertToNumberDecimal(dynamic d)
             {
-                string? result = Convert.ToString(d);
-                if (!string.IsNullOrEmpty(result))
-                {
-                    result = result.Replace('.', ',');
-                }
-                decimal.TryParse(result, out var d1);
+                string? result = Convert.ToString(d, System.Globalization.CultureInfo.InvariantCulture);
+                decimal.TryParse(result, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var d1);
                 return d1;
 
             }

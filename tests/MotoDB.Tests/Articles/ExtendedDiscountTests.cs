@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SelroTro.MotoDB;
+using SelroTro.MotoDB.GrupyRabatowe.Services;
+using SelroTro.MotoDB.Slowniki.GrupyRabatowe;
+using SelroTro.MotoDB.Sprzedaz.Contractor;
+using SelroTro.MotoDB.Utilities.ConnectionHandler;
+using SelroTro.Ogolne.Slowniki.Models;
+using Xunit;
+using Pos = SelroTro.Ogolne.Slowniki.Models.DiscoutGroupsUnit.DiscoutGroupPosition;
+
+namespace MotoDB.Tests.Articles
+{
+    public class ExtendedDiscountTests
+    {
+        [Fact]
+        public void DictionaryProfileIndividualDiscountAndMarginGuardInPriceShapingMode()
+        {
+            var conn = new SimpleConnectionHandler();
+            Db.Exec(@"delete from grupa_rabatowa where nazwa_grupy like 'T96X%'; delete from grupa_artykul where article_id = 96901;
+                      delete from kontrahent where kontr_id = 96900; delete from rabat_ksztaltowanieceny where kontr_id = 96900; delete from bezpiecznik_brak_ksztaltowanieceny where kontr_id = 96900;
+                      delete from s_profil_rabatowy where nr_profilu in (96901, 96902); insert into s_profil_rabatowy (nr_profilu, nazwa) values (96901, 'T96X P'), (96902, 'T96X P2');
+                      insert into kontrahent (kontr_id, skrot, nr_profilu_rabat) values (96900, 'K96900', 96901)");
+            int g = Db.Scalar<int>("insert into grupa_rabatowa (nazwa_grupy, domyslny_rabat) values ('T96X G', 30) returning gr_id");
+            Db.Exec("delete from slowniki_grupy_rabatowe where slgr_id->>'DiscoutGroupId' = :g; delete from rabat_profil_ksztaltowanieceny where nr_profilu = 96901", new { g = g.ToString() });
+            Db.Article(96901, "T9M", "X1", 50m, 100m);
+            var pos = new Pos { DiscoutGroupId = g };
+
+            var articles = new ArticleGroupComboBoxServiceSource(conn);
+            Assert.True(articles.ChangeArticleDiscoutGroup(g, 0, 0, 0, 96901));
+            Assert.True(articles.ChangeArticleDiscoutGroup(g, 0, 0, 0, 96901));
+            Assert.Equal(g, articles.GetPositionForArticleById(96901).DiscoutGroupId);
+            using (var c = new SVDBManager().GetConnectionPostG())
+                Assert.Equal(g, new DiscoutProfilesHandler(conn).GetDiscoutGroupId(96901, c));
+
+            var dict = new DictionaryDiscoutGroupHandler(conn);
+            var unit = new DiscoutGroupsUnit { Position = pos, MinMargin = 3m, PositionValues = new List<DiscoutGroupsUnit.DiscoutGroupValues> { new DiscoutGroupsUnit.DiscoutGroupValues { ProfileId = 96901, Value = 7 } } };
+            dict.SaveNew(unit);
+            unit.PositionValues[0].Value = 8; unit.MinMargin = 4m;
+            dict.Edit(unit);
+            var stored = dict.GetAll().Single(u => u.Position.DiscoutGroupId == g);
+            Assert.Equal(8f, stored.PositionValues.Single().Value);
+            Assert.Equal(4m, stored.MinMargin);
+            Assert.Equal(30f, stored.DefaultValue);
+            Assert.Equal(8m, dict.GetValuesFrom_slowniki_grupy_rabatowe(96901).Single(t => t.Item1.DiscoutGroupId == g).Item2.Value);
+            Assert.Contains(dict.GetPositionByDiscoutName("T96X P", out int prof), u => u.Position.DiscoutGroupId == g);
+            Assert.Equal(96901, prof);
+
+            string stary = Db.Scalar<string>("select ksztaltowanie_ceny_rabaty from ustawienia");
+            Db.Exec("update ustawienia set ksztaltowanie_ceny_rabaty = 'T'");
+            try
+            {
+                var art = new ArticleInformation(96901, 0, 50m, 0, 0, "T9M", 100m, 1);
+                using (var c = new SVDBManager().GetConnectionPostG())
+                {
+                    Assert.Equal(8m, new SVCeny().ZwrocRabatKontrahenta(96900, art, out _, c));
+                    Db.Exec("insert into rabat_ksztaltowanieceny (kontr_id, nr_grupy_rabatowej, rabat_procentowy) values (96900, :p::jsonb, 11)", new { p = Newtonsoft.Json.JsonConvert.SerializeObject(pos) });
+                    Assert.Equal(11m, new SVCeny().ZwrocRabatKontrahenta(96900, art, out _, c));
+                }
+            }
+            finally { Db.Exec("update ustawienia set ksztaltowanie_ceny_rabaty = :stary", new { stary }); }
+
+            var guard = new MinMarginControlHandler(new MinMarginControllHandlerSource(conn));
+            Assert.True(guard.InsertUpdateDiscoutPosition(96900, pos));
+            Assert.True(guard.InsertUpdateDiscoutPosition(96900, pos));
+            Assert.Equal(g, guard.GetGroupsWithoutMinMarginControl(96900).Single().DiscoutGroupId);
+            Assert.True(guard.RemovePosition(96900, pos));
+            Assert.Empty(guard.GetGroupsWithoutMinMarginControl(96900));
+
+            // "Value for all subgroups" option of the customer's profile entry.
+            Db.Exec("delete from grupy_rabatowe_informacje where kontr_id = 96900");
+            var extra = new DiscoutGroupExtraOptionService(conn);
+            Assert.True(extra.UpdateContractorForAllField(96900, pos, 96901, true));
+            Assert.True(new DiscoutGroupContractorValue(conn).GetContractorDiscoutByArticleId(96900, 96901, pos).IsOverridedDiscout);
+            extra.UpdateProfileNoForAllFields(96900, 96902);
+            var opt = extra.GetAllPositionsWithMarkedForAllOption(96900).Single();
+            Assert.True(opt.ForAllSubgroups);
+            Assert.Equal(g, opt.Position.DiscoutGroupId);
+            Assert.True(extra.UpdateContractorForAllField(96900, pos, 96902, false));
+            Assert.Empty(extra.GetAllPositionsWithMarkedForAllOption(96900));
+
+            var profiles = new DiscoutProfilesHandler(conn);
+            Db.Exec("insert into rabat_profil_ksztaltowanieceny (unit_position, nr_profilu, wartosc) values (:p::jsonb, 96901, 5)", new { p = Newtonsoft.Json.JsonConvert.SerializeObject(pos) });
+            Assert.True(profiles.Edit(new DiscoutGroupsUnit { Position = pos, DefaultValue = 6 }, 96901));
+            Assert.Equal(6f, profiles.GetAllContractorProfilesValues(96901).Single().DefaultValue);
+            profiles.EditContractorProfile(96902, 96900);
+            Assert.Equal(96902, Db.Scalar<int>("select nr_profilu_rabat from kontrahent where kontr_id = 96900"));
+
+            Assert.True(dict.RemoveDiscoutGroupFromDictionary(pos, DictionaryPositionType.Grupa));
+            Assert.DoesNotContain(dict.GetAll(), u => u.Position.DiscoutGroupId == g);
+            Assert.Empty(profiles.GetAllContractorProfilesValues(96901));
+        }
+    }
+}
