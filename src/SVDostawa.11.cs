@@ -152,7 +152,7 @@ WHERE p.poz_id = :pozId", new { pozId = poz_id });
                 //sprawdzić czy wszystko na pozycji wydania zostało wydane a dostawa nie przekracza możliwości
                 if (ilosc_skan == pozycjaIlosc && pozycjaIlosc <= iloscTowaruNaStanie)
                 {
-                    svm.AktualizujIloscZeskanowanaNaPozycji(conn, poz_id, iloscTowaruNaStanie);
+                    svm.AktualizujIloscZeskanowanaNaPozycji(conn, poz_id, ilosc_skan);
                     svp.PowiazPozycjeZDostawa(poz_id, ilosc_skan, pozDostId, conn, uzyt_id);
                     svm.ZapiszSkanPozycjiWydaniaWzZPolaczeniem(conn, poz_id, ilosc_skan, uzyt_id, lokalizacjaId);
                     svm.DecreaseLocationStock(conn, magId, lokalizacjaId, ilosc_skan, uzyt_id);
@@ -165,7 +165,7 @@ WHERE p.poz_id = :pozId", new { pozId = poz_id });
                 {
 
                     svp.RozdzielPozycje(poz_id, iloscPo, iloscTowaruNaStanie, dr["cena"].ToDecimal(),
-                        dr["procent_vat"].ToInt(), dr["rabat_procentowy"].ToInt(),
+                        dr["procent_vat"].ToDecimal(), dr["rabat_procentowy"].ToDecimal(),
                         dr["zmieniona_nazwa"].ToString(), dr["sztywna_cena"].ToString()[0],
                         dr["docelowo"].ToString()[0], 1, uzyt_id,
                         dr["filia_id"].ToInt(), conn, out idDoRozdzielenia);
@@ -181,7 +181,7 @@ WHERE p.poz_id = :pozId", new { pozId = poz_id });
                 else
                 {
                     svp.RozdzielPozycje(poz_id, iloscPo, ilosc_skan, dr["cena"].ToDecimal(),
-                        dr["procent_vat"].ToInt(), dr["rabat_procentowy"].ToInt(),
+                        dr["procent_vat"].ToDecimal(), dr["rabat_procentowy"].ToDecimal(),
                         dr["zmieniona_nazwa"].ToString(), dr["sztywna_cena"].ToString()[0],
                         dr["docelowo"].ToString()[0], 1, uzyt_id,
                         dr["filia_id"].ToInt(), conn, out idDoRozdzielenia);

@@ -1445,9 +1445,8 @@ where
 										where A.ART_ID = M.ART_ID and a.aktywny = 'T' and a.id_zastepnika is null 										
 										" + sqlsetsearch + @"
 										and M.NR_MAGAZYNU = :nrm ";
-                // With a date range, STAN_WZ is replaced by the sum of 'W' document lines in that
-                // range for this warehouse. dataDo is what triggers binding :dataOd and :dataDo
-                // below, so the two dates must be given together.
+                // With a date range (dataOd given), STAN_WZ is replaced by the sum of 'W' document
+                // lines in that range for this warehouse; :dataOd and :dataDo are bound below.
                 if (dataOd != DateTime.MinValue)
                 {
                     szukaj = @"select 
@@ -1512,7 +1511,7 @@ where
                     cmd.Parameters.AddWithValue("did", dost_id);
                 if (prefiks.Length != 0)
                     cmd.Parameters.AddWithValue("prefiks", prefiks);
-                if (dataDo != DateTime.MinValue)
+                if (dataOd != DateTime.MinValue)
                 {
                     cmd.Parameters.AddWithValue("dataOd", dataOd);
                     cmd.Parameters.AddWithValue("dataDo", dataDo);

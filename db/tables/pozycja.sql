@@ -18,5 +18,12 @@ CREATE TABLE mbiz.pozycja (
     oznaczenie_vat varchar(10),
     motoprofitsegment varchar(20),
     motoprofitmnoznik numeric(14,4),
-    przemnozonybonuswarsztat numeric(14,4)
+    przemnozonybonuswarsztat numeric(14,4),
+    id_pozycji_m integer,
+    id_dokumentu_m integer,
+    id_korygowanej_m integer,
+    data_czas_stanu timestamp,
+    odchylenie numeric(14,4),
+    poz_id_pzkfk integer,
+    data_temp timestamp
 );

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Devart.Data.PostgreSql;
+using SelroTro.MotoDB.Cls;
 using SelroTro.Ogolne;
 
 namespace SelroTro.MotoDB
@@ -9,8 +10,6 @@ namespace SelroTro.MotoDB
     /// Project logger: errors (log_bledow), operations (log_operacji) and web-service calls
     /// (ws_log with ws_log_pozycje). Each entry is written on its own connection unless one is
     /// given; a failure to write a log entry is swallowed so it never hides the caller's own error.
-    /// The web-service methods take the order lines (Cls.CLZamowienie) as dynamic, so this file
-    /// compiles while Cls/CLZamowienie.cs is still kept out of the default build.
     /// </summary>
     public class SVLog
     {
@@ -98,7 +97,7 @@ namespace SelroTro.MotoDB
         /// (its WierszPytanie; the line gets the log's OpId) or, without lines, one row with the
         /// given question and answer.
         /// </summary>
-        public void ZapiszPytanieWsLog(IEnumerable<dynamic> lista_zam, string pytanie, string odpowiedz, string metoda, int kontr_id, string ip,
+        public void ZapiszPytanieWsLog(List<CLZamowienie> lista_zam, string pytanie, string odpowiedz, string metoda, int kontr_id, string ip,
             string nr_przekierowanego, string guid, string serwer, string zrodlo = "")
         {
             Zapisz(null, c =>
@@ -112,26 +111,25 @@ namespace SelroTro.MotoDB
                 foreach (var zam in lista_zam)
                 {
                     zam.OpId = op_id;
-                    WstawPozycje(c, op_id, (int)zam.Lp, (string)zam.WierszPytanie, null);
+                    WstawPozycje(c, op_id, zam.Lp, zam.WierszPytanie, null);
                 }
             });
         }
 
         /// <summary>Stores each order line's answer (WierszOdpowiedz) and position id on its request row.</summary>
-        public void ZapiszOdpowiedzWsLog(IEnumerable<dynamic> lista_zam)
+        public void ZapiszOdpowiedzWsLog(List<CLZamowienie> lista_zam)
         {
             if (lista_zam == null) return;
             Zapisz(null, c =>
             {
                 foreach (var zam in lista_zam)
                 {
-                    int op_id = zam.OpId, poz_id = zam.PozId;
-                    if (op_id == 0) continue;
+                    if (zam.OpId == 0) continue;
                     var cmd = new PgSqlCommand("update ws_log_pozycje set odpowiedz = :odp, poz_id = :poz_id where op_id = :op_id and lp = :lp", c);
-                    cmd.Parameters.AddWithValue("odp", (string)zam.WierszOdpowiedz ?? "");
-                    cmd.Parameters.AddWithValue("poz_id", poz_id != 0 ? (object)poz_id : DBNull.Value);
-                    cmd.Parameters.AddWithValue("op_id", op_id);
-                    cmd.Parameters.AddWithValue("lp", (int)zam.Lp);
+                    cmd.Parameters.AddWithValue("odp", zam.WierszOdpowiedz ?? "");
+                    cmd.Parameters.AddWithValue("poz_id", zam.PozId != 0 ? (object)zam.PozId : DBNull.Value);
+                    cmd.Parameters.AddWithValue("op_id", zam.OpId);
+                    cmd.Parameters.AddWithValue("lp", zam.Lp);
                     cmd.ExecuteNonQuery();
                 }
             });

@@ -51,5 +51,23 @@ namespace MotoDB.Tests.Articles
                           delete from bezpiecznik_brak_ksztaltowanieceny where kontr_id = 96950; delete from przedzial_cenowy where przedzial_cenowy_id = :pi", new { g = g.ToString(), pi });
             }
         }
+        [Fact]
+        public void FullRebuildPutsEveryActiveArticleIntoItsGroupAndInterval()
+        {
+            var conn = new SimpleConnectionHandler();
+            Db.Exec("delete from grupa_rabatowa where nazwa_grupy = 'T96W G'; delete from przedzial_cenowy where data->>'Tag' = 'T96W'");
+            int g = Db.Scalar<int>("insert into grupa_rabatowa (nazwa_grupy, domyslny_rabat) values ('T96W G', 10) returning gr_id");
+            int pi = Db.Scalar<int>("insert into przedzial_cenowy (data) values (:d) returning przedzial_cenowy_id",
+                new { d = $"{{\"DiscoutGroup\":{g},\"SubGroup\":0,\"Rotation\":0,\"PriceFrom\":0,\"PriceTO\":10,\"DefaultValue\":0,\"Tag\":\"T96W\"}}" });
+            try
+            {
+                Db.Article(96961, "T9W", "F1", 9.99m); Db.Article(96962, "T9W", "F2", 10m); Db.Article(96963, "T9W", "F3", 5m);
+                Db.Exec("update artykul set nr_grupy_rabatowej = :g where art_id in (96961, 96962, 96963); update artykul set aktywny = 'N' where art_id = 96963", new { g });
+                Assert.True(new SynchronizeArticleGroup(conn).SynchronizeArticleGroupProcess());
+                Assert.Equal($"96961|{g}|{pi},96962|{g}|0", Db.Scalar<string>(@"select string_agg(article_id || '|' || (data->>'DiscountGroup') || '|' || (data->>'PriceIntervals'), ',' order by article_id)
+                    from grupa_artykul where article_id between 96961 and 96963"));
+            }
+            finally { Db.Exec("delete from przedzial_cenowy where przedzial_cenowy_id = :pi; delete from grupa_artykul where article_id between 96961 and 96963", new { pi }); }
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelroTro.MotoDB;
+using SelroTro.MotoDB.Cls;
 using SelroTro.MotoDB.GrupyRabatowe.Services;
 using SelroTro.MotoDB.Slowniki.GrupyRabatowe;
 using SelroTro.MotoDB.Sprzedaz.Contractor;
@@ -90,6 +91,42 @@ namespace MotoDB.Tests.Articles
             Assert.True(dict.RemoveDiscoutGroupFromDictionary(pos, DictionaryPositionType.Grupa));
             Assert.DoesNotContain(dict.GetAll(), u => u.Position.DiscoutGroupId == g);
             Assert.Empty(profiles.GetAllContractorProfilesValues(96901));
+        }
+        [Fact]
+        public void OrderLinesArePricedFromTheTreeProfileAndTreeMarginInPriceShapingMode()
+        {
+            int waluta = new SVKursyWalut().ZwrocWaluteDomyslna();
+            var kontr = PricingTests.Customer(waluta);
+            Db.Exec(@"delete from grupa_rabatowa where nazwa_grupy = 'T96Z G'; delete from grupa_artykul where article_id in (96911, 96912);
+                      delete from kontr_min_marza_ksztaltowanieceny where kontr_id = 96500; update kontrahent set nr_profilu_rabat = 96911 where kontr_id = 96500");
+            int g = Db.Scalar<int>("insert into grupa_rabatowa (nazwa_grupy, domyslny_rabat) values ('T96Z G', 0) returning gr_id");
+            string pos = Newtonsoft.Json.JsonConvert.SerializeObject(new Pos { DiscoutGroupId = g });
+            Db.Exec(@"delete from slowniki_grupy_rabatowe where slgr_id->>'DiscoutGroupId' = :gs;
+                      insert into slowniki_grupy_rabatowe (slgr_id, stored) values (:pos::jsonb, '[{""ProfileId"":96911,""Value"":15}]');
+                      insert into kontr_min_marza_ksztaltowanieceny (kontr_id, nr_grupy_rabatowej, min_marza) values (96500, :pos::jsonb, 20)", new { gs = g.ToString(), pos });
+            foreach (var a in new[] { 96911, 96912 }) Db.Article(a, "T9Z", "E" + a, 10m, 100m);
+            Db.Exec(@"update artykul set nr_waluty_zbytu = :waluta, nr_cyvedor = prefiks_indeks where art_id in (96911, 96912);
+                      insert into magazyn (art_id, nr_magazynu, cena_zakupu_fifo) values (96911, 96590, 10), (96912, 96590, 80)", new { waluta });
+            var groups = new ArticleGroupComboBoxServiceSource(new SimpleConnectionHandler());
+            groups.ChangeArticleDiscoutGroup(g, 0, 0, 0, 96911);
+            groups.ChangeArticleDiscoutGroup(g, 0, 0, 0, 96912);
+            int tab = Db.Scalar<int>("insert into tabela_kursow (rodzaj, numer_tabeli, data_obowiazywania) values ('B', 'T96Z', current_date) returning id_tabeli");
+            Db.Exec("insert into kurs (id_tabeli, nr_waluty, kurs) values (:tab, :waluta, 1)", new { tab, waluta });
+            string stary = Db.Scalar<string>("select ksztaltowanie_ceny_rabaty from ustawienia");
+            Db.Exec("update ustawienia set ksztaltowanie_ceny_rabaty = 'T'");
+            try
+            {
+                var lines = new List<CLZamowienie> { new CLZamowienie { NrCyvedor = "T9ZE96911" }, new CLZamowienie { NrCyvedor = "T9ZE96912" } };
+                new SVCeny().ZwrocCenyVatNew(lines, kontr);
+                // Profile 96911 gives 15% off 100; the tree margin of 20% raises the second to 80 / 0.8.
+                Assert.Equal(85m, lines[0].CenaKontrahent);
+                Assert.Equal(100m, lines[1].CenaKontrahent);
+            }
+            finally
+            {
+                Db.Exec(@"update ustawienia set ksztaltowanie_ceny_rabaty = :stary; delete from kurs where id_tabeli = :tab; delete from tabela_kursow where id_tabeli = :tab;
+                          delete from s_magazyn where nr_magazynu = 96590; delete from slowniki_grupy_rabatowe where slgr_id->>'DiscoutGroupId' = :gs", new { stary, tab, gs = g.ToString() });
+            }
         }
     }
 }

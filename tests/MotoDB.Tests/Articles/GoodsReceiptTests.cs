@@ -37,6 +37,12 @@ namespace MotoDB.Tests.Articles
             Assert.Equal(8.8m, Db.Scalar<decimal>("select cena_zakupu_srednia from magazyn where art_id = 96301"));
             Assert.Equal(8.8m, new SVCeny().ZwrocCeneSredniaArt(96301, 1, null));
             Assert.Equal(8m, new SVCeny().ZwrocCeneFIFOArt(96301, 1, null));
+            using (PgSqlConnection c = sv.GetConnectionPostG())
+            {
+                var fifo = typeof(SVArtykul).GetMethod("ZwrocCeneFifoArt", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.Equal(8m, fifo.Invoke(sv, new object[] { 96301, 1, c }));
+                Assert.Equal(0m, fifo.Invoke(sv, new object[] { 96301, 96499, c }));
+            }
 
             // With no stock left on any receipt, FIFO and average fall back to the last price.
             Db.Exec("update pozycja set ilosc_na_stanie = 0 where art_id = 96301");

@@ -44,6 +44,12 @@ namespace MotoDB.Tests.Articles
             Assert.Equal(7m, prices.SalesPriceLast);
             Assert.Equal(8m, prices.SalesPriceAverage);
 
+            // The batch is recorded before it is applied: assigned articles whose price changes, old and new price.
+            Db.Exec("delete from ksztaltowanie_ceny_historia where article_id between 96801 and 96803");
+            new HistorySource().SavePricesToHistory(filters, 96001);
+            Assert.Equal("96801|10.0000|132.0000,96802|10.0000|66.0000", Db.Scalar<string>(@"select string_agg(article_id || '|' || old_value || '|' || new_value, ',' order by article_id)
+                from ksztaltowanie_ceny_historia where article_id between 96801 and 96803"));
+
             new PriceChangeSource().SaveNewPrices(filters);
             Assert.Equal(132m, Db.Scalar<decimal>("select podstawowa_cena_zbytu from artykul where art_id = 96801"));
             Assert.Equal(66m, Db.Scalar<decimal>("select podstawowa_cena_zbytu from artykul where art_id = 96802"));

@@ -11,7 +11,7 @@ namespace MotoDB.Tests.Articles
     public class PricingTests
     {
         /// <summary>Customer 96500 (branch 96500, main warehouse 96590) in the default currency, with its own discount row for group 96501.</summary>
-        static DataRow Customer(int waluta)
+        internal static DataRow Customer(int waluta)
         {
             Db.Exec(@"delete from kontrahent where kontr_id = 96500; delete from rabat where kontr_id = 96500; delete from s_magazyn where nr_magazynu = 96590; delete from kontr_min_marza where kontr_id = 96500; delete from cennik_kontrahenta where kontr_id = 96500;
                       insert into s_magazyn (nr_magazynu, filia_id, nazwa, glowny_dla_filii) values (96590, 96500, 'T96 main', 'T');

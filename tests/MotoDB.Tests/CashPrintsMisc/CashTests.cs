@@ -187,5 +187,30 @@ namespace MotoDB.Tests.CashPrintsMisc
             var s = sv.RaportSkasowaneSplaty(DateTime.Today, DateTime.Today, Filia);
             Assert.Equal("FV CPM|12.00|Kasjer CPM", string.Join(",", s.Rows.Cast<DataRow>().Select(r => $"{r["numer"]}|{r["wartosc"]}|{r["uzyt_skas"]}")));
         }
+            [Fact]
+        public void DocumentsAreFilteredByIssuerAndDrawerAndLastOneOfContractorFound()
+        {
+            Setup();
+            Db.Exec(@"delete from kasa_wewnetrzna where filia_id=@f; insert into kasa_wewnetrzna(kasa_id,nazwa,pc_id,filia_id) values (99302,'CPM-W',null,@f);
+                delete from kontrahent where kontr_id=99303; insert into kontrahent(kontr_id,skrot) values (99303,'KCASH');", new { f = Filia });
+            var sv = new SVKasa();
+            int rapId = (int)sv.ZwrocOtwartyLubNowyRaport(Kasa, Filia, Uzyt, true).Rows[0]["rap_id"];
+            int rw = (int)sv.OtworzNowyRaportKasowy(0, Uzyt, 99302, rapId).Rows[0]["rapwew_id"];
+            Assert.Contains(sv.ZwrocOtwartyRaportKasowyUzytkownika(Uzyt).Rows.Cast<DataRow>(), r => (int)r["rapwew_id"] == rw);
+            Assert.True(sv.ZapiszDokumentKasowy(rapId, DateTime.Now, 0, Uzyt, 'P', Filia, false, 0, rw, 'W', "", out int d1, out _));
+            Assert.True(sv.ZapiszPozycjeDokumenuKasowego(d1, 0, "a", 5m, Uzyt, out _, out _));
+            int d2 = Dokument(sv, rapId, 'P', 7m, out _);
+            sv.AktualizujKontrahenta(d2, 99303, Uzyt);
+
+            Assert.Equal(new[] { d2 }, sv.ZwrocOstatniDokumentKasowy(rapId, 99303, Uzyt, 'P', 0, 'W').Rows.Cast<DataRow>().Select(r => (int)r["dok_id"]));
+            Assert.Equal("KCASH", sv.ZwrocDokumentyKasowe(rapId, 0, 0, new[] { Uzyt }, null).Rows.Cast<DataRow>().Single(r => (int)r["dok_id"] == d2)["skrot"]);
+            Assert.Equal(new[] { d1 }, sv.ZwrocDokumentyKasowe(rapId, 0, 0, null, new[] { 99302 }).Rows.Cast<DataRow>().Select(r => (int)r["dok_id"]));
+            Assert.Empty(sv.ZwrocDokumentyKasowe(rapId, 0, 0, new[] { -1 }, null).Rows);
+            Assert.Equal("Kasjer CPM", sv.GetUsersForGivenCashDocument(rapId, 0, 0).Single().SurnameAndName);
+            Assert.Equal("CPM-W", sv.GetCashRegistersForGivenCashDocument(rapId, 99302, 0).Single().Name);
+
+            sv.UsunDokumentIWszystkiePozycje(d2);
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from kasa_pozycja where dok_id=@d2", new { d2 }) + Db.Scalar<int>("select count(*) from kasa_dokument where dok_id=@d2", new { d2 }));
+        }
     }
 }

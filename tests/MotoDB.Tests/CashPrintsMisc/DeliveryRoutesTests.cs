@@ -35,6 +35,9 @@ namespace MotoDB.Tests.CashPrintsMisc
             Assert.Equal("Rano|brama 2|16.00,Jutro|rampa|16.00", string.Join(",", sv.ZwrocDostawyKontrahenta(K1).Rows.Cast<DataRow>().Select(r => $"{r["nazwa"]}|{r["komentarz"]}|{r["koszt_transportu"]}")));
             Assert.Equal(new[] { "KTR1", "KTR1" }, sv.ZaladujKontrahentowDlaTrasy(tr));
             Assert.Equal(new[] { "KTR1" }, sv.ZaladujKontrahentowDlaDostawy(slots["CPM-D1"]));
+            Assert.Equal(2, sv.ZwrocDostawyKontrahentowDlaTrasy(tr).Rows.Count);
+            Assert.Contains(sv.ZwrocSlownikTras().Rows.Cast<DataRow>(), r => (int)r["tr_id"] == tr && r["priorytet"].ToString() == "1");
+            Assert.Contains(sv.ZwrocSlownikDostaw().Rows.Cast<DataRow>(), r => (int)r["dost_id"] == slots["CPM-D1"] && r["godzina"].ToString() == "07:45");
 
             // The nearest slot comes first: tomorrow's before the one in two days.
             Assert.Equal(new[] { "Jutro", "Rano" }, sv.ZwrocTrasyKontrahenta(K1).Select(d => d.DeliveryName));

@@ -46,6 +46,12 @@ namespace MotoDB.Tests.CashPrintsMisc
             Db.Exec("update artykul set stan_mp=3 where art_id=@id; update magazyn set stan_calkowity=0 where art_id=@id+1", new { id = Id });
             Assert.Equal(new[] { "CPO|O1|Oferowany|0|40.00|3" }, sv.DajOferteCenyExpSkr(0, "QOF", new[] { "CPO", "CPN" }, false, Id, true, true));
             Assert.Null(sv.DajOferteCenyExpSkr(0, "XXXX", new string[0], false, Id, false, false));
+
+            // Special prices of the contractor's price list, divided by the export rate of the requested currency.
+            Db.Exec(@"delete from cennik_kontrahenta where kontr_id=@id; insert into cennik_kontrahenta(kontr_id,art_id,cena,data_od,data_do)
+                values (@id,@id,400,current_date - 1,current_date + 1),(@id,@id+1,9,current_date - 9,current_date - 2)", new { id = Id });
+            var special = new SVGenerowanieOferty(new Dictionary<decimal, decimal> { { Id + 1, 4m } }, null, null);
+            Assert.Equal(new[] { "CPO|O1|Oferowany|100|10.00" }, special.DajOferteCenySpecjalneExpSkr(Id, "QOF", new string[0], false, false, false));
         }
 
         [Fact]

@@ -76,5 +76,25 @@ namespace MotoDB.Tests.CashPrintsMisc
             Assert.Equal(0, Db.Scalar<int>("select count(*) from kolejka_wydruku where druk_id=@drukId", new { drukId }));
             Assert.Throws<ArgumentException>(() => sv.ZwrocBledyWydruku(DateTime.Today, DateTime.Today, "('B'); delete from x", 0));
         }
+            [Fact]
+        public void PrintLogIsListedByDateAndRightsAndDocumentRequeued()
+        {
+            Db.Exec(@"delete from log_wydruku where druk_id between 99611 and 99613; delete from kolejka_wydruku where pc_id='CPM-R';
+                delete from uzytkownik where uzyt_id=99611; insert into uzytkownik(uzyt_id,nazwisko_imie) values (99611,'Log CPM');
+                delete from s_filia where filia_id=99611; insert into s_filia(filia_id,skrot) values (99611,'FLOG');
+                insert into log_wydruku(druk_id,nazwa_dokumentu,dok_id,uzyt_id,rodzaj_dokumentu,pc_id,data_wydruku,znacznik,filia_id) values
+                    (99611,'FV A',1,99611,'F','CPM-P','2001-02-03 10:00','1',99611),(99612,'WZ B',2,99611,'W','CPM-P','2001-02-03 11:00','2',null),(99613,'FV C',3,99611,'F','CPM-P','2001-02-05','1',99611)");
+            var sv = new SVKontrolaWydruku();
+            var day = new DateTime(2001, 2, 3);
+            Assert.Equal(new[] { "FV A|FLOG", "WZ B|" }, sv.ZwrocLogiWydruku(day, day).Rows.Cast<System.Data.DataRow>().Select(r => $"{r["nazwa_dokumentu"]}|{r["filia_skrot"]}").OrderBy(x => x));
+            Assert.True(sv.ZwrocMinMaxID(day, day, out int min, out int max));
+            Assert.Equal("99611-99612", $"{min}-{max}");
+            Assert.Equal("FV A", sv.PobierzDaneFragment(min, max, "('F1')", day, day, 0).Rows.Cast<System.Data.DataRow>().Single()["nazwa_dokumentu"]);
+            Assert.Empty(sv.PobierzDaneFragment(min, max, "('W2')", day, day, 99611).Rows);
+
+            sv.PrzeniesDoDruku("(:druk_id, 99612, 'W', 'CPM-R', 'N', 'O', :uzyt_id, now(), 'Z', 'N', 'ponownie', 1, '2', null)", 99611);
+            Assert.Equal("W|N|99611", Db.Scalar<string>("select rodzaj_dokumentu||'|'||status||'|'||uzyt_id from kolejka_wydruku where pc_id='CPM-R'"));
+            Assert.Throws<ArgumentException>(() => sv.PrzeniesDoDruku("(1); delete from kolejka_wydruku", 99611));
+        }
     }
 }

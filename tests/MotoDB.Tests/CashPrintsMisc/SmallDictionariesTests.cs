@@ -58,6 +58,23 @@ namespace MotoDB.Tests.CashPrintsMisc
         }
     }
 
+    public class WebServiceLogTests
+    {
+        [Fact]
+        public void RequestLinesAreLoggedWithCallerAddressAndAnswersAttached()
+        {
+            Db.Exec("delete from ws_log where guid='g-cpm-ws'; delete from ws_log_pozycje where poz_id=99211");
+            var lines = new System.Collections.Generic.List<SelroTro.MotoDB.Cls.CLZamowienie> { new SelroTro.MotoDB.Cls.CLZamowienie { Lp = 1, WierszPytanie = "CPM1|2" } };
+            var log = new WebServiceLogger(new SelroTro.MotoDB.Online.IPv4Provider());
+            log.ZapiszPytanieWsLog(lines, 5, "ZamowTowary", "", "g-cpm-ws", "WS", "10.2.3.4");
+            lines[0].WierszOdpowiedz = "OK|2";
+            lines[0].PozId = 99211;
+            log.ZapiszOdpowiedzWsLog(lines);
+            var r = new SVInne().ZwrocLogZamowieniaPozycji(99211);
+            Assert.Equal(new[] { "10.2.3.4", "ZamowTowary", "WS", "CPM1|2", "OK|2" }, new[] { r[0], r[2], r[4], r[5], r[6] });
+        }
+    }
+
     public class HistoryTests
     {
         [Fact]

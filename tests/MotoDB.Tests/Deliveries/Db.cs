@@ -32,6 +32,8 @@ namespace MotoDB.Tests.Deliveries
                    insert into dokumenty_numeracja (rodzaj, format, zerowanie, numer, num_id) select r, r || '985 {NR}', 'N', 0, 98500 from unnest(array['D','P','C','V','?','B','4','I','(','K','Z','W',')']) r;
                    delete from s_sposob_platnosci where nr_sposobu_platnosci = 98500;
                    insert into s_sposob_platnosci (nr_sposobu_platnosci, nazwa, rozliczenia, gotowka) values (98500, 'Przelew 985', 'T', 'N');
+                   insert into dokumenty_numeracja (rodzaj, format, zerowanie, numer, num_id) select '(', 'KOM/{NR}', 'N', 0, 0   -- consignment receipts are numbered in branch 1
+                       where not exists (select 1 from dokumenty_numeracja where rodzaj = '(' and num_id in (0, coalesce((select num_id from s_filia where filia_id = 1), 0)));
                    delete from wierzytelnosc where kontr_id = 98500; delete from kontrahent where kontr_id = 98500; insert into kontrahent (kontr_id, skrot, nazwa) values (98500, 'DOST985', 'Dostawca 985');
                    delete from uzytkownik where uzyt_id = 98500; insert into uzytkownik (uzyt_id, login, nazwisko_imie, filia_id) values (98500, 'U985', 'Uzyt 985', 985);
                    delete from pozycja_dostawa_ceny_zbytu where doksp_id in (select doksp_id from dokument_sp where kontr_id = 98500);

@@ -115,10 +115,13 @@ namespace MotoDB.Tests.Deliveries
             Assert.Equal(0, Scalar<int>("select count(*) from bo_pozycje"));
         }
     
-        [Fact]
-        public void ReceiptServesWaitingCustomerOrderAsReservation()
+        [Theory]
+        [InlineData("N", "X")]
+        [InlineData("T", "W")]   // with automat_wz the branch issues the WZ from the reservation at once
+        public void ReceiptServesWaitingCustomerOrderAsReservation(string automatWz, string rodzaj)
         {
             Branch(); Article(98501);
+            Exec("update s_filia set automat_wz = :automatWz where filia_id = 985", new { automatWz });
             Exec(@"delete from pozycja where dokmag_id = 98510; delete from dokument_mag where kontr_id = 98510 or dokmag_id = 98510;
                    delete from kontrahent where kontr_id = 98510; insert into kontrahent (kontr_id, skrot, nazwa) values (98510, 'KL985', 'Klient 985');
                    insert into dokument_mag (dokmag_id, numer, rodzaj, status, kontr_id, kontr_skrot, nr_magazynu, filia_id, nr_waluty, kurs) values (98510, 'O985 1', 'O', 'O', 98510, 'KL985', 985, 985, 1, 1);
@@ -127,7 +130,25 @@ namespace MotoDB.Tests.Deliveries
             int pz = Received(out _, Line(98501, 3, 10m));
             Assert.True(pz > 0, Err("UtworzCzesciowePZ"));
             Assert.Equal(0, Scalar<int>("select count(*) from pozycja where poz_id = 98510"));
-            Assert.Equal("X|2|20", Scalar<string>("select d.rodzaj || '|' || trim_scale(p.ilosc) || '|' || trim_scale(p.cena) from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where d.kontr_id = 98510 and p.art_id = 98501"));
+            Assert.Equal(rodzaj + "|2|20", Scalar<string>("select d.rodzaj || '|' || trim_scale(p.ilosc) || '|' || trim_scale(p.cena) from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where d.kontr_id = 98510 and p.art_id = 98501"));
+        }
+    
+        [Fact]
+        public void FactoryDeliveriesOfOneDayJoinTheOpenPartialPzD()
+        {
+            Branch(); Article(98501); Article(98502);
+            SelroTro.Ogolne.CLOgolne.AktualnieWybranaFilia = Filia;
+            var sv = new SVDostawa();
+            int pzd = sv.PrzyjmijPzDMotoFactory(new[] { Line(98501, 2, 10m) + "|" }, Kontr, DateTime.Today, 1, 1m, Plat, DateTime.Today, "", 'N', Uzyt, "FV/985/M", 1, 20m, 0, 'N', Filia, 'P', true, out string nr);
+            Assert.True(pzd > 0, Err("PrzyjmijPzDMotoFactory"));
+            Assert.Equal("D985 1", nr);
+            string nrPz = sv.UtworzCzesciowePZMotoFactory(new int[0], pzd, Mag, out int pz);   // a consignment receipt '(' numbered across branches
+            Assert.Equal("(|" + nrPz, Scalar<string>("select rodzaj || '|' || numer from dokument_mag where dokmag_id = :pz", new { pz }));
+            Assert.Equal("C|PZ częściowe|256", Scalar<string>("select status || '|' || nr_dok_powiazanego || '|' || (znacznik & 256) from dokument_sp where doksp_id = :pzd", new { pzd }));
+            Assert.Equal(pzd, sv.PrzyjmijPzDMotoFactory(new[] { Line(98502, 1, 5m) + "|" }, Kontr, DateTime.Today, 1, 1m, Plat, DateTime.Today, "", 'N', Uzyt, "FV/985/M", 1, 5m, 0, 'N', Filia, 'P', true, out nr));
+            Assert.Equal("D985 1", nr);
+            Assert.Equal("98501:" + nrPz + ",98502:", Scalar<string>("select string_agg(p.art_id || ':' || coalesce(d.numer, ''), ',' order by p.art_id) from pozycja p left join dokument_mag d on d.dokmag_id = p.dokmag_id where p.doksp_id = :pzd", new { pzd }));
+            Assert.Equal("2", Scalar<string>("select trim_scale(stan_calkowity)::text from magazyn where mag_id = 98501"));
         }
     }
 }

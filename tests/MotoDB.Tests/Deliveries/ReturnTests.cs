@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using SelroTro.MotoDB;
 using Xunit;
 using static MotoDB.Tests.Deliveries.Db;
@@ -57,6 +58,9 @@ namespace MotoDB.Tests.Deliveries
             Exec("update pozycja set ilosc_w_dostawie = 3 where dokmag_id = :pz", new { pz });
             Assert.True(sv.EdytujDokumentBrakow(pzd, pz, c, DateTime.Today, 1, Kontr, Uzyt, Mag, Filia, 0, "FV/985", nrPzd, "P985 1"));
             Assert.Equal("2|2", Scalar<string>("select trim_scale(p.ilosc) || '|' || trim_scale(m.stan_wz) from pozycja p, magazyn m where p.dokmag_id = :c and m.mag_id = 98501", new { c }));
+            int pozC = Scalar<int>("select poz_id from pozycja where dokmag_id = :c", new { c });
+            Assert.True(sv.RozdzielPozycjeBraki(c, 0, pozC, 2, 0.5m, Uzyt, 0, Filia), Err("RozdzielPozycjeBraki"));
+            Assert.Equal("0.5,1.5|2", Scalar<string>("select string_agg(trim_scale(p.ilosc)::text, ',' order by p.ilosc) || '|' || min(trim_scale(m.stan_wz)) from pozycja p, magazyn m where p.dokmag_id = :c and m.mag_id = 98501", new { c }));
             Assert.Equal(1, sv.SkasujDokumentBraki_WZD(c, Uzyt, 0, Filia, true, "", out _));
             Assert.Equal("0|0", Scalar<string>("select trim_scale(stan_wz) || '|' || (select count(*) from dokument_mag where dokmag_id = :c) from magazyn where mag_id = 98501", new { c }));
         }
@@ -94,13 +98,32 @@ namespace MotoDB.Tests.Deliveries
                    insert into dokument_mag (dokmag_id, numer, rodzaj, status, kontr_id, nr_magazynu, filia_id, data_wystawienia, kurs) values
                        (98501, '(985 1', '(', 'W', 98500, 985, 985, now() - interval '1 day', 1), (98502, 'W985 1', 'W', 'Z', 98500, 985, 985, now(), 1);
                    insert into pozycja (poz_id, dokmag_id, art_id, ilosc, ilosc_na_stanie, ilosc_na_stanie_blokada, cena, nr_stawki_vat, status, nr_magazynu_poz, kontr_id, docelowo, sztywna_cena, rabat_procentowy) values
-                       (98501, 98501, 98501, 5, 5, 0, 10, 985, 'O', 985, 98500, 'D', 'N', 0), (98502, 98502, 98501, 3, 0, 0, 15, 985, 'O', 985, 98500, 'W', 'N', 0)");
+                       (98501, 98501, 98501, 5, 5, 0, 10, 985, 'O', 985, 98500, 'D', 'N', 0), (98502, 98502, 98501, 3, 0, 0, 15, 985, 'O', 985, 98500, 'W', 'N', 0);
+                   update pozycja set ilosc_zeskanowana = 0 where poz_id = 98502");
             Assert.Equal(0m, new SVDostawa().PrzypiszDostaweKomis(98501, 98502, 98502, 3, Uzyt));
-            Assert.Equal("98501:3", Scalar<string>("select w.poz_id_pz || ':' || trim_scale(k.ilosc_na_stanie_blokada) from pozycja w, pozycja k where w.poz_id = 98502 and k.poz_id = 98501"));
+            Assert.Equal("98501:3:3", Scalar<string>("select w.poz_id_pz || ':' || trim_scale(k.ilosc_na_stanie_blokada) || ':' || trim_scale(w.ilosc_zeskanowana) from pozycja w, pozycja k where w.poz_id = 98502 and k.poz_id = 98501"));
             Assert.Equal("2", Scalar<string>("select trim_scale(stan_calkowity)::text from mag_lokalizacja where lokalizacja_id = 98502"));
+            // a partial release splits the issue line; the split keeps the line's fractional discount
+            Exec("delete from pozycja where poz_id = 98503; insert into pozycja (poz_id, dokmag_id, art_id, ilosc, ilosc_na_stanie, ilosc_na_stanie_blokada, cena, nr_stawki_vat, status, nr_magazynu_poz, kontr_id, docelowo, sztywna_cena, rabat_procentowy, ilosc_zeskanowana, uzyt_id) values (98503, 98502, 98501, 2, 0, 0, 15, 985, 'O', 985, 98500, 'W', 'N', 12.5, 0, 98500)");
+            Assert.Equal(0m, new SVDostawa().PrzypiszDostaweKomis(98501, 98502, 98503, 1, Uzyt));
+            Assert.Equal("1:12.5:0,1:12.5:1", Scalar<string>("select string_agg(trim_scale(ilosc) || ':' || trim_scale(rabat_procentowy) || ':' || trim_scale(ilosc_zeskanowana), ',' order by poz_id) from pozycja where dokmag_id = 98502 and poz_id <> 98502 and status <> 'S'"));
             Exec("update artykul set nr_cyvedor = 'CV98501' where art_id = 98501");
             new SVDostawa().AktualizujCenyPzw(new[] { "CV98501" }, new[] { 12.5m });
             Assert.Equal("12.5|15", Scalar<string>("select string_agg(trim_scale(cena)::text, '|' order by poz_id) from pozycja where poz_id in (98501, 98502)"));   // only the consignment receipt line
+        }
+    
+        [Fact]
+        public void ImportedReturnTakesFreeStockOfTheSupplierInvoiceAndReportsTheRest()
+        {
+            Branch(); Article(98501);
+            Received(out _, Line(98501, 5, 10m));
+            var sv = new SVDostawa();
+            sv.ZapiszNoweWzDZwrot(Kontr, 0, 0, "", 'N', 1, 1, -1, Uzyt, Filia, Mag, "", 0, "FV/985", false, out int wzd);
+            string[] r = sv.ImportujArtykulDoZwrotu("D98", "I98501", 7, "FV/985", Kontr, Mag, wzd, Uzyt, false);
+            Assert.StartsWith("B|S|D98|I98501|2", r[0]);
+            Assert.StartsWith("O|D98|I98501|5", r[1]);
+            Assert.Equal("5|5", Scalar<string>("select trim_scale(sum(p.ilosc)) || '|' || trim_scale(min(m.stan_wz)) from pozycja p, magazyn m where p.dokmag_id = :wzd and m.mag_id = 98501", new { wzd }));
+            Assert.StartsWith("B|S|D98|I98501|1", sv.ImportujArtykulDoZwrotu("D98", "I98501", 1, "FV/985", Kontr, Mag, wzd, Uzyt, false).Single());
         }
     }
 }

@@ -81,6 +81,15 @@ namespace MotoDB.Tests.Sales
             Assert.True(sv.UsunPozycjeMM(new[] { poz + "|92001|3" }, 92));
             Assert.Equal("1.0000|0.0000", Scalar<string>("select string_agg(stan_rezerwacji::text, '|' order by art_id) from magazyn where art_id in (92001, 92002) and nr_magazynu = 92"));
             Assert.Equal(0, Scalar<int>("select count(*) from pozycja where doksp_id = 92650"));
+            // Editing a transfer line replaces it with a new one for the new quantity.
+            int edit = int.Parse(sv.StworzPozycjeMM(92650, 92001, 92, 1m, 7m, 92, 1, 0).Split('|')[0]), old = edit;
+            Assert.True(sv.EdytujPozycjeMM(92650, ref edit, 92001, 92, 1m, 2m, 7m, 92, 1));
+            Assert.NotEqual(old, edit);
+            Assert.Equal(2m, Scalar<decimal>("select ilosc from pozycja where poz_id = :edit", new { edit }));
+            // A PZM copies the lines of its PWM.
+            Exec("delete from pozycja where dokmag_id in (92651, 92652); insert into pozycja(dokmag_id, art_id, ilosc, cena, status) values (92651, 92001, 4, 3, 'O'), (92651, 92002, 1, 2, 'O')");
+            sv.UtworzPozycjePzMNaPodstawiePwM(92651, 92652);
+            Assert.Equal("4.000|1.000", Scalar<string>("select string_agg(ilosc::text, '|' order by art_id) from pozycja where dokmag_id = 92652"));
         }
 
         [Fact]

@@ -76,6 +76,12 @@ namespace MotoDB.Tests.Sales
             // Up to the minimum, no orders, no packs: 10 - 4 = 6.
             t = sv.ZwrocListeZamowieniaMinMax(0, 92, "P92", false, false, false, false, false, DateTime.MinValue, DateTime.MinValue, 92, null);
             Assert.Equal(6m, Convert.ToDecimal(t.Rows.Cast<DataRow>().Single()["ILOSC"]));
+            // With a date range the WZ stock is what the period's issues took: 4 in stock, 3 issued, minimum 10 - (4 - 3) = 9.
+            Exec(@"delete from pozycja where dokmag_id = 92190; delete from dokument_mag where dokmag_id = 92190;
+                   insert into dokument_mag(dokmag_id, rodzaj, nr_magazynu, data_wystawienia) values (92190, 'W', 92, '2024-05-10');
+                   insert into pozycja(dokmag_id, art_id, ilosc, status) values (92190, 92001, 3, 'O')");
+            t = sv.ZwrocListeZamowieniaMinMax(0, 92, "P92", false, false, false, true, false, new DateTime(2024, 5, 1), new DateTime(2024, 5, 31), 92, null);
+            Assert.Equal(9m, Convert.ToDecimal(t.Rows.Cast<DataRow>().Single()["ILOSC"]));
         }
 
         [Fact]

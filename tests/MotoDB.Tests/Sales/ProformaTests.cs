@@ -23,6 +23,9 @@ namespace MotoDB.Tests.Sales
             Assert.True(poz > 0, Scalar<string>("select opis from log_bledow order by data desc limit 1"));
             Assert.Equal(20m, Scalar<decimal>("select sum(ilosc * cena) from pozycja where doksp_id = :doksp", new { doksp }));
             Assert.Equal(20m, Scalar<decimal>("select netto from dokument_sp where doksp_id = :doksp", new { doksp }));
+            Assert.True(new SVPozycje().UpdatePozycjiNaProformiePlus(poz, 12m, 8.28m, 0m, 3m, "Inna", 1, 0, 92, 'T'));
+            Assert.Equal(36m, Scalar<decimal>("select netto from dokument_sp where doksp_id = :doksp", new { doksp }));
+            Assert.Equal("Inna|T", Scalar<string>("select zmieniona_nazwa || '|' || sztywna_cena from pozycja where poz_id = :poz", new { poz }));
         }
     }
 }

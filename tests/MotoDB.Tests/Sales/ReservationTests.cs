@@ -17,8 +17,8 @@ namespace MotoDB.Tests.Sales
             Exec(@"delete from pozycja where poz_id between 92700 and 92709; delete from dokument_mag where dokmag_id = 92700;
                    delete from pozycja_zamowienia where art_id = 92001; delete from zamowienie where filia_id = 92;
                    insert into dokument_mag(dokmag_id, rodzaj, kontr_id, filia_id) values (92700, 'O', 92001, 92);
-                   insert into pozycja(poz_id, dokmag_id, art_id, ilosc, znacznik, nr_magazynu_poz, data_modyfikacji) values
-                       (92700, 92700, 92001, 2, 0, 92, '2024-01-01'), (92701, 92700, 92001, 3, 2, 92, '2024-01-02');
+                   insert into pozycja(poz_id, dokmag_id, art_id, ilosc, znacznik, nr_magazynu_poz, data_modyfikacji, uzyt_id) values
+                       (92700, 92700, 92001, 2, 0, 92, '2024-01-01', 1), (92701, 92700, 92001, 3, 2, 92, '2024-01-02', 1);
                    insert into zamowienie(zam_id, filia_id, uzyt_id, status_zamowienia) values (92700, 92, 1, 1);
                    insert into pozycja_zamowienia(zam_id, art_id, ilosc, ilosc_zamowiona, ilosc_zrealizowana, status) values (92700, 92001, 4, 4, 0, 0)");
             var sv = new SVSprzedaz();
@@ -28,6 +28,10 @@ namespace MotoDB.Tests.Sales
             var lines = new SVPozycje().ZaladujPozycjeOczekujace(92001, 92).Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r["poz_id"]) >= 92700).ToList();
             Assert.Equal(new[] { 92700, 92701 }, lines.Select(r => Convert.ToInt32(r["poz_id"])).ToArray());
             Assert.Equal("Klient 92", lines[0]["kontrahent_nazwa"]);
+            // Only the uncovered waiting quantity is proposed for ordering.
+            Exec("update dokument_mag set nr_magazynu = 92 where dokmag_id = 92700");
+            var doZam = new SVZamowienie().ZwrocListeOczekujacychDoZamowienia(92).Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["art_id"]) == 92001);
+            Assert.Equal(3m, Convert.ToDecimal(doZam["ilosc"]));
         }
 
         [Fact]
@@ -63,6 +67,22 @@ namespace MotoDB.Tests.Sales
             Assert.Equal(0, missing.PozId);
             Assert.True(new SVPozycje().UsunPozycjeOczekujaca(zam.PozId, 1, 0, 92));
             Assert.Equal(0, Scalar<int>("select count(*) from pozycja where poz_id = :p", new { p = zam.PozId }));
+        }
+
+        [Fact]
+        public void EditingAReservationLineMovesTheReservedStock()
+        {
+            Base();
+            Exec(@"delete from pozycja_uwagi where poz_id = 92720; delete from pozycja where poz_id = 92720; delete from dokument_mag where dokmag_id = 92720;
+                   update magazyn set stan_rezerwacji = 2 where art_id = 92001 and nr_magazynu = 92;
+                   insert into dokument_mag(dokmag_id, rodzaj, status, kontr_id, filia_id, nr_magazynu) values (92720, 'X', 'Z', 92001, 92, 92);
+                   insert into pozycja(poz_id, dokmag_id, art_id, ilosc, cena, rabat_procentowy, docelowo, zmieniona_nazwa, sztywna_cena, znacznik, niezwracalny, nr_magazynu_poz, status) values
+                       (92720, 92720, 92001, 2, 10, 0, 'F', '', 'N', 0, 'N', 92, 'O')");
+            new SVPozycje().EdytujRZOczek(92720, "pilne", 5m, 12m, 5m, 'N', "Nowa", true, 1, "T", 'T');
+            Assert.Equal("5.000|12.0000|5.00|N|Nowa|T|T|32", Scalar<string>(@"select ilosc || '|' || cena || '|' || rabat_procentowy || '|' || docelowo || '|' || zmieniona_nazwa || '|' || sztywna_cena
+                || '|' || niezwracalny || '|' || (znacznik & 32) from pozycja where poz_id = 92720"));
+            Assert.Equal(5m, Scalar<decimal>("select stan_rezerwacji from magazyn where art_id = 92001 and nr_magazynu = 92"));
+            Assert.Equal("pilne", Scalar<string>("select uwagi from pozycja_uwagi where poz_id = 92720"));
         }
 }
 }
