@@ -296,8 +296,8 @@ namespace SelroTro.MotoDB
 
         /// <summary>
         /// Adds ilosc, which may be negative, to the shortage line and sets its VAT value. It then
-        /// subtracts the same amount from the source line's ilosc_na_stanie, so the two stay in
-        /// step.
+        /// subtracts the same amount from the source line's ilosc_na_stanie and adds it to their
+        /// source link, so the three stay in step.
         /// </summary>
         internal void EdytujPozycjeBraki(int pozBr_id, int pozz_id, decimal ilosc, decimal wartosc_vat, Devart.Data.PostgreSql.PgSqlConnection conn)
         {
@@ -307,6 +307,11 @@ namespace SelroTro.MotoDB
             command.Parameters.AddWithValue("wart_vat", wartosc_vat);
             command.ExecuteNonQuery();
             command = new Devart.Data.PostgreSql.PgSqlCommand("update pozycja set ilosc_na_stanie = ilosc_na_stanie - :il where poz_id = :pid", conn);
+            command.Parameters.AddWithValue("pid", pozz_id);
+            command.Parameters.AddWithValue("il", ilosc);
+            command.ExecuteNonQuery();
+            command = new Devart.Data.PostgreSql.PgSqlCommand("update pozycja_zrodlo set ilosc = ilosc + :il where poz_id = :pbr and pz_id = :pid", conn);
+            command.Parameters.AddWithValue("pbr", pozBr_id);
             command.Parameters.AddWithValue("pid", pozz_id);
             command.Parameters.AddWithValue("il", ilosc);
             command.ExecuteNonQuery();

@@ -1,28 +1,14 @@
-using System;
 using System.Data;
 
 namespace SelroTro.MotoDB
 {
-    /// <summary>Reading values of a data record in the forms the code uses.</summary>
+    /// <summary>The reads the code calls by this name; the fuller SelroTro.Ogolne.DBExtensions does the work.</summary>
     public static class DBExtensions
     {
-        /// <summary>The column as an int (any numeric column converts); DBNull gives 0.</summary>
-        public static int GetInt(this IDataRecord record, int i)
-        {
-            return record.IsDBNull(i) ? 0 : Convert.ToInt32(record.GetValue(i));
-        }
+        public static int GetInt(this IDataRecord record, int i) => global::SelroTro.Ogolne.DBExtensions.GetInt(record, i);
 
-        /// <summary>The named column as an int; DBNull gives 0.</summary>
-        public static int GetInt(this IDataRecord record, string column)
-        {
-            return record.GetInt(record.GetOrdinal(column));
-        }
+        public static int GetInt(this IDataRecord record, string column) => global::SelroTro.Ogolne.DBExtensions.GetInt(record, column);
 
-        /// <summary>The named column as a decimal; DBNull gives the default.</summary>
-        public static decimal GetDecimal(this IDataRecord record, string column, decimal defaultValue)
-        {
-            int i = record.GetOrdinal(column);
-            return record.IsDBNull(i) ? defaultValue : Convert.ToDecimal(record.GetValue(i));
-        }
+        public static decimal GetDecimal(this IDataRecord record, string column, decimal defaultValue) => global::SelroTro.Ogolne.DBExtensions.GetDecimal(record, column, defaultValue);
     }
 }

@@ -63,7 +63,7 @@ namespace MotoDB.Tests.AccountingSync
             Exec(@"update pozycja set status = 'K', ilosc = 1, cena_przed = 10, ilosc_przed = 3 where poz_id = 913882;
                    update dokument_sp set nr_fakt_dostawcy = 'DOST 883' where doksp_id = 913883; update kontrahent set nr_sposobu_platnosci = 91301, filia_glowna = 'T' where kontr_id = 913001;
                    delete from wierzytelnosc where wierz_id = 913881; delete from wierzytelnosc_splata where splata_id = 913881;
-                   insert into wierzytelnosc (wierz_id, doksp_id, kontr_id, kontr_skrot, numer, typ, wartosc, wartoscpln, nr_sposobu_platnosci) values (913881, 913881, 913001, 'KONTR913', 'FA 881/13', 'W', 35.79, 35.79, 91301);
+                   insert into wierzytelnosc (wierz_id, doksp_id, kontr_id, kontr_skrot, numer, typ, wartosc, wartoscpln, nr_sposobu_platnosci, splacona, splacona_kwota, splacona_kwota_pln) values (913881, 913881, 913001, 'KONTR913', 'FA 881/13', 'W', 35.79, 35.79, 91301, 'C', 20, 20);
                    insert into wierzytelnosc_splata (splata_id, wierz_id, data_splaty, wartosc, wartosc_pln, status) values (913881, 913881, :d, 20, 20, 'W')", new { d });
             var ie = new SVImportEksport();
             var fa = Assert.Single(ie.EksportCDNOPtimaPozycje(913881).Rows.Cast<System.Data.DataRow>());
@@ -75,6 +75,9 @@ namespace MotoDB.Tests.AccountingSync
             var splata = Assert.Single(ie.ZwrocSplatyZaOkres(d, d).Rows.Cast<System.Data.DataRow>(), r => (int)r["dsp_doksp_id"] == 913881);
             Assert.Equal(20m, splata["wartosc"]);
             Assert.Equal(35.79m, Assert.Single(ie.ZwrocDaneDoZaplatyNew("FA 881/13", "N").Rows.Cast<System.Data.DataRow>())["wartoscpln"]);
+            // paid 20 of 35.79: the receivable carries its payment state as a recorded payment leaves it
+            var pl = Assert.Single(ie.EkportCDNOptimaPlatnosci("'W'", "913881", SelroTro.MotoCls.WierzytelnosciAgregacja.OpcjeSplacenia.SPLACONE_I_CZEsCIOWO).Rows.Cast<System.Data.DataRow>());
+            Assert.Equal(new object[] { 913001, 35.79m, 20m, 15.79m }, new[] { "kontr_id", "wartoscpln_wierz", "splacona_pln", "pozostalo_pln" }.Select(c => pl[c]));
         }
 
         [Fact]

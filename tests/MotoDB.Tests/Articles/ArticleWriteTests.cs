@@ -14,14 +14,16 @@ namespace MotoDB.Tests.Articles
             Db.Exec("delete from magazyn where art_id in (select art_id from artykul where prefiks = 'T99'); delete from artykul where prefiks = 'T99'");
             Db.Exec("delete from cennik_kontrahenta where kontr_id = 96200; delete from kontrahent where kontr_id = 96200; insert into kontrahent (kontr_id, skrot) values (96200, 'K96200')");
             var sv = new SVArtykul();
+            Db.Exec("delete from s_magazyn where nr_magazynu = 96291; insert into s_magazyn (nr_magazynu, nazwa) values (96291, 'T96 W')");
             int id = 0;
             var pola = new List<string> { "prefiks|T99|s", "indeks|NEW1|s", "prefiks_indeks|T99NEW1|s", "nazwa|Nowy|s", "podstawowa_cena_zbytu|12,5|f", "data_zalozenia|01-02-2026|d" };
             Assert.Equal('o', sv.ZapiszArtykul(pola, "T99NEW1", 9.5m, DateTime.Today, DateTime.MaxValue, 96200, 1, ref id));
             Assert.True(id > 0);
             Assert.Equal('s', sv.ZapiszArtykul(pola, "T99NEW1", 0, DateTime.Today, DateTime.MaxValue, 0, 1, ref id));
             Assert.Equal(12.5m, Db.Scalar<decimal>("select podstawowa_cena_zbytu from artykul where art_id = :id", new { id }));
-            Assert.Equal(Db.Scalar<long>("select count(*) from s_magazyn"), Db.Scalar<long>("select count(*) from magazyn where art_id = :id", new { id }));
+            Assert.Equal(1, Db.Scalar<long>("select count(*) from magazyn where art_id = :id and nr_magazynu = 96291", new { id }));
             Assert.Equal(9.5m, Db.Scalar<decimal>("select cena from cennik_kontrahenta where kontr_id = 96200 and art_id = :id", new { id }));
+            Db.Exec("delete from s_magazyn where nr_magazynu = 96291");
 
             // Optimistic lock: a stale record_update changes nothing.
             Assert.Equal('z', sv.AktualizujArtykul(new List<string> { "nazwa='Zmieniony'|Nowy" }, "T99NEW1", false, id, 0, DateTime.Today, DateTime.MaxValue, 0, 5, 1, 0));
@@ -36,9 +38,23 @@ namespace MotoDB.Tests.Articles
             Assert.Equal(id, Db.Scalar<int>("select zestaw_id from artykul where art_id = 96201"));
             Assert.Equal(2m, Db.Scalar<decimal>("select ilosc from artykul_zestaw where zest_id = :id", new { id }));
 
+            // Articles replaced by this one are pointed at its new substitute.
+            Db.Article(96202, "T99", "OLD1"); Db.Article(96203, "T99", "SUB1");
+            Db.Exec("update artykul set id_zastepnika = :id where art_id = 96202", new { id });
+            Assert.Equal('o', sv.AktualizujArtykul(new List<string> { "id_zastepnika=96203|" }, "T99NEW1", false, id, 0, DateTime.Today, DateTime.MaxValue, 0, 1, 1, 0));
+            Assert.Equal(96203, Db.Scalar<int>("select id_zastepnika from artykul where art_id = 96202"));
+
+            // Deleting an article takes its core-return twin with it.
+            Db.Article(96204, "T99", "NEW1_REG"); Db.Exec("update artykul set regeneracja_id = 96204 where art_id = :id", new { id });
             Assert.True(sv.UsunArtykul(id));
-            Assert.Equal(0, Db.Scalar<long>("select count(*) from magazyn where art_id = :id", new { id }));
+            Assert.Equal(0, Db.Scalar<long>("select count(*) from magazyn where art_id in (:id, 96204)", new { id }));
+            Assert.Equal(0, Db.Scalar<long>("select count(*) from artykul where art_id = 96204"));
             Assert.Equal(-1, sv.ZwrocArtId("T99", "NEW1"));
+
+            // A failing insert is rolled back: no article, no stock rows.
+            int bad = 0;
+            Assert.Equal('b', sv.ZapiszArtykul(new List<string> { "prefiks|T99|s", "prefiks_indeks|T99BAD|s", "nie_ma_kolumny|1|i" }, "T99BAD", 0, DateTime.Today, DateTime.MaxValue, 0, 1, ref bad));
+            Assert.Equal(0, Db.Scalar<long>("select count(*) from magazyn where art_id = :bad", new { bad }));
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace MotoDB.Tests.CashPrintsMisc
 
         static void Setup()
         {
-            Db.Exec(@"delete from s_waluta where nr_waluty=@id; insert into s_waluta(nr_waluty,symbol,nazwa) values (@id,'CPX','waluta cpm');
+            Db.Exec(@"delete from s_waluta where nr_waluty in (@id,@id+1); insert into s_waluta(nr_waluty,symbol,nazwa) values (@id,'CPX','waluta cpm'),(@id+1,'CPY','inna cpm');
                 delete from uzytkownik where uzyt_id=@id; insert into uzytkownik(uzyt_id,nazwisko_imie) values (@id,'Wystawca CPM');
                 delete from kontrahent where kontr_id=@id; insert into kontrahent(kontr_id,skrot,nazwa,nip,fiks,kod,miejscowosc,ulica_nr,f_nazwa,f_kod,f_miejscowosc,f_ulica_nr,rodzaj_wydruku_wz,adres_dostawy_na_wz)
                     values (@id,'KPRN','Odbiorca CPM','111','F99','00-001','Miasto','Ulica 1','Firma CPM','00-002','FMiasto','FUlica 2','A','N');
@@ -32,7 +32,7 @@ namespace MotoDB.Tests.CashPrintsMisc
                     values (@id,'F','FV CPM',@id,@id,@id,now()-interval '5 days',30,6.9);
                 delete from pozycja where poz_id in (@id,@id+1); insert into pozycja(poz_id,doksp_id,dokmag_id,art_id,ilosc,cena,nr_stawki_vat,status,nr_magazynu_poz,zmieniona_nazwa)
                     values (@id,@id,@id,@id,2,10,@id,'O',@id,'Nazwa zmieniona'),(@id+1,@id,@id,@id+1,1,10,@id,'O',@id,null);
-                delete from s_adnotacja where adn_id in (@id,@id+1,@id+2); insert into s_adnotacja(adn_id,tekst,nr_waluty) values (@id,'Do faktury',null),(@id+1,'Do WZ w CPX',@id),(@id+2,'Do WZ w innej',1);
+                delete from s_adnotacja where adn_id in (@id,@id+1,@id+2); insert into s_adnotacja(adn_id,tekst,nr_waluty) values (@id,'Do faktury',null),(@id+1,'Do WZ w CPX',@id),(@id+2,'Do WZ w innej',@id+1);
                 delete from adnotacja where adn_id in (@id,@id+1,@id+2); insert into adnotacja(adn_id,doksp_id,dokmag_id) values (@id,@id,null),(@id+1,null,@id),(@id+2,null,@id);
                 delete from kolejka_ksef where doksp_id=@id; insert into kolejka_ksef(doksp_id,status,fa_url) values (@id,'P','https://ksef/qr');
                 delete from wierzytelnosc where doksp_id=@id; insert into wierzytelnosc(doksp_id,wartoscpln,splacona_kwota_pln,splacona) values (@id,100,40,'N');", new { id = Id });

@@ -24,12 +24,13 @@ namespace MotoDB.Tests.Deliveries
         public static void Branch()
         {
             Exec(@"insert into s_stawka_vat (nr_stawki_vat, procent_vat, oznaczenie) values (985, 23, '23%') on conflict do nothing;
+                   insert into s_waluta (nr_waluty, symbol, nazwa) values (1, 'PLN', 'Złoty') on conflict do nothing;
                    insert into h_tabele (nr_tabeli, nazwa, h_nazwa) select 98500, 'POZYCJA', 'h_zmiany' where not exists (select 1 from h_tabele where nazwa = 'POZYCJA');
                    delete from s_filia where filia_id = 985; delete from s_magazyn where nr_magazynu = 985;
                    insert into s_filia (filia_id, nazwa, num_id) values (985, 'F985', 98500);
                    insert into s_magazyn (nr_magazynu, nazwa, filia_id, glowny_dla_filii) values (985, 'M985', 985, 'T');
                    delete from dokumenty_numeracja where num_id = 98500;
-                   insert into dokumenty_numeracja (rodzaj, format, zerowanie, numer, num_id) select r, r || '985 {NR}', 'N', 0, 98500 from unnest(array['D','P','C','V','?','B','4','I','(','K','Z','W',')']) r;
+                   insert into dokumenty_numeracja (rodzaj, format, zerowanie, numer, num_id) select r, r || '985 {NR}', 'N', 0, 98500 from unnest(array['D','P','C','V','?','B','4','I','(','K','Z','W',')','X']) r;
                    delete from s_sposob_platnosci where nr_sposobu_platnosci = 98500;
                    insert into s_sposob_platnosci (nr_sposobu_platnosci, nazwa, rozliczenia, gotowka) values (98500, 'Przelew 985', 'T', 'N');
                    insert into dokumenty_numeracja (rodzaj, format, zerowanie, numer, num_id) select '(', 'KOM/{NR}', 'N', 0, 0   -- consignment receipts are numbered in branch 1

@@ -73,5 +73,27 @@ namespace MotoDB.Tests.Deliveries
             Assert.Equal(new[] { 98502 }, sv.ZwrocAktualneDostawyDoSkanowaniaTerminal().Where(i => i >= 98501 && i <= 98503).ToArray());
             Assert.Equal(2, Scalar<int>("select count(*) from zbiorcze_skanowanie_dostaw where dostid between 98501 and 98503"));
         }
+    
+        [Fact]
+        public void ListsShowShortagesFreeStockInvoicesAndUncheckedDeliveries()
+        {
+            Branch(); Article(98501);
+            var sv = new SVDostawa();
+            int pzd = PzD(Line(98501, 5, 10m));
+            Exec("update pozycja set ilosc_w_dostawie = 3 where doksp_id = :pzd", new { pzd });
+            Assert.Equal(pzd, sv.GetUncheckedPzDDocumentsPerUser(Kontr, Filia, false, true).Single().DokspId);
+            Assert.Empty(sv.GetUncheckedPzDDocumentsPerUser(Kontr, Filia, true, false));
+            sv.UtworzCzesciowePZ(new int[0], pzd, Uzyt, 0, true, 'N', "", 'N', Mag, true, 'P', false, false, out int pz);
+
+            DataRow brak = sv.ZaladujPlusyBraki(Kontr).Tables["tabBraki"].Rows.Cast<DataRow>().Single();
+            Assert.Equal("2|P985 1", Convert.ToInt32(brak["ilosc_brak"]) + "|" + brak["nr_dok_powiazanego"]);
+            Assert.Equal("C", sv.ZaladujBrakiWDostwaie(pzd).Rows.Cast<DataRow>().Single()["rodzaj"]);
+            DataRow wolne = sv.ZwrocDostawyDlaArtykulu(98501, Mag).Rows.Cast<DataRow>().Single();
+            Assert.Equal("P985 1|3", wolne["numer"] + "|" + Convert.ToInt32(wolne["ilosc"]));
+            Assert.Equal("D985 1", sv.SprawdzNumerFakturyDostawcy("FV/985", 0).Rows.Cast<DataRow>().Single()[0]);
+            Assert.Empty(sv.SprawdzNumerFakturyDostawcy("FV/985", pzd).Rows);
+            using (var c = new SVDBManager().GetConnectionPostG())
+                Assert.Equal("FV/985|P985 1", string.Join("|", sv.WyszukajPozycjeDostawyDoZwrotu(98501, 1, "FV/985", Mag, Kontr, false, c).Split('|').Skip(4).Take(2)));
+        }
     }
 }

@@ -129,5 +129,20 @@ namespace MotoDB.Tests.Deliveries
             sv.ZapiszMapowania(98500, new[] { new SelroTro.MotoDB.Dtos.DostawcaArtMapDto { Symbol = "S1", ArtId = 98502 } });
             Assert.Equal("D98|I98502", sv.ZwrocArtykulNaPodstawieSymbolu(98500, "S1"));
         }
+    
+        [Fact]
+        public void OnlineSupplierListsOfABranchFollowTheirFlags()
+        {
+            Exec(@"delete from dostawca_online where filia_id = 985; delete from kontrahent where kontr_id between 98551 and 98553;
+                   insert into kontrahent (kontr_id, skrot, mpf) values (98551, 'ON1', 'N'), (98552, 'ON2', 'T'), (98553, 'ON3', 'N');
+                   insert into dostawca_online (kontr_id, filia_id, interfejs_id, aktywny, pobierz_dokumenty, sprawdzaj_stan_cene) values
+                       (98551, 985, null, 'T', 'T', 'T'), (98552, 985, 4, 'T', 'T', 'T'), (98553, 985, null, 'N', 'T', 'T')");
+            var sv = new SelroTro.MotoDB.SVDostawa();
+            int[] Ids(System.Data.DataTable t) => t.Rows.Cast<System.Data.DataRow>().Select(r => System.Convert.ToInt32(r["kontr_id"])).OrderBy(i => i).ToArray();
+            Assert.Equal(new[] { 98551 }, Ids(sv.PobierzDostawcowInternetowych(985)));
+            Assert.Equal(new[] { 98551, 98552 }, Ids(sv.ZwrocDokumentyPzD(0, 985)));
+            Assert.Equal(new[] { 98551 }, Ids(sv.ZwrocDostawcowOnLineStanCeny(985)));
+            Assert.Equal(new[] { 98552 }, Ids(sv.ZwrocDostawceMpf(985)));
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace MotoDB.Tests.Deliveries
             int doklp = Convert.ToInt32(lp["doklp_id"]);
             DataTable poz = sv.PobierzPozycjeLP(doklp, 'L');
             Assert.Equal(2, poz.Rows.Count);
-            Assert.Equal(2, Scalar<int>("select count(*) from kolejka_wydruku where dok_id = :doklp and rodzaj_dokumentu = 'S'", new { doklp }));
+            Assert.Equal(2, Scalar<int>("select count(*) from kolejka_wydruku where dok_id = :doklp and rodzaj_dokumentu = 'S' and pc_id like 'PC97%'", new { doklp }));
 
             int pozlp = Scalar<int>("select pozlp_id from magazyn_lp_pozycja where doklp_id = :doklp and wydanie_id = 97100", new { doklp });
             bool jest;

@@ -496,7 +496,7 @@ namespace MotoDB.Tests.Documents
         {
             var sv = new SVDokument();
             Setup(95137);
-            Sql("insert into ustawienia(marza_minimalna) select 0 where not exists (select 1 from ustawienia); update ustawienia set marza_minimalna = coalesce(marza_minimalna, 0)");
+            Sql("insert into ustawienia(marza_minimalna) select 0 where not exists (select 1 from ustawienia); update ustawienia set marza_minimalna = coalesce(marza_minimalna, '0')");
             Sql(@"delete from kurs where id_tabeli = 95951; delete from tabela_kursow where id_tabeli = 95951;
                   insert into tabela_kursow(id_tabeli, rodzaj, numer_tabeli, data_obowiazywania) values (95951, 'B', 'T95', current_date);
                   insert into kurs(id_tabeli, nr_waluty, kurs) values (95951, 1, 1), (95951, 95, 1)");

@@ -32,7 +32,7 @@ namespace MotoDB.Tests.OnlineKsef
                 insert into s_waluta(nr_waluty, symbol) values (97, 'P97');
                 insert into s_filia(filia_id, nazwa, num_id) values (9781, 'F9781', 97800);
                 delete from dokumenty_numeracja where num_id = 97800;
-                insert into dokumenty_numeracja(rodzaj, format, zerowanie, numer, num_id) select r, r || '97 {NR}', 'N', 0, 97800 from unnest(array['X','W','Z','O']) r;
+                insert into dokumenty_numeracja(rodzaj, format, zerowanie, numer, num_id) select r, r || '97 {NR}', 'N', 0, 97800 from unnest(array['X','W','Z','O','E']) r;
                 insert into s_magazyn(nr_magazynu, nazwa, filia_id, glowny_dla_filii) values (9781, 'M9781', 9781, 'T');
                 insert into artykul(art_id, prefiks, indeks, prefiks_indeks, nazwa, nr_cyvedor, rodzaj, aktywny, podstawowa_cena_zbytu, nr_waluty_zbytu, nr_stawki_vat, ilosc_sprzedazna, nr_grupy_rabatowej, cena_bazowa)
                     values (97801, 'ON97', 'A', 'ON97A', 'Amortyzator', 'ON97A', 'T', 'T', 100, 97, 97, 1, 0, 80);

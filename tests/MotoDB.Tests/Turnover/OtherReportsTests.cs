@@ -84,7 +84,7 @@ namespace MotoDB.Tests.Turnover
                    insert into u_uprawnienie_profil(nr_profilu_uzyt, nr_uprawnienia) values (98015, 98152), (98015, 98153);
                    delete from u_s_profil where nr_profilu_uzyt = 98015; insert into u_s_profil(nr_profilu_uzyt, nazwa) values (98015, 'Profil U98')");
             var codes = new SVRaport().RaportUprawnieniaUzytkownikow(true, 98015).Rows.Cast<DataRow>()
-                .Where(r => (string)r["nazwisko_imie"] == "Uprawniony U98").Select(r => r["kod"] + "|" + r["nazwa_profilu"]).OrderBy(x => x);
+                .Where(r => r["nazwisko_imie"] as string == "Uprawniony U98").Select(r => r["kod"] + "|" + r["nazwa_profilu"]).OrderBy(x => x);
             // a right both granted directly and by the profile is listed once, from the profile
             Assert.Equal(new[] { "P98A|", "P98B|Profil U98", "P98C|Profil U98" }, codes);
 

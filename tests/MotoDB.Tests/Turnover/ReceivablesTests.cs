@@ -16,14 +16,15 @@ namespace MotoDB.Tests.Turnover
         internal const int F = 98007, K = 98007;
         static readonly DateTime Day = DateTime.Today.AddDays(-20);
 
-        /// <summary>Invoice 123 paid 23 and due 10 days ago (main branch); invoice 50 paid in full (second branch).</summary>
+        /// <summary>Invoice 123 paid 23 and due 10 days ago (main branch); invoice 50 paid in full (second branch); cash payment method 98070.</summary>
         internal static void Documents()
         {
             User(K, "Opiekun W98");
             Contractor(K, "T98W", K, fiks: "FX98007");
             Contractor(K + 1, "T98X", K, fiks: "FX98007", glowna: "N");
             Exec(@"delete from wierzytelnosc_splata where wierz_id in (98071,98072); delete from wierzytelnosc where wierz_id in (98071,98072);
-                   delete from kasa_pozycja where doksp_id in (98071,98072)");
+                   delete from kasa_pozycja where doksp_id in (98071,98072);
+                   delete from s_sposob_platnosci where nr_sposobu_platnosci = 98070; insert into s_sposob_platnosci(nr_sposobu_platnosci, nazwa, gotowka) values (98070, 'Gotowka 98', 'T')");
             SaleDoc(98071, 'F', K, Day, F);
             SaleDoc(98072, 'F', K + 1, Day, F);
             Exec(@"update dokument_sp set netto=100, vat=23, termin_platnosci=current_date-10 where doksp_id=98071;
