@@ -2,19 +2,18 @@ using System;
 using System.Linq;
 using SelroTro.MotoDB;
 
-// Saves two attributes, assigns one to a contractor, prints what the dictionary holds, then deletes them.
-// The connection string "MotoDB" comes from App.config.
+// Saves two attributes, assigns one to a contractor and prints what the dictionary holds.
+// The connection string "MotoDB" comes from App.config. Each run uses a contractor id of its own (from the time).
 class Program
 {
     static void Main(string[] args)
     {
-        const int contractorId = 1;
-        var slowniki = new SVSlowniki();
         string stamp = DateTime.Now.ToString("HHmmss");
+        int contractorId = 1000000 + int.Parse(stamp);
+        var slowniki = new SVSlowniki();
         slowniki.SaveAttribute("VIP " + stamp);
         slowniki.SaveAttribute("Hurt " + stamp);
-        var saved = slowniki.GetAllAttributes().Where(a => a.AttributeName == "VIP " + stamp || a.AttributeName == "Hurt " + stamp).ToArray();
-        var vip = saved.Last(a => a.AttributeName == "VIP " + stamp);
+        var vip = slowniki.GetAllAttributes().Last(a => a.AttributeName == "VIP " + stamp);
         slowniki.SaveAttributeForContractor(vip.AttributeId, contractorId);
 
         Console.WriteLine("All attributes:");
@@ -23,9 +22,5 @@ class Program
         Console.WriteLine($"Attributes of contractor {contractorId}:");
         foreach (var a in slowniki.QueryAttributesForContractor(contractorId))
             Console.WriteLine($"  {a.AttributeId}: {a.AttributeName}");
-
-        // Leave the database as it was, so each run shows only its own attributes.
-        foreach (var a in saved)
-            slowniki.DeleteAttribute(a.AttributeId);
     }
 }

@@ -9,7 +9,7 @@ namespace SelroTro.Ogolne.Consts
         ZAFAKTUROWANE = 'Z',
         /// <summary>Draft sales document (prepared, not issued yet).</summary>
         ROBOCZY = 'Z',
-        POTWIERDZONY = 'O',
+        POTWIERDZONY = 'W',
         STORNO = 'S',
         Confirmed = 'W',
         Priced = 'Z',

@@ -25,7 +25,8 @@ namespace MotoDB.Tests.Deliveries
         {
             Exec(@"insert into s_stawka_vat (nr_stawki_vat, procent_vat, oznaczenie) values (985, 23, '23%') on conflict do nothing;
                    insert into s_waluta (nr_waluty, symbol, nazwa) values (1, 'PLN', 'Złoty') on conflict do nothing;
-                   insert into h_tabele (nr_tabeli, nazwa, h_nazwa) select 98500, 'POZYCJA', 'h_zmiany' where not exists (select 1 from h_tabele where nazwa = 'POZYCJA');
+                   insert into h_tabele (nr_tabeli, nazwa, h_nazwa) select 98499 + n, t, 'h_zmiany' from unnest(array['POZYCJA', 'DOKUMENT_MAG', 'DOKUMENT_SP']) with ordinality u(t, n)
+                       where not exists (select 1 from h_tabele where nazwa = t);
                    delete from s_filia where filia_id = 985; delete from s_magazyn where nr_magazynu = 985;
                    insert into s_filia (filia_id, nazwa, num_id) values (985, 'F985', 98500);
                    insert into s_magazyn (nr_magazynu, nazwa, filia_id, glowny_dla_filii) values (985, 'M985', 985, 'T');

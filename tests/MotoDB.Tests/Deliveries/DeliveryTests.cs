@@ -150,5 +150,20 @@ namespace MotoDB.Tests.Deliveries
             Assert.Equal("98501:" + nrPz + ",98502:", Scalar<string>("select string_agg(p.art_id || ':' || coalesce(d.numer, ''), ',' order by p.art_id) from pozycja p left join dokument_mag d on d.dokmag_id = p.dokmag_id where p.doksp_id = :pzd", new { pzd }));
             Assert.Equal("2", Scalar<string>("select trim_scale(stan_calkowity)::text from magazyn where mag_id = 98501"));
         }
+    
+        [Fact]
+        public void RegenerationPairIsAddedLinkedAndDeletedTogether()
+        {
+            Branch(); Article(98501); Article(98502);
+            int pzd = NewPzD(out _, Line(98501, 1, 10m));
+            var sv = new SVDostawa();
+            int[] para = sv.UtworzPozycjeDostawyZRegeneracja(98501, 98502, 2, 2, 10m, 3m, 985, Uzyt, pzd, Mag, 0m);
+            Assert.True(para[0] > 0 && para[1] > 0, Err("UtworzPozycjeDostawyZRegeneracja"));
+            Assert.Equal(para[1], Scalar<int>("select reg_id from pozycja where poz_id = :p", new { p = para[0] }));
+            Assert.Equal("3|2", Scalar<string>("select string_agg(trim_scale(stan_dostawy)::text, '|' order by mag_id) from magazyn where mag_id in (98501, 98502)"));
+            Assert.True(sv.UsunPozycjeDostawy(para[0], para[1], false, Uzyt));
+            Assert.Equal("1|0", Scalar<string>("select string_agg(trim_scale(stan_dostawy)::text, '|' order by mag_id) from magazyn where mag_id in (98501, 98502)"));
+            Assert.Equal(1, Scalar<int>("select count(*) from pozycja where doksp_id = :pzd", new { pzd }));
+        }
     }
 }

@@ -113,7 +113,7 @@ namespace MotoDB.Tests.Warehouse
             Prepare();
             // regular receipt with 6 on stock
             Db.Exec("delete from pozycja where poz_id = 96051; delete from dokument_mag where dokmag_id = 96051");
-            Db.Exec("insert into dokument_mag (dokmag_id, numer, rodzaj, status, nr_magazynu) values (96051, 'PZ/96051', 'P', 'O', 964)");
+            Db.Exec("insert into dokument_mag (dokmag_id, numer, rodzaj, status, nr_magazynu) values (96051, 'PZ/96051', 'P', 'W', 964)");
             Db.Exec("insert into pozycja (poz_id, dokmag_id, art_id, ilosc, ilosc_na_stanie, status) values (96051, 96051, 96051, 6, 6, 'O')");
             var sv = new SVMagazyn();
 
