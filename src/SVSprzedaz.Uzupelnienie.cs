@@ -647,23 +647,29 @@ namespace SelroTro.MotoDB
 		}
 
 		/// <summary>
-		/// Takes the lines of a sales document (an MM with mm) off stock (not the lines bound for a receipt, docelowo 'D'): each goods line is linked
-		/// first-in-first-out to receipt lines with stock left (pozycja_zrodlo), gets the weighted
-		/// purchase price and its receipt line (poz_id_pz), and its quantity leaves stan_calkowity.
-		/// Throws when the receipts do not cover a line.
+		/// Takes the lines of a sales document (an MM with mm) off stock (not the lines bound for a receipt, docelowo 'D'): a goods line without
+		/// sources is linked first-in-first-out to receipt lines with stock left (pozycja_zrodlo; throws when they do not cover it), a line
+		/// that already has its sources (a return or shortage line) keeps them; each gets the weighted purchase price and its receipt line
+		/// (poz_id_pz), and its quantity, held in stan_wz since its issue, leaves stan_calkowity and stan_wz. A line with sources and
+		/// poz_id_pz is off stock already and is skipped.
 		/// </summary>
 		internal void ZdejmijPozycjeZeStanuIZapiszDostawe(int doksp_id, bool mm, int uzyt_id, PgSqlConnection conn)
 		{
 			var svp = new SVPozycje();
-			var poz = Tabela(conn, @"select p.poz_id, p.art_id, p.ilosc, coalesce(p.nr_magazynu_poz, dm.nr_magazynu) as nr_magazynu from pozycja p
+			var poz = Tabela(conn, @"select p.poz_id, p.art_id, p.ilosc, coalesce(p.nr_magazynu_poz, dm.nr_magazynu) as nr_magazynu,
+				exists (select 1 from pozycja_zrodlo z where z.poz_id=p.poz_id) as ma_zrodla from pozycja p
 				join artykul a on a.art_id=p.art_id left join dokument_mag dm on dm.dokmag_id=p.dokmag_id
-				where p.doksp_id=:did and p.status='O' and a.rodzaj <> 'U' and coalesce(p.docelowo, '') <> 'D' and not exists (select 1 from pozycja_zrodlo z where z.poz_id=p.poz_id)", "did", doksp_id);
+				where p.doksp_id=:did and p.status='O' and a.rodzaj <> 'U' and coalesce(p.docelowo, '') <> 'D'
+				and (p.poz_id_pz is null or not exists (select 1 from pozycja_zrodlo z where z.poz_id=p.poz_id))", "did", doksp_id);
 			foreach (DataRow r in poz.Rows)
 			{
 				int pozId = r["poz_id"].ToInt(), art = r["art_id"].ToInt(), nrMag = r["nr_magazynu"].ToInt();
 				decimal potrzeba = r["ilosc"].ToDecimal(), wartosc = 0m, ilosc = potrzeba;
 				int pierwszaPz = 0;
-				var dostawy = Tabela(conn, @"select p.poz_id, p.ilosc_na_stanie, p.data_modyfikacji, p.cena*coalesce(dm.kurs,1) as cena from dokument_mag dm
+				bool maZrodla = (bool)r["ma_zrodla"];
+				var dostawy = maZrodla ? Tabela(conn, @"select z.pz_id as poz_id, z.ilosc as ilosc_na_stanie, z.data_pz as data_modyfikacji, p.cena*coalesce(dm.kurs,1) as cena
+					from pozycja_zrodlo z join pozycja p on p.poz_id=z.pz_id left join dokument_mag dm on dm.dokmag_id=p.dokmag_id where z.poz_id=:pid order by z.pozzr_id", "pid", pozId)
+					: Tabela(conn, @"select p.poz_id, p.ilosc_na_stanie, p.data_modyfikacji, p.cena*coalesce(dm.kurs,1) as cena from dokument_mag dm
 					join pozycja p on dm.dokmag_id=p.dokmag_id and p.art_id=:aid and dm.rodzaj in ('P','B','A','4','(') and dm.nr_magazynu=:nrm
 					where p.ilosc_na_stanie > 0 order by p.data_modyfikacji, p.poz_id", "aid", art, "nrm", nrMag);
 				foreach (DataRow dst in dostawy.Rows)
@@ -672,16 +678,17 @@ namespace SelroTro.MotoDB
 						break;
 					decimal bierz = Math.Min(potrzeba, dst["ilosc_na_stanie"].ToDecimal());
 					int pz = dst["poz_id"].ToInt();
-					svp.ZapiszZrodloSprzedazy(pozId, pz, dst["data_modyfikacji"].IsNotEmpty() ? dst["data_modyfikacji"].ToDateTime() : DateTime.Now, bierz, conn);
+					if (!maZrodla)
+						svp.ZapiszZrodloSprzedazy(pozId, pz, dst["data_modyfikacji"].IsNotEmpty() ? dst["data_modyfikacji"].ToDateTime() : DateTime.Now, bierz, conn);
 					wartosc += bierz * dst["cena"].ToDecimal();
 					potrzeba -= bierz;
 					if (pierwszaPz == 0) pierwszaPz = pz;
 				}
-				if (potrzeba > 0)
+				if (potrzeba > 0 && !maZrodla)
 					throw new Exception("Brak dostaw dla pozycji poz_id=" + pozId + (mm ? " (MM)" : ""));
 				conn.Execute("update pozycja set srednia_cena_zakupu=:sc, poz_id_pz=:pz where poz_id=:pid",
 					new { sc = ilosc == 0 ? 0m : Math.Round(wartosc / ilosc, 4, MidpointRounding.AwayFromZero), pz = pierwszaPz, pid = pozId });
-				conn.Execute("update magazyn set stan_calkowity=stan_calkowity - :ilosc where art_id=:aid and nr_magazynu=:nrm", new { ilosc, aid = art, nrm = nrMag });
+				conn.Execute("update magazyn set stan_calkowity=stan_calkowity - :ilosc, stan_wz=stan_wz - :ilosc where art_id=:aid and nr_magazynu=:nrm", new { ilosc, aid = art, nrm = nrMag });
 			}
 		}
 

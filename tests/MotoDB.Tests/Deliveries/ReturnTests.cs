@@ -36,6 +36,7 @@ namespace MotoDB.Tests.Deliveries
             Assert.True(kor > 0, Err("ZapiszDokumentZwrotu"));
             Assert.Equal("Z985 1|W|KSEF-Z|20", Scalar<string>("select numer || '|' || status || '|' || numerksef || '|' || trim_scale(netto) from dokument_sp where doksp_id = :kor", new { kor }));
             Assert.Equal(kor, Scalar<int>("select doksp_id from pozycja where poz_id = :poz", new { poz }));
+            Assert.Equal("3|0", Scalar<string>("select trim_scale(stan_calkowity) || '|' || trim_scale(stan_wz) from magazyn where mag_id = 98501"));   // the returned goods left stock
             Assert.Equal(1, Scalar<int>("select count(*) from wierzytelnosc where doksp_id = :kor", new { kor }));
         }
     
@@ -81,7 +82,7 @@ namespace MotoDB.Tests.Deliveries
             Assert.True(sv.ZapiszDokumentZamianyTowarowej(wzd, zt, Uzyt, "PC985", Filia, "zt", Kontr, Kontr, Mag, 0, 1, true, true, 'N', false, out int zt2, out int wzd2, out int pzk), Err("ZapiszDokumentZamianyTowarowej"));
             Assert.Equal("?985 1|V985 1|?985 1|B985 1", Scalar<string>("select s.numer || '|' || m.numer || '|' || m.nr_dok_powiazanego || '|' || b.numer from dokument_sp s, dokument_mag m, dokument_mag b where s.doksp_id = :zt2 and m.dokmag_id = :wzd2 and b.dokmag_id = :pzk", new { zt2, wzd2, pzk }));
             Assert.Equal("98502:2", Scalar<string>("select string_agg(art_id || ':' || trim_scale(ilosc), ',') from pozycja where dokmag_id = :pzk", new { pzk }));
-            Assert.Equal("2|2", Scalar<string>("select string_agg(trim_scale(case mag_id when 98501 then stan_wz else stan_calkowity end)::text, '|' order by mag_id) from magazyn where mag_id in (98501, 98502)"));
+            Assert.Equal("3/0|2/0", Scalar<string>("select string_agg(trim_scale(stan_calkowity) || '/' || trim_scale(stan_wz), '|' order by mag_id) from magazyn where mag_id in (98501, 98502)"));
 
             Assert.True(sv.UsunDokumentZT(zt2, wzd2));
             Assert.Equal(0, Scalar<int>("select count(*) from dokument_sp where doksp_id = :zt2", new { zt2 }));

@@ -41,7 +41,7 @@ namespace MotoDB.Tests.Warehouse
             var mm = new MaterialMovmentBase().ZapiszNowyDokumentMM(draft, 96201, 1, 1, 0, 0, "", 'N', 96201, 966, 967, 0, false, false, 'N', "", 961, 962, 0, true);
             Assert.Equal(0, Db.Scalar<int>("select count(*) from dokument_sp where doksp_id = :draft", new { draft }));
             Assert.Equal("MX 1|WX 1-AX 1|8192", Db.Scalar<string>("select numer || '|' || nr_dok_powiazanego || '|' || znacznik from dokument_sp where doksp_id = :id", new { id = mm.MaterialMovementId }));
-            Assert.Equal("6|0", Db.Scalar<string>("select trim_scale(stan_calkowity) || '|' || trim_scale(stan_rezerwacji) from magazyn where mag_id = 96201"));
+            Assert.Equal("6|0|0", Db.Scalar<string>("select trim_scale(stan_calkowity) || '|' || trim_scale(stan_rezerwacji) || '|' || trim_scale(stan_wz) from magazyn where mag_id = 96201"));
             Assert.Equal("W|966|4,A|967|4", Db.Scalar<string>("select string_agg(d.rodzaj || '|' || d.nr_magazynu || '|' || trim_scale(p.ilosc), ',' order by d.rodzaj desc) from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where p.art_id = 96201 and d.kontr_id = 96201"));
             Assert.Equal("4", Db.Scalar<string>("select trim_scale(stan_calkowity)::text from magazyn where mag_id = 96202"));
         }
@@ -55,7 +55,7 @@ namespace MotoDB.Tests.Warehouse
                 var mm = new MaterialMovmentBase().ZapiszNowyDokumentMM(draft, 96201, 1, 1, 0, 0, "", 'N', 96201, 966, 967, 0, false, false, 'N', "", 961, 962, 0, false);
                 int pwm = Db.Scalar<int>("select doksp_id from dokument_sp where rodzaj = '*' and id_powiazanego = :id", new { id = mm.MaterialMovementId });
                 Assert.Equal(967, new MaterialMovemenWithDeliveryCheckingMode().ZwrocMagazynDocelowy(pwm));
-                Assert.Equal("6|4", Db.Scalar<string>("select trim_scale(m.stan_calkowity) || '|' || trim_scale(p.ilosc) from magazyn m, pozycja p where m.mag_id = 96201 and p.doksp_id = :pwm", new { pwm }));
+                Assert.Equal("6|0|4", Db.Scalar<string>("select trim_scale(m.stan_calkowity) || '|' || trim_scale(m.stan_wz) || '|' || trim_scale(p.ilosc) from magazyn m, pozycja p where m.mag_id = 96201 and p.doksp_id = :pwm", new { pwm }));
                 Db.Exec("update pozycja set ilosc_w_dostawie = 3 where doksp_id = :pwm", new { pwm });   // one piece missing on arrival
                 Db.Exec("insert into ustawienia (kontrola_reg) select 'N' where not exists (select 1 from ustawienia)");
                 var tech = Db.Scalar<string>("select kontr_id_tech from ustawienia");
