@@ -1,9 +1,3 @@
--- RODO sources: the contractor tables with personal data of private persons (spolkaid 5) masked.
-CREATE OR REPLACE VIEW mbiz.anonimized_contractors AS
-SELECT k.* FROM mbiz.kontrahent k;
-CREATE OR REPLACE VIEW mbiz.anonimized_contractors_history AS
-SELECT h.* FROM mbiz.kontrahent_hist h;
-CREATE OR REPLACE VIEW mbiz.anonimized_contractors_pesel AS
-SELECT p.peselid, '***********'::varchar AS pesel, p.imie, p.nazwisko, p.kontr_id FROM mbiz.kontr_pesel p;
-CREATE OR REPLACE VIEW mbiz.anonimized_contractors_recipient AS
-SELECT o.* FROM mbiz.kontr_odbiorca o;
+-- RODO sources: the contractor tables with personal data of private persons (spolkaid 5) masked; built by the function
+-- refresh_anonimization_settings_manual (db/functions), which SVInne.OdswiezWidokiRODO also calls.
+SELECT mbiz.refresh_anonimization_settings_manual();

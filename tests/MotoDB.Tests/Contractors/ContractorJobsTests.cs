@@ -198,6 +198,9 @@ namespace MotoDB.Tests.Contractors
             Db.Exec("delete from kontr_pesel where kontr_id = 91571");
             var sv = new SVKontrahent();
             Assert.True(sv.ZapiszNumeryPesel(91571, new[] { "0|71010112345|Jan|Nowak" }, 1));
+            // The RODO sources are rebuilt on demand.
+            Db.Exec("drop view anonimized_contractors_pesel");
+            new SVInne().OdswiezWidokiRODO();
             using (FeatureSwitch.Temporarily<RodoFeature>().Activate())
             {
                 Assert.Equal("anonimized_contractors_pesel", RodoDataSources.ContractorsPesel);
