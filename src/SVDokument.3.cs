@@ -237,9 +237,7 @@ namespace SelroTro.MotoDB
                 }
 
                 string chckmag = "";
-                // Kind Y among the warehouse kinds drops the warehouse-number filter. The nrm
-                // parameter is then not added either, so every other use of :nrm must also stay
-                // behind that condition.
+                // Kind Y among the warehouse kinds drops the warehouse-number filter.
                 if (rodzajMag.IndexOf('Y') == -1)
                 {
                     chckmag = " and dm.nr_magazynu = :nrm";
@@ -440,7 +438,7 @@ namespace SelroTro.MotoDB
                 {
                     cmdSelDokSp.Parameters.AddWithValue(parametr.Key, parametr.Value);
                 }
-                if (rodzajMag.IndexOf('Y') == -1)
+                if (rodzajMag.IndexOf('Y') == -1 || rodzajMag.IndexOf('X') != -1)
                 {
                     cmdSelDokSp.Parameters.AddWithValue("nrm", nrMag);
                 }

@@ -176,7 +176,7 @@ namespace SelroTro.MotoDB
                 string other = tabela == "Kontrahent" ? @"union select 'rodzaj_spolki', 'kontrahent', 999" : "";
                 if (tabela == "Artykul")
                 {
-                    other = @"union select 'nazwa_grupy_towarowej', 'kontrahent', 999";
+                    other = @"union select 'nazwa_grupy_towarowej', 'artykul', 999";
                 }
 
                 var cm = new PgSqlCommand(string.Format(sql, other), cn);

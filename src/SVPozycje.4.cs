@@ -684,7 +684,7 @@ namespace SelroTro.MotoDB
 							from 
                                     pozycja p left outer join dokument_sp dsp on p.doksp_id=dsp.doksp_id
 									left outer join uzytkownik u on p.uzyt_id=u.uzyt_id
-                                    LEFT JOIN MAGAZYN m ON p.ART_ID = m.ART_ID
+                                    LEFT JOIN MAGAZYN m ON p.ART_ID = m.ART_ID and m.nr_magazynu = p.nr_magazynu_poz
 									left outer join pozycja_uwagi pu on p.poz_id=pu.poz_id,
 									artykul a
 						    where 

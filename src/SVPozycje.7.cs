@@ -648,8 +648,6 @@ namespace SelroTro.MotoDB
                         {
                             query += ", cena=" + cena.ToString().Replace(',', '.');
                             lista_hist.Add("cena=" + cena.ToString() + "|" + cena_stara.ToString());
-                            //Zapisanie marży na pozycji
-                            svs.ZapiszMarzeNaPozycji(poz_id, conn);
                         }
                         // 'B' marks a value that must not be written to any item.
                         if (docelowo != docelowo_stare[0] && docelowo != 'B')
@@ -665,6 +663,9 @@ namespace SelroTro.MotoDB
                         
                         query += " where poz_id=" + poz_id.ToString();
                         new PgSqlCommand(query, conn).ExecuteNonQuery();
+                        //Zapisanie marży na pozycji
+                        if (cena_stara != cena)
+                            svs.ZapiszMarzeNaPozycji(poz_id, conn);
 
                         SVHistoria svh = new SVHistoria();
                         svh.ZapiszWHistorii(uzyt_id, "POZYCJA", poz_id, lista_hist, conn);

@@ -114,7 +114,7 @@ namespace SelroTro.MotoDB
 
 
 			var fraza = ZwrocFrazeSortowaniaFaktur(sortNazwaKolumny, sortKierunek);
-			sql = sql.Replace("@sort", fraza);
+			sql = sql.Replace("@sort", fraza.Replace("termin_platnosci", "d.termin_platnosci"));
 
 			var resultData = new List<KorektaNaglowekDto>();
 			using (var connection = GetConnectionPostG())

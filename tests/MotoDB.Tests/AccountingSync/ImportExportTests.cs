@@ -88,6 +88,8 @@ namespace MotoDB.Tests.AccountingSync
             var kolumny = ie.ZwrocKolumny("Kontrahent").Rows.Cast<System.Data.DataRow>().Select(r => (string)r["column_name"]).ToList();
             Assert.Contains("skrot", kolumny);
             Assert.Contains("rodzaj_spolki", kolumny);
+            var grupa = ie.ZwrocKolumny("Artykul").Rows.Cast<System.Data.DataRow>().Single(r => (string)r["column_name"] == "nazwa_grupy_towarowej");
+            Assert.Equal("artykul", grupa["table_name"]);
             var rows = ie.ZwrocDaneDoExportu("kontrahent", "skrot, fiks, rodzaj_spolki", "where kontr_id = 913001");
             Assert.Equal("91301", Assert.Single(rows.Rows.Cast<System.Data.DataRow>())["fiks"]);
             Assert.ThrowsAny<System.Exception>(() => ie.ZwrocDaneDoExportu("kontrahent", "skrot", "where 1=1; delete from kontrahent"));

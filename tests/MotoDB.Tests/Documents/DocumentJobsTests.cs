@@ -232,6 +232,8 @@ namespace MotoDB.Tests.Documents
             Assert.Equal("T95/WZ/95110", f["nr_dok_powiazanego"]);
             Assert.Equal(6.40m, Convert.ToDecimal(f["cena_zakupu"]));
             Assert.Equal(7.20m, Convert.ToDecimal(f["marzaWartosc"]));
+            // Y (any warehouse) with X (stocktakes): the stocktake branches still need :nrm bound.
+            Assert.Contains(sv.ZwrocDokumentyArt(95110, "'Y','X'", "'F'", "'K'", 95, 95, DateTime.MinValue, DateTime.MaxValue, "", 0, false, false).Rows.Cast<System.Data.DataRow>(), r => r["rodzaj"].ToString() == "F");
 
             var infos = sv.GeDocumentTurnoverInfos(new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), 95, 95, 95110);
             Assert.Equal(new[] { 'F', 'P', 'W' }, infos.Select(i => (char)i.DocumentType).OrderBy(c => c).ToArray());

@@ -95,6 +95,7 @@ namespace MotoDB.Tests.OnlineKsef
             var sv = new SVSerwis();
             var k = Assert.Single(sv.ZwrocKorekty(Od, Do, 97100, 0, 10, null, null, out int n));
             Assert.Equal(1, n);
+            Assert.Single(sv.ZwrocKorekty(Od, Do, 97100, 0, 10, "termin_platnosci", "asc", out _));
             Assert.Equal("FV/97/1", k.NumerKorygowanej);
             Assert.Equal(-12.3m, k.SumaBrutto);
             Assert.Equal("zwrot", sv.ZwrocNaglowekKorekty(97105).TytulKorekty);

@@ -81,7 +81,9 @@ namespace MotoDB.Tests.Sales
             HistoryOfAnIssuedAndOfAReceivedLine();
             Exec("update dokument_mag set nr_magazynu = 92 where dokmag_id = 92400; update pozycja set status = 'O' where poz_id = 92400; delete from pozycja_uwagi where poz_id = 92401");
             var sv = new SVPozycje();
-            Assert.Equal(92401, Convert.ToInt32(sv.ZaladujPozycje(92401).Rows[0]["poz_id"]));
+            // An article stocked in two warehouses gives one row, with the stock of the line's warehouse.
+            Exec("update pozycja set nr_magazynu_poz = 92 where poz_id = 92401; update magazyn set stan_calkowity = 4 where art_id = 92001 and nr_magazynu = 92; insert into magazyn(art_id, nr_magazynu, stan_calkowity, stan_rezerwacji) values (92001, 93, 7, 0)");
+            Assert.Equal(4m, Convert.ToDecimal(sv.ZaladujPozycje(92401).Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["poz_id"]) == 92401)["stan_calkowity"]));
             Assert.NotNull(sv.ZaladujZrodlaPozycjiDokumentu(92401));
             Assert.Empty(sv.ZaladujPozycjeKaucji(92401).Rows);
             Assert.Equal(8m, Convert.ToDecimal(sv.ZwrocPozycjePozostaleNaPZ(92400).Rows.Cast<DataRow>().Single()["ilosc"]));

@@ -113,6 +113,10 @@ namespace MotoDB.Tests.Sales
             Assert.Equal("N|N|F", Scalar<string>("select string_agg(docelowo, '|' order by poz_id) from pozycja where poz_id in (92600, 92601, 92602)"));
             Assert.True(sv.EdytujPozycjeRezerwacji(92602, 7m, 10m, 'F', "Inna", 'T', 1, 0, false), Scalar<string>("select opis from log_bledow order by data desc limit 1"));
             Assert.Equal("7.0000|10.00|Inna|T", Scalar<string>("select cena || '|' || rabat_procentowy || '|' || zmieniona_nazwa || '|' || sztywna_cena from pozycja where poz_id = 92602"));
+            // The batch edit stores the margin of the new price: (8 - 4) / 8.
+            Exec("update pozycja set srednia_cena_zakupu = 4 where poz_id = 92602");
+            Assert.True(sv.EdytujPozycjeRezerwacjiMulti(new[] { "92602|8|10|N" }, 'B', 'B', 1, 0), Scalar<string>("select opis from log_bledow order by data desc limit 1"));
+            Assert.Equal(50m, Scalar<decimal>("select marza_wz from pozycja where poz_id = 92602"));
         }
 }
 }
