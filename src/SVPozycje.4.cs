@@ -654,9 +654,7 @@ namespace SelroTro.MotoDB
 
         internal DataTable ZaladujPozycje(int poz_id, PgSqlConnection conn)
         {
-            // The magazyn join matches on art_id only, so an article stocked in several warehouses
-            // gives several rows for one poz_id. The query also repeats pozycja_uwagi rows if an
-            // item has more than one remark.
+            // The query repeats pozycja_uwagi rows if an item has more than one remark.
             PgSqlDataAdapter da = new PgSqlDataAdapter(@"select 
                                     p.*,
                                     dsp.status as status_sp,  

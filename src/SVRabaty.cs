@@ -302,9 +302,8 @@ namespace SelroTro.MotoDB
 					PGSqC.Parameters["ks"].Value = rabaty_wart[1][0];
 
 					// History is written only when the value carries the extra fields and the user
-					// id in the fifth field is not empty. A three- or four-field value throws
-					// IndexOutOfRangeException here.
-					if( rabaty_wart.Length > 2 && !string.IsNullOrEmpty( rabaty_wart[4]))
+					// id in the fifth field is not empty.
+					if( rabaty_wart.Length > 4 && !string.IsNullOrEmpty( rabaty_wart[4]))
 					{
 						PGSqCHistoriaRabat.Parameters["ngr"].Value = i;
 						PGSqCHistoriaRabat.Parameters["uzytId"].Value = rabaty_wart[4];
@@ -318,7 +317,7 @@ namespace SelroTro.MotoDB
 					{
 						PGSqC.ExecuteNonQuery();
 
-						if( rabaty_wart.Length > 2 && !string.IsNullOrEmpty( rabaty_wart[4]))
+						if( rabaty_wart.Length > 4 && !string.IsNullOrEmpty( rabaty_wart[4]))
 						{
 							PGSqCHistoriaRabat.ExecuteNonQuery();
 						}

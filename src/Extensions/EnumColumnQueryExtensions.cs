@@ -23,9 +23,8 @@ namespace SelroTro.MotoDB.Extensions
         public static string SetValue(this Enum e, string column, bool value)
         {
             var val = Convert.ToInt32(e);
-            // Setting adds the bit without checking it, so setting an already-set flag changes
-            // other bits; clearing subtracts only the bits present.
-            return value ? $" ({column} + {val})" : $" ({column}  - ({column} & {val} ))";
+            // Clearing subtracts only the bits present.
+            return value ? $" ({column} | {val})" : $" ({column}  - ({column} & {val} ))";
         }
     }
 }

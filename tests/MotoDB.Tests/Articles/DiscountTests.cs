@@ -41,8 +41,10 @@ namespace MotoDB.Tests.Articles
             Assert.Equal("96702|-3|N|P|N|0", N(lines[1]));
             Assert.StartsWith("96702|0|", N(sv.ZwrocRabatyKontrahenta(96700, 0, true).Single(l => l.StartsWith("96702|"))));
 
-            Assert.True(sv.ImportujRabatyKontrahenta(96700, new Dictionary<int, string> { { 96701, "2|N" } }));
+            // previous value and date but no user: saved without a history entry
+            Assert.True(sv.ImportujRabatyKontrahenta(96700, new Dictionary<int, string> { { 96701, "2|N|12,5|2026-01-03" } }));
             Assert.Equal(2m, Db.Scalar<decimal>("select rabat_procentowy from rabat where kontr_id = 96700"));
+            Assert.Equal(1, Db.Scalar<long>("select count(*) from historia_rabat where kontr_id = 96700"));
             Assert.Equal(0, Db.Scalar<long>("select count(*) from bezpiecznik_brak where kontr_id = 96700"));
             sv.UsunRabatyIndywidualne(96700);
             Assert.Equal(0, Db.Scalar<long>("select count(*) from rabat where kontr_id = 96700"));
