@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -9,7 +8,7 @@ namespace SelroTro.Ogolne
     /// <summary>
     /// Encrypted setting values (e.g. the shop API login and password, AppSettings xpApiUzytkownik / xpApiHaslo):
     /// AES-256-CBC of the UTF-8 text with the key from AppSettings "SzyfrowanieKlucz" (32 bytes, base64); a value is
-    /// base64 of the 16-byte IV followed by the cipher text. Encrypt makes such a value.
+    /// base64 of the 16-byte IV followed by the cipher text.
     /// </summary>
     public class SzyfrowanieDeszyfrowanie
     {
@@ -34,24 +33,6 @@ namespace SelroTro.Ogolne
                 aes.IV = iv;
                 using (var d = aes.CreateDecryptor())
                     return Encoding.UTF8.GetString(d.TransformFinalBlock(data, 16, data.Length - 16));
-            }
-        }
-
-        public string Encrypt(string value)
-        {
-            using (var aes = Aes.Create())
-            {
-                aes.Key = Klucz();
-                aes.GenerateIV();
-                byte[] plain = Encoding.UTF8.GetBytes(value ?? "");
-                using (var e = aes.CreateEncryptor())
-                using (var ms = new MemoryStream())
-                {
-                    ms.Write(aes.IV, 0, 16);
-                    byte[] c = e.TransformFinalBlock(plain, 0, plain.Length);
-                    ms.Write(c, 0, c.Length);
-                    return Convert.ToBase64String(ms.ToArray());
-                }
             }
         }
     }
