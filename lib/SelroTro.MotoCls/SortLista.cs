@@ -7,8 +7,6 @@ namespace SelroTro.MotoCls
     {
         private readonly IComparer<T> _porownanie;
 
-        public SortLista() : this(Comparer<T>.Default) { }
-
         public SortLista(IComparer<T> porownanie) { _porownanie = porownanie; }
 
         public void Dodaj(T element)

@@ -19,35 +19,15 @@ namespace SelroTro.Ogolne
             return reader.GetInt(reader.GetOrdinal(column));
         }
 
-        public static int GetInt32(this IDataRecord reader, string column)
-        {
-            return Convert.ToInt32(reader.GetValue(reader.GetOrdinal(column)));
-        }
-
         public static DateTime GetDateTime(this IDataRecord reader, string column)
         {
             return reader.GetDateTime(reader.GetOrdinal(column));
-        }
-
-        public static bool IsDBNull(this IDataRecord reader, string column)
-        {
-            return reader.IsDBNull(reader.GetOrdinal(column));
-        }
-
-        public static decimal GetDecimal(this IDataRecord reader, int i)
-        {
-            return reader.IsDBNull(i) ? 0M : Convert.ToDecimal(reader.GetValue(i));
         }
 
         /// <summary>The column's value by name (DBNull when NULL).</summary>
         public static object GetValue(this IDataRecord reader, string column)
         {
             return reader.GetValue(reader.GetOrdinal(column));
-        }
-
-        public static decimal GetDecimal(this IDataRecord reader, string column)
-        {
-            return reader.GetDecimal(column, 0M);
         }
 
         public static decimal GetDecimal(this IDataRecord reader, string column, decimal defaultValue)

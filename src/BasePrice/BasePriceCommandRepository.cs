@@ -4,7 +4,7 @@ using SelroTro.Ogolne.ValueObjects.Artykuly;
 
 namespace SelroTro.MotoDB.BasePrice
 {
-    public class BasePriceCommandRepository : SVDBManager
+    public class BasePriceCommandRepository : SVDBManager, IBasePriceCommandRepository
     {
         public void SetArticleBasePrice(int articleId, decimal basePrice)
         {

@@ -29,10 +29,5 @@ namespace SelroTro.Ogolne.Extensions
                     return false;
             }
         }
-
-        public static bool ToBool(this char value)
-        {
-            return value.ToString().ToBool();
-        }
     }
 }

@@ -5,13 +5,6 @@ namespace SelroTro.Ogolne.Extensions
     /// <summary>Reads of a data record by column name.</summary>
     public static class DataRecordExtensions
     {
-        /// <summary>The column's value as text; NULL gives an empty string.</summary>
-        public static string GetString(this IDataRecord record, string column)
-        {
-            int i = record.GetOrdinal(column);
-            return record.IsDBNull(i) ? string.Empty : record.GetValue(i).ToString();
-        }
-
         /// <summary>The column's value as text; NULL gives the default.</summary>
         public static string GetString(this IDataRecord record, string column, string defaultValue)
         {
