@@ -1,4 +1,5 @@
 using Dapper;
+using SelroTro.Ogolne.Abstractions.BasePrice;
 using SelroTro.Ogolne.Dto.CenaBazowa;
 using SelroTro.Ogolne.ValueObjects.Artykuly;
 
