@@ -38,14 +38,10 @@ namespace SelroTro.MotoDB
             return v != null && (v.Trim().Equals("T", StringComparison.OrdinalIgnoreCase) || v.Trim().Equals("true", StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>The calling program's connection strings, read once per process.</summary>
-        static readonly Lazy<ConnectionStringSettingsCollection> Polaczenia =
-            new Lazy<ConnectionStringSettingsCollection>(() => ConfigurationManager.ConnectionStrings);
-
         /// <summary>Returns a new, opened connection; the caller disposes it.</summary>
         public PgSqlConnection GetConnectionPostG()
         {
-            var cs = Polaczenia.Value["MotoDB"];
+            var cs = ConfigurationManager.ConnectionStrings["MotoDB"];
             if (cs == null || string.IsNullOrEmpty(cs.ConnectionString))
                 throw new ConfigurationErrorsException("Brak connection string \"MotoDB\" w konfiguracji programu.");
             var conn = new PgSqlConnection(cs.ConnectionString);
@@ -62,7 +58,7 @@ namespace SelroTro.MotoDB
         /// <summary>Opened ODBC connection to the Xpertis database (connection string "Xpertis"), or null when it is not configured or cannot be opened.</summary>
         public OdbcConnection ZwrocBazeXpertis()
         {
-            var cs = Polaczenia.Value["Xpertis"];
+            var cs = ConfigurationManager.ConnectionStrings["Xpertis"];
             if (cs == null || string.IsNullOrEmpty(cs.ConnectionString)) return null;
             var conn = new OdbcConnection(cs.ConnectionString);
             try

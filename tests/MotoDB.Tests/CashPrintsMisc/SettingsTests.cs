@@ -103,7 +103,6 @@ namespace MotoDB.Tests.CashPrintsMisc
 
 namespace MotoDB.Tests.CashPrintsMisc
 {
-    [Collection("Soap")]
     public class ServiceTestTests
     {
         [Fact]

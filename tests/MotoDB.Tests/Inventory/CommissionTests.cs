@@ -10,7 +10,6 @@ namespace MotoDB.Tests.Inventory
 {
     // Consignment stock with the supplier (SVKomis): consignment branch/warehouse 946, articles 94051-94052,
     // consignment receipt 94051 (delivery 94050), invoice 94052, consignment-flagged PZ 94053, user 94051.
-    [Collection("Soap")]
     public class CommissionTests
     {
         static void Prepare()

@@ -10,7 +10,6 @@ using Xunit;
 namespace MotoDB.Tests.OnlineKsef
 {
     /// <summary>The generated SOAP proxies, against the local stand-ins listening at the URLs of the settings.</summary>
-    [Collection("Soap")]
     public class ServiceProxyTests
     {
         [Fact]
