@@ -123,13 +123,14 @@ namespace SelroTro.MotoDB
                     socQueryCmd.Parameters.AddWithValue("aktywny", " ");
 				}
                 socQueryCmd.CommandText = socQueryTxt;
-                PgSqlDataReader reader = socQueryCmd.ExecuteReader();
+                DataSet ds = new DataSet();
+                new PgSqlDataAdapter(socQueryCmd).Fill(ds);
+				bool czyKomis = SprawdzCzyKomis(nrMag, conn);
 
-				do {	
-					
-				}while (reader.Read());
-				
-				reader.Close();
+				foreach (DataRow dRow in ds.Tables[0].Rows)
+				{
+					artyk.Add(StworzWierszArtykulu(kontrId, ujemny_rabat, KursExportowy, KursDetal, przeliczniki, waluta, waluta_domyslna, zaladujCeny, nrMag, ce, kon, zwrocStanMP, czyKomis, dRow, conn));
+				}
 				
 				return artyk.ToArray();
 			}			

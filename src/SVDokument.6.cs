@@ -490,14 +490,12 @@ namespace SelroTro.MotoDB
 
             if (showOnlyComissionDelivery)
             {
-                join += " and d.nr_dok_powiazanego like '%PzW%' ";
+                join += " and d2.nr_dok_powiazanego like '%PzW%' ";
             }
             else if (showOnlyNormalDelivery)
             {
-                join += " and (d.nr_dok_powiazanego like '%Pz %' or  d.nr_dok_powiazanego is null or d.nr_dok_powiazanego = '') ";
+                join += " and (d2.nr_dok_powiazanego like '%Pz %' or  d2.nr_dok_powiazanego is null or d2.nr_dok_powiazanego = '') ";
             }
-
-            join += " ORDER BY d.doksp_id";
 
             using (PgSqlConnection conn = GetConnectionPostG())
             {
@@ -507,8 +505,8 @@ namespace SelroTro.MotoDB
                 dataSet.Tables.Add("tabDokMag");
                 dataSet.Tables.Add("tabDokMagPzM");
                 
-                string query2 = "select d.*, tk.* from dokument_sp d left outer join tabela_kursow tk on d.id_tabeli_kursu=tk.id_tabeli " + join;
-                string query1 = "select d.*, p.* from dokument_mag d, pozycja p " + join + " where d.dokmag_id=p.dokmag_id and p.doksp_id=d2.doksp_id and rodzaj='W'";
+                string query2 = "select d.*, tk.* from dokument_sp d left outer join tabela_kursow tk on d.id_tabeli_kursu=tk.id_tabeli " + join + " where d.doksp_id=d2.doksp_id ORDER BY d.doksp_id";
+                string query1 = "select d.*, p.* from dokument_mag d, pozycja p " + join + " where d.dokmag_id=p.dokmag_id and p.doksp_id=d2.doksp_id and d.rodzaj='W'";
                 string query3 = @"select * from dokument_mag d, pozycja p where 
 									d.dokmag_id=p.dokmag_id and p.doksp_id=:did and rodzaj='A'";
 
@@ -524,10 +522,13 @@ namespace SelroTro.MotoDB
                 dNaglowekDocMag.Fill(dataSet.Tables[1]);
 
 
-                cmd = new PgSqlCommand(query3, conn) { Parameters = { { "kontr_id", kontr_id }, { "filia_id", branchId } } };
+                foreach (DataRow dokD in dataSet.Tables[0].Rows)
+                {
+                    cmd = new PgSqlCommand(query3, conn) { Parameters = { { "did", dokD["doksp_id"] } } };
 
-                PgSqlDataAdapter dNaglowekDocMagA = new PgSqlDataAdapter(cmd);
-                dNaglowekDocMagA.Fill(dataSet.Tables[2]);
+                    PgSqlDataAdapter dNaglowekDocMagA = new PgSqlDataAdapter(cmd);
+                    dNaglowekDocMagA.Fill(dataSet.Tables[2]);
+                }
 
                 return dataSet;
             }

@@ -72,7 +72,12 @@ namespace MotoDB.Tests.Articles
             var kit = sv.ZwrocListeSkladowychZestawu(96110, 1, 1, 1, prz, ke, kd, false);
             Assert.Equal(2, kit.Length);
             Assert.Contains(kit, r => r.Split('$')[1].StartsWith("96111|") && decimal.Parse(r.Split('$')[0]) == 2m);
-            Assert.Empty(sv.ZwrocArtykulySzukaj(0, "%LIST%", 'B', "prefiks_indeks", true, 1, 1, 1, false, 0, prz, ke, kd, false, false));
+            // Text search (index, name, description) over four articles, two of them described with the searched word.
+            Db.Article(96114, "T9S", "LIST3", 10m, 70m);
+            Db.Exec("update artykul set opis = case when art_id in (96112, 96114) then 'T96 SZUKAJ' else 'T96 inny' end where art_id between 96111 and 96114");
+            var found = sv.ZwrocArtykulySzukaj(0, "%t96 szukaj%", 'B', "prefiks_indeks", true, 1, 1, 1, true, 0, prz, ke, kd, false, false)
+                .Select(r => r.Split('|')).OrderBy(r => r[0]).Select(r => string.Join("|", r[0], r[3], r[4], r[14], r[33])).ToArray();
+            Assert.Equal(new[] { "96112|T98LIST1|FILTR OLEJU T98|51.00|0.0000", "96114|T9SLIST3|Art LIST3|70.00|0.0000" }, found);
         }
         [Fact]
         public void OtherReadsAndWritesListsLostSalesSalesPriceWithHistoryAndExport()

@@ -195,6 +195,27 @@ namespace MotoDB.Tests.Documents
         }
 
         [Fact]
+        public void UncheckedPurchaseDocumentsOfContractorLoadWithTheirReceiptsByDeliveryKind()
+        {
+            var sv = new SVDokument();
+            Sql("delete from pozycja where doksp_id between 95170 and 95172; delete from dokument_sp where doksp_id between 95170 and 95172; delete from dokument_mag where dokmag_id between 95170 and 95173");
+            Sql(@"insert into dokument_sp(doksp_id, kontr_id, numer, rodzaj, status, filia_id, nr_dok_powiazanego) values
+                (95170, 95170, 'T95/D/1', 'D', 'W', 95, 'PzW 1/T95'), (95171, 95170, 'T95/D/2', 'D', 'W', 95, 'Pz 2/T95'), (95172, 95171, 'T95/D/3', 'D', 'W', 95, 'Pz 3/T95')");
+            Sql("insert into dokument_mag(dokmag_id, numer, rodzaj, status) values (95170, 'PzW 1/T95', 'W', 'Z'), (95171, 'Pz 2/T95', 'W', 'Z'), (95172, 'T95/A/1', 'A', 'Z'), (95173, 'Pz 3/T95', 'W', 'Z')");
+            Sql("insert into pozycja(doksp_id, dokmag_id, ilosc) values (95170, 95170, 1), (95171, 95171, 1), (95170, 95172, 1), (95172, 95173, 1)");
+            Func<bool, bool, string> load = (commission, normal) =>
+            {
+                var ds = sv.ZaladujNaglowekDokumentuSpMagDlaPzD(95170, 95, commission, normal);
+                return string.Join("|", new[] { "doksp_id", "dokmag_id", "dokmag_id" }.Select((c, i) =>
+                    string.Join(",", ds.Tables[i].Rows.Cast<System.Data.DataRow>().Select(r => r[c].ToString()).OrderBy(x => x))));
+            };
+            // Headers of the D documents, then their receipts (W) and their A documents.
+            Assert.Equal("95170,95171|95170,95171|95172", load(false, false));
+            Assert.Equal("95170|95170|95172", load(true, false));
+            Assert.Equal("95171|95171|", load(false, true));
+        }
+
+        [Fact]
         public void WzReportSumsUnbilledGrossPerTarget()
         {
             var sv = new SVDokument();
