@@ -22,9 +22,8 @@ namespace SelroTro.MotoDB.Import
         public override ImportPaymentsResponse.PostPaymentError ImportPayment(Devart.Data.PostgreSql.PgSqlConnection conn)
         {
             var optiSyncMappingRepository = new SelroTro.MotoDB.OptiSync.Repository.OptiSyncMappingRepository();
-            // The contractor id stays at -1 here, so this method always returns the not-exists
-            // error and the booking below is not reached.
-            var id = -1;
+            int.TryParse(this.ContractorCode, out int code);
+            var id = optiSyncMappingRepository.GetOptiSyncMappingData(global::OptiSync.Enums.MPInterface.AddContrahent, code)?.PbrId ?? -1;
 
             if (id == -1)
             {

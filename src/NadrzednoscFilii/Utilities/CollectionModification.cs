@@ -161,10 +161,14 @@ namespace SelroTro.MotoDB.NadrzednoscFilii.Utilities
             while (i < lookingArticles.Count)
             {
                 decimal.TryParse(lookingArticles[i][1], out decimal qty);
-                string lookingArticle = $"{lookingArticles[i][0]}|{qty}|{lookingArticles[i][2]}";
+                // What the branch's own stock covers goes on stock (and is taken from it), the rest
+                // to the parent branch.
+                ArticleAvailability art = result.FirstOrDefault(f => f?.PrefixIndex == lookingArticles[i][0]);
+                decimal own = Math.Min(qty, art?.ArtQuantity?.Branch ?? 0);
                 // Quantities for the same article prefix are summed into one key, and the qty part
                 // of that key is rebuilt each time.
-                onStock.AddOrUpdate(lookingArticle, qty);
+                if (own > 0) { art.AdjustQuantity(own); onStock.AddOrUpdate($"{lookingArticles[i][0]}|{own}|{lookingArticles[i][2]}", own); }
+                if (qty > own) noStock.AddOrUpdate($"{lookingArticles[i][0]}|{qty - own}|{lookingArticles[i][2]}", qty - own);
                 i++;
             }
         }

@@ -38,7 +38,7 @@ namespace MotoDB.Tests.CashPrintsMisc
         }
 
         [Fact]
-        public void OrderOfBranchWithParentIsCheckedAgainstBranchStockAndPassedOnWholly()
+        public void OrderOfBranchWithParentIsSplitBetweenBranchStockAndParent()
         {
             Seed();
             var repo = new BranchRepository();
@@ -47,15 +47,17 @@ namespace MotoDB.Tests.CashPrintsMisc
             Assert.Equal(99982, repo.GetMainBranchId(99981));
             Assert.Contains(repo.GetSelectedDateTimes(), t => t.BranchId == 99981 && t.DateTime.Value.TimeOfDay == new TimeSpan(12, 0, 0));
 
-            var lines = new List<string> { "CPB1|2|F", "CPB2|1|F" };
+            var lines = new List<string> { "CPB1|7|F", "CPB2|1|F" };
             var ppo = new PurchaseProductOnlineCommandExtension("FXB9", "CYB9", lines, false, "test", "", false, "127.0.0.1",
                 lines.Select((l, i) => new ReqOrder { Index = i, OrderLine = l }).ToList(), Guid.NewGuid().ToString());
             var log = new Log();
             var dec = new PurchaseProductOnlineDecorator(log, null, new IPv4Provider(), repo);
             var answer = dec.Handle(ppo, DateTime.Now);
-            // Both lines are on the branch's stock; the blocked customer gets stock and prices of each.
-            Assert.Equal(new[] { "CPB1|2|F", "CPB2|1|F" }, dec.OnStock.Keys);
-            Assert.Equal(new[] { "Z|5.0000|0|50.00|50.00|23", "Z|4.0000|0|20.00|20.00|23" }, answer);
+            // The branch's stock covers 5 of CPB1 and all of CPB2; the other 2 of CPB1 go to the parent.
+            // The blocked customer gets stock and prices of each part.
+            Assert.Equal(new[] { "CPB1|5.0000|F", "CPB2|1|F" }, dec.OnStock.Keys);
+            Assert.Equal(new[] { "CPB1|2.0000|F" }, dec.NoStock.Keys);
+            Assert.Equal(new[] { "Z|5.0000|0|50.00|50.00|23", "Z|4.0000|0|20.00|20.00|23", "Z|5.0000|0|50.00|50.00|23" }, answer);
             Assert.Empty(log.Errors);
         }
     
