@@ -533,14 +533,13 @@ namespace SelroTro.MotoDB
                             {
                                 decimal ilosc = sumaZrodel;
                                 var i = 0;
-                                // Each delivery is consumed whole in date order until the running
-                                // total reaches the entry quantity; e.g. shortfall 6 over
-                                // deliveries 4 and 5 writes 4 and 5, so the last source can exceed
-                                // what is needed. The total check above keeps the index in range.
+                                // Deliveries are consumed in date order, each for at most what the
+                                // entry still needs; e.g. shortfall 6 over deliveries 4 and 5
+                                // writes 4 and 2. The total check above keeps the index in range.
                                 while (ilosc < position.Amount)
                                 {
                                     var delivery = pozyczjeDostawDlaArt[i];
-                                    this.ZapiszZrodloSprzedazy(position.PositionId, delivery.PositionId, delivery.Date, delivery.Amount, 0, position.ArtId, conn);
+                                    this.ZapiszZrodloSprzedazy(position.PositionId, delivery.PositionId, delivery.Date, Math.Min(delivery.Amount, position.Amount - ilosc), 0, position.ArtId, conn);
                                     ilosc = ilosc + delivery.Amount;
                                     i = i + 1;
                                 }
@@ -617,7 +616,7 @@ namespace SelroTro.MotoDB
                             while (ilosc < position.Amount)
                             {
                                 var delivery = pozyczjeDostawDlaArt[i];
-                                this.ZapiszZrodloSprzedazy(position.PositionId, delivery.PositionId, delivery.Date, delivery.Amount, 0, position.ArtId, conn);
+                                this.ZapiszZrodloSprzedazy(position.PositionId, delivery.PositionId, delivery.Date, Math.Min(delivery.Amount, position.Amount - ilosc), 0, position.ArtId, conn);
                                 ilosc = ilosc + delivery.Amount;
                                 i = i + 1;
                             }

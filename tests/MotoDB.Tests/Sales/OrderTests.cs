@@ -113,6 +113,13 @@ namespace MotoDB.Tests.Sales
         }
 
         [Fact]
+        public void TheOnlineSupplierOfAnInterfaceIsItsContractor()
+        {
+            Exec("delete from dostawca_online where interfejs_id = 92001 or dos_id = 92001; insert into dostawca_online(dos_id, kontr_id, filia_id, interfejs_id) values (92001, 92002, 92, 92001)");
+            Assert.Equal(92002, new SVZamowienie().ZwrocKontrIdDlaInterfejsu(92001));
+        }
+
+        [Fact]
         public void OrderListsLocksNotesAndSupplierAnswers()
         {
             var sv = new SVZamowienie();

@@ -95,6 +95,21 @@ namespace MotoDB.Tests.Sales
         }
 
         [Fact]
+        public void ASaleBeyondTheOldestReceiptTakesFromTheNextOnlyWhatItStillNeeds()
+        {
+            Fixture();
+            const string receipts = "update pozycja set ilosc_na_stanie = 3, data_modyfikacji = '2024-01-02' where poz_id = 92201; update pozycja set ilosc_na_stanie = 10, data_modyfikacji = '2024-01-03' where poz_id = 92202";
+            Exec(@"delete from pozycja where doksp_id = 92290; insert into pozycja(poz_id, doksp_id, art_id, ilosc, status, nr_magazynu_poz) values (92290, 92290, 92001, 4, 'O', 92);" + receipts);
+            var sv = new SVPozycje();
+            // Receipts of 3 and 10, a sale of 4: 3 + 1, and the receipt of 10 keeps 9 (on both entries).
+            Assert.Empty(sv.SprawdzPrzypisanieZrodla(92290));
+            Exec(receipts);
+            Assert.Empty(sv.ZnajdzPrzypisanieZrodla(new System.Collections.Generic.List<SelroTro.MotoDB.Dtos.PositionSourceDto> { new SelroTro.MotoDB.Dtos.PositionSourceDto { PositionId = 92210, ArtId = 92001, Amount = 4, StoreId = 92 } }));
+            Assert.Equal("92210:92201:3.000|92210:92202:1.000|92290:92201:3.000|92290:92202:1.000", Scalar<string>("select string_agg(poz_id || ':' || pz_id || ':' || ilosc, '|' order by poz_id, pz_id) from pozycja_zrodlo where poz_id in (92210, 92290)"));
+            Assert.Equal(9m, Scalar<decimal>("select ilosc_na_stanie from pozycja where poz_id = 92202"));
+        }
+
+        [Fact]
         public void SourcesAreListedAndRemovedWhenTheLineIsCut()
         {
             Fixture();
