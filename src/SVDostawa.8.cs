@@ -315,9 +315,9 @@ namespace SelroTro.MotoDB {
             }
             int doksp_id = dokument.UtworzNowyDokumentSp(kontr_id, numer, '?', 0, DateTime.Now, nr_waluty, 1.0m, 0.0m, 0.0m, 0.0m, -1, DateTime.Now, 'N', uwagi, 'N', uzyt_id, 0, wartosc, "", 0, -1, 0.0m, "",filia_id, conn);
             // The positions move from the edited exchange to the new one before they are taken off
-            // stock.
+            // stock; a draft takes nothing off stock.
             PrzepnijPozycjeNaNowyDok(dokzt_id, doksp_id, conn);
-            sprzedaz.ZdejmijPozycjeZeStanuIZapiszDostawe(doksp_id, false, uzyt_id, conn);
+            if (!w_przygotowaniu) sprzedaz.ZdejmijPozycjeZeStanuIZapiszDostawe(doksp_id, false, uzyt_id, conn);
             numer_ZT = numer;
             return doksp_id;
         }

@@ -257,7 +257,7 @@ namespace SelroTro.MotoDB
 		/// Reserves an article on a reservation document: the quantity free in the warehouse
 		/// (stan_calkowity - stan_rezerwacji - stan_wz; all of it with force_issue or for a service)
 		/// becomes a line of dokmag_id and is added to stan_rezerwacji. With skads the part that is
-		/// not in stock goes to a waiting line of the contractor (kontr_id above 0). With check_reg
+		/// not in stock goes to a waiting line of the contractor (kontr_id above 0), also added to stan_rezerwacji. With check_reg
 		/// the article's regeneration article is reserved too and linked through reg_id. Returns
 		/// "poz_id|reserved quantity" and, when a waiting line was made, "poz_id|waiting quantity".
 		/// </summary>
@@ -302,6 +302,7 @@ namespace SelroTro.MotoDB
 				int dokOczek = JezeliNieIstniejeDokumentOczekujacyToStworzGo(uzyt_id, kontr_id, nr_waluty, nr_magazynu, filia_id, conn);
 				int pozOczek = svp.UtworzNowaPozycje(dokOczek, art_id, -1, reszta, 0m, cena, nrVat, rabat, sztywna_cena, -1m, DateTime.MinValue, -1,
 					uzyt_id, -1, 'O', docelowo, zmieniona_nazwa ?? "", 'W', nr_magazynu, 0, -1m, uwagi ?? "", -1m, -1m, srednia, cenaBezWyp, conn);
+				conn.Execute("update magazyn set stan_rezerwacji=stan_rezerwacji + :ile where nr_magazynu=:nrm and art_id=:aid", new { ile = reszta, nrm = nr_magazynu, aid = art_id });
 				wynik.Add(pozOczek + "|" + reszta);
 			}
 			if (check_reg && pozId > 0 && a["regeneracja_id"].IsNotEmpty() && a["regeneracja_id"].ToInt() > 0 && SprawdzKontroleReg(conn))
@@ -417,9 +418,10 @@ namespace SelroTro.MotoDB
 
 		/// <summary>
 		/// Puts each order line with IloscOczekujacychDoZalozenia above 0 as a waiting line on the
-		/// contractor's waiting document (in the main warehouse of its branch) at the customer price.
-		/// The new line id goes to PozId, and the line named by PozIdWiazanieOczek gets it in
-		/// poz_id_oczek. All in one transaction; false (and nothing kept) on any error.
+		/// contractor's waiting document (in the main warehouse of its branch) at the customer price,
+		/// its quantity added to stan_rezerwacji.
+		/// The new line id goes to PozId, and the line named by PozIdWiazanieOczek and the MM line
+		/// PozIdMM get it in poz_id_oczek. All in one transaction; false (and nothing kept) on any error.
 		/// </summary>
 		public bool ZalozRezerwacjeOczekujace(List<CLZamowienie> oczekujace, DataRow dr_kontr, bool odblok_gotowka, string uwagiMco, bool odbiorOsobisty, int login_id, out int dokMagIdOczek)
 		{
@@ -460,8 +462,11 @@ namespace SelroTro.MotoDB
 				zam.PozId = svp.UtworzNowaPozycje(dok, art.Rows[0]["art_id"].ToInt(), -1, zam.IloscOczekujacychDoZalozenia, 0m, zam.CenaKontrahent,
 					art.Rows[0]["nr_stawki_vat"].ToInt(), 0m, 'N', -1m, DateTime.MinValue, -1, uzyt, -1, 'O', zam.Docelowo[0], "", 'W', nrMag, 0, -1m,
 					uwagiMco ?? "", -1m, -1m, 0m, zam.CenaKontrahent, conn);
+				conn.Execute("update magazyn set stan_rezerwacji=stan_rezerwacji + :ile where nr_magazynu=:nrm and art_id=:aid", new { ile = zam.IloscOczekujacychDoZalozenia, nrm = nrMag, aid = art.Rows[0]["art_id"].ToInt() });
 				if (zam.PozIdWiazanieOczek > 0 && zam.PozIdWiazanieOczek != zam.PozId)
 					conn.Execute("update pozycja set poz_id_oczek=:o where poz_id=:p", new { o = zam.PozId, p = zam.PozIdWiazanieOczek });
+				if (zam.PozIdMM > 0)
+					PolaczPozycjeMMOczek(conn, zam.PozId, zam.PozIdMM);
 			}
 			if (dok > 0)
 			{
@@ -476,8 +481,9 @@ namespace SelroTro.MotoDB
 		/// <summary>
 		/// Places a rep/internet order: a reservation for the contractor in the main warehouse of
 		/// its branch, each line with IloscZamowionaMP (or else IloscZamawiana) reserved from the
-		/// free stock at the customer price (IloscZamowionaPH), and the rest put on waiting lines
-		/// (IloscOczekujacychDoZalozenia, PozId). The basket guid is tied to the reservation in
+		/// free stock at the customer price (IloscZamowionaPH), and the rest left to order from the
+		/// supplier (IloscDoZamowieniaMP); the caller books the waiting lines for what the supplier
+		/// sells. The basket guid is tied to the reservation in
 		/// dokument_mag_koszyk. One transaction; false on any error.
 		/// </summary>
 		public bool ZlozZamowieniePH(List<CLZamowienie> zamowienia, DataRow dr_kontr, bool odblok_czas, string adres, string guid, string uwagiMco,
@@ -488,6 +494,7 @@ namespace SelroTro.MotoDB
 				var ts = conn.BeginTransaction();
 				try
 				{
+					new SVCeny().PrzeliczCenyDlaKlienta(zamowienia, dr_kontr, true, ceny);
 					int kontr = dr_kontr["kontr_id"].ToInt(), filia = dr_kontr["filia_id"].ToInt(), waluta = dr_kontr["nr_waluty"].ToInt();
 					int nrMag = new SVMagazyn().ZwrocGlownyMagazynFilii(filia, conn);
 					int login = zamowienia.Select(z => z.LoginId).FirstOrDefault();
@@ -505,11 +512,9 @@ namespace SelroTro.MotoDB
 						zam.IloscZamowionaPH = decimal.Parse(r[1]);
 						if (int.Parse(r[0]) > 0)
 							zam.PozIdWiazanieOczek = int.Parse(r[0]);
-						zam.IloscOczekujacychDoZalozenia = ilosc - zam.IloscZamowionaPH;
 						// the shortfall is what the caller orders further from its supplier (MP)
-						zam.IloscDoZamowieniaMP = zam.IloscOczekujacychDoZalozenia;
+						zam.IloscDoZamowieniaMP = ilosc - zam.IloscZamowionaPH;
 					}
-					ZalozRezerwacjeOczekujace(zamowienia, dr_kontr, odblok_czas, uwagiMco, odbiorOsobisty, login, conn);
 					if (odblok_czas)
 						UstawOdblokCzasoweNaRezerwacji(rez, conn);
 					new DokumentMagazynowyService(new WarehouseDocumentRepository(conn), new DatabaseTimeProvider(conn)).ZaktualizujInformacjeDotyczaceOdbioruOsobistego(rez, odbiorOsobisty);
@@ -529,15 +534,17 @@ namespace SelroTro.MotoDB
 		}
 
 		/// <summary>
-		/// For a branch that orders from its parent branch: the waiting part of each line
-		/// (IloscOczekujacychDoZalozenia) is put on a transfer (MM) in preparation from the parent's
-		/// main warehouse (the branch of the technical contractor drKontrTech) to this branch's main
-		/// warehouse, and each waiting line is linked to its MM line. False when a line got no MM line.
+		/// For a branch that orders from its parent branch: what the branch's own stock lacks
+		/// (IloscDoZamowieniaMP) is put on a transfer (MM) in preparation, for the technical contractor
+		/// drKontrTech, from the parent's main warehouse (its branch) to this branch's main warehouse;
+		/// UtworzMMPrzygotowanie leaves the covered part in IloscOczekujacychDoZalozenia and the rest in
+		/// IloscDoZamowieniaMP. The caller books the waiting lines, which links each MM line (PozIdMM)
+		/// to its waiting line. False when a line got no MM line.
 		/// </summary>
 		public bool ZlozZamowieniePHFiliaNadrzedna(List<CLZamowienie> zamowienia, DataRow drKontrTech, bool odblok_czas, string adres, string guid,
 			string uwagiMco, bool odbiorOsobisty, int kontr_id_techWiodaca, int filia_id)
 		{
-			var doMM = zamowienia.Where(z => z.IloscOczekujacychDoZalozenia > 0 && z.PozId > 0).ToList();
+			var doMM = zamowienia.Where(z => z.IloscDoZamowieniaMP > 0).ToList();
 			if (doMM.Count == 0)
 				return true;
 			using (var conn = GetConnectionPostG())
@@ -548,18 +555,10 @@ namespace SelroTro.MotoDB
 					var svMag = new SVMagazyn();
 					int filiaNadrz = drKontrTech["filia_id"].ToInt();
 					int magZrodlo = svMag.ZwrocGlownyMagazynFilii(filiaNadrz, conn), magDocel = svMag.ZwrocGlownyMagazynFilii(filia_id, conn);
-					foreach (var z in doMM)
-					{
-						z.PozIdMM = 0;
-						z.IloscZamowionaPH = 0;
-						z.IloscZamawiana = z.IloscOczekujacychDoZalozenia;
-					}
-					new MaterialMovment.MaterialMovmentBase().UtworzMMPrzygotowanie(conn, magZrodlo, magDocel, filiaNadrz, filia_id, kontr_id_techWiodaca, doMM, false,
+					new MaterialMovment.MaterialMovmentBase().UtworzMMPrzygotowanie(conn, magZrodlo, magDocel, filiaNadrz, filia_id, drKontrTech["kontr_id"].ToInt(), doMM, false,
 						doMM[0].LoginId);
 					if (doMM.Any(z => z.PozIdMM <= 0))
 						throw new Exception("Nie utworzono pozycji MM dla wszystkich oczekujących");
-					foreach (var z in doMM)
-						PolaczPozycjeMMOczek(conn, z.PozId, z.PozIdMM);
 					ts.Commit();
 					return true;
 				}
@@ -762,7 +761,7 @@ namespace SelroTro.MotoDB
 
 		/// <summary>
 		/// Cancels a sales document on the caller's connection: status 'S' and the cancelled flag
-		/// (znacznik 4), remarks kept. Its lines leave it: the warehouse documents they came from are
+		/// (znacznik 4), remarks kept. Its lines leave it: a WZ line's stock leaves stan_wz and its receipt sources get it back, the warehouse documents they came from are
 		/// freed and summed again, and with utworz_rezerwacje the goods are put back on a new
 		/// reservation of the contractor (its ids are returned). For an invoice made from a receipt
 		/// (faktura_paragonowa) the receipt is unlinked and keeps its lines.
@@ -777,11 +776,18 @@ namespace SelroTro.MotoDB
 			else
 			{
 				var poz = Tabela(conn, @"select p.poz_id, p.art_id, p.ilosc, p.cena, p.rabat_procentowy, p.zmieniona_nazwa, p.sztywna_cena, p.docelowo, p.dokmag_id,
-					coalesce(p.nr_magazynu_poz, dm.nr_magazynu) as nr_magazynu from pozycja p left join dokument_mag dm on dm.dokmag_id=p.dokmag_id
-					where p.doksp_id=:did and p.status='O' order by p.poz_id", "did", doksp_id_anul);
+					coalesce(p.nr_magazynu_poz, dm.nr_magazynu) as nr_magazynu, dm.rodzaj as rodzaj_mag, a.rodzaj as rodzaj_art from pozycja p left join dokument_mag dm on dm.dokmag_id=p.dokmag_id
+					left join artykul a on a.art_id=p.art_id where p.doksp_id=:did and p.status='O' order by p.poz_id", "did", doksp_id_anul);
 				int rez = 0;
 				foreach (DataRow r in poz.Rows)
 				{
+					if (r["rodzaj_mag"].ToString() == "W")
+					{
+						if (r["rodzaj_art"].ToString() != "U")
+							UsunRezerwacjeArtykuluNaMagazynie(new[] { ZbudujStringDoListy(r["art_id"].ToString(), r["nr_magazynu"].ToString(), r["ilosc"].ToDecimal().ToString(System.Globalization.CultureInfo.InvariantCulture), "W", "0") },
+								uzyt_id, sposob_podsumowania, filia_id, false, conn);
+						new SVPozycje().UsunZrodloSprzedazy(r["poz_id"].ToInt(), conn);
+					}
 					if (!utworz_rezerwacje)
 						continue;
 					if (rez == 0)

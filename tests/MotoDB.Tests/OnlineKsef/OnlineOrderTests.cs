@@ -25,7 +25,7 @@ namespace MotoDB.Tests.OnlineKsef
 
         static void Seed()
         {
-            Db.Exec(@"delete from kontrahent where kontr_id = 97800; delete from s_filia where filia_id = 9781; delete from s_magazyn where nr_magazynu = 9781;
+            Db.Exec(@"delete from kontrahent where kontr_id = 97800; delete from s_filia where filia_id = 9781; delete from s_magazyn where nr_magazynu = 9781; delete from filia_kontrahent_tech where filia_id = 9781;
                 delete from magazyn where art_id = 97801; delete from artykul where art_id = 97801;
                 delete from s_stawka_vat where nr_stawki_vat = 97; delete from s_waluta where nr_waluty = 97;
                 insert into s_stawka_vat(nr_stawki_vat, procent_vat, oznaczenie) values (97, 23, '23%');
@@ -79,7 +79,10 @@ namespace MotoDB.Tests.OnlineKsef
             Seed();
             Db.Exec(@"update kontrahent set rodzaj_blokady = 'O' where kontr_id = 97800;
                 delete from dostawca_online where kontr_id = 97801; delete from kontrahent where kontr_id = 97801; delete from zamowienie where kontr_id = 97801;
-                insert into kontrahent(kontr_id, skrot, nazwa, aktywny) values (97801, 'DOST97', 'Dostawca online 97', 'T');");
+                insert into kontrahent(kontr_id, skrot, nazwa, aktywny) values (97801, 'DOST97', 'Dostawca online 97', 'T');
+                delete from pozycja where art_id = 97801; delete from dokument_mag where kontr_id = 97800;
+                delete from kurs where id_tabeli = 97801; delete from tabela_kursow where id_tabeli = 97801;
+                insert into tabela_kursow(id_tabeli, rodzaj, numer_tabeli, data_obowiazywania) values (97801, 'B', 'B97', current_date); insert into kurs(id_tabeli, nr_waluty, kurs) values (97801, 97, 1);");
             string auto = Db.Scalar<string>("select online_suppliers_auto_order from ustawienia limit 1");
             using (var ws = new Stubs.WSMotoKlient.WSMotoKlientStandIn())
             {
@@ -98,11 +101,54 @@ namespace MotoDB.Tests.OnlineKsef
                     var f = Assert.Single(answer).Split('|');
                     // 3 reserved from stock here, 2 bought from the supplier (its stock 10 -> 8), one purchase order to it
                     Assert.Equal((3m, 2m), (decimal.Parse(f[3], System.Globalization.CultureInfo.InvariantCulture), decimal.Parse(f[4], System.Globalization.CultureInfo.InvariantCulture)));
+                    // at the customer's price; the 2 bought wait on one waiting line, booked once
+                    Assert.Equal("100", f[1]);
+                    Assert.Equal("O:2:100|X:3:100", Db.Scalar<string>(@"select string_agg(rodzaj || ':' || trim_scale(n) || ':' || c, '|' order by rodzaj) from (select d.rodzaj, sum(p.ilosc) n, string_agg(distinct trim_scale(p.cena)::text, ',') c
+                        from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where p.art_id = 97801 and d.kontr_id = 97800 group by d.rodzaj) x"));
                     Assert.Equal(1, Db.Scalar<int>("select count(*) from zamowienie where kontr_id = 97801"));
                     Assert.Equal(8m, art.Stan);
                 }
-                finally { Db.Exec("update ustawienia set online_suppliers_auto_order = @auto", new { auto }); }
+                finally { Db.Exec("update ustawienia set online_suppliers_auto_order = @auto; delete from kurs where id_tabeli = 97801; delete from tabela_kursow where id_tabeli = 97801", new { auto }); }
             }
         }
-    }
+    
+        [Fact]
+        public void An_order_of_a_branch_with_a_parent_takes_the_rest_from_the_parents_stock_on_a_transfer()
+        {
+            Seed();
+            Db.Exec(@"update kontrahent set rodzaj_blokady = 'O' where kontr_id = 97800; update magazyn set stan_calkowity = 2 where art_id = 97801;
+                delete from pozycja where art_id = 97801; delete from dokument_mag where kontr_id = 97800; delete from dokument_sp where kontr_id = 97803; delete from dostawca_online where kontr_id = 97801;
+                delete from kurs where id_tabeli = 97801; delete from tabela_kursow where id_tabeli = 97801;
+                insert into tabela_kursow(id_tabeli, rodzaj, numer_tabeli, data_obowiazywania) values (97801, 'B', 'B97', current_date); insert into kurs(id_tabeli, nr_waluty, kurs) values (97801, 97, 1);
+                delete from kontrahent where kontr_id = 97803; delete from s_filia where filia_id = 9782; delete from s_magazyn where nr_magazynu = 9782;
+                insert into s_filia(filia_id, nazwa, num_id) values (9782, 'F9782', 97802);
+                delete from dokumenty_numeracja where num_id = 97802; insert into dokumenty_numeracja(rodzaj, format, zerowanie, numer, num_id) values ('M', 'M97 {NR}', 'N', 0, 97802);
+                insert into s_magazyn(nr_magazynu, nazwa, filia_id, glowny_dla_filii) values (9782, 'M9782', 9782, 'T');
+                insert into magazyn(art_id, nr_magazynu, stan_calkowity) values (97801, 9782, 10);
+                insert into kontrahent(kontr_id, skrot, nazwa, aktywny, filia_id, nr_waluty, rodzaj_kraj, skonto_internet, wyliczanie_ujemnego_rabatu)
+                    values (97803, 'TECH97', 'Filia 9781 u nadrzednej', 'T', 9782, 97, 'K', 0, 'N');
+                insert into filia_kontrahent_tech(filia_id, filia_id_nadrzedna, kontr_id) values (9781, 9782, 97803);");
+            string auto = Db.Scalar<string>("select online_suppliers_auto_order from ustawienia limit 1");
+            Db.Exec("update ustawienia set online_suppliers_auto_order = 'T'");
+            try
+            {
+                var log = new HostLog();
+                var answer = new PurchaseProductsOnlineCommandHandler(log, null, new IPv4Provider()).Handle(
+                    new PurchaseProductsOnlineCommand("FX97", "CY97", new List<string> { "ON97A|5|F", "GUID|g97803|G" }, false, "test", "", false, "127.0.0.1"));
+                Assert.True(log.Errors.Count == 0, string.Join("\n", log.Errors));
+                // 2 reserved at the branch, 3 on a transfer in preparation from the parent's main warehouse (reserved there),
+                // the 3 waiting at the branch once, on one line that the transfer line points to
+                var f = Assert.Single(answer).Split('|');
+                Assert.Equal((5m, 0m), (decimal.Parse(f[3], System.Globalization.CultureInfo.InvariantCulture), decimal.Parse(f[4], System.Globalization.CultureInfo.InvariantCulture)));
+                Assert.Equal("O:3|X:2", Db.Scalar<string>(@"select string_agg(d.rodzaj || ':' || trim_scale(p.ilosc), '|' order by d.rodzaj)
+                    from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where p.art_id = 97801 and d.kontr_id = 97800"));
+                Assert.Equal("3:9782:Z:true", Db.Scalar<string>(@"select trim_scale(p.ilosc) || ':' || p.nr_magazynu_poz || ':' || d.status || ':' || (p.poz_id_oczek = o.poz_id)
+                    from pozycja p join dokument_sp d on d.doksp_id = p.doksp_id and d.rodzaj = 'M' and d.kontr_id = 97803,
+                    pozycja o join dokument_mag od on od.dokmag_id = o.dokmag_id and od.rodzaj = 'O' where p.art_id = 97801 and o.art_id = 97801"));
+                // reserved: the branch 2 + 3 waiting, the parent 3 for the transfer
+                Assert.Equal("9781:5|9782:3", Db.Scalar<string>("select string_agg(nr_magazynu || ':' || trim_scale(stan_rezerwacji), '|' order by nr_magazynu) from magazyn where art_id = 97801"));
+            }
+            finally { Db.Exec("update ustawienia set online_suppliers_auto_order = @auto; delete from filia_kontrahent_tech where filia_id = 9781; delete from kurs where id_tabeli = 97801; delete from tabela_kursow where id_tabeli = 97801", new { auto }); }
+        }
+}
 }

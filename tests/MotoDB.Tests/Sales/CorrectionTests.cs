@@ -58,15 +58,18 @@ namespace MotoDB.Tests.Sales
         public void CancellingAnInvoiceFreesItsWzAndReservesTheGoodsAgain()
         {
             Base();
-            Exec(@"delete from pozycja where doksp_id = 92900 or dokmag_id = 92900 or dokmag_id in (select dokmag_id from dokument_mag where kontr_id = 92001 and rodzaj = 'X');
+            Exec(@"delete from pozycja_zrodlo where pz_id = 92901; delete from pozycja where poz_id = 92901;
+                   delete from pozycja where doksp_id = 92900 or dokmag_id = 92900 or dokmag_id in (select dokmag_id from dokument_mag where kontr_id = 92001 and rodzaj = 'X');
                    delete from dokument_mag where dokmag_id = 92900 or (kontr_id = 92001 and rodzaj = 'X'); delete from dokument_sp where doksp_id = 92900;
                    insert into dokumenty_numeracja(rodzaj, numer, format, num_id, zerowanie) select 'X', 0, 'RZ/{NR}', 0, 'N'
                        where not exists (select 1 from dokumenty_numeracja where rodzaj = 'X' and num_id = 0);
-                   update magazyn set stan_calkowity = 10, stan_rezerwacji = 0, stan_wz = 0 where art_id = 92001 and nr_magazynu = 92;
+                   update magazyn set stan_calkowity = 10, stan_rezerwacji = 0, stan_wz = 2 where art_id = 92001 and nr_magazynu = 92;
                    insert into dokument_sp(doksp_id, numer, rodzaj, status, kontr_id, kurs, skonto, nr_waluty, filia_id, uwagi) values (92900, 'F/92/9', 'F', 'W', 92001, 1, 0, 1, 92, 'u');
                    insert into dokument_mag(dokmag_id, numer, rodzaj, status, kontr_id, filia_id, nr_magazynu, kurs, dok_sprzedazy, docelowo) values (92900, 'WZ/92/9', 'W', 'W', 92001, 92, 92, 1, 'T', 'F');
                    insert into pozycja(dokmag_id, doksp_id, art_id, ilosc, cena, nr_stawki_vat, rabat_procentowy, sztywna_cena, status, docelowo, nr_magazynu_poz, zmieniona_nazwa, zrodlo) values
-                       (92900, 92900, 92001, 2, 10, 92, 0, 'N', 'O', 'F', 92, '', 'W')");
+                       (92900, 92900, 92001, 2, 10, 92, 0, 'N', 'O', 'F', 92, '', 'W');
+                   insert into pozycja(poz_id, art_id, ilosc, ilosc_na_stanie, status) values (92901, 92001, 10, 8, 'O');
+                   insert into pozycja_zrodlo(poz_id, pz_id, ilosc) select poz_id, 92901, 2 from pozycja where doksp_id = 92900");
             int[] rez = new SVSprzedaz().AnulujDokumentSp(92900, "F/92/9", 92001, "anulowana", 0, 92, 1, true, false, out var zwroty);
             Assert.NotNull(rez);
             Assert.Equal("S|4|anulowana", Scalar<string>("select status || '|' || (znacznik & 4) || '|' || uwagi from dokument_sp where doksp_id = 92900"));
@@ -74,7 +77,9 @@ namespace MotoDB.Tests.Sales
             Assert.Equal("N", Scalar<string>("select dok_sprzedazy from dokument_mag where dokmag_id = 92900"));
             // The goods go back on a new reservation of the customer.
             Assert.Equal(2m, Scalar<decimal>("select sum(p.ilosc) from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where d.dokmag_id = :r and d.rodzaj = 'X' and p.art_id = 92001", new { r = rez.Single() }));
-            Assert.Equal(2m, Scalar<decimal>("select stan_rezerwacji from magazyn where art_id = 92001 and nr_magazynu = 92"));
+            // Reserved once, no longer issued; the receipt gets its 2 back.
+            Assert.Equal("10|2|0", Scalar<string>("select trim_scale(stan_calkowity) || '|' || trim_scale(stan_rezerwacji) || '|' || trim_scale(stan_wz) from magazyn where art_id = 92001 and nr_magazynu = 92"));
+            Assert.Equal("10|0", Scalar<string>("select trim_scale(ilosc_na_stanie) || '|' || (select count(*) from pozycja_zrodlo where pz_id = 92901) from pozycja where poz_id = 92901"));
         }
 }
 }

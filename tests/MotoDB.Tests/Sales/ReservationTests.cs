@@ -56,17 +56,43 @@ namespace MotoDB.Tests.Sales
             Exec(@"delete from pozycja where dokmag_id in (select dokmag_id from dokument_mag where kontr_id = 92001 and rodzaj = 'O'); delete from dokument_mag where kontr_id = 92001 and rodzaj = 'O';
                    update kontrahent set filia_id = 92, nr_waluty = 1 where kontr_id = 92001; update artykul set nr_cyvedor = 'CY92A' where art_id = 92001;
                    insert into dokumenty_numeracja(rodzaj, numer, format, num_id, zerowanie) select 'O', 0, 'OCZ/{NR}', 0, 'N'
-                       where not exists (select 1 from dokumenty_numeracja where rodzaj = 'O' and num_id = 0)");
+                       where not exists (select 1 from dokumenty_numeracja where rodzaj = 'O' and num_id = 0);
+                   update magazyn set stan_rezerwacji = 2 where art_id = 92001 and nr_magazynu = 92");
             var dr = new SVKontrahent().ZaladujKontrahenta(92001).Rows[0];
-            var zam = new SelroTro.MotoDB.Cls.CLZamowienie { NrCyvedor = "CY92A", IloscOczekujacychDoZalozenia = 2, CenaKontrahent = 15m, Docelowo = "F" };
+            var zam = new SelroTro.MotoDB.Cls.CLZamowienie { NrCyvedor = "CY92A", IloscOczekujacychDoZalozenia = 5, CenaKontrahent = 15m, Docelowo = "F" };
             var missing = new SelroTro.MotoDB.Cls.CLZamowienie { NrCyvedor = "NIE-MA-92", IloscOczekujacychDoZalozenia = 1 };
             var sv = new SVSprzedaz();
             Assert.True(sv.ZalozRezerwacjeOczekujace(new System.Collections.Generic.List<SelroTro.MotoDB.Cls.CLZamowienie> { zam, missing }, dr, false, "mco", false, 1),
                 Scalar<string>("select opis from log_bledow where funkcja = 'ZalozRezerwacjeOczekujace' order by data desc limit 1"));
-            Assert.Equal("2.000|15.0000|92|O", Scalar<string>("select p.ilosc || '|' || p.cena || '|' || p.nr_magazynu_poz || '|' || d.rodzaj from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where p.poz_id = :p", new { p = zam.PozId }));
+            Assert.Equal("5.000|15.0000|92|O", Scalar<string>("select p.ilosc || '|' || p.cena || '|' || p.nr_magazynu_poz || '|' || d.rodzaj from pozycja p join dokument_mag d on d.dokmag_id = p.dokmag_id where p.poz_id = :p", new { p = zam.PozId }));
             Assert.Equal(0, missing.PozId);
+            // The waiting line counts in the reserved stock until it is deleted.
+            Assert.Equal(7m, Scalar<decimal>("select stan_rezerwacji from magazyn where art_id = 92001 and nr_magazynu = 92"));
             Assert.True(new SVPozycje().UsunPozycjeOczekujaca(zam.PozId, 1, 0, 92));
             Assert.Equal(0, Scalar<int>("select count(*) from pozycja where poz_id = :p", new { p = zam.PozId }));
+            Assert.Equal(2m, Scalar<decimal>("select stan_rezerwacji from magazyn where art_id = 92001 and nr_magazynu = 92"));
+        }
+
+        [Fact]
+        public void ReservationBeyondFreeStockPutsTheRestOnAReservedWaitingLine()
+        {
+            Base();
+            Exec(@"delete from pozycja where dokmag_id in (select dokmag_id from dokument_mag where kontr_id = 92001 and rodzaj in ('O', 'X')); delete from dokument_mag where kontr_id = 92001 and rodzaj in ('O', 'X');
+                   insert into dokumenty_numeracja(rodzaj, numer, format, num_id, zerowanie) select r, 0, r || '/{NR}', 0, 'N' from unnest(array['X', 'O']) r
+                       where not exists (select 1 from dokumenty_numeracja where rodzaj = r and num_id = 0);
+                   update magazyn set stan_calkowity = 3, stan_wz = 0 where art_id = 92001 and nr_magazynu = 92");
+            using (var c = new SVDBManager().GetConnectionPostG())
+            {
+                var repo = new SelroTro.MotoDB.Sprzedaz.RezerwacjaRepozytorium(c, new SVSprzedaz());
+                int rez = repo.UtworzNowaRezerwacje(92, 92001, false, 1, 1m, 1, 92, -1, 'F');
+                var r = repo.RezerwacjaArtykuluNaMagazynie(new SelroTro.Ogolne.Abstractions.Sprzedaz.Parameters.RezerwacjaArtykuluNaMagazynieParams
+                    { ArtykulId = 92001, FiliaId = 92, KontrahentId = 92001, Ilosc = 5, CenaNetto = 10, CenaNettoWalutaDomyslna = 10, RezerwacjaId = rez, NrMagazynu = 92, NrWalutyRezerwacji = 1, UzytkownikId = 1, NazwaArtykulu = "",
+                      DocelowyTypDokumentuSprzedazy = SelroTro.Ogolne.Abstractions.Sprzedaz.Parameters.RezerwacjaDocelowyTypDokumentu.FV });
+                Assert.Equal(3m, r.PozycjaIlosc);
+                Assert.Equal(2m, Scalar<decimal>("select ilosc from pozycja where poz_id = :p", new { p = r.PozycjaOczekujacaId }));
+            }
+            // 3 reserved from stock and 2 on the waiting line.
+            Assert.Equal(5m, Scalar<decimal>("select stan_rezerwacji from magazyn where art_id = 92001 and nr_magazynu = 92"));
         }
 
         [Fact]
