@@ -15,3 +15,6 @@ CREATE TABLE mbiz.dokument_mag (
     id_powiazanego integer, zafiskalizowany varchar(1) DEFAULT 'N', sprawdzona_mag varchar(1) DEFAULT 'N', sprawdzona_pm varchar(1) DEFAULT 'N',
     pomijany_rotacja varchar(1) DEFAULT 'N', external_id varchar(100)
 );
+-- Partial inventory links warehouse (dokmag_id) and sales (doksp_id) documents by id alone
+-- (remanent_cz_dokumenty_powiazanie.dokument_id), so the two id ranges must not meet.
+ALTER SEQUENCE mbiz.dokument_mag_dokmag_id_seq RESTART WITH 50000000;

@@ -27,13 +27,12 @@ namespace Stubs.WSMotoKlient
             public string Pin;
             public readonly Dictionary<string, decimal> Komis = new Dictionary<string, decimal>();   // article no. -> quantity
             public readonly Dictionary<string, decimal> Ceny = new Dictionary<string, decimal>();    // article no. -> net price
-            public readonly List<string> Skasowane = new List<string>();                             // "nr|ilosc" not yet handed over
+            public readonly List<string> Skasowane = new List<string>();                             // "nr|quantity still counted" not yet handed over
             public readonly List<(string Numer, int PzkId, bool Pobrana)> Faktury = new List<(string, int, bool)>();
         }
 
         readonly Dictionary<string, Article> _articles = new Dictionary<string, Article>();
         readonly Dictionary<string, Client> _clients = new Dictionary<string, Client>();
-        int _pzkId = 1000;
 
         public WSMotoKlientStandIn(string url = "http://127.0.0.1:0/MotoBiznesWS/WSMotoKlient.asmx")
             : base("http://parts-wholesale.example/", url) { }
@@ -67,7 +66,7 @@ namespace Stubs.WSMotoKlient
                 var c = _clients[fiks + "/" + cyvedor];
                 if (Qty(c, nr) < ilosc) throw new InvalidOperationException("Not enough on consignment: " + nr);
                 c.Komis[nr] = Qty(c, nr) - ilosc;
-                c.Skasowane.Add(nr + "|" + ilosc.ToString(CultureInfo.InvariantCulture));
+                c.Skasowane.Add(nr + "|" + c.Komis[nr].ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -116,29 +115,12 @@ namespace Stubs.WSMotoKlient
                     var c = Auth(req);
                     return new[] { R("ZwrocWartoscKomisuResult", Dec(c.Komis.Sum(kv => kv.Value * c.Ceny[kv.Key]))) };
                 }
-                case "ZwrocWszystkiePozycjeKomisowe":
-                    return new[] { R("ZwrocWszystkiePozycjeKomisoweResult", Auth(req).Komis.Where(kv => kv.Value > 0)
-                        .Select(kv => kv.Key + "|" + kv.Value.ToString(CultureInfo.InvariantCulture)).ToArray()) };
                 case "ZwrocSkasowanePozycjeKomis":
                 {
                     var c = Auth(req);
                     var list = c.Skasowane.ToArray();
                     c.Skasowane.Clear();
                     return new[] { R("ZwrocSkasowanePozycjeKomisResult", list) };
-                }
-                case "ZafakturujSprzedazKomisowa":
-                {
-                    // Sold consignment lines "nr|ilosc" leave the consignment and make one invoice, not yet downloaded.
-                    var c = Auth(req);
-                    var lines = Arr(req, "pozycje").Select(p => p.Split('|'))
-                        .Select(p => (Nr: p[0], Ilosc: decimal.Parse(p[1], CultureInfo.InvariantCulture))).ToList();
-                    var missing = lines.FirstOrDefault(l => Qty(c, l.Nr) < l.Ilosc);
-                    if (missing.Nr != null) return new[] { R("ZafakturujSprzedazKomisowaResult", "BLAD|" + missing.Nr) };
-                    foreach (var l in lines) c.Komis[l.Nr] -= l.Ilosc;
-                    int pzk = ++_pzkId;
-                    string numer = "FK/" + pzk + "/" + DateTime.Today.Year;
-                    c.Faktury.Add((numer, pzk, false));
-                    return new[] { R("ZafakturujSprzedazKomisowaResult", numer) };
                 }
                 case "ZwrocNiepobraneFakturyKomisowe":
                     return new[] { R("ZwrocNiepobraneFakturyKomisoweResult",

@@ -59,8 +59,9 @@ namespace MotoDB.Tests.Deliveries
             Assert.Equal(12m, Scalar<decimal>("select ilosc_w_dostawie from pozycja where poz_id = :poz", new { poz }));
             Assert.False(sv.ZmienIloscPlus(-98501, 2, Uzyt));
             Assert.True(sv.UstawZnacznikSprawdzonejDostawy(pzd, Uzyt, "P", "TNN"));
-            Assert.Equal("N|P", Scalar<string>("select sprawdzona_mag || '|' || sprawdzona_pm from dokument_sp where doksp_id = :pzd", new { pzd }));
-            Assert.Equal("TNN", sv.SprawdzZnacznikSprawdzonejDostawy(pzd).Single().Split('|')[3]);
+            Assert.True(sv.UstawZnacznikSprawdzonejDostawy(pzd, Uzyt, "M", ""));
+            Assert.Equal("M|P", Scalar<string>("select sprawdzona_mag || '|' || sprawdzona_pm from dokument_sp where doksp_id = :pzd", new { pzd }));
+            Assert.Equal("M:,P:TNN", string.Join(",", sv.SprawdzZnacznikSprawdzonejDostawy(pzd).Select(r => r.Split('|')).Select(f => f[2] + ":" + f[3]).OrderBy(x => x)));
         }
     
         [Fact]

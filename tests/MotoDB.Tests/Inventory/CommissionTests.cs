@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using SelroTro.MotoDB;
-using SelroTro.MotoDB.WSMotoKlientRef;
 using Stubs.WSMotoKlient;
 using Xunit;
 
@@ -84,17 +83,23 @@ namespace MotoDB.Tests.Inventory
             var k = new SVKomis();
             using (var ws = new WSMotoKlientStandIn())
             {
-                ws.AddClient("F946", "CYV946", "pin946");
-                ws.PutOnConsignment("F946", "CYV946", "I4I94051", 3, 10m);
-                Assert.Equal(30m, decimal.Parse(k.ZwrocWartoscKomisu("F946", "CYV946", "pin946", ws.BaseAddress), CultureInfo.InvariantCulture));
+                var klient = ws.AddClient("F946", "CYV946", "pin946");
+                ws.PutOnConsignment("F946", "CYV946", "I4I94051", 10, 10m);
+                Assert.Equal(100m, decimal.Parse(k.ZwrocWartoscKomisu("F946", "CYV946", "pin946", ws.BaseAddress), CultureInfo.InvariantCulture));
                 Assert.Equal("", k.ZwrocWartoscKomisu("F946", "CYV946", "zly", ws.BaseAddress));
 
                 Assert.Empty(k.PobierzNumeryFA("F946", "CYV946", "pin946", ws.BaseAddress));
-                var numer = new WSMotoKlient { Url = ws.Url }.ZafakturujSprzedazKomisowa("F946", "CYV946", "pin946", new[] { "I4I94051|2" });
+                klient.Faktury.Add(("FK/94051", 94051, false));
                 var fa = Assert.Single(k.PobierzNumeryFA("F946", "CYV946", "pin946", ws.BaseAddress));
-                Assert.Equal(numer, fa["NUMER"]);
+                Assert.Equal("FK/94051", fa["NUMER"]);
 
-                Assert.Null(k.SprawdzSkasowanePozycje(ws.BaseAddress, 946, "F946", "CYV946", "pin946", out var ok));
+                // 10 here; the centre removes 3 and still counts 7
+                Db.Exec("update pozycja set ilosc_na_stanie = 10 where poz_id = 94051; update magazyn set stan_calkowity = 10 where art_id = 94051");
+                ws.DeleteFromConsignment("F946", "CYV946", "I4I94051", 3);
+                Assert.Empty(k.SprawdzSkasowanePozycje(ws.BaseAddress, 946, "F946", "CYV946", "pin946", out var ok));
+                Assert.True(ok);
+                Assert.Equal("7:7", Db.Scalar<string>("select round(p.ilosc_na_stanie) || ':' || round(m.stan_calkowity) from pozycja p join magazyn m on m.art_id = p.art_id where p.poz_id = 94051"));
+                Assert.Null(k.SprawdzSkasowanePozycje(ws.BaseAddress, 946, "F946", "CYV946", "pin946", out ok));
                 Assert.True(ok);
                 Assert.Null(k.PobierzNumeryFA("F946", "CYV946", "zly", ws.BaseAddress));
             }

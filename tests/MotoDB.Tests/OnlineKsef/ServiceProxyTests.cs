@@ -18,22 +18,21 @@ namespace MotoDB.Tests.OnlineKsef
             using (var ws = WSMotoKlientStandIn.StartAtSetting())
             {
                 var proxy = new WSMotoKlient();
-                ws.AddClient("F1", "9001", "pin");
+                var klient = ws.AddClient("F1", "9001", "pin");
                 ws.PutOnConsignment("F1", "9001", "A100", 4, 12.5m);
                 ws.PutOnConsignment("F1", "9001", "B200", 1, 3m);
                 Assert.Equal("53.00", proxy.ZwrocWartoscKomisu("F1", "9001", "pin"));
 
-                string nr = proxy.ZafakturujSprzedazKomisowa("F1", "9001", "pin", new[] { "A100|3" });
-                Assert.StartsWith("BLAD|B200", proxy.ZafakturujSprzedazKomisowa("F1", "9001", "pin", new[] { "B200|2" }));
+                string nr = "FK/1";
+                klient.Faktury.Add((nr, 1, false));
                 var fa = proxy.ZwrocNiepobraneFakturyKomisowe("F1", "9001", "pin");
                 Assert.Equal(nr, Assert.Single(fa).Split('|')[0]);
                 proxy.PotwierdzenieOdbioruDokumentu(nr, "9001", "F1", "pin");
                 Assert.Empty(proxy.ZwrocNiepobraneFakturyKomisowe("F1", "9001", "pin"));
 
                 ws.DeleteFromConsignment("F1", "9001", "B200", 1);
-                Assert.Equal(new[] { "B200|1" }, proxy.ZwrocSkasowanePozycjeKomis("F1", "9001", "pin"));
+                Assert.Equal(new[] { "B200|0" }, proxy.ZwrocSkasowanePozycjeKomis("F1", "9001", "pin"));
                 Assert.Empty(proxy.ZwrocSkasowanePozycjeKomis("F1", "9001", "pin"));
-                Assert.Equal(new[] { "A100|1" }, proxy.ZwrocWszystkiePozycjeKomisowe("F1", "9001", "pin"));
 
                 Assert.Throws<SoapException>(() => proxy.ZwrocWartoscKomisu("F1", "9001", "wrong"));
             }
