@@ -111,7 +111,7 @@ namespace MotoDB.Tests.OnlineKsef
                 finally { Db.Exec("update ustawienia set online_suppliers_auto_order = @auto; delete from kurs where id_tabeli = 97801; delete from tabela_kursow where id_tabeli = 97801", new { auto }); }
             }
         }
-    
+
         [Fact]
         public void An_order_of_a_branch_with_a_parent_takes_the_rest_from_the_parents_stock_on_a_transfer()
         {
@@ -150,5 +150,5 @@ namespace MotoDB.Tests.OnlineKsef
             }
             finally { Db.Exec("update ustawienia set online_suppliers_auto_order = @auto; delete from filia_kontrahent_tech where filia_id = 9781; delete from kurs where id_tabeli = 97801; delete from tabela_kursow where id_tabeli = 97801", new { auto }); }
         }
-}
+    }
 }
