@@ -283,7 +283,8 @@ namespace SelroTro.MotoDB
 				wolne = m["stan_calkowity"].ToDecimal() - m["stan_rezerwacji"].ToDecimal() - m["stan_wz"].ToDecimal();
 				srednia = m["cena_zakupu_srednia"].IsNotEmpty() ? m["cena_zakupu_srednia"].ToDecimal() : 0m;
 			}
-			decimal iloscRez = force_issue || usluga ? ilosc : Math.Max(0m, Math.Min(ilosc, wolne));
+			// taken from stock without the stock's trailing zeros (2, not 2.0000), like the order's own quantity
+			decimal iloscRez = force_issue || usluga ? ilosc : Math.Max(0m, Math.Min(ilosc, wolne)) / 1.0000000000000000000000000000m;
 			int nrVat = a["nr_stawki_vat"].ToInt();
 			decimal cenaBezWyp = cena_bez_wyprzedazy < 0 ? cena : cena_bez_wyprzedazy;
 			var svp = new SVPozycje();

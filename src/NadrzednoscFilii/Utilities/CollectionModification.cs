@@ -162,9 +162,10 @@ namespace SelroTro.MotoDB.NadrzednoscFilii.Utilities
             {
                 decimal.TryParse(lookingArticles[i][1], out decimal qty);
                 // What the branch's own stock covers goes on stock (and is taken from it), the rest
-                // to the parent branch.
+                // to the parent branch. The division by one drops the stock's trailing zeros, so a whole
+                // quantity is written like the order's own (2, not 2.0000).
                 ArticleAvailability art = result.FirstOrDefault(f => f?.PrefixIndex == lookingArticles[i][0]);
-                decimal own = Math.Min(qty, art?.ArtQuantity?.Branch ?? 0);
+                decimal own = Math.Min(qty, art?.ArtQuantity?.Branch ?? 0) / 1.0000000000000000000000000000m;
                 // Quantities for the same article prefix are summed into one key, and the qty part
                 // of that key is rebuilt each time.
                 if (own > 0) { art.AdjustQuantity(own); onStock.AddOrUpdate($"{lookingArticles[i][0]}|{own}|{lookingArticles[i][2]}", own); }

@@ -4,6 +4,7 @@ using System.Linq;
 using SelroTro.MotoDB.Cls;
 using SelroTro.MotoDB.NadrzednoscFilii.Services;
 using SelroTro.MotoDB.NadrzednoscFilii.Services.Source;
+using SelroTro.MotoDB.NadrzednoscFilii.Utilities;
 using SelroTro.MotoDB.Online;
 using SelroTro.ProfiBiznesWS;
 using Xunit;
@@ -55,12 +56,41 @@ namespace MotoDB.Tests.CashPrintsMisc
             var answer = dec.Handle(ppo, DateTime.Now);
             // The branch's stock covers 5 of CPB1 and all of CPB2; the other 2 of CPB1 go to the parent.
             // The blocked customer gets stock and prices of each part.
-            Assert.Equal(new[] { "CPB1|5.0000|F", "CPB2|1|F" }, dec.OnStock.Keys);
-            Assert.Equal(new[] { "CPB1|2.0000|F" }, dec.NoStock.Keys);
+            Assert.Equal(new[] { "CPB1|5|F", "CPB2|1|F" }, dec.OnStock.Keys);
+            Assert.Equal(new[] { "CPB1|2|F" }, dec.NoStock.Keys);
             Assert.Equal(new[] { "Z|5.0000|0|50.00|50.00|23", "Z|4.0000|0|20.00|20.00|23", "Z|5.0000|0|50.00|50.00|23" }, answer);
             Assert.Empty(log.Errors);
         }
     
+        [Fact]
+        public void AnOrderSplitBetweenBranchAndParentMergesBackIntoTheOrdersLines()
+        {
+            Seed();
+            Db.Exec(@"update kontrahent set rodzaj_blokady='O' where kontr_id=99981; delete from pozycja where art_id in (99981,99982);
+                delete from dokument_mag where kontr_id=99981; delete from dokument_sp where kontr_id=99983; delete from kontrahent where kontr_id=99983;
+                insert into kontrahent(kontr_id,skrot,nazwa,aktywny,filia_id,nr_waluty,rodzaj_kraj,skonto_internet,wyliczanie_ujemnego_rabatu) values (99983,'TCPB','CPB u nadrzednej','T',99982,99981,'K',0,'N');
+                delete from filia_kontrahent_tech where filia_id=99981; insert into filia_kontrahent_tech(filia_id,filia_id_nadrzedna,kontr_id) values (99981,99982,99983);
+                delete from dokumenty_numeracja where num_id in (99981,99982); insert into dokumenty_numeracja(rodzaj,format,zerowanie,numer,num_id)
+                    select r, r || 'CPB {NR}', 'N', 0, 99981 from unnest(array['X','W','Z','O','E']) r union all select 'M', 'MCPB {NR}', 'N', 0, 99982;
+                delete from kurs where id_tabeli=99981; delete from tabela_kursow where id_tabeli=99981;
+                insert into tabela_kursow(id_tabeli,rodzaj,numer_tabeli,data_obowiazywania) values (99981,'B','BCPB',current_date); insert into kurs(id_tabeli,nr_waluty,kurs) values (99981,99981,1);");
+            string auto = Db.Scalar<string>("select online_suppliers_auto_order from ustawienia limit 1");
+            Db.Exec("update ustawienia set online_suppliers_auto_order='T'");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("pl-PL");
+            try
+            {
+                var lines = new List<string> { "CPB1|7|F", "CPB2|1|F" };
+                var ppo = new PurchaseProductOnlineCommandExtension("FXB9", "CYB9", lines, false, "test", "", false, "127.0.0.1", CollectionModification.SetReqOrder(lines), Guid.NewGuid().ToString());
+                var log = new Log();
+                var answer = new PurchaseProductOnlineDecorator(log, null, new IPv4Provider(), new BranchRepository()).Handle(ppo, DateTime.Now);
+                Assert.True(log.Errors.Count == 0, string.Join("\n", log.Errors));
+                // 5 of CPB1 from the branch's stock and 2 from the parent come back as the one line of 7, under any culture
+                Assert.Equal(new[] { "50|50|0|7|0|0|1", "20|20|0|1|0|0|1" }, CollectionModification.FixResultPosition(answer, 2));
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; Db.Exec("update ustawienia set online_suppliers_auto_order=@auto; delete from filia_kontrahent_tech where filia_id=99981; delete from kurs where id_tabeli=99981; delete from tabela_kursow where id_tabeli=99981", new { auto }); }
+        }
+
         [Fact]
         public void ServiceSettingsOfBranchHierarchyOrderHoursAndWsLog()
         {

@@ -99,8 +99,8 @@ namespace MotoDB.Tests.OnlineKsef
                         new PurchaseProductsOnlineCommand("FX97", "CY97", new List<string> { "ON97A|5|F", "GUID|g97802|G" }, false, "test", "", false, "127.0.0.1"));
                     Assert.True(log.Errors.Count == 0, string.Join("\n", log.Errors));
                     var f = Assert.Single(answer).Split('|');
-                    // 3 reserved from stock here, 2 bought from the supplier (its stock 10 -> 8), one purchase order to it
-                    Assert.Equal((3m, 2m), (decimal.Parse(f[3], System.Globalization.CultureInfo.InvariantCulture), decimal.Parse(f[4], System.Globalization.CultureInfo.InvariantCulture)));
+                    // 3 reserved from stock here (written like the order's own quantity), 2 bought from the supplier (its stock 10 -> 8), one purchase order to it
+                    Assert.Equal("3|2", f[3] + "|" + f[4]);
                     // at the customer's price; the 2 bought wait on one waiting line, booked once
                     Assert.Equal("100", f[1]);
                     Assert.Equal("O:2:100|X:3:100", Db.Scalar<string>(@"select string_agg(rodzaj || ':' || trim_scale(n) || ':' || c, '|' order by rodzaj) from (select d.rodzaj, sum(p.ilosc) n, string_agg(distinct trim_scale(p.cena)::text, ',') c
