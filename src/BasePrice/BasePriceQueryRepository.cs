@@ -35,13 +35,13 @@ namespace SelroTro.MotoDB.BasePrice
 
         public decimal GetBasePriceFromDeliveryNoteArticle(int articleId)
         {
-            var query = @"select cena_bazowa from mbiz.pozycja_dostawa_cena_bazowa where art_id = :articleId";
+            var query = @"select cena_bazowa from mbiz.pozycja_dostawa_cena_bazowa where art_id = :articleId order by doksp_id desc";
 
             using (var conn = OpenConnection())
             {
-                // The table may hold a row per delivery note for the same article. More than one
-                // row, or none at all, makes QuerySingle throw.
-                return conn.QuerySingle<decimal>(query, new { articleId });
+                // The table may hold a row per delivery note for the same article. The row of the
+                // latest delivery note is taken; with no row at all, zero is returned.
+                return conn.QueryFirstOrDefault<decimal>(query, new { articleId });
             }
         }
     }
