@@ -28,23 +28,24 @@ namespace SelroTro.MotoDB
             var query = _stockReportFactory
                 .CreateBy(filters.TimeStockReport)
                 .GenerateQueryForReport(selectedColumns, filters);
-            var reader = _connection.ExecuteReader(query, new { DepotId = filters.DepotId });
-
-            // With 3 fields this gives "{0}|{1}|{2}", one placeholder per column.
-            var resultTypesForFormatString = string.Join(Divider, Enumerable.Range(0, reader.FieldCount).Select(i => $"{{{i}}}"));
-
-            var result = new List<string>();
-            while (reader.Read())
+            using (var reader = _connection.ExecuteReader(query, new { DepotId = filters.DepotId }))
             {
-                var objectValues = new object[reader.FieldCount];
-                reader.GetValues(objectValues);
-                result.Add(String.Format(resultTypesForFormatString, objectValues));
+                // With 3 fields this gives "{0}|{1}|{2}", one placeholder per column.
+                var resultTypesForFormatString = string.Join(Divider, Enumerable.Range(0, reader.FieldCount).Select(i => $"{{{i}}}"));
+
+                var result = new List<string>();
+                while (reader.Read())
+                {
+                    var objectValues = new object[reader.FieldCount];
+                    reader.GetValues(objectValues);
+                    result.Add(String.Format(resultTypesForFormatString, objectValues));
+                }
+                return new DepotStockReportQueryDTO
+                {
+                    Report = result,
+                    FieldCounter = reader.FieldCount
+                };
             }
-            return new DepotStockReportQueryDTO
-            {
-                Report = result,
-                FieldCounter = reader.FieldCount
-            };
         }
 
         /// <summary>
@@ -57,26 +58,28 @@ namespace SelroTro.MotoDB
                 .CreateBy(filters.TimeStockReport)
                 .GenerateQueryForReportSummary(selectedColumns, filters);
 
-            var reader = _connection.ExecuteReader(query, new { DepotId = filters.DepotId });
-            var div = Math.Max(0, counter - 2);
-            var divier = new string(Divider[0], div);
+            using (var reader = _connection.ExecuteReader(query, new { DepotId = filters.DepotId }))
+            {
+                var div = Math.Max(0, counter - 2);
+                var divier = new string(Divider[0], div);
 
-            var result = new List<string>
-            {
-                $"Podsumowanie{Divider}{divier}",
-                $"Suma (zakup netto PLN x ilość){Divider}Suma stanu całkowitego{divier}"
-            };
-            while (reader.Read())
-            {
-                // Only the first two fields of each summary row are read.
-                var objectValues = new object[2];
-                reader.GetValues(objectValues);
-                result.Add($"{string.Join(Divider, objectValues)}{divier}");
+                var result = new List<string>
+                {
+                    $"Podsumowanie{Divider}{divier}",
+                    $"Suma (zakup netto PLN x ilość){Divider}Suma stanu całkowitego{divier}"
+                };
+                while (reader.Read())
+                {
+                    // Only the first two fields of each summary row are read.
+                    var objectValues = new object[2];
+                    reader.GetValues(objectValues);
+                    result.Add($"{string.Join(Divider, objectValues)}{divier}");
+                }
+                return new DepotStockReportQueryDTO
+                {
+                    Report = result
+                };
             }
-            return new DepotStockReportQueryDTO
-            {
-                Report = result
-            };
         }
     }
 }
