@@ -94,7 +94,7 @@ where ds.rodzaj = :goodReceiptPriceCorrectionType
                     confirmedDocumentStatus = DocumentStatus.Confirmed.ToDbString(),
                     cancelledDocumentStatus = DocumentStatus.Cancelled.ToDbString(),
                     cancelledEntryStatus = DocumentStatus.Cancelled.ToDbString(),
-                    depotRelease = DocumentType.WarehouseRelease.ToDbString(),
+                    depotRelease = DocumentType.DepotRelease.ToDbString(),
                     releaseDocumentTypes = new[] { DocumentType.DepotRelease, DocumentType.Shipment, DocumentType.DepotMovement }.Select(x=>x.ToDbString()),
                     saleDocumentTypes = new[] {DocumentType.Invoice, DocumentType.WarehouseDispatch, DocumentType.SalesOrder, DocumentType.RetailSale, DocumentType.Destruction}.Select(x=>x.ToDbString()),
                     correctionEntryStatus = EntryStatus.Corrected.ToDbString(),
