@@ -120,8 +120,8 @@ from
         #region Receipts
         public XpertisDokumentNaglowekDto[] QueryReceipts(DateTime dateTime)
         {
-            // Header totals are grouped by branch, day and polcard only. Currency is not grouped,
-            // so amounts in different currencies are added together.
+            // Header totals are grouped by branch, day, polcard and currency, so amounts in
+            // different currencies are kept in separate rows.
             const string sql =
 @"SELECT
   d.filia_id
@@ -129,6 +129,7 @@ from
 , d_sp.polcard as czy_platnosc_karta
 , SUM(d.netto) as wartosc_netto
 , SUM(d.vat) as wartosc_vat
+, d_wal.symbol as symbol_waluty
 from dokument_sp d 
     JOIN s_sposob_platnosci d_sp ON d.nr_sposobu_platnosci = d_sp.nr_sposobu_platnosci
     JOIN s_waluta d_wal ON d.nr_waluty = d_wal.nr_waluty
@@ -139,7 +140,8 @@ where date(d.data_wystawienia)= :dateTime
 group by 
  d.filia_id
 , DATE(d.data_wystawienia)
-, d_sp.polcard";
+, d_sp.polcard
+, d_wal.symbol";
 
             var result = _dbConnection.Query<XpertisDokumentNaglowekDto>(sql, new { dateTime = dateTime });
             return result.ToArray();

@@ -139,8 +139,8 @@ from
 
         public XpertisDokumentNaglowekDto[] QueryReceipts(DateTime dateTime)
         {
-            // Receipts ('G') are not exported one by one: they are summed per branch, day and card
-            // flag, so rows carry no id or number. The same-day 'J' exclusion as for invoices
+            // Receipts ('G') are not exported one by one: they are summed per branch, day, card
+            // flag and currency, so rows carry no id or number. The same-day 'J' exclusion as for invoices
             // applies.
             var sql = @"SELECT
                     d.filia_id
@@ -148,6 +148,7 @@ from
                     , d_sp.polcard as czy_platnosc_karta
                     , SUM(d.netto) as wartosc_netto
                     , SUM(d.vat) as wartosc_vat
+                    , d_wal.symbol as symbol_waluty
                     from dokument_sp d 
                         JOIN s_sposob_platnosci d_sp ON d.nr_sposobu_platnosci = d_sp.nr_sposobu_platnosci
                         JOIN s_waluta d_wal ON d.nr_waluty = d_wal.nr_waluty
@@ -159,7 +160,8 @@ from
                     group by 
                         d.filia_id
                     , DATE(d.data_wystawienia)
-                    , d_sp.polcard";
+                    , d_sp.polcard
+                    , d_wal.symbol";
 
             var args = new
             {

@@ -125,7 +125,7 @@ namespace SelroTro.MotoDB.Exports.Accounting.Xpertis.Repositories
         #region Receipts
         /// <summary>
         /// Receipts ('G') are not exported one by one. They are summed per branch, day, card flag,
-        /// payment name and fiscalised flag, so no document id or number is returned. The same-day
+        /// payment name, fiscalised flag and currency, so no document id or number is returned. The same-day
         /// 'J' exclusion as for invoices applies.
         /// </summary>
         public XpertisDokumentNaglowekDto[] QueryReceipts(DateTime dateTime)
@@ -138,6 +138,7 @@ namespace SelroTro.MotoDB.Exports.Accounting.Xpertis.Repositories
                             ,SUM(d.vat) AS wartosc_vat
                             ,d_sp.nazwa AS platnosc_nazwa
                             ,d.zafiskalizowany
+                            ,d_wal.symbol AS symbol_waluty
                         FROM dokument_sp d 
                             JOIN s_sposob_platnosci d_sp ON d.nr_sposobu_platnosci = d_sp.nr_sposobu_platnosci
                             JOIN s_waluta d_wal ON d.nr_waluty = d_wal.nr_waluty
@@ -156,7 +157,8 @@ namespace SelroTro.MotoDB.Exports.Accounting.Xpertis.Repositories
                             ,DATE(d.data_wystawienia)
                             ,d_sp.polcard
                             ,d_sp.nazwa
-                            ,d.zafiskalizowany";
+                            ,d.zafiskalizowany
+                            ,d_wal.symbol";
 
             return _dbConnection.Query<XpertisDokumentNaglowekDto>(query, new { dateTime }).ToArray();
         }
