@@ -65,17 +65,17 @@ namespace SelroTro.MotoDB.Extensions
             // Each supplied address is validated on its own and prefixed with its Polish label.
             if (contractor.CommonAddress != null)
             {
-                errorsStringBuilder.AppendLine(contractor.CommonAddress.ValidateForUpdate(SelroTro.MotoCls.Models.Entities.AddressType.COMMON));
+                errorsStringBuilder.Append(contractor.CommonAddress.ValidateForUpdate(SelroTro.MotoCls.Models.Entities.AddressType.COMMON));
             }
 
             if (contractor.InvoiceAddress != null)
             {
-                errorsStringBuilder.AppendLine(contractor.InvoiceAddress.ValidateForUpdate(SelroTro.MotoCls.Models.Entities.AddressType.INVOICE));
+                errorsStringBuilder.Append(contractor.InvoiceAddress.ValidateForUpdate(SelroTro.MotoCls.Models.Entities.AddressType.INVOICE));
             }
 
             if (contractor.DeliveryAddress != null)
             {
-                errorsStringBuilder.AppendLine(contractor.DeliveryAddress.ValidateForUpdate(SelroTro.MotoCls.Models.Entities.AddressType.DELIVERY));
+                errorsStringBuilder.Append(contractor.DeliveryAddress.ValidateForUpdate(SelroTro.MotoCls.Models.Entities.AddressType.DELIVERY));
             }
 
             return errorsStringBuilder.ToString();
@@ -195,17 +195,17 @@ namespace SelroTro.MotoDB.Extensions
             }
             else
             {
-                errorsStringBuilder.AppendLine(contractor.CommonAddress.ValidateForCreate(SelroTro.MotoCls.Models.Entities.AddressType.COMMON));
+                errorsStringBuilder.Append(contractor.CommonAddress.ValidateForCreate(SelroTro.MotoCls.Models.Entities.AddressType.COMMON));
             }
 
             if (contractor.InvoiceAddress != null)
             {
-                errorsStringBuilder.AppendLine(contractor.InvoiceAddress.ValidateForCreate(SelroTro.MotoCls.Models.Entities.AddressType.INVOICE));
+                errorsStringBuilder.Append(contractor.InvoiceAddress.ValidateForCreate(SelroTro.MotoCls.Models.Entities.AddressType.INVOICE));
             }
 
             if (contractor.DeliveryAddress != null)
             {
-                errorsStringBuilder.AppendLine(contractor.DeliveryAddress.ValidateForCreate(SelroTro.MotoCls.Models.Entities.AddressType.DELIVERY));
+                errorsStringBuilder.Append(contractor.DeliveryAddress.ValidateForCreate(SelroTro.MotoCls.Models.Entities.AddressType.DELIVERY));
             }
 
             return errorsStringBuilder.ToString();
