@@ -439,8 +439,7 @@ namespace SelroTro.MotoDB
                                 previousCount = null;
                             }
 
-                            // Convert.ToInt32 on a NULL lokalizacja_domyslna_id throws, and the
-                            // catch then returns only the rows read before it.
+                            // A NULL lokalizacja_domyslna_id is returned as -1.
                             itemToReturn.Add(new HistoryChangesInArticleCount
                             {
                                 PrefiksIndeks = Convert.ToString(dataReader["prefiks_indeks"]),
@@ -450,7 +449,7 @@ namespace SelroTro.MotoDB
                                 PoprzedniaIlosc = previousCount,
                                 NowaIlosc = Convert.ToDecimal(dataReader["nowa_ilosc"]),
                                 UzytkownikNazwa = Convert.ToString(dataReader["nazwisko_imie"]),
-                                DomyslnaLokalizacja = Convert.ToInt32(dataReader["lokalizacja_domyslna_id"]),
+                                DomyslnaLokalizacja = dataReader["lokalizacja_domyslna_id"] == DBNull.Value ? -1 : Convert.ToInt32(dataReader["lokalizacja_domyslna_id"]),
                                 NazwaDomyslnejLokalizacji = Convert.ToString(dataReader["nazwa_lokalizacji_domyslna"]),
                                 MagId = Convert.ToInt32(dataReader["magazyn_id"]),
                                 DataWpisu = Convert.ToDateTime(dataReader["data_zmiany"])
