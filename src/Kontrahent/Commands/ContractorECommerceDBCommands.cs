@@ -34,8 +34,8 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
         /// <summary>
         /// CreateNewAddress sets this when an insert fails. CreateNewContractor checks it after
         /// each address it creates and, if set, deletes the new contractor. DeleteContractor clears
-        /// it again. Nothing else resets it, so a failure from a direct CreateNewAddress call stays
-        /// pending until the next CreateNewContractor on this instance acts on it.
+        /// it again. CreateNewContractor also clears it before creating its addresses, so a failure
+        /// from an earlier direct CreateNewAddress call does not affect a new contractor.
         /// </summary>
         private bool DeleteLastContractor;
         public IEnumerable<string> DbChecksMessages { get; set; }
@@ -838,6 +838,7 @@ namespace SelroTro.MotoDB.Kontrahent.Commands
                     // cannot roll this insert back. The DeleteLastContractor checks below undo it
                     // by deleting the row instead.
                     tr.Commit();
+                    DeleteLastContractor = false;
 
                     Contractor NewAddedContractor = new Contractor();
                     // This is the same object as contr, not a copy. The caller's instance receives
