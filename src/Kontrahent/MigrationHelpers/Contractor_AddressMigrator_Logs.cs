@@ -50,9 +50,9 @@ namespace SelroTro.MotoDB.Kontrahent.MigrationHelpers
                 i++;
             }
 
-            // Spaces and colons are taken out of the current time so it can be used in the file
-            // name; the format still depends on the culture and may contain slashes.
-            LogPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LogiMigracja" + DateTime.Now.ToString().Replace(" ", "").Replace(":", "-") + ".logs");
+            // Spaces, colons and slashes are taken out of the current time so it can be used in the file
+            // name; the format still depends on the culture.
+            LogPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LogiMigracja" + DateTime.Now.ToString().Replace(" ", "").Replace(":", "-").Replace("/", "-") + ".logs");
             // Overwrites any file of the same name and writes the header even when there are no
             // errors.
             File.WriteAllText(LogPath, logStr.ToString());
