@@ -13,6 +13,7 @@ namespace SelroTro.MotoDB
         public static KontrahentMinMarza instancja;
         public Dictionary<int, decimal> min_marza_grupa;
         private Dictionary<int, KontrGrupaMarza> SlownikKGM = new Dictionary<int, KontrGrupaMarza>();
+        private HashSet<int> ZaladowaniKontrahenci = new HashSet<int>();
 
         public Dictionary<int, List<int>> SlownikBrakKontroliGrupy = new Dictionary<int,List<int>>();
         /// <summary>
@@ -21,6 +22,7 @@ namespace SelroTro.MotoDB
         /// </summary>
         private KontrahentMinMarza(int kontr_id)
         {
+            this.ZaladowaniKontrahenci.Add(kontr_id);
             SVKontrahent svk = new SVKontrahent();
             foreach (var kgm in svk.ZaladujKontrGrupaMarza(kontr_id))
             {
@@ -48,6 +50,26 @@ namespace SelroTro.MotoDB
             
         }
 
+        private void DoladujKontrahenta(int kontr_id)
+        {
+            if (!this.ZaladowaniKontrahenci.Add(kontr_id))
+            {
+                return;
+            }
+            SVKontrahent svk = new SVKontrahent();
+            foreach (var kgm in svk.ZaladujKontrGrupaMarza(kontr_id))
+            {
+                KontrGrupaMarza mkgm;
+                if (!this.SlownikKGM.TryGetValue(kgm.KontrId, out mkgm))
+                {
+                    mkgm = new KontrGrupaMarza();
+                    mkgm.KontrId = kgm.KontrId;
+                    this.SlownikKGM[kgm.KontrId] = mkgm;
+                }
+                mkgm.SlownikGrupaMarza[kgm.NrGrupyRabat] = kgm.Marza;
+            }
+        }
+
         public Dictionary<int, decimal> ZwrocMarzeDlaKontrahentaInt(int kontr_id)
         {
             KontrGrupaMarza mkgm = null;
@@ -63,6 +85,10 @@ namespace SelroTro.MotoDB
             {
                 KontrahentMinMarza.instancja = new KontrahentMinMarza(kontr_id);
             }
+            else
+            {
+                KontrahentMinMarza.instancja.DoladujKontrahenta(kontr_id);
+            }
 
             return instancja.ZwrocMarzeDlaKontrahentaInt(kontr_id);
             
@@ -77,11 +103,15 @@ namespace SelroTro.MotoDB
         public static decimal ZwrocMarzeDlaKontrahenta(int kontr_id,int nr_grupy_rabatowej,Devart.Data.PostgreSql.PgSqlConnection conn)
         {
             decimal marza = 0.0M;
-            // The cache is built with the first caller's customer id only, so other customers get
-            // no per-customer margins until Odswiez clears it.
+            // The cache is built with the first caller's customer id; other customers' margins are
+            // added to it on their first lookup.
             if (KontrahentMinMarza.instancja == null)
             {
                 KontrahentMinMarza.instancja = new KontrahentMinMarza(kontr_id);
+            }
+            else
+            {
+                KontrahentMinMarza.instancja.DoladujKontrahenta(kontr_id);
             }
 
             List<int> brakKontr = null;
