@@ -59,9 +59,9 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Helpers
             // Drops the first and last characters, which are taken to be wrapping quotes. A string
             // shorter than 2 characters throws here.
             jsonTmp = jsonTmp.Substring(1, jsonTmp.Length - 2);
-            // After trimming, fewer than 5 characters makes this Substring throw
+            // After trimming, fewer than 6 characters makes this Substring throw
             // ArgumentOutOfRangeException.
-            if (jsonTmp.Substring(1,4) == "data")
+            if (jsonTmp.Substring(2,4) == "data")
             {
                 // Cuts off the first 9 characters, then keeps text up to the first '}'. Any nested
                 // object is therefore cut at its first closing brace.
