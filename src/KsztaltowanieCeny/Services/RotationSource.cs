@@ -155,13 +155,12 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
 
         /// <summary>
         /// Appends the closing parenthesis of the subquery, so it must run exactly once before the
-        /// query executes. FirstOrDefault() on an empty array returns null, and reading grupa_id
-        /// from it throws NullReferenceException. This means a rot_id that does not exist fails
-        /// here, before the Any() check in RemoveChildRotation.
+        /// query executes. An empty array takes the branch without the grupa_id clause, and the
+        /// Any() check in RemoveChildRotation then skips the query.
         /// </summary>
         private void CompliteQueryToDelateRotation(RotacjaDTO[] tRotationDTOs, ref string command)
         {
-            if (tRotationDTOs.FirstOrDefault().grupa_id != 0)
+            if (tRotationDTOs.Any() && tRotationDTOs.First().grupa_id != 0)
             {
                 command = command + @" and grupa_id = :groupID)";
             }
