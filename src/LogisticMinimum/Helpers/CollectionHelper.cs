@@ -14,8 +14,8 @@ namespace SelroTro.MotoDB.LogisticMinimum.Helpers
         /// </summary>
         public static List<MLDocument> MergeListBeforeMLUpdate(List<MLDocument> source, ref MLContractor contractor)
         {
-            // Every selected document gets the first route's RouteId; with no routes, sh is null
-            // and any selected document throws.
+            // Every selected document gets the RouteId of its own delivery, or the first route's when
+            // none matches; with no routes, sh is null and any selected document throws.
             var sh = contractor.Shipments.FirstOrDefault();
 
             var resultList = new List<MLDocument>();
@@ -28,7 +28,7 @@ namespace SelroTro.MotoDB.LogisticMinimum.Helpers
 
                     one.FinalRouteId = one.CurrentDeliveryId;
                     // This overwrites the value set just above, so only the route id is kept.
-                    one.FinalRouteId = sh.RouteId;
+                    one.FinalRouteId = (contractor.Shipments.FirstOrDefault(s => s.DeliveryId == one.CurrentDeliveryId) ?? sh).RouteId;
 
                     resultList.Add(one);
                 }
