@@ -86,6 +86,7 @@ namespace SelroTro.MotoDB.LogisticMinimum.Helpers
                 }
                 else
                 {
+                    currentDeliveryId = shipments[1].DeliveryId;
                     return shipments[1];
                 }
             }
@@ -183,8 +184,8 @@ namespace SelroTro.MotoDB.LogisticMinimum.Helpers
                 {
                     if (!d.FinalRouteId.HasValue)
                     {
-                        // Only the day of month is compared, not month or year.
-                        if (d.CreatedDate.Day >= DateTime.Now.Day)
+                        // The whole calendar date is compared, not only the day of month.
+                        if (d.CreatedDate.Date >= DateTime.Now.Date)
                         {
                             if (d.CurrentRouteId == forChosing.CurrentRouteId && d.CurrentDeliveryId == forChosing.CurrentDeliveryId)
                             {
@@ -254,7 +255,7 @@ namespace SelroTro.MotoDB.LogisticMinimum.Helpers
             {
                 result = true;
             }
-            else if (!doc.FinalDate.HasValue && (doc.CreatedDate.Day < input.CurrentDate.Day && doc.CreatedDate.Month <= input.CurrentDate.Month))
+            else if (!doc.FinalDate.HasValue && doc.CreatedDate.Date < input.CurrentDate.Date)
             {
                 result = true;
             }
