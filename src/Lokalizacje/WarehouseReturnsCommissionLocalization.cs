@@ -22,10 +22,10 @@ namespace SelroTro.MotoDB.Lokalizacje
 
         public Localization GetWarehouseArticleReturnsLocalization()
         {
-            // Throws if an article location has no dictionary match, because Localization is null
+            // Skips an article location that has no dictionary match, because Localization is null
             // then.
             return 
-                articlelok.FirstOrDefault(a => a.Localization.WarehouseTemporaryReturn)
+                articlelok.FirstOrDefault(a => a.Localization?.WarehouseTemporaryReturn == true)
                 ?.Localization;
         }
 
@@ -36,13 +36,12 @@ namespace SelroTro.MotoDB.Lokalizacje
                     l.WarehouseNumber == warehouseNumber 
                     && l.WarehouseTemporaryReturn);
 
-            // The fallback can still return null, which GetLocalization dereferences without a
-            // check.
+            // The fallback can still return null; GetLocalization then books no location.
             if (localization == null)
             {
                 localization =
                     articlelok
-                        .FirstOrDefault(a => a.Localization.Commision)
+                        .FirstOrDefault(a => a.Localization?.Commision == true)
                         ?.Localization;
             }
 
