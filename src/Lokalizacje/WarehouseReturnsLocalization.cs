@@ -24,7 +24,7 @@ namespace SelroTro.MotoDB.Lokalizacje
 
         /// <summary>
         /// Returns null when the position is a deposit article, the warehouse has no terminal
-        /// handling, or a required scan is missing.
+        /// handling, a required scan is missing, or no return location can be designated.
         /// </summary>
         public LokalizacjaZwroty UpdateWarehouseReturnsLocalization(
             PositionDataSource positionDataSource,
@@ -37,6 +37,11 @@ namespace SelroTro.MotoDB.Lokalizacje
             if(CzyObslugaLokalizacji(pozycja))
             {
                 LokalizationParam param = GetLocalization(pozycja, conn, userId);
+
+                if (param == null)
+                {
+                    return null;
+                }
 
                 LokalizationParam param1 = new LokalizationParam(param.WarehouseId, param.LocalizationID, param.LocalizationName, param.WarehouseNumber);
 
@@ -86,8 +91,12 @@ namespace SelroTro.MotoDB.Lokalizacje
             if (localiztion == null)
             {
                 localiztion = warehouseReturnsLocalization.DesignateWarehouseArticleReturnsLocalization(positionParam.WarehouseNumber);
+                if (localiztion == null)
+                {
+                    return null;
+                }
                 // A newly designated location is linked to the article with zero stock before the
-                // update adds the quantity. A null designation throws here.
+                // update adds the quantity.
                 ZapiszLokalizacjeDlaArtykulu(localiztion.Id, positionParam.ArticleId, positionParam.WarehouseId, userId, conn);
             }
 
