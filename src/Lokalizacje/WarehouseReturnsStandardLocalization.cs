@@ -22,7 +22,7 @@ namespace SelroTro.MotoDB.Lokalizacje
         public Localization GetWarehouseArticleReturnsLocalization()
         {
             return
-                articlelok.FirstOrDefault(a => a.Localization.WarehouseReturn)
+                articlelok.FirstOrDefault(a => a.Localization != null && a.Localization.WarehouseReturn)
                     ?.Localization;
         }
 
