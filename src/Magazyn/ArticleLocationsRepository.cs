@@ -83,7 +83,7 @@ namespace SelroTro.MotoDB.Magazyn
                                             :userId, 
                                             :sourceLocationId, 
                                             :locationId, 
-				                            (case when (select lokalizacja_id from mag_lokalizacja where mag_id = :articleDepotId limit 1) is not null then (select lokalizacja_id from mag_lokalizacja where mag_id = :articleDepotId limit 1) else null end),  
+				                            (case when (select lokalizacja_id from mag_lokalizacja where mag_id = :articleDepotId and domyslna = 'T' limit 1) is not null then (select lokalizacja_id from mag_lokalizacja where mag_id = :articleDepotId and domyslna = 'T' limit 1) else null end),  
                                             :date)",
                 new
                 {
