@@ -276,7 +276,7 @@ LIMIT 1";
                 var pozycjaDokumentuMagazynowegoRodzaj = goodReceiptDocumentTypes.DbConcat();
                 var querostring = @"select 
                                     poz_id, 
-                                    ilosc_na_stanie, 
+                                    ilosc_na_stanie-ilosc_na_stanie_blokada as ilosc_na_stanie, 
                                     data_wystawienia, 
                                     dm.dokmag_id,
                                     dm.znacznik_mag, 
