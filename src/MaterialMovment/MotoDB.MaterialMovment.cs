@@ -268,6 +268,7 @@ namespace SelroTro.MotoDB.MaterialMovment
 					poz_id_pz = pozm.UtworzNowaPozycje(dokmag_id, art_id, -1, ilosc_nieskontr, ilosc_nieskontr, cena_nieskontr, int.Parse(dr["nr_stawki_vat"].ToString()), 0m, 'N', ilosc_nieskontr, System.DateTime.Now, -1, uzyt_id, dokMM_id, 'O', 'A', "", 'F', nr_mag_docel, 0, -1m, "", -1m, -1m, 0m, 0, conn);
 					cmUpdPoz.Parameters["pozid"].Value = poz_id_pz;
 					cmUpdPoz.Parameters["idpow"].Value = poz_id_wz;
+					cmUpdPoz.Parameters["pozIdOczek"].Value = pozIdOczek != 0 ? (object)pozIdOczek : DBNull.Value;
 					cmUpdPoz.ExecuteNonQuery();
 				}
 			}
