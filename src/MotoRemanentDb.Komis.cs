@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using SelroTro.MotoDB;
 using SelroTro.MotoDB.Sprzedaz;
@@ -204,6 +205,17 @@ namespace SelroTro.MotoDB
             zakonczono = false;
 
             bool blad_blokady = false;
+            Exception bladWstawienia = null;
+            bool punktZapisu = false;
+            try
+            {
+                using (PgSqlCommand cmd = new PgSqlCommand("savepoint zablokuj_lokalizacje", polaczenie))
+                    cmd.ExecuteNonQuery();
+                punktZapisu = true;
+            }
+            catch (System.Data.Common.DbException)
+            {
+            }
             try
             {
                 // The insert is the lock itself: when it throws, the location is taken to be held
@@ -217,9 +229,15 @@ namespace SelroTro.MotoDB
                     cmd.ExecuteNonQuery();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 blad_blokady = true;
+                bladWstawienia = ex;
+                if (punktZapisu)
+                {
+                    using (PgSqlCommand cmd = new PgSqlCommand("rollback to savepoint zablokuj_lokalizacje", polaczenie))
+                        cmd.ExecuteNonQuery();
+                }
             }
 
             // A null return means this call took the lock; otherwise the name of the user holding
@@ -238,10 +256,11 @@ namespace SelroTro.MotoDB
                 cmd.Parameters.Add("lokalizacjaId", lokalizacjaId);
                 using (PgSqlDataReader r = cmd.ExecuteReader())
                 {
-                    // Read is not checked, so this expects a lock row for the location to exist
-                    // once the insert has failed; GetInt and GetString then read the holder's id,
-                    // name and finished flag.
-                    r.Read();
+                    // When no lock row exists for the location, the insert failure is raised
+                    // again; otherwise GetInt and GetString read the holder's id, name and
+                    // finished flag.
+                    if (!r.Read())
+                        ExceptionDispatchInfo.Capture(bladWstawienia).Throw();
                     uzytIdLicz = r.GetInt(0);
                     zakonczono = r.GetString(2) == "T";
                     return r.GetString(1);
