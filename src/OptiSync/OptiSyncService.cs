@@ -212,9 +212,13 @@ namespace SelroTro.MotoDB.OptiSync
                 var innerTimer = timeLogger.AddPart(docType.ToString() + docId.ToString());
                 try
                 {
-                    // Types other than 'F' and 'K' yield a null message, and setting DocelowyId on
-                    // it throws, so the document is logged and skipped when a mapping exists.
+                    // Types other than 'F' and 'K' yield a null message, so the document is
+                    // logged and skipped.
                     var message = GetAddDocumentMessage(docId, docType);
+                    if (message == null)
+                    {
+                        throw new Exception("Cannot read document");
+                    }
                     var mapping = _mappingRepository.GetOptiSyncMappingData(GetDocumentMPInterface(docType), docId);
                     if (mapping != null)
                         message.DocelowyId = mapping.OptiSyncId;
