@@ -40,8 +40,8 @@ namespace SelroTro.MotoDB.OptiSync.Repository
             addContrahentMessage.KodPocztowy = contrahent.F_Kod;
 
             // Dashes are removed from the domestic tax number, for example "123-456-78-90" becomes
-            // "1234567890". A null nip throws here.
-            string pbr_nip = contrahent.Nip.Replace("-", "");
+            // "1234567890". A null nip stays null.
+            string pbr_nip = contrahent.Nip?.Replace("-", "");
             string pbr_nipx = contrahent.Nipx;
             string pbr_kindCountry = contrahent.Rodzaj_Kraj;
             string pbr_country = contrahent.F_Panstwo;
