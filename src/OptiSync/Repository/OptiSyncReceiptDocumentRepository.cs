@@ -64,9 +64,8 @@ namespace SelroTro.MotoDB.OptiSync.Repository
                         document.DocelowyTyp = DocumentType.DOKUMENT_ZEWNETRZNY_SPRZEDAZ;
                         document.FormaPlatnosciSymbol = reader.GetString(reader.GetOrdinal("nazwa_platnosci"));
                         var terminPlatnosci = reader.GetDateTime(reader.GetOrdinal("termin_platnosci"));
-                        // Counts days from the due date to now, truncated toward zero. A due date
-                        // 10 days ahead gives about -10, and one 3 days past gives 3.
-                        int dni = (int)(DateTime.Now - terminPlatnosci).TotalDays;
+                        // Counts whole days from the document date to the due date, ignoring time of day.
+                        int dni = (int)(terminPlatnosci.Date - reader.GetDateTime(reader.GetOrdinal("data_wystawienia")).Date).TotalDays;
                         document.TerminPlatnosciDni = dni;
                         document.DokumentObcy = reader.GetString(reader.GetOrdinal("numer"));
                         document.Waluta = reader.GetString(reader.GetOrdinal("symbol"));
@@ -74,10 +73,10 @@ namespace SelroTro.MotoDB.OptiSync.Repository
                         document.DataDokumentu = reader.GetDateTime(reader.GetOrdinal("data_wystawienia"));
                         document.DataOperacji = reader.GetDateTime(reader.GetOrdinal("data_transakcji"));
                         // The string getters on uwagi and fiks follow a left outer join on
-                        // kontrahent, so a document without a contractor reaches GetString with a
-                        // null fiks.
+                        // kontrahent, so a document without a contractor gets a null
+                        // contractor code.
                         document.Opis = reader.GetString(reader.GetOrdinal("uwagi"));
-                        document.KontrahentKod = reader.GetString(reader.GetOrdinal("fiks"));
+                        document.KontrahentKod = reader.IsDBNull(reader.GetOrdinal("fiks")) ? null : reader.GetString(reader.GetOrdinal("fiks"));
                         document.TrybZamkniecia = 0;
                         document.MagazynZrodlowy = "TH";
                         document.NB = "N";
@@ -160,8 +159,8 @@ namespace SelroTro.MotoDB.OptiSync.Repository
             }
         }
         /// <summary>
-        /// Every join is a left join, so a missing unit, currency or VAT rate reaches the string
-        /// getters as a null.
+        /// Every join is a left join, so a missing unit or currency gives a null, and a missing VAT
+        /// rate reaches the string getter as a null.
         /// </summary>
         public IEnumerable<DocumentPosition> GetSellDocumentPositions(int documentSpId)
         {
@@ -198,8 +197,8 @@ namespace SelroTro.MotoDB.OptiSync.Repository
                         pozycja.ZrodlowyId = reader.GetInt(reader.GetOrdinal("poz_id"));
                         // The position type is the character code of the parent document's kind.
                         pozycja.ZrodlowyTyp = (int)reader.GetChar(reader.GetOrdinal("rodzaj"));
-                        pozycja.Waluta = reader.GetString(reader.GetOrdinal("waluta"));
-                        pozycja.Jm = reader.GetString(reader.GetOrdinal("jednostka_miary"));
+                        pozycja.Waluta = reader.IsDBNull(reader.GetOrdinal("waluta")) ? null : reader.GetString(reader.GetOrdinal("waluta"));
+                        pozycja.Jm = reader.IsDBNull(reader.GetOrdinal("jednostka_miary")) ? null : reader.GetString(reader.GetOrdinal("jednostka_miary"));
                         pozycja.TowarNazwa = reader.GetString(reader.GetOrdinal("zmieniona_nazwa"));
                         pozycja.Kurs = reader.GetDecimal(reader.GetOrdinal("kurs"));
                         // Quantity is read as an integer, so ilosc must hold whole values.
