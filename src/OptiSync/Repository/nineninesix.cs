@@ -54,9 +54,8 @@ using (PgSqlConnection connection = new SVDBManager().GetConnectionPostG()) {
             result.DocelowyTyp = DocumentType.DF;
             result.FormaPlatnosciSymbol = reader.GetString(reader.GetOrdinal("nazwa_platnosci"));
             DateTime paymentDate = reader.GetDateTime(reader.GetOrdinal("termin_platnosci"));
-            // Counts whole days from the due date to now, truncated toward zero. A due date 2.5
-            // days ago gives 2; one 2.5 days ahead gives -2.
-            int paymentDaysCount = (int)(DateTime.Now - paymentDate).TotalDays;
+            // Counts whole days from the issue date to the due date, ignoring time of day.
+            int paymentDaysCount = (int)(paymentDate.Date - reader.GetDateTime(reader.GetOrdinal("data_wystawienia")).Date).TotalDays;
             result.TerminPlatnosciDni = paymentDaysCount;
             result.DokumentObcy = reader.GetString(reader.GetOrdinal("numer"));
             result.Waluta = reader.GetString(reader.GetOrdinal("symbol"));
@@ -64,7 +63,7 @@ using (PgSqlConnection connection = new SVDBManager().GetConnectionPostG()) {
             result.DataDokumentu = reader.GetDateTime(reader.GetOrdinal("data_wystawienia"));
             result.DataOperacji = reader.GetDateTime(reader.GetOrdinal("data_transakcji"));
             result.Opis = reader.GetString(reader.GetOrdinal("uwagi"));
-            result.KontrahentKod = reader.GetString(reader.GetOrdinal("fiks"));
+            result.KontrahentKod = reader.IsDBNull(reader.GetOrdinal("fiks")) ? null : reader.GetString(reader.GetOrdinal("fiks"));
             result.TrybZamkniecia = 0;
             // These fixed values are sent with every document regardless of its data.
             result.MagazynZrodlowy = "TH";
@@ -138,8 +137,8 @@ using (PgSqlConnection connection = new SVDBManager().GetConnectionPostG()) {
             document.ZrodlowyId = DBExtensions.GetInt(reader, reader.GetOrdinal("poz_id"));
             document.ZrodlowyTyp = reader.GetChar(reader.GetOrdinal("rodzaj"));
             // Currency comes from the article's base currency, while Kurs comes from the document.
-            document.Waluta = reader.GetString(reader.GetOrdinal("waluta"));
-            document.Jm = reader.GetString(reader.GetOrdinal("jednostka_miary"));
+            document.Waluta = reader.IsDBNull(reader.GetOrdinal("waluta")) ? null : reader.GetString(reader.GetOrdinal("waluta"));
+            document.Jm = reader.IsDBNull(reader.GetOrdinal("jednostka_miary")) ? null : reader.GetString(reader.GetOrdinal("jednostka_miary"));
             document.TowarNazwa = reader.GetString(reader.GetOrdinal("zmieniona_nazwa"));
             document.Kurs = reader.GetDecimal(reader.GetOrdinal("kurs"));
             // Quantity is read as an int.
