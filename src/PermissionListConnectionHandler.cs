@@ -260,8 +260,8 @@ namespace SelroTro.MotoDB
             }
         }
         /// <summary>
-        /// Replaces all of a user's permission rows in one transaction. It returns false only when
-        /// the insert reports -1; other errors are logged and true is still returned.
+        /// Replaces all of a user's permission rows in one transaction. It returns false when
+        /// the insert reports -1 or when an error occurs; errors are logged.
         /// </summary>
         public bool SaveUserPermissionInDb(List<PermissionObject> result, int id)
         {
@@ -287,6 +287,7 @@ namespace SelroTro.MotoDB
                         trans.Rollback();
                         SVLog log = new SVLog();
                         log.ZapiszBlad("SaveUserPermissionInDb", "", ex);
+                        return false;
                     }
                 }
             }
@@ -294,6 +295,7 @@ namespace SelroTro.MotoDB
             {
                 SVLog log = new SVLog();
                 log.ZapiszBlad("SaveUserPermissionInDb", "Prawdopodobny problem z polaczeniem", ex);
+                return false;
             }
             return true;
         }
