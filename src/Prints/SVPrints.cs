@@ -28,6 +28,7 @@ namespace SelroTro.MotoDB.Prints
         /// </summary>
         public SVPrints(IConnectionHandler conn)
         {
+            _log = new SVLog();
             _conn = conn;
             DefaultTypeMap.MatchNamesWithUnderscores = true;
         }
