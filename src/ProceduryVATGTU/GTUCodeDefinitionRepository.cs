@@ -65,9 +65,8 @@ namespace SelroTro.MotoDB.ProceduryVATGTU
                         }
                         else
                         {
-                            // The insert relies on the table column order being (kod, opis) after
-                            // an auto-filled id.
-                            int id = conn.ExecuteScalar<int>("insert into " + queryTable + " values (:kod, :opis) returning id", rekord);
+                            // The insert names the kod and opis columns; the id is auto-filled.
+                            int id = conn.ExecuteScalar<int>("insert into " + queryTable + " (kod, opis) values (:kod, :opis) returning id", rekord);
                             // Insert history format is "Kod=code|", with an empty old value.
                             System.Collections.Generic.List<string> komentarze = new System.Collections.Generic.List<string> { "Kod=" + rekord.kod + "|", };
                             zapiszRow.Add(id, komentarze);
