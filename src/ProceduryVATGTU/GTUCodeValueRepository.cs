@@ -286,7 +286,10 @@ namespace SelroTro.MotoDB.ProceduryVATGTU
                     SetDocumentGTUValue("MPP", doksp_id, "K", 0);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                throw new Exception($"Błąd analizy korekty {GtuDocTable} id:{doksp_id} [{ex.Message}]");
+            }
         }
     }
 }
