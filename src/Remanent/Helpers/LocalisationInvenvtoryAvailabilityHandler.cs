@@ -36,9 +36,17 @@ namespace SelroTro.MotoDB.Remanent.Helpers
         private string CreateResponseToTerminal(InventoryLocalisationStatus ilc, bool isCommision, bool isBlocked, int userId)
         {
             // No status row for the location means no count has touched it, so counting is
-            // allowed.
+            // allowed unless the commission or already-started flags say otherwise.
             if (ilc == null)
             {
+                if (isCommision)
+                {
+                    return "Lokalizacja komisowa - nie można przeprowadzić remanentu częściowego.";
+                }
+                if (isBlocked)
+                {
+                    return "Lokalizacja w trakcie remanentu częściowego. Jedynie pracownik który rozpoczął remanent może kontynuuować pracę nad nim.";
+                }
                 return okCommand;
             }
             switch (ilc.LocalisationStatus())
