@@ -47,8 +47,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
                                 (lokalizacja_id, uzyt_id, status, data)
                                 VALUES(:LocalizationId, :UserId, :Status, :CreatedDate ); ";
 
-            using (var conn = new SVDBManager().GetConnectionPostG())
-                conn.Execute(QSql, new { s.LocalizationId, s.UserId, Status = (char)s.Status, s.CreatedDate }, transaction);
+            transaction.Connection.Execute(QSql, new { s.LocalizationId, s.UserId, Status = (char)s.Status, s.CreatedDate }, transaction);
         }
 
         /// <summary>
