@@ -190,7 +190,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
             try
             {
                 using (_connection = new SVDBManager().GetConnectionPostG())
-                    _connection.Execute(QSql, new { s.LocalisationId, s.WarehouseId, s.LocalisationName, s.Status });
+                    _connection.Execute(QSql, new { s.LocalisationId, s.WarehouseId, Name = s.LocalisationName, LocalisationStatus = s.Status });
             }
             catch (Exception E)
             {
