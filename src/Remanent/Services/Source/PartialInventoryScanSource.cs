@@ -43,23 +43,23 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
         public void Edit(InventoryPartialScan s)
         {
             string sql = @"UPDATE remanent_cz_skan
-                            SET art_id = :article
-                            ,lokalizacja_id = :localiastion
+                            SET art_id = :ArticleId
+                            ,lokalizacja_id = :LocalisationId
                             ,uzyt_id = :UserId  
                             ,ilosc = :Quantity                            
-                            WHERE IpsId = :IpsId ;";
+                            WHERE rskan_id = :IpsId ;";
 
             using (_conn = this.SetConnectionString())
             {
                 _conn.Execute(sql, new { ArticleId = s.ArticleId, LocalisationId = s.LocalisationId
-                                            ,UserId = s.UserId, Quantity = s.Quantity});
+                                            ,UserId = s.UserId, Quantity = s.Quantity, IpsId = s.IpsId});
             }
         }
 
         public InventoryPartialScan[] GetAllPositions()
         {
-            string sql = @"SELECT rskan_id = as IpsId, lokalizacja_id as LocalisationId, uzyt_id as UserId,
-                            ilosc as Quantity, data as CreatedDate 
+            string sql = @"SELECT rskan_id as IpsId, lokalizacja_id as LocalisationId, uzyt_id as UserId,
+                            ilosc as Quantity, data_wprowadzenia as CreatedDate 
                             FROM remanent_cz_skan";
             using (_conn = this.SetConnectionString())
             {
@@ -90,9 +90,9 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
 
         public InventoryPartialScan GetSinglePosition(int id)
         {
-            string sql = @"SELECT rskan_id = as IpsId, lokalizacja_id as LocalisationId, uzyt_id as UserId,
-                            ilosc as Quantity, data as CreatedDate 
-                            FROM remanent_cz_skan WHERE rs_id = :id";
+            string sql = @"SELECT rskan_id as IpsId, lokalizacja_id as LocalisationId, uzyt_id as UserId,
+                            ilosc as Quantity, data_wprowadzenia as CreatedDate 
+                            FROM remanent_cz_skan WHERE rskan_id = :id";
 
             using (_conn = this.SetConnectionString())
             {
@@ -111,7 +111,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
                 return;
             }
 
-            string sql = @"DELETE FROM remanent_cz_skan WHERE Id IN :id";
+            string sql = @"DELETE FROM remanent_cz_skan WHERE rskan_id IN :id";
 
             using (_conn = this.SetConnectionString())
             {
