@@ -70,7 +70,8 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
         {
             int result = 0;
             // The check and the update are separate statements on separate connections, so two
-            // users can both pass the check before either sets edycja_id.
+            // users can both pass the check before either sets edycja_id; the update then takes
+            // only rows still unlocked, so the later user changes no row and gets null.
             InventoryPartial inventoryPartialItem = this.VerficationIfItemIsEditing(wareHouseID, articleID, locationID);
 
             if (inventoryPartialItem != null)
@@ -84,13 +85,13 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
         }
 
         /// <summary>
-        /// Locks every snapshot row matching warehouse, article and location, not only the one row
+        /// Locks every unlocked snapshot row matching warehouse, article and location, not only the one row
         /// returned by the check.
         /// </summary>
         private int UpdateEditingItem(int wareHouseID, int articleID, int userID, decimal locationID)
         {
             string inventoryPartailScanSql = @"UPDATE remanent_cz_snapshot AS rczs SET edycja_id=:userID 
-                    WHERE rczs.nr_magazynu=:wareHouseID and rczs.art_id=:articleID and rczs.lokalizacja_id = :locationID";
+                    WHERE rczs.nr_magazynu=:wareHouseID and rczs.art_id=:articleID and rczs.lokalizacja_id = :locationID and rczs.edycja_id isnull";
 
             using (PgSqlConnection conn = new SVDBManager().GetConnectionPostG())
             {
