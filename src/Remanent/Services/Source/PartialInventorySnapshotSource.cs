@@ -112,13 +112,12 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
         }
         public List<InventoryPartial> GetPositions(List<InventoryPartial> ids)
         {
-            var query = SelectAllPositionsQuery();
+            var query = SelectAllPositionsQuery() + " WHERE rs_id IN :ids";
 
             using (var dbConnection = new SVDBManager().GetConnectionPostG())
             {
-                // The query text has no WHERE clause, so the ids list does not narrow the result
-                // and every snapshot row comes back.
-                return dbConnection.Query<InventoryPartial>(query, new { ids }).ToList();
+                // Only snapshot rows whose id is in the ids list come back.
+                return dbConnection.Query<InventoryPartial>(query, new { ids = ids.Select(x => x.Id) }).ToList();
             }
         }
 
@@ -143,7 +142,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
         {
             // The comparison on prefiks_indeks_rem is a string comparison, so which rows pass
             // depends on the column's collation.
-            var query = $@"SELECT rczs.rs_id as Id
+            var query = $@"SELECT DISTINCT rczs.rs_id as Id
                                     ,rczs.art_id as ArticleId
                                     ,rczs.nr_magazynu as WarhouseId
                                     ,rczs.stan_lokalizacja as LocalisationQuantity
@@ -175,8 +174,8 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
                                          where prefiks_indeks_rem > :prefiks_index_rem and filia_id = :filiaID and nr_magazynu = :warehouseID)";
             using (var dbConnection = new SVDBManager().GetConnectionPostG())
             {
-                // The joins to mag_lokalizacja can repeat a snapshot row once for each location
-                // row of its article.
+                // DISTINCT collapses the repeats of a snapshot row that the join to mag_lokalizacja
+                // produces for each location row of its article.
                 return dbConnection.Query<InventoryPartial>(query, new { prefiks_index_rem, filiaID, warehouseID }).ToList();
             }
         }
