@@ -53,7 +53,7 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales
                     {
                         EntriesFromInvoices =  new ITurnoverCalculationRow[0],
                         EntriesFromInvoicesCorrections =  new ITurnoverCalculationRow[0],
-                        EntriesFromReceipts = GetReaderWithDataSetForDocument(queryConstraints, DocumentType.PrzyjeciePOW, GetEntriesFromSalesDocumentsDataSetCommand),
+                        EntriesFromReceipts = GetReaderWithDataSetForDocument(queryConstraints, DocumentType.SalesReceipt, GetEntriesFromSalesDocumentsDataSetCommand),
                         EntriesFromReceiptsCorrections =  GetReaderWithDataSetForDocument(queryConstraints, DocumentType.NotaKorygujacaParagon, GetEntriesFromSalesDocumentCorrectionsDataSetCommand),
                         EntriesFromCancelledDocuments = GetReaderWithDataSetForCancelledDocuments(queryConstraints, GetEntriesFromCancelledDocumentsDataSetCommand)
                     };
@@ -62,7 +62,7 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales
                     // next command runs, because the rows are copied into an array first.
                     var entriesFromInvoices = GetReaderWithDataSetForDocument(queryConstraints, DocumentType.FakturaDetaliczna, GetEntriesFromSalesDocumentsDataSetCommand);
                     var entriesFromInvoicesCorrections = GetReaderWithDataSetForDocument(queryConstraints, DocumentType.NotaKorygujacaFaktDetal, GetEntriesFromSalesDocumentCorrectionsDataSetCommand);
-                    var entriesFromReceipts = GetReaderWithDataSetForDocument(queryConstraints, DocumentType.PrzyjeciePOW, GetEntriesFromSalesDocumentsDataSetCommand);
+                    var entriesFromReceipts = GetReaderWithDataSetForDocument(queryConstraints, DocumentType.SalesReceipt, GetEntriesFromSalesDocumentsDataSetCommand);
                     var entriesFromReceiptsCorrections = GetReaderWithDataSetForDocument(queryConstraints, DocumentType.NotaKorygujacaParagon, GetEntriesFromSalesDocumentCorrectionsDataSetCommand);
                     var entriesFromCancelledDocuments = GetReaderWithDataSetForCancelledDocuments(queryConstraints, GetEntriesFromCancelledDocumentsDataSetCommand);
                     
