@@ -73,7 +73,7 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales
         {
             if (branches.Length == 0)
             {
-                return string.Empty;
+                return "NULL";
             }
 
             var builder = new System.Text.StringBuilder();

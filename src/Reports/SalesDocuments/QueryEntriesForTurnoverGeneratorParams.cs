@@ -50,7 +50,7 @@ namespace SelroTro.MotoDB.Reports.SalesDocuments
             // Branch ids are inlined as quoted literals rather than bound, so this filter has no
             // entry in GetCommandParams.
             if (_branchesIds != null)
-                sb.AppendLine("and ds.filia_id in (" + string.Join(",", _branchesIds.Select(x => $"'{x}'")) + ")");
+                sb.AppendLine("and ds.filia_id in (" + (_branchesIds.Length == 0 ? "NULL" : string.Join(",", _branchesIds.Select(x => $"'{x}'"))) + ")");
             // int.MinValue means no seller filter, while 0 is the "no filter" value for the
             // contractor.
             if (_sellerId != int.MinValue)
