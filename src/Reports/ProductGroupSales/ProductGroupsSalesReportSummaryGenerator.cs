@@ -189,11 +189,11 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales
                     }                    
                     break;
                 case ProductGroupsSalesReportGrouping.ByBoth:
-                    identifier = (!_isSummaryByFiksNumber ? contractorAbbreviation : fiksNumber) + "|" + relatedArticlePrefix + "|" +
+                    identifier = (!_isSummaryByFiksNumber || fiksNumber.Length != 5 ? contractorAbbreviation : fiksNumber) + "|" + relatedArticlePrefix + "|" +
                                  relatedArticleIndex + "|" +
                                  relatedArticleName;
                     
-                    if (_isSummaryByFiksNumber)
+                    if (_isSummaryByFiksNumber && fiksNumber.Length == 5)
                     {
                         contractorAbbreviation = _fiksAbbreviationDictionary.ContainsKey(fiksNumber)
                             ? _fiksAbbreviationDictionary[fiksNumber]
