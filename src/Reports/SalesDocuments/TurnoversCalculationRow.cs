@@ -42,24 +42,26 @@ namespace SelroTro.MotoDB.Reports.SalesDocuments
             SalesDocumentIssueDate = dataReader.GetDateTime(dataReader.GetOrdinal("data_wystawienia"));
             SalesDocumentNumber = dataReader.GetString(dataReader.GetOrdinal("numer"));
             ArticleIndex = dataReader.GetString(dataReader.GetOrdinal("indeks"));
-            // The fallback to "Brak" takes effect only if GetString returns null; a reader that
-            // throws on DBNull stops before it.
-            ContractorAbbreviation = dataReader.GetString(dataReader.GetOrdinal("skrot")) ?? "Brak";
-            ServiceAgentAbbreviation = dataReader.GetString(dataReader.GetOrdinal("obsluga")) ?? "Brak";
+            // The fallback to "Brak" takes effect when the column is DBNull or GetString returns
+            // null.
+            ContractorAbbreviation = dataReader.IsDBNull(dataReader.GetOrdinal("skrot")) ? "Brak" : dataReader.GetString(dataReader.GetOrdinal("skrot")) ?? "Brak";
+            ServiceAgentAbbreviation = dataReader.IsDBNull(dataReader.GetOrdinal("obsluga")) ? "Brak" : dataReader.GetString(dataReader.GetOrdinal("obsluga")) ?? "Brak";
             ArticleName = dataReader.GetString(dataReader.GetOrdinal("nazwa"));
             CurrencySymbol = dataReader.GetString(dataReader.GetOrdinal("symbol"));
             // The single-character document kind is cast straight to DocumentType, so its enum
             // values must match the stored characters.
             SalesDocumentType = (DocumentType)dataReader.GetChar(dataReader.GetOrdinal("rodzaj_doksp"));
-            ContractorVatNumber = dataReader.GetString(dataReader.GetOrdinal("nip"));
-            SellerFullName = dataReader.GetString(dataReader.GetOrdinal("nazwisko_imie"));
-            SupplierInvoiceNumber = dataReader.GetString(dataReader.GetOrdinal("nr_fakt_dostawcy"));
-            GoodsReceiptNumber = dataReader.GetString(dataReader.GetOrdinal("pz_numer"));
+            // These come from outer joins or literal NULLs (kind Z half), so DBNull gives an empty
+            // string.
+            ContractorVatNumber = dataReader.IsDBNull(dataReader.GetOrdinal("nip")) ? string.Empty : dataReader.GetString(dataReader.GetOrdinal("nip"));
+            SellerFullName = dataReader.IsDBNull(dataReader.GetOrdinal("nazwisko_imie")) ? string.Empty : dataReader.GetString(dataReader.GetOrdinal("nazwisko_imie"));
+            SupplierInvoiceNumber = dataReader.IsDBNull(dataReader.GetOrdinal("nr_fakt_dostawcy")) ? string.Empty : dataReader.GetString(dataReader.GetOrdinal("nr_fakt_dostawcy"));
+            GoodsReceiptNumber = dataReader.IsDBNull(dataReader.GetOrdinal("pz_numer")) ? string.Empty : dataReader.GetString(dataReader.GetOrdinal("pz_numer"));
             TransactionDate = dataReader.GetDateTime(dataReader.GetOrdinal("data_transakcji"));
-            SupplierAbbreviation = dataReader.GetString(dataReader.GetOrdinal("dostawca"));
-            ServiceAgentFullName = dataReader.GetString(dataReader.GetOrdinal("obslNazwisko"));
+            SupplierAbbreviation = dataReader.IsDBNull(dataReader.GetOrdinal("dostawca")) ? string.Empty : dataReader.GetString(dataReader.GetOrdinal("dostawca"));
+            ServiceAgentFullName = dataReader.IsDBNull(dataReader.GetOrdinal("obslNazwisko")) ? string.Empty : dataReader.GetString(dataReader.GetOrdinal("obslNazwisko"));
             DepotDocumentId = dataReader.GetInt32(dataReader.GetOrdinal("doksp_id"));
-            SalesDocumentSourceNumber = dataReader.GetString(dataReader.GetOrdinal("numer_dokumentu_glownego"));
+            SalesDocumentSourceNumber = dataReader.IsDBNull(dataReader.GetOrdinal("numer_dokumentu_glownego")) ? string.Empty : dataReader.GetString(dataReader.GetOrdinal("numer_dokumentu_glownego"));
         }
     }
 }
