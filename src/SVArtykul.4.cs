@@ -424,6 +424,7 @@ namespace SelroTro.MotoDB
 
 					pref = reader.GetValue(reader.GetOrdinal("prefiks")).ToString();
 					ind = reader.GetValue(reader.GetOrdinal("indeks")).ToString();
+					reader.Close();
 
 					cmd = new PgSqlCommand(@"update artykul set podstawowa_cena_zbytu = :cenaZb,
 																  nr_waluty_zbytu = :nrWalZb,
@@ -509,7 +510,7 @@ namespace SelroTro.MotoDB
 
                     using (PgSqlDataReader reader = cmd.ExecuteReader())
                     {
-                        if (!reader.Read())
+                        if (!reader.Read() || reader.IsDBNull(0))
                         {
                             return true;
                         }
