@@ -199,6 +199,8 @@ namespace SelroTro.MotoDB
                         var log = new SVLog();
 
                         log.ZapiszBlad("UstawLokalizacjeArtykulow", "Wystąpił błąd podczas próby przypisania lokalizacji artykułom", ex);
+
+                        throw;
                     }
                 }
             }
@@ -517,8 +519,10 @@ namespace SelroTro.MotoDB
                     throw new ArgumentException("Invalid sort column name.", nameof(sort));
                 }
                 // The order-by clause is built before sort gets its table prefix or coalesce
-                // wrapper, so it uses the bare column name the caller passed.
-                string orderBySort = (kierunek) ? (" order by " + sort + ", a.art_id ") : (" order by " + sort + " desc, a.art_id desc ");
+                // wrapper, so it uses the bare column name the caller passed, with nullable columns
+                // ordered through the same coalesce as the keyset comparison.
+                string kolumnaSortu = (sort == "indeks_2" || sort == "nr_Oryginalu" || sort == "lokalizacja") ? (" coalesce(" + sort + ",' ') ") : sort;
+                string orderBySort = (kierunek) ? (" order by " + kolumnaSortu + ", a.art_id ") : (" order by " + kolumnaSortu + " desc, a.art_id desc ");
                 // These columns may be null, and a null inside the row comparison would drop the
                 // row from the page, so they are compared as a single space instead.
                 if (sort == "indeks_2" || sort == "nr_Oryginalu")
