@@ -230,9 +230,11 @@ namespace SelroTro.MotoDB
         private int rabatyKontrahentaCounter = 0;
         private readonly int RABATY_KONTRAHENTA_LIMIT = 10;
         private Dictionary<int, RabatKontrahenta> rabatyKontrahenta = null;
+        private int rabatyKontrahentaKontrId;
         private int cenySpecjalneCounter = 0;
         private readonly int CENY_SPECJALNE_LIMIT = 10;
         private Dictionary<int, decimal> cenySpecjalne = null;
+        private int cenySpecjalneKontrId;
 
         private Dictionary<int, char> dictWyliczanieUjemnegoRabatu = new Dictionary<int, char>();
 
@@ -365,16 +367,20 @@ namespace SelroTro.MotoDB
             }
             else
             {
-                // The cached list belongs to the id_kontrahenta of the first call after the limit.
-                // A later call for another customer still reads that customer's list.
-                if (cenySpecjalne == null)
+                // The cached list belongs to one id_kontrahenta and is reloaded when the customer
+                // changes.
+                if (cenySpecjalne == null || cenySpecjalneKontrId != id_kontrahenta)
                 {
                     cenySpecjalne = DajCenySpecjalne(id_kontrahenta);
+                    cenySpecjalneKontrId = id_kontrahenta;
                 }
 
                 // An article with no special price gives 0. If loading failed, cenySpecjalne is
-                // null and this line throws.
-                cenySpecjalne.TryGetValue(id_artykulu, out cena_specjalna);
+                // null and the price is queried directly.
+                if (cenySpecjalne != null)
+                    cenySpecjalne.TryGetValue(id_artykulu, out cena_specjalna);
+                else
+                    cena_specjalna = ZwrocCeneSpecjalnaKontrahenta(id_kontrahenta, id_artykulu, Conn);
             }
             #endregion
 
@@ -450,7 +456,7 @@ namespace SelroTro.MotoDB
 
             #region Proceduralme
             // Same switch as for special prices: per-call queries for the first 10 calls, then one
-            // in-memory table per customer, tied to the first customer after the limit.
+            // in-memory table per customer, reloaded when the customer changes.
             ++rabatyKontrahentaCounter;
             if (rabatyKontrahentaCounter <= RABATY_KONTRAHENTA_LIMIT)
             {
@@ -458,13 +464,16 @@ namespace SelroTro.MotoDB
             }
             else
             {
-                if (rabatyKontrahenta == null)
+                if (rabatyKontrahenta == null || rabatyKontrahentaKontrId != kontr_id)
                 {
                     rabatyKontrahenta = DajRabatyKontrahenta(kontr_id);
+                    rabatyKontrahentaKontrId = kontr_id;
                 }
                 RabatKontrahenta rk = null;
-                // Throws if DajRabatyKontrahenta returned null after an error.
-                if (rabatyKontrahenta.TryGetValue(nr_grrab, out rk))
+                // If DajRabatyKontrahenta returned null after an error, the discount is queried directly.
+                if (rabatyKontrahenta == null)
+                    rabat = ZwrocRabatKontrahenta(kontr_id, nr_grrab, out kursSpecjalny, Conn);
+                else if (rabatyKontrahenta.TryGetValue(nr_grrab, out rk))
                 {
                     kursSpecjalny = rk.kursSpecjalny;
                     rabat = rk.rabat;
