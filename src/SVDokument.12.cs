@@ -527,7 +527,7 @@ public partial class SVDokument : SVDBManager
 	internal DataTable FiltrujPozycjePoDostawcy(PgSqlConnection polaczenie, DataTable zrodlo, int kontrId, int artId)
 	{
 		// Filtrowanie niepoprawne dla dokumentów PZ bez dostawcy.
-		if (kontrId == 0)
+		if (kontrId == 0 || kontrId == -1)
 		{
 			return zrodlo;
 		}
