@@ -158,22 +158,31 @@ namespace SelroTro.MotoDB
                 PgSqlCommand cmd = new PgSqlCommand(sql, conn);
                 cmd.Parameters.AddWithValue("zd_id", zd_id);
                 PgSqlDataReader dr = cmd.ExecuteReader();
+                List<object[]> dane = new List<object[]>();
 
                 while (dr.Read())
                 {
                     string wiersz = ZbudujWierszODR(dr);
-                    string[] x = ZwrocNumerFakturyDostawcy(Int32.Parse(dr["PZ_ID"].ToString()), 
-                    0, Int32.Parse(dr["art_id"].ToString()),
+                    dane.Add(new object[] { wiersz, Int32.Parse(dr["PZ_ID"].ToString()),
+                    Int32.Parse(dr["art_id"].ToString()),
                     decimal.Parse(dr["cena"].ToString()),
-                    dr["rodzaj"].ToString(),
+                    dr["rodzaj"].ToString() });
+                }
+
+                dr.Close();
+
+                foreach (object[] d in dane)
+                {
+                    string[] x = ZwrocNumerFakturyDostawcy((int)d[1], 
+                    0, (int)d[2],
+                    (decimal)d[3],
+                    (string)d[4],
                     conn);
 
                     // x[3] is the position where the chain walk stopped, and its price, quantity,
                     // rate, currency and numbers are appended.
-                    wiersze.Add(wiersz + "|" + ZwrocDanePozycji(Int32.Parse(x[3].ToString()), conn));
+                    wiersze.Add((string)d[0] + "|" + ZwrocDanePozycji(Int32.Parse(x[3].ToString()), conn));
                 }
-
-                dr.Close();
             }
 
             return wiersze.ToArray();
