@@ -106,11 +106,18 @@ namespace SelroTro.MotoDB
                             ZmienStanWydrukuDok(new_doksp_id, false, true, uzyt_id, stacja, "Z", "", filia_id, conn);
                         }
                         // Commit comes before the KSeF call and before building the result, so the
-                        // invoice and link stay saved even if later steps throw, and the catch
-                        // then calls Rollback on a committed transaction.
+                        // invoice and link stay saved; a KSeF error is logged and the result is
+                        // still returned.
                         trans.Commit();
-                        var sksef = new KSeFFactory();
-                        sksef.UtworzFakture(new_doksp_id, true);
+                        try
+                        {
+                            var sksef = new KSeFFactory();
+                            sksef.UtworzFakture(new_doksp_id, true);
+                        }
+                        catch (Exception errKsef)
+                        {
+                            new SVLog().ZapiszBlad("UtworzFaktureDlaParagonu", "doksp_id=" + new_doksp_id.ToString(), errKsef);
+                        }
 
 
 
@@ -328,9 +335,9 @@ namespace SelroTro.MotoDB
 
 
 
-                        // For "@", the contains check on these letters is false, so the collective
-                        // branch inside runs only if such kinds also contain one of the letters.
-                        if (rodzaj.IndexOfAny(new char[5] { 'F', 'K', 'D', 'G', 'Z' }) != -1)
+                        // "@" is included in these letters, so the collective branch inside runs
+                        // for collective corrections.
+                        if (rodzaj.IndexOfAny(new char[6] { 'F', 'K', 'D', 'G', 'Z', '@' }) != -1)
                         {
                             SVWierzytelnosc wierz = new SVWierzytelnosc();
                             int doksp_id = 0;
