@@ -104,9 +104,8 @@ namespace SelroTro.MotoDB
 
                         // Bit 8 of znacznik_mag marks a special reservation; when that bit is
                         // clear the cart counts as ordered. A NULL here (no matching dokument_mag
-                        // row from the left join) would make GetInt throw, so the cart's
-                        // reservation must point at an existing document.
-                        if ((dr.GetInt(2) & 8) != 8)
+                        // row from the left join) leaves the cart not ordered.
+                        if (!dr.IsDBNull(2) && (dr.GetInt(2) & 8) != 8)
                             zamowione = true;
 
                         kontrId = !dr.IsDBNull(3) ? dr.GetInt(3) : 0;
