@@ -271,9 +271,11 @@ namespace SelroTro.MotoDB
 
             using (var conn = GetConnectionPostG())
             {
-                // QueryFirstOrDefault returns null when the number is not found, and the next line
-                // then dereferences it.
+                // QueryFirstOrDefault returns null when the number is not found, and null is
+                // returned.
                 var obj = conn.QueryFirstOrDefault<EnovaPZDTO>(query, new { docNumber });
+                if (obj == null)
+                    return null;
                 // The contractor and the positions are each read on their own new connection,
                 // apart from the connection opened here.
                 obj.Kontrahent = GetEnovaWarehouseContractor(obj.DokId, true);
@@ -446,6 +448,9 @@ namespace SelroTro.MotoDB
                     obj.Kontrahent = GetEnovaWarehouseContractor(obj.DokId, false);
                 }
 
+                if (obj == null)
+                    return null;
+
                 // Kind N takes values straight from its own positions. Every other kind prices
                 // each line from its source position in pozycja_zrodlo, scaled to the quantity
                 // taken from that source.
@@ -481,7 +486,9 @@ namespace SelroTro.MotoDB
             using (var conn = GetConnectionPostG())
             {
                 var obj = conn.QueryFirstOrDefault<EnovaWarehouseDocumentDTO>(query, new { docNumber });
-                // As with PZ, a missing number leaves obj null before its members are assigned.
+                // As with PZ, a missing number returns null.
+                if (obj == null)
+                    return null;
                 obj.Kontrahent = GetEnovaWarehouseContractor(obj.DokId, true);
                 obj.Pozycje = GetEnovaPositions(obj.DokId, true);
 
