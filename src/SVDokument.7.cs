@@ -364,7 +364,8 @@ namespace SelroTro.MotoDB
 
 		public DataTable ZwrocDokumentyWZ(int[] kontr_id,int obsluga_id)
 		{
-			PgSqlConnection conn=GetConnectionPostG();
+			using(PgSqlConnection conn=GetConnectionPostG())
+			{
 
 			// This builds the IN list either as a subquery over the service number or as a literal
 			// id list. A nonzero obsluga_id takes precedence, and kontr_id is then ignored.
@@ -422,11 +423,13 @@ namespace SelroTro.MotoDB
 			ds.AcceptChanges();
 			DataTable t=ds.Tables[0];
 			return t;
+			}
 		}
 
 		public DataTable ZaladujRezerwacjeKontrahenta(int[] kontr_id,int obsluga_id)
 		{
-			PgSqlConnection conn=GetConnectionPostG();
+			using(PgSqlConnection conn=GetConnectionPostG())
+			{
 			
 			string pstr=" (";
 			// This builds the same customer filter as ZwrocDokumentyWZ.
@@ -457,6 +460,7 @@ namespace SelroTro.MotoDB
 			DataSet ds=new DataSet();
 			da.Fill(ds);
 			return ds.Tables[0];
+			}
 		}
 
 		public DataTable ZaladujAdnotacjeDokumentu(int dok_id,bool sp_mag)
