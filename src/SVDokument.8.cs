@@ -439,7 +439,7 @@ namespace SelroTro.MotoDB
                 // line still unbilled are kept; one billed line removes the whole note.
                 if (tylko_wazne)
                 {
-                    strsql += " and p.doksp_id is null ";
+                    strsql += " and not exists (select 1 from pozycja p2 where p2.dokmag_id = dok.dokmag_id and p2.status <> 'S' and p2.doksp_id is not null) ";
                 }
 
                 // The branch ids are built into the SQL text, not bound as parameters; an empty
