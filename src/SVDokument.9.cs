@@ -97,6 +97,7 @@ namespace SelroTro.MotoDB
                     kontrid = Convert.ToInt32(r.GetValue(1));
                 }
                 else return;
+                r.Close();
 
                 // Status "Z" always appends a new download row; any other status only updates
                 // existing rows.
@@ -183,9 +184,15 @@ namespace SelroTro.MotoDB
                         // The delete before this removed only rows of this kind, so the remaining
                         // num_id values come from other kinds.
                         PgSqlDataReader r = new PgSqlCommand("select distinct num_id from dokumenty_numeracja where num_id <> 0", con).ExecuteReader();
+                        List<int> ids = new List<int>();
                         while (r.Read())
                         {
-                            cmd.Parameters["nid"].Value = int.Parse(r[0].ToString());
+                            ids.Add(int.Parse(r[0].ToString()));
+                        }
+                        r.Close();
+                        foreach (int nid in ids)
+                        {
+                            cmd.Parameters["nid"].Value = nid;
                             cmd.ExecuteNonQuery();
                         }
                     }
