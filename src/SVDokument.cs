@@ -277,8 +277,15 @@ namespace SelroTro.MotoDB
                 {
                     cmd.Parameters.Add("dataodkor", PgSqlType.Date).Value = ZwrocDatePolnoc(data_od);
                     // The end bound is exclusive, so dokument_sp corrections are taken only up to
-                    // the day before 2012-05-13.
-                    cmd.Parameters.Add("datadokor", PgSqlType.Date).Value = new DateTime(2012, 5, 13);
+                    // data_do or the day before 2012-05-13, whichever comes first.
+                    if (data_do.AddDays(1) < new DateTime(2012, 5, 13))
+                    {
+                        cmd.Parameters.Add("datadokor", PgSqlType.Date).Value = ZwrocDatePolnoc(data_do.AddDays(1));
+                    }
+                    else
+                    {
+                        cmd.Parameters.Add("datadokor", PgSqlType.Date).Value = new DateTime(2012, 5, 13);
+                    }
                 }
 
 
