@@ -443,9 +443,9 @@ namespace SelroTro.MotoDB
 						}
 						if (ustawManualne)
 						{
-							// Adds 2048 to the document flags on every record that asks for it, so
-							// several such records on one document add it more than once.
-							new PgSqlCommand("update dokument_mag set znacznik_mag=(znacznik_mag+" + 2048 + ") where dokmag_id=" + utworzono_dok_mag_id, conn).ExecuteNonQuery();
+							// Sets bit 2048 in the document flags without touching the other bits,
+							// so several such records on one document leave it set only once.
+							new PgSqlCommand("update dokument_mag set znacznik_mag=((znacznik_mag+" + 2048 + ")-(znacznik_mag & " + 2048 + ")) where dokmag_id=" + utworzono_dok_mag_id, conn).ExecuteNonQuery();
 						}
 						// The document is summarised again after every single position, so totals
 						// stay current while positions are being added.
