@@ -190,7 +190,7 @@ namespace SelroTro.MotoDB
                         reader.Close();
                         // Unlike the create path, this query does not exclude service articles and
                         // does not subtract already-linked quantities.
-                        Devart.Data.PostgreSql.PgSqlCommand selectCommand = new Devart.Data.PostgreSql.PgSqlCommand("select poz_id,art_id,ilosc - ilosc_w_dostawie as ilosc,cena,poz.nr_stawki_vat,procent_vat \r\n\t\t\t\t\t\t\t\t\tfrom pozycja poz,s_stawka_vat vat \r\n\t\t\t\t\t\t\t\t\twhere poz.nr_stawki_vat = vat.nr_stawki_vat \r\n\t\t\t\t\t\t\t\t\tand ilosc > ilosc_w_dostawie\r\n\t\t\t\t\t\t\t\t\tand dokmag_id = " + dokPz_id.ToString(), conn);
+                        Devart.Data.PostgreSql.PgSqlCommand selectCommand = new Devart.Data.PostgreSql.PgSqlCommand("select poz_id,art_id,ilosc - ilosc_w_dostawie as ilosc,cena,poz.nr_stawki_vat,procent_vat \r\n\t\t\t\t\t\t\t\t\tfrom pozycja poz,s_stawka_vat vat \r\n\t\t\t\t\t\t\t\t\twhere poz.nr_stawki_vat = vat.nr_stawki_vat \r\n\t\t\t\t\t\t\t\t\tand ilosc >= ilosc_w_dostawie\r\n\t\t\t\t\t\t\t\t\tand dokmag_id = " + dokPz_id.ToString(), conn);
                         Devart.Data.PostgreSql.PgSqlCommand command3 = new Devart.Data.PostgreSql.PgSqlCommand("update magazyn set stan_wz=stan_wz+:ilosc \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\twhere art_id=:aid and nr_magazynu=:nrm", conn);
                         command3.Parameters.Add("ilosc", Devart.Data.PostgreSql.PgSqlType.Double);
                         command3.Parameters.Add("aid", Devart.Data.PostgreSql.PgSqlType.Int);
@@ -228,13 +228,13 @@ namespace SelroTro.MotoDB
                                 string[] textArray1 = dictionary[key].Split(new char[] { '|' });
                                 num9 = decimal.Parse(textArray1[1]);
                                 decimal num10 = decimal.Parse(textArray1[2]);
-                                // The query filters ilosc > ilosc_w_dostawie, so the shortfall
-                                // read here is always positive.
+                                // The query filters ilosc >= ilosc_w_dostawie, so a fully
+                                // delivered line reads a zero shortfall here.
                                 if (ilosc == 0M)
                                 {
+                                    spoz.UsunZrodloSprzedazy(key, conn);
                                     spoz.UsunPozycje(key, conn);
                                     new SVLog().ZapiszBlad("Upz - EdytujDokumentBrakow", string.Format("poz_id = {0}, art_id = {1}, pozzr_id = {2}, ilosc = {3}, nr_mag = {4}, dokmag_id = {5}, data = {6}", new object[] { key, num4, pozId, ilosc, nr_magazynu, dokPz_id.ToString(), DateTime.Now }), new Exception());
-                                    spoz.UsunZrodloSprzedazy(key, conn);
                                 }
                                 else if (ilosc != num9)
                                 {
@@ -268,12 +268,13 @@ namespace SelroTro.MotoDB
                         command4.Parameters.AddWithValue("did", dokBr_id);
                         command4.ExecuteNonQuery();
                         // When no shortage remains, the document is removed and the delivery's
-                        // shortage bit is cleared inside the same transaction.
+                        // shortage bit is cleared, unless other shortage lines of the delivery
+                        // remain, inside the same transaction.
                         if (!flag)
                         {
                             SVDokument sdok = new SVDokument();
                             sdok.SkasujDokument(dokBr_id, true, true, true, uzyt_id, conn);
-                            this.UstawZnacznikBrakiNaDostawie(dokDost_id, false, conn);
+                            this.SprawdzPrzypisanieDokumentuBrakow(dokDost_id, conn);
                         }
                     }
                     transaction.Commit();
