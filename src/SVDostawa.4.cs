@@ -719,6 +719,12 @@ namespace SelroTro.MotoDB
                     int pozWzId = UtworzPozycjeZwrotu(art_id, pozzr_id, dataPz, ilosc, cena, nr_stawki_vat, uzyt_id, nr_magazynu, dokWZD_id, tryb, kontr_id, dokZt_id, true, conn);
                     int pozRegWzId = UtworzPozycjeZwrotu(reg_id, pozRegZr_id, dataPz, ilosc, cena_reg, nr_stawki_vat, uzyt_id, nr_magazynu, dokWZD_id, tryb, kontr_id, dokZt_id, true, conn);
 
+                    if (pozWzId == 0 || pozRegWzId == 0)
+                    {
+                        trans.Rollback();
+                        return new int[2];
+                    }
+
                     pozycjeObj.PrzypiszMapowanieRegeneracji(pozWzId, pozRegWzId, conn);
 
                     trans.Commit();
