@@ -115,10 +115,10 @@ namespace SelroTro.MotoDB
             #region Zablokowanie towaru
 
 
-            // Reserves the new quantity and re-links the sales source. The Boolean return is not
-            // checked here, so a reservation that does not fit leaves the line updated without a
-            // new source.
-            ZablokujTowarDoZwrotu(poz_id, pz_poz_id, dataPz, artId, ilosc, nr_mag, tryb, true, conn);
+            // Reserves the new quantity and re-links the sales source. A reservation that does not
+            // fit throws, so the caller rolls the whole edit back; a quantity of 0 reserves nothing.
+            if (!ZablokujTowarDoZwrotu(poz_id, pz_poz_id, dataPz, artId, ilosc, nr_mag, tryb, true, conn) && ilosc > 0)
+                throw new Exception("Brak wolnego stanu do zablokowania, art_id = " + artId + ", ilosc = " + ilosc);
             #endregion Zablokowanie towaru
 
             // The amount freed by lowering the line. For example, a receipt quantity of 10 edited
