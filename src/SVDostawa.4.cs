@@ -30,6 +30,7 @@ namespace SelroTro.MotoDB
 
             // Only the first matching kind 'C' line is used; other rows are skipped.
             var dr = dkQuery.ExecuteReader();
+            bool zaktualizowano = true;
             if (dr.HasRows)
             {
                 dr.Read();
@@ -40,11 +41,14 @@ namespace SelroTro.MotoDB
                 int pozzr_id = (int)dr.GetDecimal(3);
                 int filia_z_wz = (int)dr.GetDecimal(4);
 
-                AktualizujPozycjeBraki_WZD(dokwz_id, 0, poz_id,
+                zaktualizowano = AktualizujPozycjeBraki_WZD(dokwz_id, 0, poz_id,
                    ilosc, uzyt_id, sposob_podsumowania, filia_z_wz,
                     false, uwagi, conn, out lokalizacjaZwroty);
             }
             dr.Close();
+            // A failed shortage update throws, so the caller rolls the whole edit back.
+            if (!zaktualizowano)
+                throw new Exception("Błąd aktualizacji braków, pz_id = " + pz_id);
 
         }
 

@@ -295,7 +295,7 @@ namespace SelroTro.MotoDB
               DateTime.Now), new Exception());
 
             //zwolnienie znacznika braki na dostawie
-            UstawZnacznikBrakiNaDostawie(doksp_id, false, conn);
+            SprawdzPrzypisanieDokumentuBrakow(doksp_id, conn);
 
             //podlinkowanie pozycji ze zwrotu
             if (braki)
@@ -527,7 +527,10 @@ namespace SelroTro.MotoDB
         if (reg_id != 0)
         {
           MotoCls.LokalizacjaZwroty[] lok;
-          AktualizujPozycjeBraki_WZD(dokmag_id, doksp_id, reg_id, ilosc, uzyt_id, sposob_podsum, filia_id, braki, uwagi, conn, out lok);
+          if (!AktualizujPozycjeBraki_WZD(dokmag_id, doksp_id, reg_id, ilosc, uzyt_id, sposob_podsum, filia_id, braki, uwagi, conn, out lok))
+          {
+            return false;
+          }
         }
 
         var returnLocationReturnPosition = new Lokalizacje.PositionDataSource(Lokalizacje.ZrodloDanychPozycji.PozycjaDostawaZrodlo, pz_id, poz_id);
