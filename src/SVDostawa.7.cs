@@ -474,7 +474,8 @@ namespace SelroTro.MotoDB
 						PrzeniesTowarNaPZwgFIFO(int.Parse(dr_art["art_id"].ToString()), ilosc_pobierz, nrMagazynu, poz_id, conn);
 						ilosc_do_kasowania = ilosc_pobierz;
 					}
-					UtworzPozycjeZwrotu(int.Parse(dr_art["art_id"].ToString()), poz_id, data_dost, ilosc_do_kasowania, cena_dost, nr_stawki_vat, uzyt_id, nrMagazynu, dokmag_id, "", KontrId, -1, true, conn);
+					if (UtworzPozycjeZwrotu(int.Parse(dr_art["art_id"].ToString()), poz_id, data_dost, ilosc_do_kasowania, cena_dost, nr_stawki_vat, uzyt_id, nrMagazynu, dokmag_id, "", KontrId, -1, true, conn) == 0)
+						throw new Exception("Brak wolnego stanu do zablokowania, poz_id = " + poz_id);
 
 					// Success entries have the form "O|prefix|index|quantity|supplier
 					// invoice|document number".
@@ -489,11 +490,13 @@ namespace SelroTro.MotoDB
 				tran.Commit();
 				return wynik.ToArray();
 			}
-			catch
+			catch (Exception ex)
 			{
-				// On any error everything is rolled back. The messages gathered so far are still
-				// returned, even though none of the return lines were kept.
+				// On any error everything is rolled back. Entries for return lines are dropped,
+				// because none of them were kept, and only the shortage messages are returned.
 				tran.Rollback();
+				new SVLog().ZapiszBlad("ImportujArtykulDoZwrotu", "", ex);
+				wynik.RemoveAll(w => w.StartsWith("O|"));
 				return wynik.ToArray();
 			}
 				}
