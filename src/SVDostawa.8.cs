@@ -14,7 +14,7 @@ namespace SelroTro.MotoDB {
             int nr_stawki_vat;
             string numer_faktury_dost = "";
 
-            string SQL = @"select poz.art_id , poz.ilosc_na_stanie,round(poz.cena * dm.kurs,2) cena,poz.nr_stawki_vat,dm.data_wystawienia, dm.numer, dm.rodzaj, poz.poz_id, dm.dokmag_id, DM.NR_FAKT_DOSTAWCY
+            string SQL = @"select poz.art_id , poz.ilosc_na_stanie-poz.ilosc_na_stanie_blokada as ilosc_na_stanie,round(poz.cena * dm.kurs,2) cena,poz.nr_stawki_vat,dm.data_wystawienia, dm.numer, dm.rodzaj, poz.poz_id, dm.dokmag_id, DM.NR_FAKT_DOSTAWCY
 									from dokument_mag dm, pozycja poz 
 									where poz.dokmag_id = dm.dokmag_id 
 										and dm.rodzaj in ('A') 
@@ -102,7 +102,7 @@ namespace SelroTro.MotoDB {
                 }
             }
             // The quantity here is stock minus the blocked amount. WyszukajPozycjeDoZwrotuZPzm
-            // instead reports the plain stock figure in the same field.
+            // reports the same figure in the same field.
             cmd = new PgSqlCommand(@"select poz.poz_id,poz.cena,poz.nr_stawki_vat, dm.data_wystawienia, poz.ilosc_na_stanie-poz.ilosc_na_stanie_blokada as ilosc_na_stanie, dm.nr_fakt_dostawcy, dm.numer
 											from pozycja poz,dokument_mag dm 
 												where poz.dokmag_id = dm.dokmag_id
