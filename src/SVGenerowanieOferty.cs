@@ -281,12 +281,14 @@ namespace SelroTro.MotoDB
                         decimal stanMagazynu = Decimal.Parse(drn.GetValue(drn.GetOrdinal("stan")).ToString());
                         string temp = "";
                         // An article missing from an earlier warehouse's result starts its row
-                        // here, so its columns shift left and no longer line up with the header
+                        // here and is padded with empty columns, so it lines up with the header
                         // built in listaMagazynow.
                         if (!list.TryGetValue(artId, out temp))
                         {
                             temp = artId.ToString();
                         }
+                        while (temp.Count(c => c == '|') < listaMagazynow.Count(c => c == '|') - 1)
+                            temp += "|";
                         temp += "|";
                         // Stock is written with a dot as the decimal separator whatever the
                         // current culture, so the column parses the same way on every reader.
@@ -338,7 +340,7 @@ namespace SelroTro.MotoDB
             List<string> out_lista = new List<string>();
 
             PgSqlCommand cmd = new PgSqlCommand();
-            string sql = @"SELECT A.ART_ID, A.PREFIKS,A.INDEKS, A.NAZWA, A.PODSTAWOWA_CENA_ZBYTU,
+            string sql = @"SELECT DISTINCT A.ART_ID, A.PREFIKS,A.INDEKS, A.NAZWA, A.PODSTAWOWA_CENA_ZBYTU,
                                 A.NR_GRUPY_RABATOWEJ, A.NR_STAWKI_VAT,A.CENA_BAZOWA,a.nr_waluty_bazowej, NR_CYVEDOR, NR_WALUTY_ZBYTU , A.STAN_MP, A.NARZUT_CENA_BAZOWA
                                 FROM ARTYKUL A ,S_PREFIKS P" + (niezerowe ? ", MAGAZYN M " : string.Empty) + @"
                                 WHERE A.AKTYWNY = 'T' 
@@ -481,7 +483,7 @@ namespace SelroTro.MotoDB
             List<string> out_lista = new List<string>();
 
             PgSqlCommand cmd = new PgSqlCommand();
-            string sql = @"SELECT  AR.ART_ID, AR.PREFIKS,AR.INDEKS, AR.NAZWA,CK.CENA, AR.PODSTAWOWA_CENA_ZBYTU, AR.NR_WALUTY_ZBYTU, AR.NR_GRUPY_RABATOWEJ, AR.STAN_MP, AR.NARZUT_CENA_BAZOWA
+            string sql = @"SELECT DISTINCT AR.ART_ID, AR.PREFIKS,AR.INDEKS, AR.NAZWA,CK.CENA, AR.PODSTAWOWA_CENA_ZBYTU, AR.NR_WALUTY_ZBYTU, AR.NR_GRUPY_RABATOWEJ, AR.STAN_MP, AR.NARZUT_CENA_BAZOWA
                             FROM ARTYKUL AR, S_PREFIKS SP, CENNIK_KONTRAHENTA CK" + (niezerowe ? ", MAGAZYN M " : string.Empty) + @"
                             WHERE AR.PREFIKS = SP.PREFIKS 
                             AND CK.ART_ID = AR.ART_ID 
@@ -695,7 +697,9 @@ namespace SelroTro.MotoDB
             cmd.Connection = conn;
             PgSqlDataReader dr = cmd.ExecuteReader();
             List<string> lista_dane1 = ZbudujListe(dr);
+            dr.Close();
             cmd.Dispose();
+            conn.Close();
             return lista_dane1.ToArray();
         }
 
@@ -740,7 +744,7 @@ namespace SelroTro.MotoDB
             finally
             {
                 cmd.Dispose();
-
+                conn.Close();
             }
         }
          /// <summary>
@@ -800,6 +804,7 @@ namespace SelroTro.MotoDB
                                     WHERE SW.NR_WALUTY = :NR_WALUTY ";
                     PgSqlCommand cmdWaluta = new PgSqlCommand() { CommandText = sql, Connection = conn };
                     cmdWaluta.Parameters.AddWithValue("NR_WALUTY", nr_waluty);
+                    dr.Close();
                     dr = cmdWaluta.ExecuteReader();
                     if (dr.Read())
                     {
@@ -812,6 +817,8 @@ namespace SelroTro.MotoDB
                                         dr.GetValue(3).ToString().Replace('|', ' ');
                         }
                     }
+                    dr.Close();
+                    cmdWaluta.Dispose();
                 }
                 // Returns an empty string when nothing is found and null on error.
                 return wiersz;
@@ -825,7 +832,7 @@ namespace SelroTro.MotoDB
             finally
             {
                 cmd.Dispose();
-
+                conn.Close();
             }
         }
     }
