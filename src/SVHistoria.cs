@@ -187,13 +187,13 @@ namespace SelroTro.MotoDB
                         bool czy_jest = false;
 
                         string[] zmt = z.Split('|');
-                        // Three parts: the first is the field name, the second is stored as "nowa"
-                        // and the third as "stara". Quotes are stripped from all values.
+                        // Three parts: the first is the field name, the second is stored as "stara"
+                        // and the third as "nowa". Quotes are stripped from all values.
                         if (zmt.Length == 3) //nazwa_pola = 'kontr_id' | stara = 13 | nowa = 24
                         {
                             nazwa_pola = zmt[0];
-                            str_nowa = zmt[1].Replace(@"'", "");
-                            str_stara = zmt[2];
+                            str_stara = zmt[1].Replace(@"'", "");
+                            str_nowa = zmt[2];
                             czy_jest = true;
                         }
                         // Two parts: "field=value|other". The text after '=' is stored as "nowa"
