@@ -921,7 +921,7 @@ namespace SelroTro.MotoDB
                             LEFT JOIN artykul aa ON aa.art_id = mm.art_id
                             LEFT JOIN s_magazyn smm ON smm.nr_magazynu = mm.nr_magazynu 
                             LEFT JOIN s_filia sf ON sf.filia_id = smm.filia_id
-                            WHERE aa.prefiks_indeks IN :prefixIndex AND smm.nr_magazynu IN (SELECT nr_magazynu FROM s_magazyn WHERE filia_id = :mainBranchId) 
+                            WHERE mm.art_id = m.art_id AND aa.prefiks_indeks IN :prefixIndex AND smm.nr_magazynu IN (SELECT nr_magazynu FROM s_magazyn WHERE filia_id = :mainBranchId) 
                             ) AS MainBranch
 
                             FROM magazyn m 
