@@ -822,9 +822,8 @@ namespace SelroTro.MotoDB
 
 				try
 				{
-					// The next number is max+1, so an empty table gives null and int.Parse fails,
-					// which rolls back and returns false.
-					int nr_stawki = int.Parse(new PgSqlCommand(@"select max(nr_stawki_vat)+1 from s_stawka_vat", conn).ExecuteScalar().ToString());
+					// The next number is max+1; COALESCE makes it 1 on an empty table.
+					int nr_stawki = int.Parse(new PgSqlCommand(@"select coalesce(max(nr_stawki_vat), 0)+1 from s_stawka_vat", conn).ExecuteScalar().ToString());
 
 					PgSqlCommand command = new PgSqlCommand(@"insert into s_stawka_vat
 								(nr_stawki_vat, oznaczenie, procent_vat, aktywna, domyslna, fisk_char, fisk_int)

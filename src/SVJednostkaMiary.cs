@@ -17,10 +17,9 @@ namespace SelroTro.MotoDB
         PgSqlTransaction tran = dbCon.BeginTransaction();
         try
         {
-          com = new PgSqlCommand(@"select max(NR_JEDNOSTKI_MIARY) from s_jednostka_miary", dbCon);
-          // MAX returns NULL on an empty table, so ToString gives an empty string and Parse
-          // throws; the catch then rolls back and returns false, so the first unit can never be
-          // added here. Example: max 7 makes the new unit number 8.
+          com = new PgSqlCommand(@"select coalesce(max(NR_JEDNOSTKI_MIARY), 0) from s_jednostka_miary", dbCon);
+          // MAX returns NULL on an empty table; COALESCE turns it into 0, so the first unit
+          // gets number 1. Example: max 7 makes the new unit number 8.
           Int32 nrJm = Int32.Parse(com.ExecuteScalar().ToString());
           nrJm++;
           if (domyslna == "T")
