@@ -622,8 +622,8 @@ namespace SelroTro.MotoDB
 
 			com.Parameters.Clear();
 
-			// The total is recomputed from all positions, including the ones just moved over.
-			com.CommandText = "update kasa_dokument set wartosc = (select coalesce(sum(wartosc),0) from kasa_pozycja where dok_id = :did) where dok_id = :did";
+			// The total is recomputed from active positions, including the ones just moved over.
+			com.CommandText = "update kasa_dokument set wartosc = (select coalesce(sum(wartosc),0) from kasa_pozycja where status_poz='W' and dok_id = :did) where dok_id = :did";
 			com.Parameters.AddWithValue("did", dok_id);
 
 			com.ExecuteNonQuery();
@@ -1530,6 +1530,9 @@ namespace SelroTro.MotoDB
 			using (PgSqlConnection conn = this.GetConnectionPostG())
 			{
 				
+				PgSqlTransaction t = conn.BeginTransaction();
+				try
+				{
 				//dokument po stronie kasy skad
 				int dok_id1 = 0;
 				string dok_nr1 = "";
@@ -1587,7 +1590,14 @@ namespace SelroTro.MotoDB
 					com.Parameters.AddWithValue("FILIAID", filia_id);
 				com.Parameters.AddWithValue("ZNACZNIK", "1");
 				com.ExecuteNonQuery();
+				t.Commit();
 				return new string[]{dok_nr2,dok_nr1};
+				}
+				catch
+				{
+					t.Rollback();
+					throw;
+				}
 			}
 		}
 
