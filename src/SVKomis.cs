@@ -180,7 +180,7 @@ namespace SelroTro.MotoDB
                 foreach (int pzda in pozidorg_bez_fa)
                 {
 					pc.Parameters["pidorg"].Value = pzda;
-					wynik.Add(pc.ExecuteScalar().ToString());
+					wynik.Add(Convert.ToString(pc.ExecuteScalar()));
 				}
 				return wynik.ToArray();
             }
@@ -389,7 +389,7 @@ namespace SelroTro.MotoDB
 												(dpz.znacznik_mag & {0})>0 and
 												pz.ilosc_na_stanie - pz.ilosc_na_stanie_blokada > 0)", (int)ZnacznikDokMag.KOMIS);
 					var zrDb = polaczenie.Query<ZrodloDB>(pzrPoz, new { nrmag = nrMagazynu });
-					String pozPz = string.Format(@"select poz_id, reg_id, art_id, ilosc_na_stanie, data_wystawienia 
+					String pozPz = string.Format(@"select poz_id, reg_id, art_id, p.ilosc_na_stanie - p.ilosc_na_stanie_blokada as ilosc_na_stanie, data_wystawienia 
 								from pozycja p join dokument_mag d on p.dokmag_id=d.dokmag_id 
 								where (d.znacznik_mag & {0})>0
 									and d.rodzaj='P'
@@ -623,7 +623,7 @@ namespace SelroTro.MotoDB
 
 				// Unlike the batch version, this accepts only consignment receipts issued before
 				// today.
-				String pozPz = String.Format(@"select poz_id, reg_id, art_id, ilosc_na_stanie, data_wystawienia 
+				String pozPz = String.Format(@"select poz_id, reg_id, art_id, p.ilosc_na_stanie - p.ilosc_na_stanie_blokada as ilosc_na_stanie, data_wystawienia 
 								from pozycja p join dokument_mag d on p.dokmag_id=d.dokmag_id 
 								where (d.znacznik_mag & {0})>0
 									and d.rodzaj='P'
@@ -934,6 +934,10 @@ namespace SelroTro.MotoDB
 					DataSet dtDane = new DataSet();
 					PgSqlDataAdapter pda = new PgSqlDataAdapter(pc);
 					pda.Fill(dtDane);
+					if (dtDane.Tables[0].Rows.Count == 0)
+					{
+						return true;
+					}
 					PgSqlCommand pcMag = new PgSqlCommand(@"select nr_magazynu from s_filia sf, s_magazyn sm where sf.filia_id=sm.filia_id and sf.komis='T' and sm.aktywny = 'T' and sm.glowny_dla_filii = 'T' and sf.filia_id=:filiaid", polaczenie);
 					// The warehouse is taken from the first delivery's branch and used for all
 					// deliveries.
@@ -982,7 +986,7 @@ namespace SelroTro.MotoDB
 			// and its linked receipt position.
 			using (var pc = new PgSqlCommand("update pozycja set cena = :cena where poz_id in (:pozId)", polaczenie))
 			{
-				pc.Parameters.Add("pozId", PgSqlType.Array);
+				pc.Parameters.Add("pozId", PgSqlType.Int);
 				pc.Parameters.Add("cena", PgSqlType.Numeric);
 			
 				using (var pcS = new PgSqlCommand(@"
