@@ -305,8 +305,9 @@ namespace SelroTro.MotoDB
             PgSqlConnection conn = GetConnectionPostG();
             PgSqlCommand comm = new PgSqlCommand(@"select tk.id_tabeli,kurs 
 							from KURS k ,TABELA_KURSOW tk 
-							where TK.ID_TABELI = K.ID_TABELI and k.nr_waluty = :nrWaluty", conn);
+							where TK.ID_TABELI = K.ID_TABELI and k.nr_waluty = :nrWaluty and tk.rodzaj = :rodz", conn);
             comm.Parameters.AddWithValue("nrWaluty", nrWaluty);
+            comm.Parameters.AddWithValue("rodz", rodzajTabeli);
             PgSqlDataReader dr = comm.ExecuteReader();
             while (dr.Read())
             {
