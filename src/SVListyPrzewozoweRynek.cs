@@ -609,6 +609,7 @@ namespace SelroTro.MotoDB
                 int doklpId = int.Parse(new PgSqlCommand("select nextval('magazyn_lista_przewozowa_doklp_id_seq')", conn).ExecuteScalar().ToString());
 
                 PgSqlTransaction tran = conn.BeginTransaction();
+                bool zatwierdzona = false;
 
                 string queryListaPrzewozowa = @"insert into magazyn_lista_przewozowa (
 									doklp_id,
@@ -677,6 +678,7 @@ namespace SelroTro.MotoDB
                         }
                     }
                     tran.Commit();
+                    zatwierdzona = true;
                     // Printing runs after commit on the same connection, so a failed print queue
                     // insert is logged as a failure and returns false even though the list is
                     // already saved.
@@ -685,7 +687,10 @@ namespace SelroTro.MotoDB
                 }
                 catch (Exception ex)
                 {
-                    tran.Rollback();
+                    if (!zatwierdzona)
+                    {
+                        tran.Rollback();
+                    }
                     SVLog err = new SVLog();
                     err.ZapiszBlad("StworzListePrzewozowaRynek", "doklp_id = " + doklpId.ToString() + ",uzyt_id = " + uzytId.ToString(), ex);
                     return false;
