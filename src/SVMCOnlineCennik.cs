@@ -129,8 +129,12 @@ namespace SelroTro.MotoDB
                                                 svKW.ZwrocWaluteDomyslna());
                             while (dr.Read())
                             {
-                                string prefiksString = dr.GetString(prefiks);
-                                string indeksString = dr.GetString(indeks);
+                                string prefiksString = string.Empty;
+                                string indeksString = string.Empty;
+                                try
+                                {
+                                prefiksString = dr.GetString(prefiks);
+                                indeksString = dr.GetString(indeks);
                                 string nrCyvedor = dr.GetValue(numerMn).ToString();
                                 string nazwaString = dr.GetValue(nazwa).ToString();
                                 string opisString = dr.GetValue(opis).ToString();
@@ -179,11 +183,9 @@ namespace SelroTro.MotoDB
                                 }
                                 string indexOfZastString = dr.GetValue(indexOfZast).ToString();
 
-                                // A row that throws while its offer is built is skipped. It is
+                                // A row that throws while it is read or its offer is built is skipped. It is
                                 // recorded as "prefix index: message", and the remaining rows are
                                 // still processed.
-                                try
-                                {
                                     CLOferta cLOferta = new CLOferta();
                                     cLOferta.Prefiks = prefiksString;
                                     cLOferta.Indeks = indeksString;
