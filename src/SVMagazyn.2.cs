@@ -533,7 +533,7 @@ namespace SelroTro.MotoDB
                                     where l.data_zamkniecia is not null " +
                         " and  date(l.data_utworzenia) >= :dataOd " +
                         " and date(l.data_utworzenia) <= :dataDo", conn);
-                    select.Parameters.AddWithValue("dataOd", dataOd);
+                    select.Parameters.AddWithValue("dataOd", dataOd.Date);
                     select.Parameters.AddWithValue("dataDo", dataDo);
 
                     var adapter = new PgSqlDataAdapter(select);

@@ -35,7 +35,7 @@ namespace SelroTro.MotoDB
 									order by mw.wydanie_id desc", conn);
 				// date() in the SQL cuts the timestamp, so the range covers all of dataDo; e.g. 1
 				// to 3 March returns documents up to 3 March 23:59.
-				cmd.Parameters.AddWithValue( "dataOd", dataOd );
+				cmd.Parameters.AddWithValue( "dataOd", dataOd.Date );
 				cmd.Parameters.AddWithValue( "dataDo", dataDo );
 				cmd.Parameters.AddWithValue( "fid", filia_id );
 				var dbAdapter = new PgSqlDataAdapter( cmd );
@@ -259,7 +259,8 @@ namespace SelroTro.MotoDB
 						cmd.ExecuteNonQuery();
 					}
 					//status - 3 bo wysyla sie do wenlogistyki..
-					this.UstawStatusWydaniaDokumentu( 3, wydanie_id, conn );
+					if( !this.UstawStatusWydaniaDokumentu( 3, wydanie_id, conn ) )
+						throw new Exception();
 					trans.Commit();
 				} 
 				catch( Exception ex ) 
@@ -267,6 +268,7 @@ namespace SelroTro.MotoDB
 					trans.Rollback();
 					var log = new SVLog();
 					log.ZapiszBlad("ZapiszBrakiWydania", "wydanie_id = " + wydanie_id.ToString() , ex);
+					throw;
 				}
 			}
 		}
@@ -278,8 +280,8 @@ namespace SelroTro.MotoDB
 		private bool UstawStatusWydaniaDokumentu( int status, int wydanie_id, PgSqlConnection conn ) 
 		{
 			// Errors are logged and reported as false rather than thrown, so a caller inside a
-			// transaction must check the result itself; ZapiszBrakiWydania ignores it and commits
-			// anyway.
+			// transaction must check the result itself; ZapiszBrakiWydania then rolls back and
+			// throws.
 			try 
 			{
 				var cmd = new PgSqlCommand(@"update magazyn_wydanie set status = :stat where wydanie_id = :wdid",conn  );
