@@ -374,8 +374,8 @@ namespace SelroTro.MotoDB
         }
 
         /// <summary>
-        /// Header list for putting away deliveries by branch. It reads the contractor columns with
-        /// GetString/GetInt, which relies on a contractor being present for each row.
+        /// Header list for putting away deliveries by branch. A row without a contractor gets an
+        /// empty Skrot and KontrId 0.
         /// </summary>
         public ClDokumentyPzdNaglowek[] ZwrocDokumentyPzDdoRozlozenia(int filiaId)
         {
@@ -418,9 +418,9 @@ namespace SelroTro.MotoDB
                         {
                             int dokspId = dr.GetInt(0);
                             string numer = dr.GetString(1);
-                            string skrot = dr.GetString(2);
+                            string skrot = dr.IsDBNull(2) ? string.Empty : dr.GetString(2);
                             int znacznik = dr.GetInt(3);
-                            int kontrId = dr.GetInt(4);
+                            int kontrId = dr.IsDBNull(4) ? 0 : dr.GetInt(4);
                             // Bit 256 of znacznik marks a commission delivery.
                             bool komis = (znacznik & 256) == 256;
                             string nrFakturyDostawcy = dr.GetString(5);
