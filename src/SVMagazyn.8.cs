@@ -44,10 +44,14 @@ namespace SelroTro.MotoDB
 					using (PgSqlCommand cmd2 = new PgSqlCommand(
 						@"insert into wydanie_wz_blokada (dokmag_id, uzyt_id, data)
 				VALUES (:dokmagId, :uzytId, current_timestamp)
-				ON CONFLICT (dokmag_id) DO UPDATE SET uzyt_id = EXCLUDED.uzyt_id, data = current_timestamp", conn)) {
+				ON CONFLICT (dokmag_id) DO UPDATE SET uzyt_id = EXCLUDED.uzyt_id, data = current_timestamp
+				WHERE wydanie_wz_blokada.uzyt_id IS NULL OR wydanie_wz_blokada.uzyt_id = EXCLUDED.uzyt_id
+					OR coalesce((select u.nazwisko_imie from uzytkownik u where u.uzyt_id = wydanie_wz_blokada.uzyt_id), '') = ''", conn)) {
 						cmd2.Parameters.Add(":dokmagId", dokmagId);
 						cmd2.Parameters.Add(":uzytId", uzytId);
-						cmd2.ExecuteNonQuery();
+						if (cmd2.ExecuteNonQuery() == 0) {
+							return ZalozBlokadaDokumentuWzTerminal(dokmagId, uzytId);
+						}
 					}
 					// The document is marked as being scanned only after the lock is taken;
 					// returning null means the lock succeeded, a name means it is refused.
