@@ -255,7 +255,11 @@ namespace SelroTro.MotoDB
                 {
                     cmd.Parameters["idpoz"].Value = poz;
                     rdr = cmd.ExecuteReader();
-                    rdr.Read();
+                    if (!rdr.Read())
+                    {
+                        rdr.Close();
+                        continue;
+                    }
                     decimal netto = Math.Round(rdr.GetDecimal(1),2);
                     decimal ilosc = rdr.GetDecimal(2);
                     decimal zakupNetto = rdr.GetDecimal(3);
