@@ -599,7 +599,7 @@ namespace SelroTro.MotoDB
                     decimal wartBrutto =0;
                     if(prefix2 == "REG")
                     {
-                        wartBrutto =  odPrzekNet;
+                        wartBrutto =  Math.Round(odPrzekNet / (1 + (procent_vat / 100)), 2, MidpointRounding.AwayFromZero);
                     }
                     else
                     {
