@@ -461,7 +461,7 @@ namespace SelroTro.MotoDB
                     }
                     if (pref == "REG")
                     {
-                        wart = wart_korekty;
+                        wart = Math.Round(wart_korekty / (1 + procvat / 100), 2, MidpointRounding.AwayFromZero);
                     }
                     else
                     {
