@@ -378,7 +378,7 @@ namespace SelroTro.MotoDB
                 if (nr_magazynu != 0) sql = sql + " and nr_magazynu = " + nr_magazynu;
 
                 PgSqlCommand cmd = new PgSqlCommand(sql, cnn);
-                cmd.Parameters.AddWithValue("data", data);
+                cmd.Parameters.AddWithValue("data", data.Date);
                 // Any query failure returns the zero array, so callers cannot tell an error from
                 // an empty stock.
                 try

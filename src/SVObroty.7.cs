@@ -34,9 +34,9 @@ namespace SelroTro.MotoDB
                 //*********sprawdzenie czy magazyn nie jest zablokowany 
                 //**************************************************
                 cm = new PgSqlCommand("select tylkoodczyt from magazyn_wartosc where data = :data and filia_id = :fid and nr_magazynu = :nrm", pg);
-                // This binds the full DateTime, while every later query binds data.Date. A time
-                // part on the argument therefore affects only this lock lookup.
-                cm.Parameters.AddWithValue("data", data);
+                // This binds data.Date, like every later query, so a time part on the argument
+                // does not affect this lock lookup.
+                cm.Parameters.AddWithValue("data", data.Date);
                 cm.Parameters.AddWithValue("fid", filia_id);
                 cm.Parameters.AddWithValue("nrm", nr_magazynu);
                 object o = cm.ExecuteScalar();

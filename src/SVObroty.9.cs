@@ -30,7 +30,7 @@ namespace SelroTro.MotoDB
 					// below write the row for `data` itself. So the stored value for a day is the
 					// previous day's total plus this increase; a missing previous row counts as
 					// zero.
-					comm.Parameters.AddWithValue("data", data.AddDays(-1));
+					comm.Parameters.AddWithValue("data", data.Date.AddDays(-1));
 
 
 					decimal netto_temp = 0;
@@ -65,7 +65,7 @@ namespace SelroTro.MotoDB
 					// Re-points the shared "data" parameter from the previous day to the target
 					// day. The "fid" and "nrm" values added for the select are reused unchanged by
 					// both the update and the insert.
-					comm.Parameters["data"].Value = data;
+					comm.Parameters["data"].Value = data.Date;
 
 					// Update first, and insert only when no row matched, so each day, branch and
 					// warehouse keeps a single row. With no existing row, a previous-day total of
