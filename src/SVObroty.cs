@@ -469,10 +469,10 @@ namespace SelroTro.MotoDB
             {
                 while (reader.Read())
                 {
-                    netto = reader.GetDecimal(2 - offset);
-                    brutto = reader.GetDecimal(3 - offset);
-                    marza = reader.GetDecimal(4 - offset);
-                    ilosc = reader.GetDecimal(5 - offset);
+                    netto = reader[2 - offset] != DBNull.Value ? reader.GetDecimal(2 - offset) : 0;
+                    brutto = reader[3 - offset] != DBNull.Value ? reader.GetDecimal(3 - offset) : 0;
+                    marza = reader[4 - offset] != DBNull.Value ? reader.GetDecimal(4 - offset) : 0;
+                    ilosc = reader[5 - offset] != DBNull.Value ? reader.GetDecimal(5 - offset) : 0;
                     // The entry key is the grouping columns (contractor, prefix) joined by '_',
                     // followed by the four sums separated by '|'.
                     lisObr.Add((offset == 0 ? reader[0] + "_" + reader[1] : offset == 1 ? reader[0].ToString() : "") + "|" + netto + "|" + brutto + "|" + marza + "|"
