@@ -129,7 +129,7 @@ namespace SelroTro.MotoDB
         public PositionReturnPHDtoWithArticlePropertiesDto[] GetAllPositionReturnsPHWithCorrectStatuses(int[] badStatuses, int contractorId)
         {
 			// Each status is quoted and joined straight into the IN list rather than bound as a
-			// parameter. An empty array yields "IN ()", which PostgreSQL rejects as a syntax
+			// parameter. An empty array yields "NOT IN ()", which PostgreSQL rejects as a syntax
 			// error.
 			var badStatus = badStatuses.Select(p => $"'{p}'");
 			using (PgSqlConnection connection = GetConnectionPostG())
@@ -148,7 +148,7 @@ namespace SelroTro.MotoDB
 															from pozycje_ph_zwroty p 
 															join pozycja poz on poz.poz_id = p.poz_id 
 															join artykul a on a.art_id = poz.art_id 
-															where p.kontr_id = :contractorId and p.status IN ({string.Join(",", badStatus)})";
+															where p.kontr_id = :contractorId and p.status NOT IN ({string.Join(",", badStatus)})";
 				return connection.Query<PositionReturnPHDtoWithArticlePropertiesDto>(sql, new { contractorId = contractorId })
 					.ToArray();
 			}
