@@ -169,12 +169,22 @@ namespace SelroTro.MotoDB
                     log.ZapiszBlad("ZaktualizujPZDlaREGBezPary", "art_id= " + art_id.ToString() + "nr_mag =" + nr_magazynu.ToString() + " ilość REG <= ilość artykulu dla REG", null);
                     throw new Exception();
                 }
+                List<Tuple<decimal, int, DateTime, int>> zrodla = new List<Tuple<decimal, int, DateTime, int>>();
                 while (reader.Read())
                 {
-                    decimal ilosc_dost_pz=decimal.Parse(reader.GetValue(reader.GetOrdinal("ilosc_na_stanie")).ToString());
-                    int poz_dost_id=int.Parse(reader.GetValue(reader.GetOrdinal("poz_id")).ToString());
-                    DateTime data_pz=DateTime.Parse(reader.GetValue(reader.GetOrdinal("data_wystawienia")).ToString());
-                    int pzid=int.Parse(reader.GetValue(reader.GetOrdinal("dokmag_id")).ToString());
+                    zrodla.Add(Tuple.Create(
+                        decimal.Parse(reader.GetValue(reader.GetOrdinal("ilosc_na_stanie")).ToString()),
+                        int.Parse(reader.GetValue(reader.GetOrdinal("poz_id")).ToString()),
+                        DateTime.Parse(reader.GetValue(reader.GetOrdinal("data_wystawienia")).ToString()),
+                        int.Parse(reader.GetValue(reader.GetOrdinal("dokmag_id")).ToString())));
+                }
+                reader.Close();
+                foreach (Tuple<decimal, int, DateTime, int> z in zrodla)
+                {
+                    decimal ilosc_dost_pz=z.Item1;
+                    int poz_dost_id=z.Item2;
+                    DateTime data_pz=z.Item3;
+                    int pzid=z.Item4;
                     // Strictly greater: when a receipt line holds exactly the remaining quantity
                     // it goes through the else branch, is emptied there, and the loop stops on il
                     // == 0. Example: need 5, lines with 3 and 4 stock give links of 3 and 2.
