@@ -117,7 +117,7 @@ namespace SelroTro.MotoDB
 				}
 
 				//utwórz nową pozycję
-				int nowy_poz_id = UtworzNowaPozycje(int.Parse(dr["dokmag_id"].ToString()), art_id, -1, decimal.Parse(dr["ilosc"].ToString()), 0,
+				int nowy_poz_id = UtworzNowaPozycje(int.Parse(dr["dokmag_id"].ToString()), art_id, -1, roznica_ilosci, 0,
 					cena, int.Parse(dr["nr_stawki_vat"].ToString()), rabat, sztywna_cena, 0, DateTime.MinValue, -1, uzyt_id, 0, 'S', docelowo, nazwa, zrodlo[0], nr_mag_poz, 0, conn);
 
 				//zmodyfikuj ilość na bieżącj i dodaj jej różnicę do nowej
