@@ -457,7 +457,7 @@ namespace SelroTro.MotoDB
             List<int> klucze = pozycje.Keys.ToList();
             // With ostatnia the newest entry is taken; without it the one before it is taken,
             // meaning the state before the latest correction. Example: three rows give index 1 and
-            // true, two rows give index 0 and false, one row gives index -1 and klucze[-1] throws.
+            // true, two rows give index 0 and false, one row falls back to index 0 and false.
             int indeks = pozycje.Count - 1;
             if (!ostatnia)
             {
@@ -467,6 +467,10 @@ namespace SelroTro.MotoDB
                 if (indeks > 0)
                 {
                     wynik = true;
+                }
+                else if (indeks < 0)
+                {
+                    indeks = 0;
                 }
             }
             else
@@ -634,12 +638,14 @@ namespace SelroTro.MotoDB
 
                 // This delivery was spent on earlier returns, so it is subtracted from the
                 // already-returned quantity instead of being added to the result.
-                if (ilosc_juz_zwrocona > decimal.Zero)
+                if (ilosc_juz_zwrocona >= ilosc)
                 {
                     ilosc_juz_zwrocona -= ilosc;
                 }
                 else
                 {
+                    ilosc -= ilosc_juz_zwrocona;
+                    ilosc_juz_zwrocona = decimal.Zero;
                     if (kontrId == "")
                     {
                         kontrId = artykul.ZwrocIdDostawcyArtykulu(artId, conn).ToString();
