@@ -312,11 +312,11 @@ namespace SelroTro.MotoDB
                 command.Parameters.AddWithValue("pid", pozId);
                 using (var reader = command.ExecuteReader())
                 {
-                    // The result of Read is not checked, so a line with no source makes GetInt
-                    // throw.
-                    reader.Read();
-
-                    ilosc = reader.GetInt(0);
+                    // A line with no source leaves the quantity at 0.
+                    if (reader.Read())
+                    {
+                        ilosc = reader.GetInt(0);
+                    }
                 }
             };
 
