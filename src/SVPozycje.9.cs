@@ -247,9 +247,8 @@ namespace SelroTro.MotoDB
                 kontrIdQuery.Parameters.AddWithValue("pozId", pozId);
                 using (var reader = kontrIdQuery.ExecuteReader())
                 {
-                    reader.Read();
                     // A NULL contractor, or no warehouse document, leaves kontrId at -1.
-                    if (!reader.IsDBNull(0))
+                    if (reader.Read() && !reader.IsDBNull(0))
                     {
                         kontrId = reader.GetInt(0);
                     }
