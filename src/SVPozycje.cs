@@ -305,7 +305,7 @@ namespace SelroTro.MotoDB
                 {
                     // brane pod uwage beda pozycje WZ WYDANIE NA PODSTAWIE RED
                     PgSqlCommand cmd = new PgSqlCommand(@"update pozycja set doksp_id=:dsid, zrodlo='F', docelowo='R' 
-							where status<>'S' and docelowo in ('N','5','Z') and doksp_id is null 
+							where status<>'S' and docelowo in ('N','5','Z','3') and doksp_id is null 
 									and poz_id in (" + listaPoz + @")", conn);
                     cmd.Parameters.AddWithValue("dsid", doksp_id);
                     cmd.ExecuteNonQuery();
