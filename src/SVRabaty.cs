@@ -335,7 +335,8 @@ namespace SelroTro.MotoDB
 
 				// Minimum margins are saved on the same connection, so they fall under the
 				// caller's transaction.
-				ZapiszKontrMinMarza(kontr_id, min_marza, conn);
+				if (!ZapiszKontrMinMarza(kontr_id, min_marza, conn))
+					throw new InvalidOperationException("ZapiszKontrMinMarza");
 			}
 			catch(Exception ex)
 			{
@@ -1107,6 +1108,7 @@ namespace SelroTro.MotoDB
 
 					// Failures of these two deletes are caught and ignored, and the removal goes
 					// on.
+					new PgSqlCommand("SAVEPOINT usun_grupe_opcj", conn).ExecuteNonQuery();
 					try
 					{
 						PgSqlCommand PGSqCgpm=new PgSqlCommand("delete from s_grupa_rabatowa_przedzial where nr_grupy_rabatowej = :nrGr",conn);
@@ -1114,8 +1116,11 @@ namespace SelroTro.MotoDB
 						PGSqCgpm.ExecuteNonQuery();
 					}
 					catch
-					{}
+					{
+						new PgSqlCommand("ROLLBACK TO SAVEPOINT usun_grupe_opcj", conn).ExecuteNonQuery();
+					}
 
+					new PgSqlCommand("SAVEPOINT usun_grupe_opcj", conn).ExecuteNonQuery();
 					try
 					{
 						PgSqlCommand PGSqCmigr=new PgSqlCommand("delete from migr_grupy_rabat where nr_grupy_rabatowej = :nrGr",conn);
@@ -1123,7 +1128,9 @@ namespace SelroTro.MotoDB
 						PGSqCmigr.ExecuteNonQuery();
 					}
 					catch
-					{}
+					{
+						new PgSqlCommand("ROLLBACK TO SAVEPOINT usun_grupe_opcj", conn).ExecuteNonQuery();
+					}
 
 					PgSqlCommand PGSqc=new PgSqlCommand("delete from rabat where nr_grupy_rabatowej = :nrGr",conn);
 					PGSqc.Parameters.AddWithValue("nrGr",nrGrupy);
@@ -1326,8 +1333,7 @@ namespace SelroTro.MotoDB
 							PGSqC1.ExecuteNonQuery();
 						}
 					}
-					// Errors are logged and reported as false instead of rethrown, so the caller's
-					// transaction still commits.
+					// Errors are logged and reported as false instead of rethrown.
 					return true;
 				}
 				catch(Exception ex)
