@@ -647,13 +647,13 @@ namespace SelroTro.MotoDB
                 cmd.Connection = cn;
 
 
-                // su.data_utraty is compared strictly on both ends.
+                // su.data_utraty is compared inclusively at the lower end and strictly at the upper end.
                 string query = @"select art.prefiks,indeks,art.nazwa,data_utraty, ilosc, su.netto_zakup,su.netto_zbyt, kon.skrot,U.NAZWISKO_IMIE 
 				 from sprzedaz_utracona su left outer join kontrahent kon on su.kontr_id = kon.kontr_id
 													left outer join uzytkownik u on SU.UZYT_ID = U.UZYT_ID,
 						artykul art
 				 where su.art_id = art.art_id 
-				 and su.data_utraty > :dataOd and su.data_utraty < :dataDo";
+				 and su.data_utraty >= :dataOd and su.data_utraty < :dataDo";
 
                 cmd.Parameters.AddWithValue("dataOd", dataOd.Date);
                 // The upper bound is the day after dataDo, so with "<" every time on dataDo itself
