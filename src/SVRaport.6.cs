@@ -564,7 +564,7 @@ namespace SelroTro.MotoDB
             {
                 // kwota_blokady and dni_po_terminie are zero placeholders so the columns exist
                 // before they are filled in below.
-                string query = @"select k.*, 0 as kwota_blokady, 0 as dni_po_terminie
+                string query = @"select k.*, cast(0 as numeric) as kwota_blokady, 0 as dni_po_terminie
 											from " + RodoDataSources.Contractors + " k where k.kontr_id= :kid";
                 var ds = new DataSet();
                 var cmd = new PgSqlCommand(query, conn);
