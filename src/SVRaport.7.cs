@@ -42,11 +42,11 @@ namespace SelroTro.MotoDB
 											group by a.art_id, prefiks, indeks, a.nazwa, m.stan_zamawiany, a.rodzaj, m.cena_zakupu_srednia, a.id_dostawcy_wiodacego,
 												k.skrot, m.stan_calkowity, m.stan_rezerwacji, m.stan_wz, m.stan_minimalny, m.stan_maksymalny, a.ilosc_w_opakowaniu, stan_komis ";
 				// Shifts to a target of 'A' (docelowo = 'A'), the complement of the WZ branches;
-				// UNION (not UNION ALL) drops identical rows, so two sources giving an article the
-				// same sum collapse into one row before the outer sum.
+				// UNION ALL keeps identical rows, so two sources giving an article the
+				// same sum both reach the outer sum.
 				if (mm)
 				{
-					if (sql != "") sql += " union ";
+					if (sql != "") sql += " union all ";
 					sql += @"select a.art_id, prefiks, indeks, a.nazwa, a.rotacja, m.stan_zamawiany as ilosc_zam, a.rodzaj as rodzaj_art, 
 										sum(ilosc) as ilosc_sprz, m.cena_zakupu_srednia, a.id_dostawcy_wiodacego, k.skrot, m.stan_calkowity, m.stan_rezerwacji, m.stan_wz,
 										m.stan_minimalny, m.stan_maksymalny, a.ilosc_w_opakowaniu, a.ilosc_sprzedazna, 0 as stan_komis 
@@ -62,7 +62,7 @@ namespace SelroTro.MotoDB
 				// line's nr_magazynu_poz, not by a warehouse document.
 				if (sp)
 				{
-					if (sql != "") sql += " union ";
+					if (sql != "") sql += " union all ";
 					sql += @"select a.art_id, prefiks, indeks, a.nazwa, a.rotacja, m.stan_zamawiany as ilosc_zam, a.rodzaj as rodzaj_art, 
 										sum(ilosc) as ilosc_sprz, m.cena_zakupu_srednia, a.id_dostawcy_wiodacego, k.skrot, m.stan_calkowity, m.stan_rezerwacji, m.stan_wz,
 										m.stan_minimalny, m.stan_maksymalny, a.ilosc_w_opakowaniu, a.ilosc_sprzedazna, 0 as stan_komis 
@@ -299,9 +299,11 @@ namespace SelroTro.MotoDB
 				decimal s_waluta_id = Convert.ToDecimal(wiersz[15]);
 				DateTime data_transakcji = wiersz.IsNull(11) ? DateTime.MinValue : (DateTime)wiersz[11];
 				decimal nr_waluty_slownik = Convert.ToDecimal(wiersz[12]);
-				// Throws KeyNotFoundException when the row's currency is inactive, because the
+				// Falls back to the row's own symbol when the currency is inactive, because the
 				// dictionary holds active currencies only.
-				string kodWalutyPoz = kodyWalut[nr_waluty_slownik];
+				string kodWalutyPoz;
+				if (!kodyWalut.TryGetValue(nr_waluty_slownik, out kodWalutyPoz))
+					kodWalutyPoz = symbolWaluty;
 				decimal wartoscNettoWWalutach;
 				wartoscNettoWWalutach = default(decimal);
 				decimal wartoscNettoWPLN;
