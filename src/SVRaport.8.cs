@@ -27,7 +27,7 @@ namespace SelroTro.MotoDB
                     PgSqlCommand q = new PgSqlCommand(string.Format(@"select
                      k.skrot, k.kontr_id, w.metoda, w.data, wp.pytanie nrCyveDor, wp.odpowiedz, wp.poz_id
                  FROM
-                     kontrahent k JOIN ws_log w ON k.kontr_id = w.kontr_id AND w.metoda IN ('ZwrocStanCenyPH','ZwrocStanCeny', 'ZwrocStanCenyPHFilie','ZamowTowaryPH') and date(w.data) between :dataod and :datado
+                     kontrahent k JOIN ws_log w ON k.kontr_id = w.kontr_id AND w.metoda IN ('ZwrocStanCenyPH','ZwrocStanCeny', 'ZwrocStanCenyPHFilie','ZamowTowaryPH') and date(w.data) >= :dataod and date(w.data) < :datado
                      JOIN ws_log_pozycje wp ON w.op_id = wp.op_id
                  where               
                      {0}
@@ -457,13 +457,13 @@ namespace SelroTro.MotoDB
 					@"select d.kontr_skrot, d.numer, a.prefiks, a.indeks, p.cena, p.ilosc, p.cena_bez_wyp, sw.symbol
 										from dokument_sp d, pozycja p, artykul a, s_waluta sw 
 											where p.art_id=a.art_id and d.doksp_id=p.doksp_id and p.wyprzedaz_poz='T' and d.rodzaj in ('F','G') and d.nr_waluty=sw.nr_waluty and
-											d.data_wystawienia between :dataod and :datado "+koniond+
+											d.data_wystawienia >= :dataod and d.data_wystawienia < :datado "+koniond+
 						@" union all select d.kontr_skrot, d.numer, a.prefiks, a.indeks, p.cena, p.ilosc, p.cena_bez_wyp, sw.symbol
 										from dokument_mag d, pozycja p, artykul a, s_waluta sw  
 											where p.art_id=a.art_id and d.dokmag_id=p.dokmag_id and p.wyprzedaz_poz='T' and d.rodzaj in ('W','X', 'O') and d.nr_waluty=sw.nr_waluty and
-											d.data_wystawienia between :dataod and :datado and p.doksp_id is null "+koniond, conn);
+											d.data_wystawienia >= :dataod and d.data_wystawienia < :datado and p.doksp_id is null "+koniond, conn);
 				cmd.Parameters.AddWithValue("dataod", ZwrocDatePolnoc(data_od));
-				// Midnight after data_do, so BETWEEN covers the whole last day.
+				// Midnight after data_do, an exclusive bound, so the whole last day is covered.
 				cmd.Parameters.AddWithValue("datado", ZwrocDatePolnoc(data_do.AddDays(1)));
 				var da=new PgSqlDataAdapter(cmd);
 				var dtWyn=new DataSet();
