@@ -45,7 +45,7 @@ namespace SelroTro.MotoDB
                   kontrahent k, 
 									artykul art                                  								  
 								WHERE 
-								  dm.rodzaj <> '(' and
+								  (dm.rodzaj is null or dm.rodzaj <> '(') and
 								  ds.doksp_id = poz.doksp_id
 								  and poz.art_id = art.art_id
 								  and ds.rodzaj = 'D'
@@ -77,7 +77,7 @@ namespace SelroTro.MotoDB
                   kontrahent k,
 									artykul art
 								WHERE 
-								  dm.rodzaj <> '(' and
+								  (dm.rodzaj is null or dm.rodzaj <> '(') and
 								  ds.doksp_id = poz.doksp_id
 								  and poz.art_id = art.art_id
 								  and ds.rodzaj = 'Z'
@@ -448,7 +448,7 @@ namespace SelroTro.MotoDB
 	            AND a.art_id = p.art_id			  
 	            AND z.status_zamowienia in (1,2,3)
 			    AND z.data_utworzenia >= :dataOd 
-			    AND z.data_utworzenia <= :dataDo			  
+			    AND z.data_utworzenia < :dataDo			  
 			";
 
         private const string DefRaportZamowienPrefiks = " AND a.prefiks = :prefiks";
