@@ -112,9 +112,10 @@ namespace SelroTro.MotoDB
                     // Each line gets its own transaction, so a rejected or failing article does
                     // not undo the lines already committed.
                     PgSqlTransaction trans = conn.BeginTransaction();
+                    PgSqlDataReader reader = null;
                     try
                     {
-                        PgSqlDataReader reader = command.ExecuteReader();
+                        reader = command.ExecuteReader();
                         if (reader.Read())
                         {
                             // Numeric columns are read as decimal and narrowed to int.
@@ -130,6 +131,7 @@ namespace SelroTro.MotoDB
                             // RZ 5 against a count of 3.
                             if(stanRzRyn > ilosc)
                             {
+                                reader.Close();
                                 trans.Rollback();
                                 wynik.Add(prefiks + ";" + symbol + ";Stan stwierdzony nie może być mniejszy niż stan RZ. Proszę uporządkować rezerwacje");
                                 continue;
@@ -137,6 +139,7 @@ namespace SelroTro.MotoDB
                             int modif = AktualizujArtykulRemanentRyn(art_id, nr_magazynu, ilosc, uwagi, uzyt_id, false, conn);
                             if (modif == -1)
                             {
+                                reader.Close();
                                 trans.Rollback();
                                 wynik.Add(prefiks + ";" + symbol + ";Wystąpił błąd podczas aktualizacji artykułu");
                                 continue;
@@ -153,6 +156,10 @@ namespace SelroTro.MotoDB
                     }
                     catch (Exception ex)
                     {
+                        if (reader != null && !reader.IsClosed)
+                        {
+                            reader.Close();
+                        }
                         trans.Rollback();
                         SVLog log = new SVLog();
                         log.ZapiszBlad("ImportujStany", "", ex);
@@ -296,8 +303,8 @@ namespace SelroTro.MotoDB
                 try
                 {
 
-                    // Rows are not limited to ostatni='T', so every snapshot row of the warehouse
-                    // is exported.
+                    // Rows are limited to ostatni='T', so only the current snapshot row of each
+                    // article is exported.
                     PgSqlDataReader reader = new PgSqlCommand(@"select a.art_id,
 															a.prefiks,
 															a.indeks,
@@ -310,7 +317,7 @@ namespace SelroTro.MotoDB
 															rs.czy_roznica,
 															m.cena_zakupu_fifo
 															from artykul a, magazyn m, remanent_snapshot rs
-															where m.art_id=rs.art_id and m.nr_magazynu=rs.nr_magazynu and 
+															where m.art_id=rs.art_id and m.nr_magazynu=rs.nr_magazynu and rs.ostatni='T' and 
 																a.art_id=m.art_id and m.nr_magazynu=" + nr_magazynu.ToString() + query_roznice, conn).ExecuteReader();
 
                     while (reader.Read())
@@ -575,6 +582,7 @@ namespace SelroTro.MotoDB
                 // Scans accumulate only on a row whose count has been zeroed.
                 if (zerowanie == "N")
                 {
+                    OdblokujArtykulSnapshotRyn(rs_id);
                     return "Z|";
                 }
 
@@ -589,6 +597,7 @@ namespace SelroTro.MotoDB
                     if (modif == 0)
                     {
                         trans.Rollback();
+                        OdblokujArtykulSnapshotRyn(rs_id);
                         return "N|";
                     }
 
@@ -612,6 +621,7 @@ namespace SelroTro.MotoDB
                 catch (Exception ex)
                 {
                     trans.Rollback();
+                    OdblokujArtykulSnapshotRyn(rs_id);
                     SVLog log = new SVLog();
                     log.ZapiszBlad("ZeskanujArtykul", "art_id=" + art_id.ToString() + ", kod=" + kod, ex);
                     return "-1";
