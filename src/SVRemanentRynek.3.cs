@@ -112,6 +112,7 @@ namespace SelroTro.MotoDB
 
             filtr = filtr.Replace("&", "%");
             #region tabela SNAPSHOT, poprzednie pomiary
+            PgSqlDataReader reader = null;
             try
             {
                 PgSqlCommand query = new PgSqlCommand(@"create temp table stan_komis_temp as  
@@ -134,7 +135,7 @@ namespace SelroTro.MotoDB
                                                                 group by a.art_id", conn);
                 query.Parameters.AddWithValue("nrmag", nr_magazynu);
                 query.ExecuteNonQuery();
-                PgSqlDataReader reader = new PgSqlCommand(@"select  
+                reader = new PgSqlCommand(@"select  
 														a.art_id,
 														a.prefiks,
 														a.indeks,
@@ -276,6 +277,17 @@ namespace SelroTro.MotoDB
             {
                 SVLog DBLogger = new SVLog();
                 DBLogger.ZapiszBlad("PrzygotujDaneDoMigawki", "filtr=" + filtr, er);
+                try
+                {
+                    if (reader != null && !reader.IsClosed)
+                    {
+                        reader.Close();
+                    }
+                    new PgSqlCommand(@"drop table if exists stan_komis_temp", conn).ExecuteNonQuery();
+                }
+                catch (Exception)
+                {
+                }
                 return new string[] { "BLAD" };
             }
             #endregion
