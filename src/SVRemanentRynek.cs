@@ -385,7 +385,7 @@ namespace SelroTro.MotoDB
 					while (ile > 0)
 					{
 						trans = conn.BeginTransaction();
-						PgSqlCommand KomendaDelSkan = new PgSqlCommand("delete from remanent_skan rsk where rs_id = \r\n\t\t\t\t\t\t\t\t\t\t\t\tany(array(select rs_id from remanent_snapshot where filia_id=" + filia_id.ToString() + " limit 1000))", conn);
+						PgSqlCommand KomendaDelSkan = new PgSqlCommand("delete from remanent_skan rsk where rs_id = \r\n\t\t\t\t\t\t\t\t\t\t\t\tany(array(select rs.rs_id from remanent_snapshot rs where rs.filia_id=" + filia_id.ToString() + " and exists (select 1 from remanent_skan s where s.rs_id=rs.rs_id) limit 1000))", conn);
 						ile = KomendaDelSkan.ExecuteNonQuery();
 
 						trans.Commit();
