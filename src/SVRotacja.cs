@@ -89,13 +89,14 @@ namespace SelroTro.MotoDB
             else
             {
                 // Items with an empty rotation should be hidden. When exclusion conditions exist
-                // they already drop NULL rotations, but empty strings still pass them, so only the
-                // case with no other conditions adds an explicit non-empty test.
+                // they already drop NULL rotations, but empty strings still pass them, so an
+                // explicit non-empty test is added in every case.
                 if (brakWarunkowWRotacji)
                 {
                     brakWarunkowWRotacji = false;
                     wspolnaCzescWarunkuRotacji += rotNotEmpty;
                 }
+                else { wspolnaCzescWarunkuRotacji += string.Format(" AND {0}", rotNotEmpty); }
             }
 
             // Here no rotation rule applies, so the opening "AND (" is removed. Otherwise the
