@@ -44,7 +44,7 @@ namespace SelroTro.MotoDB
 
 		/// <summary>
 		/// Counts corrections in the date range (dataDo inclusive) that point to an existing
-		/// document. Only filia_id = 1 is counted, although ZwrocKorekty has no such filter.
+		/// document, with the same filters as ZwrocKorekty.
 		/// </summary>
 		public int ZwrocIloscKorekt(
 			PgSqlConnection polaczenie,
@@ -58,7 +58,7 @@ namespace SelroTro.MotoDB
 				from
 					(select *
 						from dokument_sp d ,dokument_sp nr
-						where d.rodzaj ='K' and d.filia_id=1 and d.kontr_id = :kontrId and d.id_powiazanego=nr.doksp_id
+						where d.rodzaj ='K' and d.kontr_id = :kontrId and d.id_powiazanego=nr.doksp_id
 							and d.data_wystawienia >= :dataOd and d.data_wystawienia < :dataDo) dane", polaczenie))
 			{
 				command.Parameters.Add("kontrId", kontrId);

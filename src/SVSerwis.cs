@@ -342,7 +342,7 @@ namespace SelroTro.MotoDB
 			/// <summary>
 			/// Same as ZwrocFaktury but for correction documents (rodzaj 'K'), counting only
 			/// positions with status 'K'. The total comes from ZwrocIloscKorekt, which ignores the
-			/// payment status filter and also requires filia_id = 1 and a linked document, so it
+			/// payment status filter and requires a linked document, so it
 			/// can differ from the paged rows.
 			/// </summary>
 			public List<FakturaNaglowekDto> ZwrocFakturyBinding(DateTime dataOd, DateTime dataDo, int kontrId, StatusSplacenia statusSplacenia, int offsetStrony, int limit, string sortNazwaKolumny, string sortKierunek, out int iloscFaktur)
