@@ -186,8 +186,8 @@ namespace SelroTro.MotoDB
 						var ilosc_r = decimal.Parse(dr2["ilosc"].ToString());
 						var w_magaz = Decimal.Zero;
 
-						// Articles with no entry, or whose pool is already used up, are left
-						// untouched; only lines that still have a pool get updated.
+						// Articles with no entry are left untouched; lines whose pool is used
+						// up are still updated and get bit 2 cleared.
 						if (liczniki.TryGetValue(artid, out w_magaz))
 						{
 							if (w_magaz - ilosc_r < 0)
@@ -220,10 +220,9 @@ namespace SelroTro.MotoDB
 							}
 							else
 							{
-								// Once the pool reaches zero or below the article is removed, so
-								// later waiting lines for it are skipped and keep their current
-								// flag unchanged rather than being cleared.
-								liczniki.Remove(artid);
+								// Once the pool reaches zero or below it is kept at zero, so
+								// later waiting lines for it get their coverable flag cleared.
+								liczniki[artid] = Decimal.Zero;
 							}
 						}
 					}
