@@ -119,13 +119,14 @@ namespace SelroTro.MotoDB
 					}
 					else
 					{
-						using (PgSqlCommand cmd = new PgSqlCommand(@"UPDATE terminal_wersje set aplikacja = :aplikacja, nr_wersji = :nr_wersji, sciezka_do_wersji = :sciezka_do_wersji, zaktualizowano = :zaktualizowano
+						using (PgSqlCommand cmd = new PgSqlCommand(@"UPDATE terminal_wersje set aplikacja = :aplikacja, nr_wersji = :nr_wersji, sciezka_do_wersji = :sciezka_do_wersji, data_wersji = :data_wersji, zaktualizowano = :zaktualizowano
 							WHERE wersja_id = :wersja_id", enova))
 						{
 							cmd.Parameters.AddWithValue("wersja_id", wersjaId);
 							cmd.Parameters.AddWithValue("aplikacja", aplikacja);
 							cmd.Parameters.AddWithValue("nr_wersji", nrWersji);
 							cmd.Parameters.AddWithValue("sciezka_do_wersji", sciezkaDoWersji);
+							cmd.Parameters.AddWithValue("data_wersji", dataWersji);
 							cmd.Parameters.AddWithValue("zaktualizowano", zaktualizowano);
 							cmd.ExecuteNonQuery();
 						}
