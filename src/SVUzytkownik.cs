@@ -1187,7 +1187,7 @@ namespace SelroTro.MotoDB
                         while (czytnik.Read())
                         {
                             var idFilii = czytnik.GetInt(0);
-                            var idKontrahenta = czytnik.GetInt(1);
+                            var idKontrahenta = czytnik.IsDBNull(1) ? 0 : czytnik.GetInt(1);
                             lista.Add(new DtoFiliaPodrzedna
                             {
                                 FiliaId = idFilii,
@@ -1240,6 +1240,7 @@ namespace SelroTro.MotoDB
                     {
                         while (czytnik.Read())
                         {
+                            if (czytnik.IsDBNull(0)) continue;
                             var kontrId = czytnik.GetInt(0);
                             lista.Add(kontrId);
                         }
@@ -1271,7 +1272,7 @@ namespace SelroTro.MotoDB
                     cmd.Parameters.Add("filiaId", filiaId);
                     using (var czytnik = cmd.ExecuteReader())
                     {
-                        if (czytnik.Read())
+                        if (czytnik.Read() && !czytnik.IsDBNull(1))
                         {
                             filiaIdNadrzedna = czytnik.GetInt(0);
                             kontrIdTech = czytnik.GetInt(1);
