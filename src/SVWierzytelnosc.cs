@@ -643,7 +643,7 @@ namespace SelroTro.MotoDB
                     sq = "select d.*, '' as nr_korygowanej from dokument_sp d where doksp_id=" + doksp_id.ToString();
                     if (doksp_id == 0)
                     {
-                        sq = "select d.*, '' as nr_korygowanej, '@' rodzaj from korekta_zbiorcza d where zbiorcza_id=" + zbiorcza_id.ToString();
+                        sq = "select d.*, '' as nr_korygowanej, '@' rodzaj, '' as nr_fakt_dostawcy from korekta_zbiorcza d where zbiorcza_id=" + zbiorcza_id.ToString();
                     }
 
                     PgSqlDataAdapter da = new PgSqlDataAdapter(sq, conn);
@@ -658,9 +658,9 @@ namespace SelroTro.MotoDB
 
                     string rodzaj_dok = dtDok.Rows[0]["rodzaj"].ToString();
 
-                    // Only the kinds F, K, D, G and Z are mirrored into the register. Other kinds
+                    // Only the kinds F, K, D, G, Z and @ are mirrored into the register. Other kinds
                     // are left unchanged.
-                    if (!rodzaj_dok.ContainsAny("F|K|D|G|Z"))
+                    if (!rodzaj_dok.ContainsAny("F|K|D|G|Z|@"))
                         return;
 
                     cmd.CommandText = "UPDATE WIERZYTELNOSC SET TERMIN_PLATNOSCI = :termin,WARTOSC = :wart,WARTOSCPLN = :wartPLN, UWAGI = :uwagi, NR_FAKT_DOSTAWCY = :fadost";
@@ -1469,13 +1469,13 @@ namespace SelroTro.MotoDB
 				return;
 
 			// najpierw kas
-			PgSqlCommand cmd_wierz = new PgSqlCommand("delete from wierzytelnosc_splata where wierz_id = :wid", conn);
-			cmd_wierz.Parameters.AddWithValue("wid",wierz_id);
+			PgSqlCommand cmd_wierz = new PgSqlCommand("delete from wierzytelnosc_splata where wierz_id in (" + sq_dek_id + ")", conn);
+			cmd_wierz.Parameters.AddWithValue("dokid",dok_id);
 			cmd_wierz.ExecuteNonQuery();
 
 			// teraz polcua
-			cmd_wierz = new PgSqlCommand("delete from wierzytelnosc where wierz_id = :wid", conn);
-			cmd_wierz.Parameters.AddWithValue("wid",wierz_id);
+			cmd_wierz = new PgSqlCommand("delete from wierzytelnosc where wierz_id in (" + sq_dek_id + ")", conn);
+			cmd_wierz.Parameters.AddWithValue("dokid",dok_id);
 			cmd_wierz.ExecuteNonQuery();
 		}
 
