@@ -162,9 +162,12 @@ namespace SelroTro.MotoDB
                     }
                     else
                     {
-                        // The outer query sees the projected column name "skrot", not the join
-                        // alias "kontr.skrot", so the alias is stripped here.
-                        var nazwaKolumny = kolumnaSortowania == "kontr.skrot" ? "skrot" : kolumnaSortowania;
+                        // The outer query sees the projected column name (e.g. "skrot"), not the
+                        // join alias (e.g. "kontr.skrot"), so the alias is stripped here; the two
+                        // renamed columns take the names they are projected under.
+                        var nazwaKolumny = kolumnaSortowania == "kzam.skrot" ? "kontr_skrot_zam"
+                            : kolumnaSortowania == "uzyt.nazwisko_imie" ? "uzytkownik"
+                            : kolumnaSortowania.Substring(kolumnaSortowania.IndexOf('.') + 1);
                         // Text columns are compared trimmed and against the upper-cased start
                         // value set below. The comparison is always ">=", whatever the sort
                         // direction.
@@ -185,7 +188,7 @@ namespace SelroTro.MotoDB
                 // Row-number window, inclusive at both ends. For example, wskaznikOd = 21 and
                 // wskaznikDo = 40 returns the 20 rows numbered 21 to 40.
                 string paginacja = " WHERE ( rn >= {0} and rn <= {1} ) {2}";
-                if (idOdKtoregoZaczac != null)
+                if (idOdKtoregoZaczac != null && szukajFidelio)
                     if (daty || !sortujDatami2)
                     {
                         paginacja = " WHERE {0} ";
