@@ -32,10 +32,9 @@ namespace SelroTro.BelsaLin.OptiSync
         public static VatDate GetVatDateBase(DateTime transactionDate, DateTime issueDate)
         {
             // Switches to the issue month only when the invoice is issued after the 20th of a
-            // later month. The check compares month numbers alone, so year boundaries are not
-            // handled: transaction 15 Dec 2020 with issue 25 Jan 2021 gives 1 >= 13, which is
-            // false, so the result is Dec 2020.
-            if (issueDate.Day > 20 && issueDate.Month >= transactionDate.Month + 1)
+            // later month. The check compares year and month together, so year boundaries are
+            // handled: transaction 15 Dec 2020 with issue 25 Jan 2021 gives Jan 2021.
+            if (issueDate.Day > 20 && issueDate.Year * 12 + issueDate.Month >= transactionDate.Year * 12 + transactionDate.Month + 1)
             {
                 return new VatDate() { VatYear = issueDate.Year, VatMonth = issueDate.Month };
             }
