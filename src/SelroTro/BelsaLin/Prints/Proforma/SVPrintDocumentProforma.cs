@@ -290,7 +290,7 @@ namespace SelroTro.BelsaLin.Prints.Proforma
         {
             try
             {
-                // Any exception, including a failed open, is swallowed and the method returns
+                // Any exception, including a failed open, is traced and the method returns
                 // null, so callers cannot tell a failure from a missing document.
                 using (var con = _conn.Open())
                 {
@@ -307,7 +307,10 @@ namespace SelroTro.BelsaLin.Prints.Proforma
                     return result;
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+            }
 
             return null;
         }
@@ -382,7 +385,10 @@ namespace SelroTro.BelsaLin.Prints.Proforma
                 }
                 return result;
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+            }
 
             return null;
         }
@@ -420,7 +426,10 @@ namespace SelroTro.BelsaLin.Prints.Proforma
                     return docAnnotationDto;
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+            }
 
             return null;
         }
@@ -450,7 +459,10 @@ namespace SelroTro.BelsaLin.Prints.Proforma
                     return docWzDto;
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.TraceError(ex.ToString());
+            }
 
             return null;
         }
