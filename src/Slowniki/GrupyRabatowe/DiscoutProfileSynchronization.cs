@@ -86,8 +86,8 @@ namespace SelroTro.MotoDB.Slowniki.GrupyRabatowe
         }
 
         /// <summary>
-        /// Inserts one row per position on a single connection without a transaction; on failure,
-        /// rows inserted earlier stay and false is returned.
+        /// Inserts one row per position on a single connection within one transaction; on failure,
+        /// no rows are kept and false is returned.
         /// </summary>
         private bool SaveInDB(List<dynamic> positions)
         {
@@ -96,13 +96,17 @@ namespace SelroTro.MotoDB.Slowniki.GrupyRabatowe
             try 
             {
                 using(var con = _conn.Open())
-                for (int i = 0; i < positions.Count; i++)
+                using(var tran = con.BeginTransaction())
                 {
-                    string insertQuery = $"INSERT INTO mbiz.{Table} VALUES(:pos1, :pos2, :pos3)";
-                    // The whole group position is stored as a JSON string in the first column.
-                    var dataToInsert = JsonConvert.SerializeObject(positions[i].UnitPosition);
-                    // Column order must match the table: JSON position, profile id, value.
-                    con.Execute(insertQuery, new { pos1 = dataToInsert, pos2 = positions[i].ProfileId, pos3 = positions[i].Value });
+                    for (int i = 0; i < positions.Count; i++)
+                    {
+                        string insertQuery = $"INSERT INTO mbiz.{Table} VALUES(:pos1, :pos2, :pos3)";
+                        // The whole group position is stored as a JSON string in the first column.
+                        var dataToInsert = JsonConvert.SerializeObject(positions[i].UnitPosition);
+                        // Column order must match the table: JSON position, profile id, value.
+                        con.Execute(insertQuery, new { pos1 = dataToInsert, pos2 = positions[i].ProfileId, pos3 = positions[i].Value }, transaction: tran);
+                    }
+                    tran.Commit();
                 }
                 isSaved = true;
             }

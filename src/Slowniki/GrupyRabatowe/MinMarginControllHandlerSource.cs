@@ -61,14 +61,16 @@ namespace SelroTro.MotoDB.Slowniki.GrupyRabatowe
 
             int i = 0;
             using (var conn = _conn.Open())
+            using (var tran = conn.BeginTransaction())
             {
                 newPositions.ForEach(f =>
                 {
                     var discoutGroup = JsonConvert.SerializeObject(f);
                     int contrId = actualPosition[i].Item1;
-                    conn.Execute(CMD, new { contrId, discoutGroup });
+                    conn.Execute(CMD, new { contrId, discoutGroup }, transaction: tran);
                     ++i;
                 });
+                tran.Commit();
             }
         }
 
