@@ -49,9 +49,10 @@ namespace SelroTro.MotoDB.Slowniki.GrupyRabatowe
             }
             catch (Exception)
             {
-                // Any failure rolls back the delete and the insert together and is swallowed, so
-                // the caller gets no signal that nothing was saved.
-                if (transaction != null) transaction.Rollback();
+                // Any failure rolls back the delete and the insert together and is passed on to
+                // the caller. A connection already closed has rolled the transaction back itself.
+                if (transaction != null && transaction.Connection != null) transaction.Rollback();
+                throw;
             }
         }
 
