@@ -50,7 +50,7 @@ namespace SelroTro.MotoDB.Sprzedaz.GoodReceiptEntryLocks
             // ties so the order is stable for lots issued on the same day.
             const string statment = @"select 
 poz_id As EntryId
-, ilosc_na_stanie As AvailableQuantity
+, ilosc_na_stanie - ilosc_na_stanie_blokada As AvailableQuantity
     from 
   pozycja p
 , dokument_mag dm
