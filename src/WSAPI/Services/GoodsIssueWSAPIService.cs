@@ -30,6 +30,7 @@ namespace SelroTro.MotoDB.WSAPI.Services
                 foreach (GoodsIssueHeaderDto item in _repo.GetGoodsIssue(ContractorId).ToList())
                 {
                     GoodsIssue gi = new GoodsIssue(item);
+                    bool heldByOther = false;
 
                     try
                     {
@@ -39,8 +40,9 @@ namespace SelroTro.MotoDB.WSAPI.Services
                         // status is seen only if another request writes one in between.
                         if (status == DownloadStatus.INPROGRESS)
                         {
-                            // This is thrown inside the try, so the catch below also deletes the
-                            // log row of the document that is being downloaded.
+                            // This is thrown inside the try; the catch below keeps the log row
+                            // of the document that is being downloaded.
+                            heldByOther = true;
                             throw new Exception("Dokument jest aktualnie pobierany.");
                         }
 
@@ -66,7 +68,7 @@ namespace SelroTro.MotoDB.WSAPI.Services
                     {
                         // Deleting the log row lets the document be listed again on a later call,
                         // since the header query excludes any document that has a log row.
-                        if (downoadLocker)
+                        if (downoadLocker && !heldByOther)
                         {
                             _log.RemoveDownloadInfo(item.ID);
                         }
