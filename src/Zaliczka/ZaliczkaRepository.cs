@@ -132,7 +132,8 @@ namespace SelroTro.MotoDB.Zaliczka
 									left outer join pozycja p on p.poz_id = z.poz_id 
 								where z.art_id =  :art_id 
 								and z.kontr_id =  :kontr_id 
-								and rozliczona = 'N'";
+								and rozliczona = 'N'
+								and p.poz_id is null";
 
 			return conn.QueryFirstOrDefault(zapytanie , new { art_id = artId, kontr_id = kontrId});
         }
