@@ -88,6 +88,16 @@ namespace MotoDB.Tests.Documents
         }
 
         [Fact]
+        public void BasketWithoutReservationGivesCodeNoReservation()
+        {
+            var sv = new SVDokument();
+            Sql("delete from dokument_mag_koszyk where guid = 'T95-c'");
+            Sql("insert into dokument_mag_koszyk(guid, dokmag_rez_id, kontr_id) values ('T95-c', null, 95003)");
+            Assert.Null(sv.ZwrocIdRezerwacjiNaPodstawieKoszykId("T95-c"));
+            Assert.Equal(3, sv.ZmienRezerwacjeSpecjalnaNaDoRealizacji("127.0.0.1", "T95-c", out int kontr));
+        }
+
+        [Fact]
         public void WzLabelCarriesContractorAddressAndRoute()
         {
             var sv = new SVDokument();
@@ -277,6 +287,17 @@ namespace MotoDB.Tests.Documents
             Assert.Equal(3m, Convert.ToDecimal(r["ilosc_na_stanie"]));
             Assert.Equal("FD/95116", r["nr_fakt_dostawcy"]);
             Assert.Empty(sv.ZwrocDokumentyPZDoZwrotu(95113, 95999, 95, false, false).Rows);
+        }
+
+        [Fact]
+        public void MmLinesAreOfferedForReturnWithoutContractorFilter()
+        {
+            var sv = new SVDokument();
+            Setup(95174);
+            Sql("insert into dokument_mag(dokmag_id, kontr_id, numer, rodzaj, status, kurs, nr_magazynu) values (95175, 95174, 'T95/MM/95175', 'A', 'W', 1, 95)");
+            Sql("insert into pozycja(dokmag_id, art_id, kontr_id, nr_magazynu_poz, ilosc, ilosc_na_stanie, ilosc_na_stanie_blokada, cena, status) values (95175, 95174, 95174, 95, 5, 4, 1, 6, 'O')");
+            var r = sv.ZwrocDokumentyPZDoZwrotu(95174, -1, 95, false, true).Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal("T95/MM/95175", r["numer"]);
         }
 
         [Fact]

@@ -42,6 +42,19 @@ namespace MotoDB.Tests.OnlineKsef
         }
 
         [Fact]
+        public void An_article_without_a_price_is_skipped_and_reported()
+        {
+            Seed();
+            Db.Exec(@"insert into artykul(art_id, prefiks, indeks, nazwa, nr_cyvedor, opis, podstawowa_cena_zbytu, nr_stawki_vat, nr_jednostki_miary, nr_waluty_zbytu, aktywny, oferowany, rodzaj, ilosc_sprzedazna) values
+                (97406, 'MC97', 'P1', 'Bez ceny', 'MC97P1', '', null, 97, 97, 97, 'T', 'T', 'T', 1);
+                insert into magazyn(art_id, nr_magazynu, stan_calkowity) values (97406, 1, 2);");
+            var oferta = new SVMCOnlineCennik().ZwrocCennikOferte(97, "P97", false, out var bledy);
+            Assert.Contains(oferta, r => r.StartsWith("MC97|A1|"));
+            Assert.DoesNotContain(oferta, r => r.StartsWith("MC97|P1|"));
+            Assert.Contains(bledy, b => b.StartsWith("MC97 P1"));
+        }
+
+        [Fact]
         public void The_newest_log_entry_of_a_contractor_and_method_is_read()
         {
             Db.Exec("delete from ws_log where kontr_id = 97400");

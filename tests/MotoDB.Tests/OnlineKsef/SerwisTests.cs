@@ -105,6 +105,17 @@ namespace MotoDB.Tests.OnlineKsef
             Assert.Equal(0, sv.CzyKorektaDoFaktury(97102));
             Assert.Equal(97105, sv.ZwrocIdKorekty("KOR/97/1", 97100));
         }
+
+        [Fact]
+        public void Corrections_of_another_branch_are_counted_as_listed()
+        {
+            Seed();
+            Db.Exec(@"insert into dokument_sp(doksp_id, kontr_id, numer, rodzaj, data_wystawienia, termin_platnosci, netto, vat, kurs, skonto, uwagi, filia_id, tytul_korekty, id_powiazanego) values
+                (97106, 97100, 'KOR/97/2', 'K', '2024-02-16', '2024-02-25', -5, -1.15, 1, 0, '', 2, 'zwrot', 97103)");
+            var list = new SVSerwis().ZwrocKorekty(Od, Do, 97100, 0, 10, null, null, out int n);
+            Assert.Equal(2, list.Count);
+            Assert.Equal(list.Count, n);
+        }
     
         [Fact]
         public void Goods_issues_not_yet_invoiced()
