@@ -44,7 +44,7 @@ namespace MotoDB.Tests.CashPrintsMisc
             Seed();
             var repo = new BranchRepository();
             var avail = repo.GetArticleAvailabilities(new List<string> { "CPB1", "CPB2" }, 99981);
-            Assert.Equal("CPB1:5:10,CPB2:4:10", string.Join(",", avail.OrderBy(a => a.PrefixIndex).Select(a => $"{a.PrefixIndex}:{a.ArtQuantity.Branch:0}:{a.ArtQuantity.MainBranch:0}")));
+            Assert.Equal("CPB1:5:10,CPB2:4:0", string.Join(",", avail.OrderBy(a => a.PrefixIndex).Select(a => $"{a.PrefixIndex}:{a.ArtQuantity.Branch:0}:{a.ArtQuantity.MainBranch:0}")));
             Assert.Equal(99982, repo.GetMainBranchId(99981));
             Assert.Contains(repo.GetSelectedDateTimes(), t => t.BranchId == 99981 && t.DateTime.Value.TimeOfDay == new TimeSpan(12, 0, 0));
 
@@ -89,6 +89,15 @@ namespace MotoDB.Tests.CashPrintsMisc
                 Assert.Equal(new[] { "50|50|0|7|0|0|1", "20|20|0|1|0|0|1" }, CollectionModification.FixResultPosition(answer, 2));
             }
             finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; Db.Exec("update ustawienia set online_suppliers_auto_order=@auto; delete from filia_kontrahent_tech where filia_id=99981; delete from kurs where id_tabeli=99981; delete from tabela_kursow where id_tabeli=99981", new { auto }); }
+        }
+
+        [Fact]
+        public void ParentBranchStockIsCountedPerArticle()
+        {
+            Seed();
+            // The parent holds 10 of CPB1 and none of CPB2.
+            var avail = new SelroTro.MotoDB.SVInne().GetArticleAvailabilities(new List<string> { "CPB1", "CPB2" }, 99981);
+            Assert.Equal("CPB1:5:10,CPB2:4:0", string.Join(",", avail.OrderBy(a => a.PrefixIndex).Select(a => $"{a.PrefixIndex}:{a.ArtQuantity.Branch:0}:{a.ArtQuantity.MainBranch:0}")));
         }
 
         [Fact]

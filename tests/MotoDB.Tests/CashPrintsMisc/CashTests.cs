@@ -86,6 +86,22 @@ namespace MotoDB.Tests.CashPrintsMisc
         }
 
         [Fact]
+        public void PreparedDocumentTurnedFinalKeepsTheValueOfItsLiveLines()
+        {
+            Setup();
+            var sv = new SVKasa();
+            int rapId = (int)sv.ZwrocOtwartyLubNowyRaport(Kasa, Filia, Uzyt, true).Rows[0]["rap_id"];
+            Assert.True(sv.ZapiszDokumentKasowy(rapId, DateTime.Now, 0, Uzyt, 'P', Filia, true, 0, 0, 'W', "", out int prep, out string nrPrep));
+            Assert.Equal("KP PRZYGOTOWANIE", nrPrep);
+            Assert.True(sv.ZapiszPozycjeDokumenuKasowego(prep, 0, "pierwsza", 50m, Uzyt, out _, out _));
+            Assert.True(sv.ZapiszPozycjeDokumenuKasowego(prep, 0, "druga", 25m, Uzyt, out int poz2, out _));
+            Assert.True(sv.UsunPozycjeDokumentuKasowego(poz2, prep, Uzyt, false));
+            Assert.True(sv.ZapiszDokumentKasowy(rapId, DateTime.Now, 0, Uzyt, 'P', Filia, false, prep, 0, 'W', "", out int dok, out string nr));
+            Assert.Equal($"KP 1/{DateTime.Now.Year}", nr);
+            Assert.Equal(50m, Db.Scalar<decimal>("select wartosc from kasa_dokument where dok_id=@dok", new { dok }));
+        }
+
+        [Fact]
         public void DocumentNeedsAnOpenReport()
         {
             Setup();

@@ -58,6 +58,16 @@ namespace MotoDB.Tests.CashPrintsMisc
         }
 
         [Fact]
+        public void RatesOfCurrencyAreListedForTheRequestedTableKindOnly()
+        {
+            Db.Exec(@"delete from kurs where id_tabeli in (99965,99966); delete from tabela_kursow where id_tabeli in (99965,99966);
+                insert into tabela_kursow(id_tabeli,rodzaj,numer_tabeli,data_obowiazywania) values (99965,'A','CPK/A','2001-01-02'),(99966,'B','CPK/B','2001-01-02');
+                insert into kurs(id_tabeli,nr_waluty,kurs) values (99965,99965,4.1),(99966,99965,4.3)");
+            try { Assert.Equal(new[] { "99966|4.300000" }, new SVKursyWalut().ZwrocKursyWalut(99965, 'B')); }
+            finally { Db.Exec("delete from kurs where id_tabeli in (99965,99966); delete from tabela_kursow where id_tabeli in (99965,99966)"); }
+        }
+
+        [Fact]
         public void ValueOfDocumentInRetiredCurrencyIsConvertedByTransitionRate()
         {
             Db.Exec(@"delete from s_waluta where nr_waluty in (99963,99964); insert into s_waluta(nr_waluty,symbol,nr_waluty_akt,kurs_przejscia) values (99963,'QOLD',99964,4),(99964,'QNEW',null,null);

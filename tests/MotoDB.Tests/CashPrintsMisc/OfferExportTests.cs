@@ -55,6 +55,17 @@ namespace MotoDB.Tests.CashPrintsMisc
         }
 
         [Fact]
+        public void ArticleInStockInTwoWarehousesIsOfferedOnce()
+        {
+            var sv = Setup();
+            Db.Exec(@"update artykul set stan_mp=3 where art_id=@id; insert into magazyn(art_id,nr_magazynu,stan_calkowity,stan_rezerwacji,stan_wz) values (@id,@id+1,5,0,0);
+                delete from cennik_kontrahenta where kontr_id=@id; insert into cennik_kontrahenta(kontr_id,art_id,cena,data_od,data_do) values (@id,@id,400,current_date - 1,current_date + 1)", new { id = Id });
+            Assert.Equal(new[] { "CPO|O1|Oferowany|0|40.00" }, sv.DajOferteCenyExpSkr(0, "QOF", new[] { "CPO" }, false, Id, false, true));
+            var special = new SVGenerowanieOferty(new Dictionary<decimal, decimal> { { Id + 1, 4m } }, null, null);
+            Assert.Equal(new[] { "CPO|O1|Oferowany|100|10.00" }, special.DajOferteCenySpecjalneExpSkr(Id, "QOF", new[] { "CPO" }, false, false, true));
+        }
+
+        [Fact]
         public void ArticlesSubstitutesDiscountGroupsAndRetailRateAreExported()
         {
             var sv = Setup();

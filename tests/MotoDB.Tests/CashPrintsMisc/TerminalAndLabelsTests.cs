@@ -56,6 +56,16 @@ namespace MotoDB.Tests.CashPrintsMisc
         }
 
         [Fact]
+        public void EditedTerminalVersionKeepsItsNewDate()
+        {
+            Db.Exec("delete from terminal_wersje where aplikacja='CPM-APP2'");
+            var sv = new SVTerminalWersje();
+            int v = sv.ZapiszWersjeAplikacjiTerminalowej(-1, "CPM-APP2", "2.0", "/v/20", DateTime.Today.AddDays(-3), "N");
+            Assert.Equal(v, sv.ZapiszWersjeAplikacjiTerminalowej(v, "CPM-APP2", "2.0", "/v/20", DateTime.Today, "N"));
+            Assert.Contains($"{v}|CPM-APP2|2.0|/v/20|{DateTime.Today:yyyy-MM-dd}|N", sv.ZwrocWersje(true));
+        }
+
+        [Fact]
         public void NewTerminalVersionSupersedesPreviousAndIsOfferedUntilLogged()
         {
             Article();
