@@ -80,6 +80,24 @@ namespace MotoDB.Tests.Articles
             Assert.Equal(new[] { "96112|T98LIST1|FILTR OLEJU T98|51.00|0.0000", "96114|T9SLIST3|Art LIST3|70.00|0.0000" }, found);
         }
         [Fact]
+        public void ArticleListSortedByLocationPagesOverArticlesWithoutLocation()
+        {
+            Db.Article(96131, "T9P", "LOC1", 10m, 50m);
+            Db.Article(96132, "T9P", "LOC2", 10m, 50m);
+            Db.Exec("update magazyn set lokalizacja = 'T96-A' where art_id = 96131; update magazyn set lokalizacja = null where art_id = 96132");
+            var sv = new SVArtykul();
+            var ceny = new SVCeny();
+            var prz = ceny.ZwrocPrzelicznikiPrefiks();
+            var ke = ceny.ZwrocKursyExportoweDlaWalutySl();
+            var kd = ceny.ZwrocKursyDetaliczneDlaWalutySl();
+            Func<int, string, string[]> page = (id, val) =>
+                sv.ZwrocArtykuly(id, 0, 'B', "lokalizacja", val, true, 1, 1, 1, 1, true, prz, ke, kd, false, false, "T9P", false, "", true, "", TrybFiltrowaniaDanych.Brak, null);
+
+            // No location is compared as a single space: that article comes first, and the next page goes on after it.
+            Assert.Equal("96132", page(0, "").Single().Split('|')[0]);
+            Assert.Equal("96131", page(96132, " ").Single().Split('|')[0]);
+        }
+        [Fact]
         public void OtherReadsAndWritesListsLostSalesSalesPriceWithHistoryAndExport()
         {
             Db.Article(96121, "T9I", "O1", 10m, 20m);

@@ -134,6 +134,9 @@ namespace MotoDB.Tests.Articles
             using (var c = sv.GetConnectionPostG())
                 Assert.True(sv.EdytujArtykulRegeneracjaAktywnosc(c, "T9D", "ALT1", 1, "N"));
             Assert.Equal("N", Db.Scalar<string>("select aktywny from artykul where art_id = :reg", new { reg }));
+            // An article without a core-return article has nothing to change.
+            using (var c = sv.GetConnectionPostG())
+                Assert.True(sv.EdytujArtykulRegeneracjaAktywnosc(c, "T9D", "ALT2", 1, "N"));
 
             // The explicit pair is set, and an unmapped core-return article is tied to its parent by prefix-index.
             Db.Article(96223, "T9D", "ALT2_REG");

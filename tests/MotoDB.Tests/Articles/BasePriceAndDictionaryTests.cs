@@ -22,6 +22,7 @@ namespace MotoDB.Tests.Articles
             Db.Article(96001, "T96", "BP1", 10m);
             Db.Article(96002, "T96", "BP2", 10m);
             Db.Exec("delete from pozycja_dostawa_cena_bazowa where doksp_id = :note; delete from pozycja where doksp_id = :note", new { note });
+            Db.Exec("delete from pozycja_dostawa_cena_bazowa where doksp_id = :note", new { note = note + 1 });
             Db.Exec("insert into pozycja (doksp_id, art_id, cena) values (:note, 96001, 5), (:note, 96002, 7.5)", new { note });
 
             var cmd = new BasePriceCommandRepository();
@@ -34,6 +35,9 @@ namespace MotoDB.Tests.Articles
             Assert.Equal(12.5m, query.GetAllBasePriceFromDeliveryNote(note).Single().BasePrice);
             Assert.Equal(12.5m, query.GetBasePrice(96001));
             Assert.Equal(12.5m, query.GetBasePriceFromDeliveryNoteArticle(96001));
+            // On a second delivery note the article takes the latest note's base price.
+            cmd.SetDeliveryNotePositionBasePrice(new DeliveryPositionBasePriceDto { ArticleId = 96001, DeliveryNoteId = note + 1, BasePrice = 13m });
+            Assert.Equal(13m, query.GetBasePriceFromDeliveryNoteArticle(96001));
             using (var c = SVDBManager.OpenConnection())
             {
                 var repo = new ArticleRepository(c);
