@@ -58,6 +58,20 @@ namespace MotoDB.Tests.Sales
         }
     
         [Fact]
+        public void HistoryOfATransferLineWithoutAWarehouseDocument()
+        {
+            Base();
+            Exec(@"delete from pozycja where poz_id = 92408; delete from dokument_sp where doksp_id = 92408; delete from uzytkownik where uzyt_id = 92408;
+                   insert into uzytkownik(uzyt_id, login, nazwisko_imie) values (92408, 'u928', 'Jan 928');
+                   insert into dokument_sp(doksp_id, numer, rodzaj, kontr_id, uzyt_id, data_wystawienia) values (92408, 'MM/92/8', 'M', 92001, 92408, '2024-02-01');
+                   insert into pozycja(poz_id, dokmag_id, doksp_id, art_id, ilosc, cena, uzyt_id, niezwracalny) values (92408, null, 92408, 92001, 1, 5, 92408, 'T')");
+            // No warehouse document, so no contractor and no non-returnable note in the header.
+            string[] h = new SVPozycje().HistoriaPozycji(92408, out DataSet inne);
+            Assert.Equal(new[] { "S", "P92I1     Art 92 1" }, h.Take(2).ToArray());
+            Assert.StartsWith("MM/92/8|", string.Join("|", h[4].Split('|').Skip(1)));
+        }
+
+        [Fact]
         public void ArticleFlagsOfALineAndMotoProfitBonus()
         {
             Base();

@@ -51,11 +51,11 @@ namespace MotoDB.Tests.Sales
             Assert.Equal(0, sv.UpdatePozycjiNaWz(92600, 12m, 5.52m, 0m, 2m, "Nowa", 'N', 'F', 1, 0, 92, false, out _));
             Assert.Equal("12.0000|Nowa|T", Scalar<string>("select cena || '|' || zmieniona_nazwa || '|' || zmien_nazwa_modyf from pozycja where poz_id = 92600"));
             Assert.Equal(54m, Scalar<decimal>("select netto from dokument_sp where doksp_id = 92600"));
-            // Cutting 2 to 1: the line keeps 1, a cancelled ('S') twin records the original quantity, the WZ stock drops by 1.
+            // Cutting 2 to 1: the line keeps 1, a cancelled ('S') twin records the removed quantity, the WZ stock drops by 1.
             int r = sv.UpdatePozycjiNaWz(92600, 12m, 2.76m, 0m, 1m, "Nowa", 'N', 'F', 1, 0, 92, false, out var zwroty);
             Assert.True(r == 0, Scalar<string>("select opis from log_bledow order by data desc limit 1"));
             Assert.Equal(1m, Scalar<decimal>("select ilosc from pozycja where poz_id = 92600"));
-            Assert.Equal(1, Scalar<int>("select count(*) from pozycja where dokmag_id = 92600 and art_id = 92001 and status = 'S' and ilosc = 2"));
+            Assert.Equal(1, Scalar<int>("select count(*) from pozycja where dokmag_id = 92600 and art_id = 92001 and status = 'S' and ilosc = 1"));
             Assert.Equal(1m, Scalar<decimal>("select stan_wz from magazyn where art_id = 92001 and nr_magazynu = 92"));
             Assert.Equal(1m, Scalar<decimal>("select sum(ilosc_zwracana) from pozycja_wz_zwrot where poz_id = 92600"));
         }

@@ -120,6 +120,17 @@ namespace MotoDB.Tests.Sales
         }
 
         [Fact]
+        public void OrderListPagesFromAStartValue()
+        {
+            var sv = new SVZamowienie();
+            int zam = NewOrder(sv, out var numer);
+            // A qualified sort column is compared by its projected name in the outer query.
+            Assert.Single(sv.ZwrocListeZamowien('N', 92, true, numer, true, "zam.numer", 1, 10, 0));
+            // Sorted by zam_id the start value sets no condition, the row window applies.
+            Assert.Single(sv.ZwrocListeZamowien('N', 92, true, zam, true, "zam_id", 1, 10, 0));
+        }
+
+        [Fact]
         public void OrderListsLocksNotesAndSupplierAnswers()
         {
             var sv = new SVZamowienie();

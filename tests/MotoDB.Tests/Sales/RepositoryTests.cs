@@ -29,8 +29,8 @@ namespace MotoDB.Tests.Sales
             sv.UpdatePositionReturnsPHStatus(new[] { new PositionReturnPHDto { PositionReturnIdMP = 92900, Status = "2", WzdId = 6 } });
             Assert.Equal("2", sv.PobierzStatusDlaPozycjiPHZwroty(92100));
             Assert.Null(sv.PobierzStatusDlaPozycjiPHZwroty(92102));
-            // Only the customer's lines in one of the given statuses come back, with their article.
-            Assert.Equal("I2", sv.GetAllPositionReturnsPHWithCorrectStatuses(new[] { 3 }, 92001).Single().ArticleIndex);
+            // Only the customer's lines outside the given bad statuses come back, with their article.
+            Assert.Equal("I1", sv.GetAllPositionReturnsPHWithCorrectStatuses(new[] { 3 }, 92001).Single().ArticleIndex);
 
             sv.InsertReturnProtocol(new ProtocolReturnPHDto { ProtocolId = 92901, CreationDate = DateTime.Today, Barcode = "B92", ContractorId = 92001 });
             sv.UpdatePositionReturnsPHProtocol(new[] { 92100, 92101 }, 92901);

@@ -35,6 +35,22 @@ namespace MotoDB.Tests.Sales
         }
 
         [Fact]
+        public void WaitingLinesBeyondTheOrderedQuantityLoseTheirCoverFlag()
+        {
+            Base();
+            Exec(@"delete from pozycja where poz_id between 92700 and 92709; delete from dokument_mag where dokmag_id = 92700;
+                   delete from pozycja_zamowienia where art_id = 92001; delete from zamowienie where filia_id = 92;
+                   insert into dokument_mag(dokmag_id, rodzaj, kontr_id, filia_id) values (92700, 'O', 92001, 92);
+                   insert into pozycja(poz_id, dokmag_id, art_id, ilosc, znacznik, nr_magazynu_poz, data_modyfikacji, uzyt_id) values
+                       (92700, 92700, 92001, 2, 0, 92, '2024-01-01', 1), (92701, 92700, 92001, 2, 2, 92, '2024-01-02', 1), (92702, 92700, 92001, 1, 2, 92, '2024-01-03', 1);
+                   insert into zamowienie(zam_id, filia_id, uzyt_id, status_zamowienia) values (92700, 92, 1, 1);
+                   insert into pozycja_zamowienia(zam_id, art_id, ilosc, ilosc_zamowiona, ilosc_zrealizowana, status) values (92700, 92001, 4, 4, 0, 0)");
+            Assert.True(new SVSprzedaz().AnalizujStatusOczekujacych(92));
+            // 4 on order is used up by the first two lines; the third, flagged by an earlier run, is cleared.
+            Assert.Equal("2|2|0", Scalar<string>("select string_agg((znacznik & 2)::text, '|' order by poz_id) from pozycja where poz_id between 92700 and 92702"));
+        }
+
+        [Fact]
         public void ReservationDocumentIsCreatedLockedAndClosed()
         {
             Base();
