@@ -73,6 +73,24 @@ namespace MotoDB.Tests.AccountingSync
         }
 
         [Fact]
+        public void Xpertis_ReceiptHeaders_AreSummedPerCurrency()
+        {
+            Base();
+            var d = D1.AddDays(3);
+            SalesDoc(913131, "G", "PAR 13/31", d);
+            SalesDoc(913132, "G", "PAR 13/32", d);
+            Exec(@"delete from s_waluta where nr_waluty = 9132; insert into s_waluta (nr_waluty, symbol, nazwa) values (9132, 'Y13', 'test 13b');
+                   update dokument_sp set nr_waluty = 9132 where doksp_id = 913132");
+            foreach (var repo in new SelroTro.Ogolne.Integracje.Accounting.Xpertis.Repositories.IXpertisReceiptsDtoRepository[]
+                { Repo(c => new XpertisDtoRepository(c)), Repo(c => new XpertisDtoRepository_v2(c)), Repo(c => new XpertisDtoRepository_v4(c)) })
+            {
+                var h = repo.QueryReceipts(d).Where(x => x.filia_id == 913).OrderBy(x => x.symbol_waluty).ToArray();
+                Assert.Equal(new[] { "X13", "Y13" }, h.Select(x => x.symbol_waluty));
+                Assert.All(h, x => Assert.Equal(29.10m, x.wartosc_netto));
+            }
+        }
+
+        [Fact]
         public void Xpertis_PurchasesAndCashReports()
         {
             Base();

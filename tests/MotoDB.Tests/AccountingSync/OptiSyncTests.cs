@@ -60,6 +60,27 @@ namespace MotoDB.Tests.AccountingSync
         }
 
         [Fact]
+        public void AddContrahent_SendsAContractorWithoutNip()
+        {
+            Exec("update kontrahent set nip = null where kontr_id = 913001");
+            new OptiSyncService().AddContrahent(new[] { 913001 });
+            var sent = _opti.Stored("AddContrahent", 913001);
+            Assert.NotNull(sent);
+            Assert.Equal("9130000001", (string)sent["Nip"]);
+        }
+
+        [Fact]
+        public void AddDocument_DecemberSaleInvoicedAfterThe20thOfJanuary_GoesToTheJanuaryVatPeriod()
+        {
+            SalesDoc(913903, "F", "FA 25/01/2003", new DateTime(2003, 1, 25));
+            Exec("update dokument_sp set data_transakcji = '2002-12-15' where doksp_id = 913903");
+            new OptiSyncService().AddDocument(new[] { 913903 }, new[] { 'F' });
+            var fa = _opti.Stored("AddDocument", 913903);
+            Assert.Equal(2003, (int)fa["RokVat"]);
+            Assert.Equal(1, (int)fa["MiesiacVat"]);
+        }
+
+        [Fact]
         public void AddContrahent_RefusedLoginLeavesNoMappingAndLogsTheError()
         {
             Exec("update ustawienia set optisync_password = 'zle'");

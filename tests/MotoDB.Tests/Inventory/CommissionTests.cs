@@ -64,6 +64,19 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void SoldSources_TakeOnlyTheFreePartOfAPartlyBlockedPz()
+        {
+            Prepare();
+            Db.Exec(@"insert into dokument_mag (dokmag_id, numer, rodzaj, status, filia_id, nr_magazynu, data_wystawienia, znacznik_mag) values (94053, 'PZ/94053', 'P', 'W', 946, 946, now() - interval '1 day', 4096);
+                      insert into pozycja (poz_id, dokmag_id, art_id, ilosc, ilosc_na_stanie, ilosc_na_stanie_blokada, cena, status, nr_magazynu_poz) values (94053, 94053, 94051, 2, 2, 1, 12, 'O', 946)");
+            var k = new SVKomis();
+            k.PrzygotujSprzedane(946, 0, DateTime.MinValue);
+            Assert.True(k.PrzepiszZrodla(946));
+            Assert.Equal("94051:1,94053:1", Db.Scalar<string>("select string_agg(pz_id || ':' || round(ilosc), ',' order by pz_id) from pozycja_zrodlo where poz_id = 94052"));
+            Assert.Equal(1m, Db.Scalar<decimal>("select ilosc_na_stanie from pozycja where poz_id = 94053"));
+        }
+
+        [Fact]
         public void RemovingConsignment_LowersBranchStockToTheSupplierCount()
         {
             Prepare();

@@ -60,6 +60,14 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void Grid_ListsAnArticleStoredInTwoLocationsOnce()
+        {
+            Prepare();
+            Db.Stock(94002, 94001, 1);
+            Assert.Single(new PartialInventorySnapshotHandler().GetAllPositionFromSnapShot(941, 941, ""), r => r.ArticleId == 94001);
+        }
+
+        [Fact]
         public void LocationStatuses_ListUncountedLocationsAndDropFinishedOnes()
         {
             Prepare();

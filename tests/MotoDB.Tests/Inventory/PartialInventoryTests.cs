@@ -62,6 +62,13 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void CommissionLocation_NeverCounted_CannotBeCountedPartially()
+        {
+            Prepare();
+            Assert.StartsWith("Lokalizacja komisowa", new PartialInventoryService().CheckIfPartialRemanentCanBeStarted(94012, 94011));
+        }
+
+        [Fact]
         public void Scans_AddUpPerUserAndCanBeReset()
         {
             var s = Started();

@@ -185,6 +185,15 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void Export_AfterARecount_ListsEachArticleOnce()
+        {
+            var r = Snapshot();
+            r.AktualizujArtykulRemanentRyn(94021, 943, 8, "", 94021, false);
+            Assert.Empty(r.PrzygotujDaneDoMigawkiRyn(943, Filtr, true, 94021, 943, 0, false, false, false, false, out _));
+            Assert.Single(r.ZaladujArtykulyDoEksportuRemanentRyn(943, false), l => l.StartsWith("94021|"));
+        }
+
+        [Fact]
         public void StockReport_ListsReceiptLinesInStock()
         {
             Prepare();
