@@ -42,5 +42,13 @@ namespace MotoDB.Tests.Reports
             Assert.Equal(new[] { "R3P|I93031|ART 93031|10|12.3|4|1" }, Summary(ProductGroupsSalesReportGrouping.ByPrefix).Select(Normal));
             Assert.Equal(new[] { "R3PA|93401|R3P|I93031|ART 93031|10|12.3|4|1", "R3PB|93401|R3P|I93031|ART 93031|0|0|0|0" }, Summary(ProductGroupsSalesReportGrouping.ByBoth).Select(Normal).OrderBy(x => x));
         }
+
+        [Fact]
+        public void Summary_ByBothAndFiks_KeepsContractorsWithoutFiksApart()
+        {
+            Prepare();
+            Db.Exec("update kontrahent set fiks = null where kontr_id in (93401, 93402)");
+            Assert.Equal(new[] { "R3PA||R3P|I93031|ART 93031|10|12.3|4|1", "R3PB||R3P|I93031|ART 93031|0|0|0|0" }, Summary(ProductGroupsSalesReportGrouping.ByBoth, true).Select(Normal).OrderBy(x => x));
+        }
     }
 }

@@ -46,6 +46,21 @@ namespace MotoDB.Tests.Turnover
         }
 
         [Fact]
+        public void RegenerationReceiptCorrectionLeavesNoMargin()
+        {
+            Vat();
+            Contractor(98045, "T98G");
+            Article(98045, "REG");
+            SaleDoc(98045, 'G', 98045, Day, F);
+            Line(98045, 98045, 98045, 2, 10);
+            SaleDoc(98046, 'T', 98045, Day, F);
+            Line(98046, 98046, 98045, 1, 10, 'K', 2, 10, koryg: 98045);
+            // REG cost equals its net value, so the receipt less its correction has net 10 and no margin
+            var line = Assert.Single(new SVObroty().ZwrocObrotyArtykulPrefiks(Day, Day, new[] { "REG" }, new[] { 98045 }));
+            Assert.Equal(new[] { 10m, 12.3m, 0m, 1m }, Nums(line));
+        }
+
+        [Fact]
         public void LinesOfOneArticleAfterCorrections()
         {
             Documents();

@@ -40,6 +40,18 @@ namespace MotoDB.Tests.Turnover
         }
 
         [Fact]
+        public void InternetOrdersReportEndsWithItsLastDay()
+        {
+            Contractor(98017, "T98I");
+            Exec(@"delete from ws_log_pozycje where op_id = 98171; delete from ws_log where op_id = 98171;
+                   insert into ws_log(op_id,kontr_id,data,metoda) values (98171,98017,:d,'ZamowTowaryPH');
+                   insert into ws_log_pozycje(op_id,lp,pytanie,odpowiedz,poz_id) values (98171,1,'CYV7','1',7)", new { d = Day.AddHours(9) });
+            var sv = new SVRaport();
+            Assert.Empty(sv.RaportZamowieniaInternetowe(Day.AddDays(-1), Day.AddDays(-1), 98017));
+            Assert.Single(sv.RaportZamowieniaInternetowe(Day, Day, 98017));
+        }
+
+        [Fact]
         public void DiscountReportListsProfileAndContractorDiscounts()
         {
             Contractor(98014, "T98D");

@@ -48,5 +48,20 @@ namespace MotoDB.Tests.Turnover
             Assert.Equal(new[] { "FV/98091", "FV/98092", "FV/98093" }, perDoc.Rows.Cast<DataRow>().Select(x => (string)x["NR_FAKT_DOSTAWCY"]).OrderBy(x => x));
             Assert.Empty(new SVRaport().RaportZestawieniZakupow(new[] { K }, "ZA9", Day, Day, 0, true, false, false, false, false, true).Rows.Cast<DataRow>());
         }
+
+        [Fact]
+        public void PurchasedServiceWithoutWarehouseDocumentIsListed()
+        {
+            Exec("insert into s_waluta(nr_waluty,symbol,aktywna) values (1,'PLN','T') on conflict (nr_waluty) do nothing");
+            Contractor(K, "T98Z");
+            Vat();
+            Article(98095, "ZB9", 'U');
+            SaleDoc(98095, 'D', K, Day, 98009);
+            Exec("update dokument_sp set kontr_skrot='T98Z' where doksp_id=98095");
+            Exec("insert into pozycja(poz_id,doksp_id,art_id,ilosc,cena,ilosc_na_stanie,status) values (98095,98095,98095,2,15,0,'O') on conflict (poz_id) do update set doksp_id=98095, dokmag_id=null");
+
+            var r = new SVRaport().RaportZestawieniZakupow(new[] { K }, "ZB9", Day, Day, 0, true, false, false, true, false, true).Rows.Cast<DataRow>().Single();
+            Assert.Equal(new object[] { "I98095", 2m, 30m }, new[] { "Indeks", "Ilosc", "SumaWPLN" }.Select(c => r[c] is decimal d ? (object)decimal.Round(d, 2) : r[c]));
+        }
     }
 }

@@ -127,5 +127,12 @@ namespace MotoDB.Tests.Turnover
             Assert.Equal(new[] { "AA9", "BB9", "RO9" }, sv.ZwrocObrotyPrefiksowEksport(Day, Day.AddDays(1), F, 0, 0, null, 'W', 'W').Select(x => x.Split('|')[0]));
             Assert.Equal(100m, Nums(Assert.Single(sv.ZwrocObrotyPrefiksowEksport(Day, Day.AddDays(1), F, 0, Op, null, 'W', 'K')))[0]);
         }
+
+        [Fact]
+        public void TotalOfAPeriodWithoutTurnoverIsZero()
+        {
+            var line = Assert.Single(new SVObroty().ZwrocObroty(new int[0], new string[0], Day.AddYears(-1), Day.AddYears(-1), F, 0, 0, 'W'));
+            Assert.Equal(new[] { 0m, 0m, 0m, 0m }, Nums(line));
+        }
     }
 }
