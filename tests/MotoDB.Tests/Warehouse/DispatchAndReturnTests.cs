@@ -26,6 +26,15 @@ namespace MotoDB.Tests.Warehouse
         }
 
         [Fact]
+        public void DispatchHistory_StartDateWithTimeOfDayKeepsThatDay()
+        {
+            int wid = Prepare();
+            Db.Exec("update magazyn_wydanie set status = 4 where wydanie_id = :wid", new { wid });
+            var rows = new SVMagazyn().ZwrocDokumentyWydaniaHistoryczne(DateTime.Now, DateTime.Now, 96).Tables[0].Rows.Cast<DataRow>();
+            Assert.Single(rows, r => (string)r["numer_wz"] == "WZ/96061");
+        }
+
+        [Fact]
         public void DispatchDesk_PrintScanShortagesAndFinish()
         {
             int wid = Prepare();

@@ -48,6 +48,17 @@ namespace MotoDB.Tests.Warehouse
         }
 
         [Fact]
+        public void CountHistory_RowWithoutDefaultLocationIsListed()
+        {
+            Prepare();
+            Db.Exec(@"insert into historia_stanu_lokalizacji_artykulu (artykul_id, magazyn_id, uzytkownik_id, lokalizacja_id, poprzednia_ilosc, nowa_ilosc, lokalizacja_domyslna_id, data_zmiany)
+                values (96001, 96001, 96001, 96002, 1, 2, null, now())");
+            var c = Assert.Single(new HistoriaLokalizacji().GetListOfArticleCountChanges(96001, 961));
+            Assert.Equal(2m, c.NowaIlosc);
+            Assert.Equal(-1, c.DomyslnaLokalizacja);
+        }
+
+        [Fact]
         public void ZeroStockRemoval_SkipsDefaultAndCommissionLocations()
         {
             Prepare();

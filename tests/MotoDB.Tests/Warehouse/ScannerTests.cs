@@ -54,6 +54,17 @@ namespace MotoDB.Tests.Warehouse
         }
 
         [Fact]
+        public void DeliveryPutAway_ListsDeliveryWithoutContractor()
+        {
+            Prepare();
+            Db.Exec("delete from dostawa_sprawdzona where doksp_id = 96078; delete from dokument_sp where doksp_id = 96078");
+            Db.Exec("insert into dokument_sp (doksp_id, numer, rodzaj, status, kontr_id, filia_id, znacznik, nr_fakt_dostawcy, data_wystawienia) values (96078, 'PZD/96078', 'D', 'P', null, 96, 0, 'FD-8', '2025-01-04')");
+            Db.Exec("insert into pozycja (poz_id, doksp_id, art_id, ilosc, ilosc_w_dostawie, status) values (96078, 96078, 96071, 1, 0, 'O')");
+            var h = Assert.Single(new SVMagazyn().ZwrocDokumentyPzDdoRozlozenia(96), d => d.DokspId == 96078);
+            Assert.Equal("PZD/96078|0|", h.Numer + "|" + h.KontrId + "|" + h.Skrot);
+        }
+
+        [Fact]
         public void GoodsIssuePicking_LockListReleaseFromLocation()
         {
             Prepare();
@@ -107,6 +118,25 @@ namespace MotoDB.Tests.Warehouse
                 Db.Exec("update s_magazyn set obsluga_terminali = 'N' where nr_magazynu = 964");
                 Assert.Null(ret.UpdateWarehouseReturnsLocalization(new PositionDataSource(ZrodloDanychPozycji.PozycjaArtykulu, 96074), 1, c, 96071));
             }
+        }
+
+        [Fact]
+        public void ReturnedQuantity_SkipsUnknownLinkAndIsNotBookedWithoutReturnsLocation()
+        {
+            Prepare();
+            Db.Exec("insert into dokument_mag (dokmag_id, numer, rodzaj, status, nr_magazynu) values (96074, 'WZ/96074', 'W', 'O', 964)");
+            Db.Exec("insert into pozycja (poz_id, dokmag_id, art_id, ilosc, status, ilosc_zeskanowana) values (96074, 96074, 96071, 2, 'O', 0)");
+            // article linked to a location id missing from the warehouse's dictionary
+            Db.Exec("delete from s_lokalizacja where lokalizacja_id = 96078; delete from mag_lokalizacja where lokalizacja_id = 96078; insert into mag_lokalizacja (lokalizacja_id, mag_id, art_id, stan_calkowity, domyslna) values (96078, 96071, 96071, 0, 'N')");
+            var ret = new WarehouseReturnsLocalization(false);
+            using (var c = new SVMagazyn().GetConnectionPostG())
+            {
+                Assert.Equal("ZWROTY", ret.UpdateWarehouseReturnsLocalization(new PositionDataSource(ZrodloDanychPozycji.PozycjaArtykulu, 96074), 1, c, 96071).NazwaLokalizacji);
+
+                Db.Exec("delete from s_lokalizacja where lokalizacja_id = 96073");   // no returns location left in the warehouse
+                Assert.Null(ret.UpdateWarehouseReturnsLocalization(new PositionDataSource(ZrodloDanychPozycji.PozycjaArtykulu, 96074), 1, c, 96071));
+            }
+            Db.Exec("delete from mag_lokalizacja where lokalizacja_id = 96078");
         }
 
         [Fact]

@@ -73,5 +73,25 @@ namespace MotoDB.Tests.Warehouse
             Assert.Equal("0,2,5", Db.Scalar<string>("select string_agg(trim_scale(ilosc_na_stanie)::text, ',' order by poz_id) from pozycja where poz_id between 96111 and 96113"));
             Assert.Equal("16|7.5", Db.Scalar<string>("select string_agg(trim_scale(srednia_cena_zakupu)::text, '|' order by poz_id) from pozycja where poz_id in (96114, 96115)"));
         }
+
+        // Receipt 96117 (older) has 3 on stock with 2 locked by other sales, receipt 96118 has 5 free. Sale line 96119, article 96117.
+        [Fact]
+        public void AssignSourceOfSale_TakesOnlyTheUnlockedPartOfAReceipt()
+        {
+            Db.Article(96117, 964, 8);
+            Db.Exec("delete from pozycja_zrodlo where poz_id between 96117 and 96119 or pz_id between 96117 and 96119");
+            Db.Exec("delete from pozycja where poz_id between 96117 and 96119; delete from dokument_mag where dokmag_id between 96117 and 96119");
+            Db.Exec(@"insert into dokument_mag (dokmag_id, numer, rodzaj, status, kurs, znacznik_mag, data_wystawienia) values (96117, 'PZ/96117', 'P', 'O', 1, 0, '2025-01-01'),
+                (96118, 'PZ/96118', 'P', 'O', 1, 0, '2025-01-02'), (96119, 'WZ/96119', 'W', 'O', 1, 0, '2025-01-03')");
+            Db.Exec(@"insert into pozycja (poz_id, dokmag_id, art_id, ilosc, ilosc_na_stanie, ilosc_na_stanie_blokada, cena, status, nr_magazynu_poz) values
+                (96117, 96117, 96117, 3, 3, 2, 10, 'O', 964), (96118, 96118, 96117, 5, 5, 0, 20, 'O', 964), (96119, 96119, 96117, 5, 0, 0, 30, 'O', 964)");
+            using (var c = new SVMagazyn().GetConnectionPostG())
+            {
+                var locks = new GoodReceiptEntryLocksRepository(new SimpleCurrentUserProvider(96101), c);
+                var repo = new ZrodloSprzedazyPozycjiRepozytorium(c, new SVPozycje(), locks, new LockReleaseService(locks, locks));
+                repo.AssignSourceOfSale(964, 96117, 96119, 5, 0, 0, 0, 0, 0, new[] { DocumentType.DOSTAWCA_REGULARNA });
+            }
+            Assert.Equal("96117:1,96118:4", Db.Scalar<string>("select string_agg(pz_id || ':' || trim_scale(ilosc), ',' order by pz_id) from pozycja_zrodlo where poz_id = 96119"));
+        }
     }
 }
