@@ -37,6 +37,15 @@ namespace MotoDB.Tests.Contractors
         }
 
         [Fact]
+        public void EShopContractorWithValidAddressesPassesUpdateValidation()
+        {
+            Db.Contractor(91103, "T91103");
+            var c = new ContractorECommerceDBCommands().GetContractor("F91103", "C91103");
+            c.CommonAddress = new AddressBase { City = "Tarnów" };
+            Assert.Equal("", SelroTro.MotoDB.Extensions.ECommerceExtension.ValidateForUpdate(c));
+        }
+
+        [Fact]
         public void GroupPermissionChangeClearsOverridesOfGroupMembersOnly()
         {
             Db.Exec("delete from uzytkownik where uzyt_id in (91201, 91202); delete from u_uprawnienie_uzytkownik where uzyt_id in (91201, 91202); delete from u_uprawnienie_profil where nr_profilu_uzyt = 91200");
@@ -171,6 +180,30 @@ namespace MotoDB.Tests.Contractors
                 }
             }
             finally { KontrahentMinMarza.Odswiez(); }
+        }
+
+        [Fact]
+        public void ExtendedModeMinMarginIsLoadedForEachContractor()
+        {
+            Db.Exec("delete from kontr_min_marza_ksztaltowanieceny where kontr_id in (91711, 91712); delete from bezpiecznik_brak where kontr_id in (91711, 91712)");
+            Db.Exec("insert into kontr_min_marza_ksztaltowanieceny values (91711, '{\"DiscoutGroupId\": 91711}', 7), (91712, '{\"DiscoutGroupId\": 91711}', 9)");
+            Db.Exec("insert into ustawienia (ksztaltowanie_ceny_rabaty) select 'N' where not exists (select 1 from ustawienia)");
+            string stary = Db.Scalar<string>("select ksztaltowanie_ceny_rabaty from ustawienia");
+            Db.Exec("update ustawienia set ksztaltowanie_ceny_rabaty = 'T'");
+            try
+            {
+                KontrahentMinMarza.Odswiez();
+                using (var c = new SVDBManager().GetConnectionPostG())
+                {
+                    Assert.Equal(7m, KontrahentMinMarza.ZwrocMarzeDlaKontrahenta(91711, 91711, c));
+                    Assert.Equal(9m, KontrahentMinMarza.ZwrocMarzeDlaKontrahenta(91712, 91711, c));
+                }
+            }
+            finally
+            {
+                Db.Exec("update ustawienia set ksztaltowanie_ceny_rabaty = :stary", new { stary });
+                KontrahentMinMarza.Odswiez();
+            }
         }
 
         [Fact]

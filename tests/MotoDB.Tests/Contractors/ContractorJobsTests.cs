@@ -121,6 +121,21 @@ namespace MotoDB.Tests.Contractors
         }
 
         [Fact]
+        public void EditedCumulativeCorrectionIsMirroredIntoTheRegister()
+        {
+            Db.Exec("delete from wierzytelnosc where zbiorcza_id = 91531; delete from korekta_zbiorcza where zbiorcza_id = 91531");
+            Db.Exec(@"insert into korekta_zbiorcza (zbiorcza_id, numer, kontr_id, termin_platnosci, netto, vat, netto_pln, vat_pln, uwagi, drukowanie_uwag)
+                      values (91531, 'KZ/91531', 91531, current_date + 14, -100, -23, -100, -23, 'stare', 'N');
+                      insert into wierzytelnosc (zbiorcza_id, kontr_id, numer, rodzaj, wartosc, wartoscpln, uwagi) values (91531, 91531, 'KZ/91531', '@', -123, -123, 'stare')");
+            try
+            {
+                Assert.True(new SVDokument().EdytujDokumentKorektaZbiorcza(91531, "nowe", 'N', 1));
+                Assert.Equal("nowe|-123", Db.Scalar<string>("select uwagi || '|' || trim_scale(wartoscpln) from wierzytelnosc where zbiorcza_id = 91531"));
+            }
+            finally { Db.Exec("delete from wierzytelnosc where zbiorcza_id = 91531; delete from korekta_zbiorcza where zbiorcza_id = 91531"); }
+        }
+
+        [Fact]
         public void DebtReportListsPaidReceivablesByPaymentDateAndMethod()
         {
             Receivable(91531, "FV/91531", 300);
@@ -161,6 +176,23 @@ namespace MotoDB.Tests.Contractors
             Assert.Equal(0, Db.Scalar<int>("select count(*) from address where kontr_id = 91551 and address_type = 'D'"));
             m.DeleteNewlyCreatedAddresses();
             Assert.Equal(0, Db.Scalar<int>("select count(*) from address where kontr_id = 91551"));
+        }
+
+        [Fact]
+        public void ChildBranchIsListedBeforeItsTechnicalContractorIsAssigned()
+        {
+            Db.Exec("delete from s_filia where skrot = 'B91571'; delete from filia_kontrahent_tech where filia_id_nadrzedna = 91570");
+            Db.Exec("select setval('s_filia_filia_id_seq', greatest((select max(filia_id) from s_filia), 1))");
+            var sv = new SVUzytkownik();
+            Assert.Equal('o', sv.ZapiszFilie(new List<string> { "skrot|B91571|s", "nazwa|Oddział 91571|s", "filia_id_nadrzedna|91570|i" }, "B91571"));
+            int filia = Db.Scalar<int>("select filia_id from s_filia where skrot = 'B91571'");
+            try
+            {
+                var podrzedna = Assert.Single(sv.ZwrocFiliePodrzedne(91570));
+                Assert.Equal((filia, 0), (podrzedna.FiliaId, podrzedna.KontrahentTechniczny));
+                Assert.False(sv.ZwrocKontrIdTechFilii(filia, out _, out _));
+            }
+            finally { Db.Exec("delete from filia_kontrahent_tech where filia_id = :filia; delete from s_filia where filia_id = :filia", new { filia }); }
         }
 
         [Fact]

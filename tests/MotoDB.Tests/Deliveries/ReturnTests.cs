@@ -64,6 +64,25 @@ namespace MotoDB.Tests.Deliveries
         }
     
         [Fact]
+        public void ShortageDocumentGoesWhenTheReceiptIsCorrectedToFullyDelivered()
+        {
+            Branch(); Article(98501);
+            var sv = new SVDostawa();
+            int pzd = sv.UtworzNowePzD(new[] { Line(98501, 5, 10m) }, Kontr, DateTime.Today, 1, 1m, Plat, DateTime.Today, "", 'N', Uzyt, "FV/985", 1, 0m, 0,
+                'N', Filia, 'P', false, false, false, false, true, "", out string nrPzd);
+            Exec("update pozycja set ilosc_w_dostawie = 3 where doksp_id = :pzd", new { pzd });
+            sv.UtworzCzesciowePZ(new int[0], pzd, Uzyt, 0, true, 'N', "", 'N', Mag, true, 'P', false, false, out int pz);
+            int c = Scalar<int>("select dokmag_id from dokument_mag where rodzaj = 'C' and nr_magazynu = 985 and kontr_id = 98500");
+            string przed = Scalar<string>("select trim_scale(ilosc_na_stanie)::text from pozycja where dokmag_id = :pz", new { pz });
+
+            Exec("update pozycja set ilosc_w_dostawie = 5 where dokmag_id = :pz", new { pz });
+            Assert.True(sv.EdytujDokumentBrakow(pzd, pz, c, DateTime.Today, 1, Kontr, Uzyt, Mag, Filia, 0, "FV/985", nrPzd, "P985 1"), Err("EdytujDokumentBrakow"));
+            Assert.Equal("0|0|0", Scalar<string>("select (select count(*) from dokument_mag where dokmag_id = :c) || '|' || (select count(*) from pozycja where dokmag_id = :c) || '|' || (select trim_scale(stan_wz) from magazyn where mag_id = 98501)", new { c }));
+            Assert.Equal(0, Scalar<int>("select znacznik & 4 from dokument_sp where doksp_id = :pzd", new { pzd }));
+            Assert.Equal(przed, Scalar<string>("select trim_scale(ilosc_na_stanie - 2)::text from pozycja where dokmag_id = :pz", new { pz }));
+        }
+
+        [Fact]
         public void GoodsExchangeDraftThenFinalWithReturnAndReceipt()
         {
             Branch(); Article(98501); Article(98502);
