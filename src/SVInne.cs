@@ -391,7 +391,7 @@ namespace SelroTro.MotoDB
                         @"insert into s_sposob_platnosci (nr_sposobu_platnosci,nazwa,polcard,zadluzajacy,gotowka,
 																									odblok_gotowka,odroczenie,kasa,wydruk_ekofa,faktura,paragon,
 																									rozliczenia,korekta_fa, korekta_pg, natychmiastowy)
-				values ((select max(nr_sposobu_platnosci)+1 from s_sposob_platnosci),:nazwa,'N',:zadluzajacy,'N',
+				values ((select coalesce(max(nr_sposobu_platnosci), 0)+1 from s_sposob_platnosci),:nazwa,'N',:zadluzajacy,'N',
 					:odblok_gotowka,:odroczenie,:kasa,:wydruk_ekofa,:faktura,:paragon,:rozliczenia,
 					:korekta_fa,:korekta_pg, :natychm)",
                         conn);
