@@ -1335,14 +1335,13 @@ namespace SelroTro.MotoDB
 						else
 						{
 							//To co wynika z braków i tak będzie brane najpierw a potem ogólna kolejność
-							var pozycjeZBraku = pozyjaDokumenty.Where(x => x.dokmag_brak == 0).OrderBy(x => x.data_wystawienia);
-							// Despite its name, this holds the shortage document positions
-							// (dokmag_brak > 0). They are consumed first, oldest first.
-							var pozycjeBezBraku = pozyjaDokumenty.Where(x => x.dokmag_brak > 0).OrderBy(x => x.data_wystawienia);
+							var pozycjeBezBraku = pozyjaDokumenty.Where(x => x.dokmag_brak == 0).OrderBy(x => x.data_wystawienia);
+							// The shortage document positions (dokmag_brak > 0) are consumed first, oldest first.
+							var pozycjeZBraku = pozyjaDokumenty.Where(x => x.dokmag_brak > 0).OrderBy(x => x.data_wystawienia);
 							// Each article is handled in its own transaction, so articles
 							// processed earlier stay committed if a later one fails.
 							pt = polaczenie.BeginTransaction();
-							foreach (var pozycja in pozycjeBezBraku)
+							foreach (var pozycja in pozycjeZBraku)
 							{
 								// Enough stock on this position covers the rest of the removal at
 								// once. Otherwise the whole position is taken and the remainder
@@ -1424,7 +1423,7 @@ namespace SelroTro.MotoDB
 							}
 							if (iloscDoSkas > 0)
 							{
-								foreach (var pozycja in pozycjeZBraku)
+								foreach (var pozycja in pozycjeBezBraku)
 								{
 									if (pozycja.ilosc_na_stanie >= iloscDoSkas)
 									{
