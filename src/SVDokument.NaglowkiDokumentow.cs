@@ -318,11 +318,11 @@ namespace SelroTro.MotoDB
                 cmd_dane_dok_zrodl.Parameters.AddWithValue("fid", filia_id);
 
 
-                PgSqlDataAdapter daertf = new PgSqlDataAdapter(cmd_dane_dok_zrodl);
+                PgSqlDataAdapter adapter = new PgSqlDataAdapter(cmd_dane_dok_zrodl);
 
 
                 DataSet ds = new DataSet();
-                daertf.Fill(ds);
+                adapter.Fill(ds);
 
                 return ds.Tables[0];
             }

@@ -13,9 +13,9 @@ namespace SelroTro.MotoDB.Sprzedaz.Contractor
     {
         public bool ZwrocRabatUjemnyWgNarzutu(PgSqlConnection polaczenie)
         {
-            SVInne mojaKlasa = new SVInne();
+            SVInne inne = new SVInne();
             // Only the stored value "T" gives true.
-            return mojaKlasa.OdczytajWartoscUstawienia("rabat_wg_narzutu", polaczenie) == "T";
+            return inne.OdczytajWartoscUstawienia("rabat_wg_narzutu", polaczenie) == "T";
         }
     }
 }

@@ -132,9 +132,9 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Synchronization
         decimal ConvertToNumberDecimal(dynamic d)
         {
             // Null, empty or unparseable input yields 0.
-            string? result = Convert.ToString(d, System.Globalization.CultureInfo.InvariantCulture);
-            decimal.TryParse(result, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var d1);
-            return d1;
+            string? text = Convert.ToString(d, System.Globalization.CultureInfo.InvariantCulture);
+            decimal.TryParse(text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var value);
+            return value;
 
         }
         List<DiscoutGroupLite> CreateDiscoutGroupLite(List<int> dg, IEnumerable<DiscoutGroupLite.PriceIntervalsLite> pi)
@@ -244,9 +244,9 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services.Synchronization
             }
             decimal ConvertToNumberDecimal(dynamic d)
             {
-                string? result = Convert.ToString(d, System.Globalization.CultureInfo.InvariantCulture);
-                decimal.TryParse(result, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var d1);
-                return d1;
+                string? text = Convert.ToString(d, System.Globalization.CultureInfo.InvariantCulture);
+                decimal.TryParse(text, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var value);
+                return value;
 
             }
         }
