@@ -148,8 +148,7 @@ namespace SelroTro.MotoDB
 			// Writing the margins marks rows as Modified. Accepting the changes makes the table
 			// look freshly loaded to callers that inspect row state.
 			ds.AcceptChanges();
-			DataTable t=ds.Tables[0];
-			return t;
+			return ds.Tables[0];
 		}
 
 		/// <summary>
@@ -357,8 +356,7 @@ namespace SelroTro.MotoDB
 				DataSet ds=new DataSet();
 				da.Fill(ds);				
 				ds.AcceptChanges();
-				DataTable t=ds.Tables[0];
-				return t;
+				return ds.Tables[0];
 			}
 		}
 
@@ -421,8 +419,7 @@ namespace SelroTro.MotoDB
 				dr["pozostalo"]=nettow+vatw;
 			}
 			ds.AcceptChanges();
-			DataTable t=ds.Tables[0];
-			return t;
+			return ds.Tables[0];
 			}
 		}
 
@@ -480,8 +477,7 @@ namespace SelroTro.MotoDB
 				DataSet ds=new DataSet();
 				
 				da.Fill(ds);
-				DataTable t=ds.Tables[0];
-				return t;
+				return ds.Tables[0];
 			}
 		}
 		public bool ZapiszAdnotacjeDokumentu(int dok_id,bool sp_mag,int[]adnid)

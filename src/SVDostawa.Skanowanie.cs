@@ -662,7 +662,7 @@ namespace SelroTro.MotoDB
 
                 // A margin of exactly 100 would make the divisor 1 - marza/100 zero, so it is
                 // lowered to 99.99. Margins above 100 are not changed and give a negative divisor.
-                if(marza == (decimal)100)
+                if(marza == 100m)
                 {
                     marza = 99.99m;
                 }

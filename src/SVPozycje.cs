@@ -108,7 +108,7 @@ namespace SelroTro.MotoDB
                 cmd0.Parameters.AddWithValue("CENA", cena);
                 decimal x = wartosc_vat;
                 if (wartosc_vat == -1)
-                    x = Math.Round((cena * ilosc) * vat / (decimal)100, 2, MidpointRounding.AwayFromZero);
+                    x = Math.Round((cena * ilosc) * vat / 100m, 2, MidpointRounding.AwayFromZero);
                 cmd0.Parameters.AddWithValue("WARTOSC_VAT", x);
                 cmd0.Parameters.AddWithValue("NR_STAWKI_VAT", nr_stawki_vat);
                 cmd0.Parameters.AddWithValue("RABAT_PROCENTOWY", rabat_procentowy);

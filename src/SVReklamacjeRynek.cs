@@ -150,50 +150,50 @@ namespace SelroTro.MotoDB
                     string numer_reklamacji = PobierzNumer(')', filia_id, pgsqlconn);
 
                     PgSqlCommand cmdwstaw = new PgSqlCommand(rozroznijDostawce, pgsqlconn);
-                    cmdwstaw.Parameters.AddWithValue("POZ_ID", (Object)poz_id);
-                    cmdwstaw.Parameters.AddWithValue("NUMER_FABRYCZNY", (Object)numer_fabryczny);
-                    cmdwstaw.Parameters.AddWithValue("MARKA", (Object)marka);
-                    cmdwstaw.Parameters.AddWithValue("MODEL", (Object)model);
-                    cmdwstaw.Parameters.AddWithValue("ROK_PRODUKCJI", (Object)rok_produkcji);
-                    cmdwstaw.Parameters.AddWithValue("NUMER_NADWOZIA", (Object)numer_nadwozia);
-                    cmdwstaw.Parameters.AddWithValue("NUMER_SILNIKA", (Object)numer_silnika);
-                    cmdwstaw.Parameters.AddWithValue("MONTAZ_WARSZTAT", (Object)montaz_warsztat);
-                    cmdwstaw.Parameters.AddWithValue("MONTAZ_ADRES", (Object)montaz_adres);
-                    cmdwstaw.Parameters.AddWithValue("MONTAZ_DATA", (Object)montaz_data);
-                    cmdwstaw.Parameters.AddWithValue("MONTAZ_STAN_LICZNIKA", (Object)montaz_stan_licznika);
-                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_WARSZTAT", (Object)demontaz_warsztat);
-                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_ADRES", (Object)demontaz_adres);
-                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_DATA", (Object)demontaz_data);
-                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_STAN_LICZNIKA", (Object)demontaz_stan_licznika);
-                    cmdwstaw.Parameters.AddWithValue("OPIS_WADY", (Object)opis_wady);
-                    cmdwstaw.Parameters.AddWithValue("WYKRYCIE_WADY", (Object)wykrycie_wady);
-                    cmdwstaw.Parameters.AddWithValue("UWAGI", (Object)uwagi);
-                    cmdwstaw.Parameters.AddWithValue("WYMIANA_KOREKTA", (Object)wymiana_korekta);
-                    cmdwstaw.Parameters.AddWithValue("CZY_ZWROT_KOSZTOW", (Object)czy_zwrot_kosztow);
-                    cmdwstaw.Parameters.AddWithValue("ILOSC", (Object)ilosc);
-                    cmdwstaw.Parameters.AddWithValue("CZY_MONTOWANE", (Object)czy_montowane);
-                    cmdwstaw.Parameters.AddWithValue("NUMER_REKLAMACJI", (Object)numer_reklamacji);
-                    cmdwstaw.Parameters.AddWithValue("STATUS", (Object)status);
-                    cmdwstaw.Parameters.AddWithValue("UWAGI_OPERATOR", (Object)uwagi_operator);
-                    cmdwstaw.Parameters.AddWithValue("ART_ID", (Object)art_id);
-                    cmdwstaw.Parameters.AddWithValue("NUMER_DOKUMENTU_SP", (Object)numer_dokumentu_sp);
-                    cmdwstaw.Parameters.AddWithValue("DATA_SPRZEDAZY", (Object)data_sprzedazy);
-                    cmdwstaw.Parameters.AddWithValue("TERMIN_ROZPATRZENIA", (Object)termin_rozpatrzenia);
-                    cmdwstaw.Parameters.AddWithValue("FILIA_ID", (Object)filia_id);
+                    cmdwstaw.Parameters.AddWithValue("POZ_ID", poz_id);
+                    cmdwstaw.Parameters.AddWithValue("NUMER_FABRYCZNY", numer_fabryczny);
+                    cmdwstaw.Parameters.AddWithValue("MARKA", marka);
+                    cmdwstaw.Parameters.AddWithValue("MODEL", model);
+                    cmdwstaw.Parameters.AddWithValue("ROK_PRODUKCJI", rok_produkcji);
+                    cmdwstaw.Parameters.AddWithValue("NUMER_NADWOZIA", numer_nadwozia);
+                    cmdwstaw.Parameters.AddWithValue("NUMER_SILNIKA", numer_silnika);
+                    cmdwstaw.Parameters.AddWithValue("MONTAZ_WARSZTAT", montaz_warsztat);
+                    cmdwstaw.Parameters.AddWithValue("MONTAZ_ADRES", montaz_adres);
+                    cmdwstaw.Parameters.AddWithValue("MONTAZ_DATA", montaz_data);
+                    cmdwstaw.Parameters.AddWithValue("MONTAZ_STAN_LICZNIKA", montaz_stan_licznika);
+                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_WARSZTAT", demontaz_warsztat);
+                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_ADRES", demontaz_adres);
+                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_DATA", demontaz_data);
+                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_STAN_LICZNIKA", demontaz_stan_licznika);
+                    cmdwstaw.Parameters.AddWithValue("OPIS_WADY", opis_wady);
+                    cmdwstaw.Parameters.AddWithValue("WYKRYCIE_WADY", wykrycie_wady);
+                    cmdwstaw.Parameters.AddWithValue("UWAGI", uwagi);
+                    cmdwstaw.Parameters.AddWithValue("WYMIANA_KOREKTA", wymiana_korekta);
+                    cmdwstaw.Parameters.AddWithValue("CZY_ZWROT_KOSZTOW", czy_zwrot_kosztow);
+                    cmdwstaw.Parameters.AddWithValue("ILOSC", ilosc);
+                    cmdwstaw.Parameters.AddWithValue("CZY_MONTOWANE", czy_montowane);
+                    cmdwstaw.Parameters.AddWithValue("NUMER_REKLAMACJI", numer_reklamacji);
+                    cmdwstaw.Parameters.AddWithValue("STATUS", status);
+                    cmdwstaw.Parameters.AddWithValue("UWAGI_OPERATOR", uwagi_operator);
+                    cmdwstaw.Parameters.AddWithValue("ART_ID", art_id);
+                    cmdwstaw.Parameters.AddWithValue("NUMER_DOKUMENTU_SP", numer_dokumentu_sp);
+                    cmdwstaw.Parameters.AddWithValue("DATA_SPRZEDAZY", data_sprzedazy);
+                    cmdwstaw.Parameters.AddWithValue("TERMIN_ROZPATRZENIA", termin_rozpatrzenia);
+                    cmdwstaw.Parameters.AddWithValue("FILIA_ID", filia_id);
                     // A supplier id of 0 means none was found, and it is stored as NULL so the
                     // foreign key to kontrahent is not broken.
                     if (dostawca_id == 0)
                     {
-                        cmdwstaw.Parameters.AddWithValue("DOSTAWCA_ID", (Object)null);
+                        cmdwstaw.Parameters.AddWithValue("DOSTAWCA_ID", null);
                     }
                     else
                     {
-                        cmdwstaw.Parameters.AddWithValue("DOSTAWCA_ID", (Object)dostawca_id);
+                        cmdwstaw.Parameters.AddWithValue("DOSTAWCA_ID", dostawca_id);
                     }
                     // The creator is set as the current editor, so a new complaint starts locked
                     // by its author until it is released.
-                    cmdwstaw.Parameters.AddWithValue("EDYCJA_ID", (Object)uzyt_id);
-                    cmdwstaw.Parameters.AddWithValue("UZYT_ID_UTWORZYL", (Object)uzyt_id);
+                    cmdwstaw.Parameters.AddWithValue("EDYCJA_ID", uzyt_id);
+                    cmdwstaw.Parameters.AddWithValue("UZYT_ID_UTWORZYL", uzyt_id);
 
                     // The id comes from RETURNING rekl_id.
                     int rekl_id = (cmdwstaw.ExecuteScalar()).ToInt();
@@ -349,31 +349,31 @@ namespace SelroTro.MotoDB
 											 ILOSC=:ILOSC,
                                              STATUS=:STATUS
 											where rekl_id=:REKL_ID", pgsqlconn);
-                    cmdwstaw.Parameters.AddWithValue("NUMER_FABRYCZNY", (Object)numerFabryczny);
-                    cmdwstaw.Parameters.AddWithValue("MARKA", (Object)marka);
-                    cmdwstaw.Parameters.AddWithValue("MODEL", (Object)model);
-                    cmdwstaw.Parameters.AddWithValue("ROK_PRODUKCJI", (Object)rokProdukcji);
-                    cmdwstaw.Parameters.AddWithValue("NUMER_NADWOZIA", (Object)numerNadwozia);
-                    cmdwstaw.Parameters.AddWithValue("NUMER_SILNIKA", (Object)numerSilnika);
-                    cmdwstaw.Parameters.AddWithValue("MONTAZ_WARSZTAT", (Object)montazWarsztat);
-                    cmdwstaw.Parameters.AddWithValue("MONTAZ_ADRES", (Object)montazAdres);
-                    cmdwstaw.Parameters.AddWithValue("MONTAZ_DATA", (Object)montazData);
-                    cmdwstaw.Parameters.AddWithValue("MONTAZ_STAN_LICZNIKA", (Object)montazStanLicznika);
-                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_WARSZTAT", (Object)demontazWarsztat);
-                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_ADRES", (Object)demontazAdres);
-                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_DATA", (Object)demontazData);
-                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_STAN_LICZNIKA", (Object)demontazStanLicznika);
-                    cmdwstaw.Parameters.AddWithValue("OPIS_WADY", (Object)opisWady);
-                    cmdwstaw.Parameters.AddWithValue("WYKRYCIE_WADY", (Object)wykrycieWady);
-                    cmdwstaw.Parameters.AddWithValue("UWAGI", (Object)uwagi);
-                    cmdwstaw.Parameters.AddWithValue("WYMIANA_KOREKTA", (Object)wymianaKorekta);
-                    cmdwstaw.Parameters.AddWithValue("CZY_ZWROT_KOSZTOW", (Object)czyZwrotKosztow);
-                    cmdwstaw.Parameters.AddWithValue("CZY_MONTOWANE", (Object)czyMontowane);
-                    cmdwstaw.Parameters.AddWithValue("UWAGI_OPERATOR", (Object)uwagiOperator);
-                    cmdwstaw.Parameters.AddWithValue("REKL_ID", (Object)reklId);
-                    cmdwstaw.Parameters.AddWithValue("TERMIN_ROZPATRZENIA", (Object)terminRozpatrzenia);
-                    cmdwstaw.Parameters.AddWithValue("ILOSC", (Object)ilosc);
-                    cmdwstaw.Parameters.AddWithValue("STATUS", (Object)status);
+                    cmdwstaw.Parameters.AddWithValue("NUMER_FABRYCZNY", numerFabryczny);
+                    cmdwstaw.Parameters.AddWithValue("MARKA", marka);
+                    cmdwstaw.Parameters.AddWithValue("MODEL", model);
+                    cmdwstaw.Parameters.AddWithValue("ROK_PRODUKCJI", rokProdukcji);
+                    cmdwstaw.Parameters.AddWithValue("NUMER_NADWOZIA", numerNadwozia);
+                    cmdwstaw.Parameters.AddWithValue("NUMER_SILNIKA", numerSilnika);
+                    cmdwstaw.Parameters.AddWithValue("MONTAZ_WARSZTAT", montazWarsztat);
+                    cmdwstaw.Parameters.AddWithValue("MONTAZ_ADRES", montazAdres);
+                    cmdwstaw.Parameters.AddWithValue("MONTAZ_DATA", montazData);
+                    cmdwstaw.Parameters.AddWithValue("MONTAZ_STAN_LICZNIKA", montazStanLicznika);
+                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_WARSZTAT", demontazWarsztat);
+                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_ADRES", demontazAdres);
+                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_DATA", demontazData);
+                    cmdwstaw.Parameters.AddWithValue("DEMONTAZ_STAN_LICZNIKA", demontazStanLicznika);
+                    cmdwstaw.Parameters.AddWithValue("OPIS_WADY", opisWady);
+                    cmdwstaw.Parameters.AddWithValue("WYKRYCIE_WADY", wykrycieWady);
+                    cmdwstaw.Parameters.AddWithValue("UWAGI", uwagi);
+                    cmdwstaw.Parameters.AddWithValue("WYMIANA_KOREKTA", wymianaKorekta);
+                    cmdwstaw.Parameters.AddWithValue("CZY_ZWROT_KOSZTOW", czyZwrotKosztow);
+                    cmdwstaw.Parameters.AddWithValue("CZY_MONTOWANE", czyMontowane);
+                    cmdwstaw.Parameters.AddWithValue("UWAGI_OPERATOR", uwagiOperator);
+                    cmdwstaw.Parameters.AddWithValue("REKL_ID", reklId);
+                    cmdwstaw.Parameters.AddWithValue("TERMIN_ROZPATRZENIA", terminRozpatrzenia);
+                    cmdwstaw.Parameters.AddWithValue("ILOSC", ilosc);
+                    cmdwstaw.Parameters.AddWithValue("STATUS", status);
                     cmdwstaw.ExecuteNonQuery();
                     // Every successful edit appends a full snapshot of the editable text fields,
                     // quantity and status to the history. Changes made through
@@ -487,8 +487,8 @@ namespace SelroTro.MotoDB
                     // Only the status changes here. No history row is written, and the edit lock
                     // is left as it is.
                     PgSqlCommand cmdstat = new PgSqlCommand("update reklamacje_rynek set status=:stat where rekl_id=:reklid", pgsqlconn);
-                    cmdstat.Parameters.AddWithValue("stat", (Object)status);
-                    cmdstat.Parameters.AddWithValue("reklid", (Object)rekl_id);
+                    cmdstat.Parameters.AddWithValue("stat", status);
+                    cmdstat.Parameters.AddWithValue("reklid", rekl_id);
                     cmdstat.ExecuteNonQuery();
                     return true;
                 }
@@ -535,12 +535,12 @@ namespace SelroTro.MotoDB
                 PgSqlTransaction trans = pgsqlconn.BeginTransaction();
                 PgSqlCommand cmdpp = pgsqlconn.CreateCommand();
                 cmdpp.CommandText = inssql;
-                cmdpp.Parameters.AddWithValue("rekl_id", (Object)reklId);
-                cmdpp.Parameters.AddWithValue("stacja", (Object)stacja);
-                cmdpp.Parameters.AddWithValue("uzyt_id", (Object)uzytId);
+                cmdpp.Parameters.AddWithValue("rekl_id", reklId);
+                cmdpp.Parameters.AddWithValue("stacja", stacja);
+                cmdpp.Parameters.AddWithValue("uzyt_id", uzytId);
                 if (filiaId > 0)
                 {
-                    cmdpp.Parameters.AddWithValue("filia_id", (Object)filiaId);
+                    cmdpp.Parameters.AddWithValue("filia_id", filiaId);
                 }
 
                 try
@@ -575,7 +575,7 @@ namespace SelroTro.MotoDB
                 // as free.
                 PgSqlCommand cmdpp = new PgSqlCommand(@"select nazwisko_imie from uzytkownik u, reklamacje_rynek r 
 																where u.uzyt_id=r.edycja_id and rekl_id=:reklid  for update", pgsqlconn);
-                cmdpp.Parameters.AddWithValue("reklid", (Object)reklId);
+                cmdpp.Parameters.AddWithValue("reklid", reklId);
                 object uzyt = cmdpp.ExecuteScalar();
                 // Any other current editor, including the same user, blocks the lock. The caller
                 // receives that editor's name.
@@ -583,8 +583,8 @@ namespace SelroTro.MotoDB
                     return uzyt.ToString();
 
                 PgSqlCommand cmdu = new PgSqlCommand("update reklamacje_rynek set edycja_id= :uzytid where rekl_id= :reklid", pgsqlconn);
-                cmdu.Parameters.AddWithValue("uzytid", (Object)uzytId);
-                cmdu.Parameters.AddWithValue("reklid", (Object)reklId);
+                cmdu.Parameters.AddWithValue("uzytid", uzytId);
+                cmdu.Parameters.AddWithValue("reklid", reklId);
                 // No updated row means the complaint id does not exist. This is reported with the
                 // fixed name "ADMINISTRATOR", and an empty string means the lock was taken.
                 if (cmdu.ExecuteNonQuery() == 0)
@@ -603,7 +603,7 @@ namespace SelroTro.MotoDB
                 // The lock is cleared without checking who holds it, so any caller can release
                 // another user's lock.
                 PgSqlCommand cmdu = new PgSqlCommand("update reklamacje_rynek set edycja_id=null where rekl_id=:reklid", pgsqlconn);
-                cmdu.Parameters.AddWithValue("reklid", (Object)reklId);
+                cmdu.Parameters.AddWithValue("reklid", reklId);
                 cmdu.ExecuteNonQuery();
             }
         }
@@ -625,8 +625,8 @@ namespace SelroTro.MotoDB
                     PgSqlCommand cmdu = new PgSqlCommand(@"update reklamacje_rynek 
 																set status='S', uzyt_id_skasowal=:uzytid, data_skasowania=current_timestamp
 																where rekl_id=:reklid", pgsqlconn);
-                    cmdu.Parameters.AddWithValue("uzytid", (Object)uzytId);
-                    cmdu.Parameters.AddWithValue("reklid", (Object)reklId);
+                    cmdu.Parameters.AddWithValue("uzytid", uzytId);
+                    cmdu.Parameters.AddWithValue("reklid", reklId);
                     cmdu.ExecuteNonQuery();
 
                     trans.Commit();
