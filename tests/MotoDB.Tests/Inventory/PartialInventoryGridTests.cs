@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Inventory
 {
-    // Job "UI helpers for the partial-stocktake grid": branch/warehouse 941, locations 94001-94003, articles 94001-94002, users 94001-94002.
+    // UI helpers for the partial-stocktake grid: branch/warehouse 941, locations 94001-94003, articles 94001-94002, users 94001-94002.
     public class PartialInventoryGridTests
     {
         static void Prepare()

@@ -4,7 +4,7 @@ using Npgsql;
 
 namespace MotoDB.Tests.OnlineKsef
 {
-    /// <summary>Direct SQL for setting up and checking rows in the shared test database (ids 97xxx for this part).</summary>
+    /// <summary>Direct SQL for setting up and checking rows in the shared test database (ids 97xxx).</summary>
     internal static class Db
     {
         public static NpgsqlConnection Open()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Job "Depot stock report": warehouse 967, prefix "W6D", articles 96081..96082.
+    // Depot stock report: warehouse 967, prefix "W6D", articles 96081..96082.
     public class DepotStockReportTests
     {
         [Fact]

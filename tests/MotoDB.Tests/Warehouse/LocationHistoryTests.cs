@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Job "Location history": article 96001..96004, locations 96001..96003 of warehouse 961, user 96001.
+    // Location history: article 96001..96004, locations 96001..96003 of warehouse 961, user 96001.
     public class LocationHistoryTests
     {
         static void Prepare()

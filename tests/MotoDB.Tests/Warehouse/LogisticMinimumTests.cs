@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Job "Logistic minimum": contractor 96031, goods-issue documents 96031..96032.
+    // Logistic minimum: contractor 96031, goods-issue documents 96031..96032.
     public class LogisticMinimumTests
     {
         [Fact]

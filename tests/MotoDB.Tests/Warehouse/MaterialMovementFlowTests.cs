@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Job "Inter-warehouse transfer (MM)", whole document: branch 961 (warehouse 966) -> branch 962 (warehouse 967),
+    // Inter-warehouse transfer (MM), whole document: branch 961 (warehouse 966) -> branch 962 (warehouse 967),
     // numbering register 96200, article 96201 with receipt 96201 (line 96201), contractor/user 96201.
     public class MaterialMovementFlowTests
     {

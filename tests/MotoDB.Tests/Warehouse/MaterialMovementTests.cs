@@ -3,7 +3,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Job "Inter-warehouse transfer (MM)": transfer 96091 and its receipt draft 96092.
+    // Inter-warehouse transfer (MM): transfer 96091 and its receipt draft 96092.
     public class MaterialMovementTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Job "Stock rotation and reorder analysis": prefix "W6R", warehouse 963, articles 96021..96022, documents 96021..96025.
+    // Stock rotation and reorder analysis: prefix "W6R", warehouse 963, articles 96021..96022, documents 96021..96025.
     public class RotationTests
     {
         static void Sale(int id, int artId, decimal ilosc, int daysAgo, string pomijany = "N")

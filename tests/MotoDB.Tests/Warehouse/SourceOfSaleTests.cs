@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Job "Link sale lines to goods-receipt lines": receipts 96101 ('P') / 96102 ('4') / issue 96103, lines 96101..96105, article 96101.
+    // Link sale lines to goods-receipt lines: receipts 96101 ('P') / 96102 ('4') / issue 96103, lines 96101..96105, article 96101.
     public class SourceOfSaleTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Job "Online stock snapshot for MCO": branch 96, warehouse 962, articles 96011..96013 (cyvedor W6C...).
+    // Online stock snapshot for MCO: branch 96, warehouse 962, articles 96011..96013 (cyvedor W6C...).
     public class StockSnapshotMcoTests
     {
         static void Prepare()
