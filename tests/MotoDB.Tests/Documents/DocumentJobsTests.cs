@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Documents
 {
-    /// <summary>Jobs of SVDokument that run with SVSprzedaz, SVPozycje and the other services; rows use ids in the 95xxx range.</summary>
+    /// <summary>SVDokument calls that run with SVSprzedaz, SVPozycje and the other services; rows use ids in the 95xxx range.</summary>
     public class DocumentJobsTests
     {
         static object Sql(string sql, params object[] p) => DocumentsTests.Sql(sql, p);

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Documents
 {
-    /// <summary>Jobs of SVDokument against the database; rows use ids and names in the 95xxx range.</summary>
+    /// <summary>SVDokument against the database; rows use ids and names in the 95xxx range.</summary>
     public class DocumentsTests
     {
         internal static object Sql(string sql, params object[] p)

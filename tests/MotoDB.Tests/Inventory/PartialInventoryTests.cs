@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Inventory
 {
-    // Jobs "check / start a location count", "scan into a location", "generate PLUS-R/MINUS-R", "revert / finish / close":
+    // "check / start a location count", "scan into a location", "generate PLUS-R/MINUS-R", "revert / finish / close":
     // branch/warehouse 942, locations 94011-94012, articles 94011-94013, users 94011-94012.
     public class PartialInventoryTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Jobs "Dispatch desk workflow", "Customer return protocols", "Cancel a dispatch or a return".
+    // "Dispatch desk workflow", "Customer return protocols", "Cancel a dispatch or a return".
     // Branch 96, goods-issue document 96061 with line 96061, contractor 96061, user 96061, article 96061, print station "W6PC".
     public class DispatchAndReturnTests
     {

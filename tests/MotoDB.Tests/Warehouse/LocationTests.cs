@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Jobs "Storage-location dictionary and article-location links", "Location lookups", "Put stock on a location, move it, or set a count".
+    // "Storage-location dictionary and article-location links", "Location lookups", "Put stock on a location, move it, or set a count".
     // Branch 96, warehouse 964, locations 96051..96056, articles 96051..96053 (96052 is the regenerated twin of 96051), user 96051.
     public class LocationTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Jobs "Put away incoming deliveries (PZD)", "Pick goods-issue (WZ) documents", "Assign a returned quantity to the returns location".
+    // "Put away incoming deliveries (PZD)", "Pick goods-issue (WZ) documents", "Assign a returned quantity to the returns location".
     // Branch 96, warehouse 964, delivery 96071 (lines 96071..96073), goods issues 96075/96076, articles 96071..96072, locations 96071..96074, user 96071.
     public class ScannerTests
     {

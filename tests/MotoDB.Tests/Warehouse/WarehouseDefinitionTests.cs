@@ -8,7 +8,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Warehouse
 {
-    // Jobs "Define and maintain warehouses", "List warehouses", "Maintain per-article stock rows",
+    // "Define and maintain warehouses", "List warehouses", "Maintain per-article stock rows",
     // "Stock availability", "Per-branch WMS switches", "Small lookups". Branches 96/97, warehouses 964..966, user 96041, articles 96041..96043.
     public class WarehouseDefinitionTests
     {
