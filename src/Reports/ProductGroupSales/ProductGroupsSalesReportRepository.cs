@@ -143,6 +143,7 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales
                 command.Parameters.AddWithValue("serviceAgentId", queryConstraints.ServiceAgentId);   
             }
             
+            AddPrefixesParameters(command, queryConstraints.Prefixes);
             return command;
         }
         
@@ -161,6 +162,7 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales
                 command.Parameters.AddWithValue("serviceAgentId", queryConstraints.ServiceAgentId);   
             }
             
+            AddPrefixesParameters(command, queryConstraints.Prefixes);
             return command;
         }
         
@@ -179,6 +181,7 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales
                 command.Parameters.AddWithValue("serviceAgentId", queryConstraints.ServiceAgentId);   
             }
             
+            AddPrefixesParameters(command, queryConstraints.Prefixes);
             return command;
         }
 
@@ -201,6 +204,18 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales
                 IsContractorHasServiceAgentAssigned = IsContractorHasServiceAgentAssigned(queryConstraints.ServiceAgentId)
             };
             return formatterInput;
+        }
+        
+        /// <summary>
+        /// Binds the values of the prefix filter under the names the formatter put into the query.
+        /// </summary>
+        private static void AddPrefixesParameters(PgSqlCommand command, string prefixes)
+        {
+            if (string.IsNullOrEmpty(prefixes))
+                return;
+            var values = ProductGroupsSalesReportRepositoryQueryPartsFormatter.GetPrefixes(prefixes);
+            for (var i = 0; i < values.Length; i++)
+                command.Parameters.AddWithValue("prefix" + i, values[i]);
         }
         
         private static bool IsContractorHasServiceAgentAssigned(int serviceAgentId)

@@ -37,7 +37,7 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales
 
             if (!string.IsNullOrEmpty(formatterInput.Prefixes))
             {
-                queryParts.WhereConditions.InConditionForPrefixes = " and a.prefiks in (" + formatterInput.Prefixes.ToUpper()+ ") ";
+                queryParts.WhereConditions.InConditionForPrefixes = " and a.prefiks in (" + string.Join(",", GetPrefixes(formatterInput.Prefixes).Select((prefix, i) => ":prefix" + i)) + ") ";
             }
 
             if (formatterInput.BranchesIds != null)
@@ -67,6 +67,17 @@ namespace SelroTro.MotoDB.Reports.ProductGroupSales
             }
 
             return queryParts;
+        }
+
+        /// <summary>
+        /// Splits a prefix list such as "'ab', 'C''D'" into the upper-case values AB and C'D, which
+        /// the queries bind as :prefix0, :prefix1 and so on.
+        /// </summary>
+        public static string[] GetPrefixes(string prefixes)
+        {
+            return prefixes.ToUpper().Split(',').Select(prefix => prefix.Trim())
+                .Select(prefix => prefix.Length >= 2 && prefix[0] == '\'' && prefix[prefix.Length - 1] == '\'' ? prefix.Substring(1, prefix.Length - 2).Replace("''", "'") : prefix)
+                .ToArray();
         }
 
         private static string FormatBranchesIdsFor(int[] branches)

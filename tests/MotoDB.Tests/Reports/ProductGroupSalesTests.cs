@@ -12,7 +12,7 @@ using Xunit;
 
 namespace MotoDB.Tests.Reports
 {
-    // Product-group sales; contractors/users 93401-93402, articles 93031-93033 (prefix R3P), documents/lines 93401-93409.
+    // Product-group sales; contractors/users 93401-93402, articles 93031-93033 (prefix R3P) and 93034 (O'B), documents/lines 93401-93409.
     public partial class ProductGroupSalesTests
     {
         static readonly DateTime Day = new DateTime(2031, 3, 10, 8, 0, 0);
@@ -82,6 +82,16 @@ namespace MotoDB.Tests.Reports
             Assert.Empty(p.EntriesFromReceipts);
             Assert.Equal(new[] { 93406 }, Ids(p.EntriesFromInvoicesCorrections));
             Assert.Throws<ArgumentOutOfRangeException>(() => Query(Constraints(ProductGroupsSalesReportDocumentsTypeConstraint.Unknown)));
+        }
+
+        [Fact]
+        public void Repository_PrefixWithAQuoteIsMatchedAsAValue()
+        {
+            Prepare();
+            Db.Article(93034, "O'B");
+            Db.Line(93408, 93401, 93034, 1, 4, 93401);
+            var q = Constraints(); q.Prefixes = "'r3p', 'o'b'";
+            Assert.Equal(new[] { 93401, 93408 }, Ids(Query(q).EntriesFromInvoices));
         }
 
         [Fact]
