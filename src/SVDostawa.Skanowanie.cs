@@ -224,10 +224,9 @@ namespace SelroTro.MotoDB
             PgSqlCommand command2 = new PgSqlCommand(sql, conn);
             command2.Parameters.AddWithValue("pid", pozId);
             command2.ExecuteNonQuery();
-            // The parent line (reg_id) is given the sum of this child's scans only, not of all its
-            // children. A parent with several children reflects only the last one scanned.
+            // The parent line (reg_id) is given the sum of the scans of all its children.
             sql =
-                "update pozycja set ilosc_w_dostawie = (select sum(ilosc) from dostawa_poz_skanowanie where poz_id = :pid) where poz_id = (select reg_id from pozycja where poz_id =  :pid)";
+                "update pozycja set ilosc_w_dostawie = (select sum(ilosc) from dostawa_poz_skanowanie where poz_id in (select poz_id from pozycja where reg_id = (select reg_id from pozycja where poz_id = :pid))) where poz_id = (select reg_id from pozycja where poz_id =  :pid)";
             command2.CommandText = sql;
             command2.ExecuteNonQuery();
         }

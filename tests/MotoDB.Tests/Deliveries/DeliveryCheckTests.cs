@@ -49,6 +49,18 @@ namespace MotoDB.Tests.Deliveries
         }
 
         [Fact]
+        public void ParentLineHoldsTheScansOfAllItsChildLines()
+        {
+            Branch(); Article(98501); Article(98502);
+            int pzd = PzD(Line(98501, 2, 10m), Line(98502, 1, 4m), Line(98502, 1, 4m));
+            Exec(@"update pozycja set ilosc_w_dostawie = 0 where doksp_id = :pzd;
+                   update pozycja set reg_id = (select poz_id from pozycja where doksp_id = :pzd and art_id = 98501) where doksp_id = :pzd and art_id = 98502", new { pzd });
+            new SVDostawa().SkanujPozycjeDostawy("D98", "I98502", "", 2, pzd, Uzyt, 0, false, true);   // one scan to each child
+            Assert.Equal("1,1", Scalar<string>("select string_agg(trim_scale(ilosc_w_dostawie)::text, ',') from pozycja where doksp_id = :pzd and art_id = 98502", new { pzd }));
+            Assert.Equal(2m, Scalar<decimal>("select ilosc_w_dostawie from pozycja where doksp_id = :pzd and art_id = 98501", new { pzd }));
+        }
+
+        [Fact]
         public void SurplusIsSetFromOrderedQuantityAndCheckMarksPerSide()
         {
             Branch(); Article(98501);
