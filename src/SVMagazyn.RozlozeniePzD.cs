@@ -160,9 +160,9 @@ namespace SelroTro.MotoDB
 											var ilDostarczone = czyt.GetDecimal(2);
 											var ilDoRozlozenia = ilZam - ilDostarczone;
 
-											// A row that is already fully delivered takes nothing,
-											// so no scan record or update is written for it.
-											if (ilDoRozlozenia == 0)
+											// A row that is already fully or over delivered takes
+											// nothing, so no scan record or update is written for it.
+											if (ilDoRozlozenia <= 0)
 												continue;
 											if (ilDoZeskanowania >= ilDoRozlozenia) {
 												ilosc = ilDoRozlozenia;

@@ -54,6 +54,18 @@ namespace MotoDB.Tests.Warehouse
         }
 
         [Fact]
+        public void DeliveryPutAway_ScanSkipsLineAlreadyOverDelivered()
+        {
+            Prepare();
+            Db.Exec("insert into dokument_sp (doksp_id, numer, rodzaj, status, kontr_id, filia_id, znacznik, nr_fakt_dostawcy, data_wystawienia) values (96071, 'PZD/96071', 'D', 'P', 96071, 96, 0, 'FD-1', '2025-01-02')");
+            Db.Exec("insert into pozycja (poz_id, doksp_id, art_id, ilosc, ilosc_w_dostawie, status) values (96071, 96071, 96071, 3, 5, 'O'), (96072, 96071, 96071, 4, 0, 'O')");   // 96071 has an earlier surplus of 2
+
+            Assert.True(new SVMagazyn().ZapiszSkanPozycjiDostawy(96071, 96071, 2, 96071, 96071, 96071, 964));
+            Assert.Equal("96071:5,96072:2", Db.Scalar<string>("select string_agg(poz_id || ':' || trim_scale(ilosc_w_dostawie), ',' order by poz_id) from pozycja where poz_id in (96071, 96072)"));
+            Assert.Equal("96072:2", Db.Scalar<string>("select string_agg(poz_id || ':' || trim_scale(ilosc), ',') from dostawa_poz_skanowanie where poz_id in (96071, 96072)"));
+        }
+
+        [Fact]
         public void DeliveryPutAway_ListsDeliveryWithoutContractor()
         {
             Prepare();
