@@ -22,6 +22,7 @@ namespace SelroTro.MotoDB.Orders.Factories
                 SupplierOrderId     = orderInfo.Supplier.SupplierOrderId,
                 UserId              = userId,
                 RefNo               = refNo,
+                SendData            = orderInfo.SendDate,
                 Guid                = null, //Do zamówień anulowanych nie ma potrzeby przesyłać GUID'a, ponieważ następuje dalszy ich zapis do bazy.
                 OrderExecutionStatus = (char)Order.OrderExecutionStatus.Cancelled
             };
@@ -38,6 +39,7 @@ namespace SelroTro.MotoDB.Orders.Factories
                 SupplierOrderId     = orderInfo.Supplier.SupplierOrderId,
                 UserId              = userId,
                 RefNo               = refNo,
+                SendData            = orderInfo.SendDate,
                 Guid                = Guid.NewGuid().ToString(),
                 OrderExecutionStatus = (char)Order.OrderExecutionStatus.New
             };

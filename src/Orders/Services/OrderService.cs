@@ -16,7 +16,7 @@ namespace SelroTro.MotoDB.Orders.Services
                 ? OrderFactory.NewOrder(userId, orderInfo, new SVZamowienie().PobierzNumer('E', orderInfo.Buyer.BranchId, connection))
                 : OrderFactory.CancelledOrder(userId, orderInfo, Models.CancelledOrderRefNo.Create(orderInfo.RefNo).RefNo);
 
-            // The send date is always copied from the source info; the factories do not set it.
+            // The send date is always copied from the source info, as the factories also do.
             orderEntity.SendData = orderInfo.SendDate;
 
             return orderEntity;

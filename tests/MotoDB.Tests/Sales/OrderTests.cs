@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using System.Linq;
 using SelroTro.MotoDB;
+using SelroTro.MotoDB.Orders.Factories;
+using SelroTro.MotoDB.Orders.Models;
 using Xunit;
 using static MotoDB.Tests.Sales.Db;
 
@@ -58,6 +60,14 @@ namespace MotoDB.Tests.Sales
             Assert.StartsWith(numer, canc);
             Assert.EndsWith("|S|1", canc);
             Assert.Equal(3m, Scalar<decimal>("select ilosc from pozycja_zamowienia p join zamowienie z on z.zam_id = p.zam_id where z.filia_id = 92 and z.zam_id <> :zam", new { zam }));
+        }
+    
+        [Fact]
+        public void OrderFactoryKeepsTheSendDate()
+        {
+            var info = new Order.OrderInfo { Buyer = new Order.BuyerData { BranchId = 92 }, Supplier = new Order.SupplierData { SupplierId = 92001 }, RefNo = "ZAM/1", SendDate = DateTime.Today, OrderStatus = 1 };
+            Assert.Equal(DateTime.Today, OrderFactory.NewOrder(1, info, "ZAM/2").SendData);
+            Assert.Equal(DateTime.Today, OrderFactory.CancelledOrder(1, info, "ZAM/1/A").SendData);
         }
     
         [Fact]
