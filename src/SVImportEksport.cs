@@ -8,6 +8,7 @@ using System.Data.SqlClient;
 using System.Dynamic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Xml.Serialization;
 
@@ -189,11 +190,24 @@ namespace SelroTro.MotoDB
             return ds.Tables[0];
         }
 
+        // Table and column names cannot be parameters: only plain names (letters, digits, '_', '.') pass;
+        // the export also takes a table with its alias (artykul a) and '*' in its column list.
+        const string NazwaSQL = @"[A-Za-z0-9_.]+";
+
+        static void SprawdzNazweSQL(string nazwa, string wzor = NazwaSQL)
+        {
+            if (nazwa == null || !Regex.IsMatch(nazwa, @"^\s*(" + wzor + @")\s*$"))
+                throw new ArgumentException("Niedozwolony fragment SQL: " + nazwa);
+        }
+
         public DataTable ZwrocDaneDoExportu(string tabela, string kolumny, string warunek)
         {
             var ds = new DataSet();
             using (var cn = GetConnectionPostG())
             {
+                SprawdzNazweSQL(tabela, NazwaSQL + @"(\s+[A-Za-z0-9_]+)?");
+                foreach (string k in kolumny.Split(','))
+                    SprawdzNazweSQL(k, @"\*|" + NazwaSQL);
                 if (kolumny.Contains("rodzaj_spolki"))
                 {
                     kolumny = kolumny.Replace("rodzaj_spolki", "(select nazwa from s_spolki where spolkaid= kontrahent.spolkaid) rodzaj_spolki");
