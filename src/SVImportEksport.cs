@@ -266,6 +266,7 @@ namespace SelroTro.MotoDB
                 string sql = "insert into kontrahent (skrot,data_modyfikacji,uzyt_id,aktywny,";
                 foreach (string k in pola)
                 {
+                    SprawdzNazweSQL(k);
                     sql += k + ",";
                     if (k.ToLower() == "nip")
                         sql += "nipx,";

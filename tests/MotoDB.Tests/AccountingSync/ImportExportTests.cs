@@ -119,6 +119,9 @@ namespace MotoDB.Tests.AccountingSync
             Assert.Empty(ie.ImportGrupRabatowych(new[] { "grupa913" }, false, 1));
             Assert.Equal(1, Scalar<int>("select count(*) from s_grupa_rabatowa where nazwa = 'GRUPA913'"));
             Assert.Equal(new[] { "BRAK913;Nie znaleziono klucza skrot" }, ie.AktualizacjaKontrahentow(pola, typy, new[] { "BRAK913|x|1|1" }, 1, "skrot"));
+            // a field name that is no plain column name is refused before anything is written
+            Assert.Throws<System.ArgumentException>(() => ie.ImportKontrahentow(new[] { "nazwa", "termin platnosci" }, new[] { "string", "int" }, new[] { "imp913b|Firma b|14" }, false, 1));
+            Assert.Equal(0, Scalar<int>("select count(*) from kontrahent where skrot = 'IMP913B'"));
         }
 
         [Fact]
