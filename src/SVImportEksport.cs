@@ -380,6 +380,9 @@ namespace SelroTro.MotoDB
             provider.NumberDecimalSeparator = ".";
 
             List<string> wyniki = new List<string>();
+            SprawdzNazweSQL(nazwaKlucza);
+            foreach (string k in pola)
+                SprawdzNazweSQL(k);
             string replacedName = string.Format(":{0}", nazwaKlucza);
             using (PgSqlConnection cn = GetConnectionPostG())
             {
