@@ -447,6 +447,8 @@ namespace SelroTro.MotoDB
                     cm.Parameters.AddWithValue("wartosc_klucza", cos);
                     try
                     {
+                        // a failed row is undone alone, so the transaction goes on for the other rows
+                        new PgSqlCommand("SAVEPOINT aktualizacja_kontrahenta", cn).ExecuteNonQuery();
                         if (cm.ExecuteNonQuery() == 0)
                         {
                             wyniki.Add(cos + ";" + string.Format("Nie znaleziono klucza {0}",nazwaKlucza));
@@ -471,6 +473,7 @@ namespace SelroTro.MotoDB
                     }
                     catch (Exception ex)
                     {
+                        new PgSqlCommand("ROLLBACK TO SAVEPOINT aktualizacja_kontrahenta", cn).ExecuteNonQuery();
                         wyniki.Add(cos + "|" + ex.Message.ToString());
                     }
 

@@ -119,6 +119,9 @@ namespace MotoDB.Tests.AccountingSync
             Assert.Empty(ie.ImportGrupRabatowych(new[] { "grupa913" }, false, 1));
             Assert.Equal(1, Scalar<int>("select count(*) from s_grupa_rabatowa where nazwa = 'GRUPA913'"));
             Assert.Equal(new[] { "BRAK913;Nie znaleziono klucza skrot" }, ie.AktualizacjaKontrahentow(pola, typy, new[] { "BRAK913|x|1|1" }, 1, "skrot"));
+            // a row that fails (a NIP too long for its column) is reported alone; the rows before it stay updated
+            Assert.StartsWith("KONTR913|", Assert.Single(ie.AktualizacjaKontrahentow(pola, typy, new[] { "IMP913A|Firma a2||", "KONTR913||" + new string('1', 40) + "|" }, 1, "skrot")));
+            Assert.Equal("FIRMA A2", Scalar<string>("select nazwa from kontrahent where skrot = 'IMP913A'"));
             // a field name that is no plain column name is refused before anything is written
             Assert.Throws<System.ArgumentException>(() => ie.ImportKontrahentow(new[] { "nazwa", "termin platnosci" }, new[] { "string", "int" }, new[] { "imp913b|Firma b|14" }, false, 1));
             Assert.Equal(0, Scalar<int>("select count(*) from kontrahent where skrot = 'IMP913B'"));
