@@ -59,6 +59,7 @@ namespace SelroTro.MotoDB {
 				Devart.Data.PostgreSql.PgSqlTransaction tr = db.BeginTransaction();
 				try {
 					int i = cmd.ExecuteNonQuery();
+					if (i == 0) { tr.Rollback(); return 'z'; }
 					if (kontr_id != 0) {
 						if (cena_Spec != 0) {
 							if (cena_spec_datado.Date != DateTime.MaxValue.Date)
@@ -88,7 +89,6 @@ namespace SelroTro.MotoDB {
 					}
 					if (id_zastepnika != int.MinValue) AktualizujListeZastepnikow(db, art_id, id_zastepnika, uzyt_id);
 					tr.Commit();
-					if (i == 0) return 'z';
 					SVHistoria hi = new SVHistoria();
 					if (hi.ZapiszWHistorii(uzyt_id, "ARTYKUL", art_id, ListaUpdate)) return 'o';
 					else return 'b';

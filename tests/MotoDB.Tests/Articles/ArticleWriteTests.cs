@@ -27,6 +27,8 @@ namespace MotoDB.Tests.Articles
 
             // Optimistic lock: a stale record_update changes nothing.
             Assert.Equal('z', sv.AktualizujArtykul(new List<string> { "nazwa='Zmieniony'|Nowy" }, "T99NEW1", false, id, 0, DateTime.Today, DateTime.MaxValue, 0, 5, 1, 0));
+            Assert.Equal('z', sv.AktualizujArtykul(new List<string> { "nazwa='Zmieniony'|Nowy" }, "T99NEW1", false, id, 7m, DateTime.Today, DateTime.MaxValue, 96200, 5, 1, 9.5m));
+            Assert.Equal(9.5m, Db.Scalar<decimal>("select cena from cennik_kontrahenta where kontr_id = 96200 and art_id = :id", new { id }));
             Assert.Equal('o', sv.AktualizujArtykul(new List<string> { "nazwa='Zmieniony'|Nowy" }, "T99NEW1", false, id, 0, DateTime.Today, DateTime.MaxValue, 96200, 0, 1, 9.5m));
             Assert.Equal("Zmieniony", Db.Scalar<string>("select nazwa from artykul where art_id = :id", new { id }));
             Assert.Equal(1, Db.Scalar<int>("select record_update from artykul where art_id = :id", new { id }));
