@@ -32,9 +32,9 @@ namespace SelroTro.MotoDB.Kontrahent.DiscoutGroup
 
                 using (var conn = _conn.Open())
                 {
-                    // A missing row or a NULL rate both yield 0. QuerySingle still throws if the
-                    // contractor has more than one matching row.
-                    discout = conn.QuerySingle<decimal?>(query, new
+                    // A missing row or a NULL rate both yield 0. QuerySingleOrDefault still throws
+                    // if the contractor has more than one matching row.
+                    discout = conn.QuerySingleOrDefault<decimal?>(query, new
                     {
                         contractorId,
                         discoutGroup = JsonConvert.SerializeObject(position)

@@ -69,6 +69,7 @@ namespace MotoDB.Tests.Contractors
             h.AddNewContractorDiscout(new ContractorDiscout { ContractorId = 91301, DiscoutPosition = p1, DiscoutPercentageValue = 5 });
             h.SaveContractorPositions(new List<ContractorDiscout> { new ContractorDiscout { ContractorId = 91301, DiscoutPosition = p2, DiscoutPercentageValue = 8, SpecialRate = true } });
             Assert.Equal(5m, h.GetContractorDiscout(91301, p1));
+            Assert.Equal(0m, h.GetContractorDiscout(91301, new DiscoutGroupPosition { DiscoutGroupId = 7, SubGroupId = 3 }));
             Assert.Equal(2, h.GetAllContractorDiscouts(91301).Count);
             Assert.True(h.GetAllContractorDiscouts(91301).Single(x => x.DiscoutPosition.SubGroupId == 2).SpecialRate);
             Assert.True(h.SetValueForAllChildren(new DiscoutGroupPosition { DiscoutGroupId = 7 }, "3", true, 91301));
