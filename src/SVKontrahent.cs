@@ -1346,10 +1346,18 @@ namespace SelroTro.MotoDB
 
                     if (!string.IsNullOrWhiteSpace(f_hist))
                     {
-                        SprawdzSQLInjection(f_hist);
+                        // f_hist holds the seven previous values as SQL literals ('tekst' with '' for a quote, or NULL);
+                        // each is bound as a parameter.
+                        var pola = System.Text.RegularExpressions.Regex.Matches(f_hist, @"\G\s*(?:'((?:[^']|'')*)'|(\w+))\s*(?:,|$)");
+                        if (pola.Count != 7 || pola[6].Index + pola[6].Length != f_hist.Length)
+                            throw new ArgumentException("Niepoprawna lista wartości historii: " + f_hist);
                         zapytanie = new PgSqlCommand(
-                            $"insert into kontrahent_hist(KONTR_ID, DATA_DO,  F_NAZWA, F_MIEJSCOWOSC, F_KOD, F_ULICA_NR, F_PANSTWO, NIP, FIKS) values ({kontr_id}, current_timestamp, {f_hist})",
+                            $"insert into kontrahent_hist(KONTR_ID, DATA_DO,  F_NAZWA, F_MIEJSCOWOSC, F_KOD, F_ULICA_NR, F_PANSTWO, NIP, FIKS) values ({kontr_id}, current_timestamp, :f_nazwa, :f_miejscowosc, :f_kod, :f_ulica_nr, :f_panstwo, :nip, :fiks)",
                             polaczenie);
+                        string[] kolumnyHist = { "f_nazwa", "f_miejscowosc", "f_kod", "f_ulica_nr", "f_panstwo", "nip", "fiks" };
+                        for (int k = 0; k < kolumnyHist.Length; k++)
+                            zapytanie.Parameters.AddWithValue(kolumnyHist[k], pola[k].Groups[1].Success ? pola[k].Groups[1].Value.Replace("''", "'")
+                                : pola[k].Groups[2].Value.Equals("null", StringComparison.OrdinalIgnoreCase) ? (object)DBNull.Value : pola[k].Groups[2].Value);
                         zapytanie.ExecuteNonQuery();
                     }
 

@@ -56,6 +56,18 @@ namespace MotoDB.Tests.Contractors
         }
 
         [Fact]
+        public void UpdateKeepsThePreviousInvoiceDataWithAQuoteInTheHistory()
+        {
+            Db.Contractor(91503, "T91503");
+            Db.Exec("delete from kontrahent_hist where kontr_id = 91503");
+            var upd = new List<ContractorUpdateParameterDto> { U("f_nazwa", "Nowa 91503", "O'Brien & Grant") };
+            Assert.Equal('o', new SVKontrahent().AktualizujKontrahenta(91503, upd, "T91503", "T91503", false, 0, 1,
+                "'O''Brien & Grant', 'Kraków', '30-001', 'Długa 1', 'PL', '9150300000', 'F91503'", null));
+            Assert.Equal("O'Brien & Grant|Kraków|F91503", Db.Scalar<string>("select f_nazwa || '|' || f_miejscowosc || '|' || fiks from kontrahent_hist where kontr_id = 91503"));
+            Db.Exec("delete from kontrahent_hist where kontr_id = 91503; delete from kontrahent where kontr_id = 91503");
+        }
+
+        [Fact]
         public void OverdueDebtSumsBlockingReceivablesOfAllBranchesOfTheNip()
         {
             Db.Contractor(91511, "T91511", "nip = '9151100000', nipx = '9151100000'");
