@@ -77,8 +77,8 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
 
             PgSqlTransaction transaction = null;
 
-            // The batch bound is the article count, not the highest art_id. Articles with art_id
-            // at or above that count get no update.
+            // The batch bound is the highest art_id (GetArticlesNumber returns max(art_id)), so
+            // the passes reach every article even when the ids have gaps.
             int artNumber = new ArticleSource().GetArticlesNumber();
             const int ofset = 10_000;
 
@@ -89,7 +89,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
                 {
                     transaction = connection.BeginTransaction();
                     // Each pass covers art_id from i to i + 10000 inclusive, so an id on a
-                    // boundary is updated twice. With a count of 25000 the passes are 0-10000,
+                    // boundary is updated twice. With a highest id of 25000 the passes are 0-10000,
                     // 10000-20000 and 20000-30000.
                     for (int i = 0; i < artNumber; i += ofset)
                     {
