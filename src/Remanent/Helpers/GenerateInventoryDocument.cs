@@ -180,12 +180,16 @@ namespace SelroTro.MotoDB.Remanent.Helpers
             try
             {
                 // The document header is created before its positions.
-                // GenerateTemporaryRemanentDocument may return 0 on failure, and this path
-                // continues with that id.
                 var docId = GenerateTemporaryRemanentDocument(rem.FiliaId, rem.UserId, rem.CurrencyId, rem.WarehouseId, conn, rem.Option);
 
                 rem.GeneratedDoc.Add(new GeneratedDocument{DocumentType = GenerateDocumentType.PlusR, Id = docId});
 
+                // A returned id of 0 means the document was not created, so no positions are
+                // written.
+                if (docId == 0)
+                {
+                    throw new Exception("Nie powiodło się tworzenie dokumentu");
+                }
                 foreach (var kvp in dictionary)
                 {
                     // This throws when the article has no row in magazyn for the warehouse. The
