@@ -164,6 +164,21 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void ClosingAPlusOfOnlyUnlistedArticles_PlacesThemInTheLocation()
+        {
+            var s = Started();
+            s.AddPositionToLocalisationPartialInventory(94011, 94011, 5, 94011);
+            s.AddPositionToLocalisationPartialInventory(94011, 94012, 2, 94011);
+            s.AddPositionToLocalisationPartialInventory(94011, 94013, 2, 94011);
+            Assert.True(s.GeneratePartialRemanentDocument(94011, 94011));
+            s.FinishLocalInventory(94011, 94011, true);
+            int plus = Db.Scalar<int>("select dokument_id from remanent_cz_dokumenty_powiazanie where lokalizacja_id = 94011 and rodzaj_dokumentu = 'P'");
+            string numer = Db.Scalar<string>("select numer from dokument_sp where doksp_id = :plus", new { plus });
+            s.ClosePartialInventory(new ClosePartialInventoryDTO { DocumentType = GenerateDocumentType.Pz, DocumentId = plus, DocumentName = numer, BranchId = 942, SummaryOption = 1, Station = "ST", UserId = 94011 });
+            Assert.Equal("94013:2:N", Db.Scalar<string>("select mag_id || ':' || round(stan_calkowity) || ':' || domyslna from mag_lokalizacja where lokalizacja_id = 94011 and art_id = 94013"));
+        }
+
+        [Fact]
         public void ArticleFoundInALocation_IsAddedToIt()
         {
             var s = Started();

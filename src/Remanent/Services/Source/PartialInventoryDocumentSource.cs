@@ -146,9 +146,9 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
             var articles = GetNumberOfArticlesDictionary(documentId);
             var positions = GetLocalisationWarehouseData_dokument_sp(documentId);
 
-            // Missing articles are inserted only when some positions exist and their count differs
-            // from the number of distinct articles. If positions is empty, nothing is inserted.
-            if (positions.Count() != 0 && positions.Count() != articles.Count)
+            // Missing articles are inserted when the count of positions differs from the number of
+            // distinct articles, also when no article of the document is in the location yet.
+            if (positions.Count() != articles.Count)
             {
                 // Articles on the document that have no returned position.
                 var notInLocalisation = articles.Where(w => !positions.Any(a => a.ArticleId == w.Key)); //select not in, in cs
