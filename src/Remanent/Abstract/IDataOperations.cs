@@ -10,9 +10,9 @@ namespace SelroTro.MotoDB.Remanent.Abstract
     {
         void Add(T sourceData, System.Data.IDbConnection conn);
         /// <summary>
-        /// Drops the partial snapshot of one location.
+        /// Drops the partial snapshot of one location, on the caller's connection when one is given.
         /// </summary>
-        void RemovePartialSnapshot(int localisationId);
+        void RemovePartialSnapshot(int localisationId, System.Data.IDbConnection conn = null);
     }
 
     /// <summary>

@@ -38,7 +38,7 @@ namespace SelroTro.MotoDB.Remanent.Services
         public int ReleaseTheLock(int art_id, decimal locationID)=> _advancedService.ReleaseTheLock(art_id, locationID);
         public void Remove(int[] id)=> _service.Remove(id);
         public List<SummaryPartialInvetory> SummaryPriceForArticle(int warehouseID)=> _service.SummaryPriceForArticle(warehouseID);
-        public void RemovePartialSnapshot(int localisationId) => _advancedService.RemovePartialSnapshot(localisationId);
+        public void RemovePartialSnapshot(int localisationId, IDbConnection conn = null) => _advancedService.RemovePartialSnapshot(localisationId, conn);
         public List<InventoryPartial> GetAllScanItems(decimal id, decimal locationID)
         {
             throw new NotImplementedException();

@@ -11,14 +11,20 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
     {
         /// <summary>
         /// Deletes every snapshot row of the location, whatever warehouse or article it holds; zero
-        /// matching rows is not an error.
+        /// matching rows is not an error. With the caller's connection the delete joins its
+        /// transaction; otherwise it runs on a connection of its own.
         /// </summary>
-        public void RemovePartialSnapshot(int localisationId)
+        public void RemovePartialSnapshot(int localisationId, IDbConnection conn = null)
         {
             string sqlTextSnapshotRemove = @"DELETE FROM remanent_cz_snapshot WHERE lokalizacja_id = :localisationId";
 
             try
             {
+                if (conn != null)
+                {
+                    conn.Execute(sqlTextSnapshotRemove, new { localisationId = localisationId });
+                    return;
+                }
                 using (PgSqlConnection connection = new SVDBManager().GetConnectionPostG())
                 {
                     connection.Execute(sqlTextSnapshotRemove, new { localisationId = localisationId });

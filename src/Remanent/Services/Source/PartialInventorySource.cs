@@ -183,13 +183,14 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
 
                     try
                     {
-                        // RemovePartialSnapshot opens its own connection, so the snapshot delete
-                        // is committed at once and is not undone by the rollback below.
-                        this._snapshotHandler.RemovePartialSnapshot(localizationId);
+                        // The snapshot delete runs on this connection, so the rollback below
+                        // restores it.
+                        this._snapshotHandler.RemovePartialSnapshot(localizationId, conn);
                         this.ChangeLocalisationStatus(ref localizationId, conn, isDokExists ? LocalisationStatus.Finished :
                             LocalisationStatus.ScanningFinished);
-                        // Passing null as user removes the scans of every user in the location.
-                        this._iso.RemoveScanByLocalisation(localizationId, null);
+                        // The scans of every user in the location are removed, on this connection
+                        // as well.
+                        new PartialInventoryScanSource().RemoveBasedOnLocalisation(localizationId, conn, null);
 
                         // Articles are unblocked for sale last, after snapshot, status and scans
                         // are settled.
