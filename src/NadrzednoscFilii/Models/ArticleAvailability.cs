@@ -14,9 +14,10 @@ namespace SelroTro.MotoDB.NadrzednoscFilii.Models {
         return this.ArtQuantity.Branch + this.ArtQuantity.MainBranch;
     }
     /// <summary>
-    /// Returns 0 when branch stock alone covers v, or when v equals the combined stock exactly.
-    /// Otherwise both are zeroed and -1 is returned. With Branch 5 and MainBranch 3: v 4 leaves
-    /// Branch 1; v 8 empties both and returns 0; v 6 empties both and returns -1.
+    /// Takes v from the branch stock first and the rest from the main branch; returns 0 when the
+    /// two together cover v. Otherwise both are zeroed and -1 is returned. With Branch 5 and
+    /// MainBranch 3: v 4 leaves Branch 1; v 6 leaves MainBranch 2; v 8 empties both and returns 0;
+    /// v 9 empties both and returns -1.
     /// </summary>
     public int AdjustQuantity(decimal v) {
         int result;
@@ -24,9 +25,9 @@ namespace SelroTro.MotoDB.NadrzednoscFilii.Models {
         if (this.ArtQuantity.Branch >= v) {
             this.ArtQuantity.Branch -= v;
         }
-        else if (v == (this.ArtQuantity.Branch + this.ArtQuantity.MainBranch)) {
+        else if (v <= (this.ArtQuantity.Branch + this.ArtQuantity.MainBranch)) {
+            this.ArtQuantity.MainBranch -= v - this.ArtQuantity.Branch;
             this.ArtQuantity.Branch = 0M;
-            this.ArtQuantity.MainBranch = 0M;
         }
         else {
             this.ArtQuantity.Branch = 0M;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelroTro.MotoDB.Cls;
+using SelroTro.MotoDB.NadrzednoscFilii.Models;
 using SelroTro.MotoDB.NadrzednoscFilii.Services;
 using SelroTro.MotoDB.NadrzednoscFilii.Services.Source;
 using SelroTro.MotoDB.NadrzednoscFilii.Utilities;
@@ -98,6 +99,16 @@ namespace MotoDB.Tests.CashPrintsMisc
             // The parent holds 10 of CPB1 and none of CPB2.
             var avail = new SelroTro.MotoDB.SVInne().GetArticleAvailabilities(new List<string> { "CPB1", "CPB2" }, 99981);
             Assert.Equal("CPB1:5:10,CPB2:4:0", string.Join(",", avail.OrderBy(a => a.PrefixIndex).Select(a => $"{a.PrefixIndex}:{a.ArtQuantity.Branch:0}:{a.ArtQuantity.MainBranch:0}")));
+        }
+
+        [Fact]
+        public void QuantityOverBranchStockIsTakenFromWhatTheParentHas()
+        {
+            var art = new ArticleAvailability { ArtQuantity = new ArticleAvailability.Quantity { Branch = 5, MainBranch = 3 } };
+            Assert.Equal(0, art.AdjustQuantity(6));
+            Assert.Equal("0:2", $"{art.ArtQuantity.Branch:0}:{art.ArtQuantity.MainBranch:0}");
+            // more than both still hold is refused
+            Assert.Equal(-1, art.AdjustQuantity(3));
         }
 
         [Fact]
