@@ -188,13 +188,13 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
 								from mbiz.dokument_mag d ,mbiz.pozycja p 
 								 LEFT JOIN mbiz.mupa_skan ms ON p.poz_id= ms.poz_id  
 								 WHERE
-										p.ilosc - coalesce(ms.ilosc,0) > 0 and
 										d.dokmag_id=p.dokmag_id and 
 										d.rodzaj='W' and 
 										p.doksp_id is null and 
 										p.art_id=:artid and
 										d.data_wystawienia > :data
-									group by p.poz_id, d.kontr_skrot, p.ilosc									", polaczenie);
+									group by p.poz_id, d.kontr_skrot, p.ilosc
+									having p.ilosc - sum(coalesce(ms.ilosc,0)) > 0									", polaczenie);
 
                     pPoz.Parameters.Add(":data", this.data_graniczna);
                     pPoz.Parameters.Add(":artid", art_row["art_id"]);

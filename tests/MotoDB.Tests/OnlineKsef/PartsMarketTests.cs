@@ -55,6 +55,19 @@ namespace MotoDB.Tests.OnlineKsef
         }
     
         [Fact]
+        public void An_item_filled_by_several_partial_scans_takes_no_more_scans()
+        {
+            Seed();
+            var sv = new SVPartsMarket();
+            sv.ZapiszArtykulSkanMuPa("", 97201, 3, 7, out _);
+            sv.ZapiszArtykulSkanMuPa("", 97201, 3, 7, out _);
+            var r = sv.ZapiszArtykulSkanMuPa("", 97201, 1, 7, out var kontr).Split('|');
+            Assert.Equal(("97201", 1m), (r[0], decimal.Parse(r[1], System.Globalization.CultureInfo.InvariantCulture)));
+            Assert.Empty(kontr);
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from mupa_skan where poz_id between 97200 and 97299 and ilosc <= 0"));
+        }
+
+        [Fact]
         public void A_shop_customer_is_registered_and_its_addresses_bound_to_the_basket()
         {
             Db.Exec("delete from kontrahent where skrot in ('SKLEP97', 'ANON97') or nip = '972-00-00'; delete from dokument_mag_koszyk where guid like 'g972%'");
