@@ -100,7 +100,7 @@ namespace SelroTro.MotoDB
 						d.data_wystawienia, 
 						d.netto, 
 						d.vat, 
-						round((coalesce(d.netto, 0) + coalesce(d.vat, 0)) * coalesce(d.kurs,0),2)  as brutto, 
+						round((coalesce(d.netto, 0) + coalesce(d.vat, 0)) * coalesce(d.kurs,1),2)  as brutto, 
 						d.tytul_korekty, 
 						d.uwagi, 
 						(SELECT count(1) 
@@ -182,7 +182,7 @@ namespace SelroTro.MotoDB
 															d.data_wystawienia, 
 															d.netto, 
 															d.vat, 
-															round((coalesce(d.netto, 0) + coalesce(d.vat, 0)) * coalesce(d.kurs,0),2)  as brutto, 
+															round((coalesce(d.netto, 0) + coalesce(d.vat, 0)) * coalesce(d.kurs,1),2)  as brutto, 
 															d.tytul_korekty, 
 															d.uwagi, 
 															(SELECT count(1) 

@@ -188,8 +188,8 @@ namespace SelroTro.MotoDB
 				warunkiSplacenia = " 1=1 ";
 			}
 
-			// sumaBrutto is (netto + vat) * kurs rounded to 2 places. A null kurs gives 0, not the
-			// unconverted amount. The joined prints row supplies the optional print id; more than
+			// sumaBrutto is (netto + vat) * kurs rounded to 2 places. A null kurs counts as 1, so
+			// the unconverted amount is shown. The joined prints row supplies the optional print id; more than
 			// one matching print would duplicate the invoice row.
 			var sql = @"
 					select * from (
@@ -200,7 +200,7 @@ namespace SelroTro.MotoDB
 						sp.numer,	
 						sp.netto sumaNetto ,
 						sp.vat sumaVat,
-						round((coalesce(sp.netto, 0) + coalesce(sp.vat, 0)) * coalesce(sp.kurs,0),2)  as sumaBrutto,	
+						round((coalesce(sp.netto, 0) + coalesce(sp.vat, 0)) * coalesce(sp.kurs,1),2)  as sumaBrutto,	
 						w.splacona_kwota_pln sumaBruttoSplacona,
 						CASE 
 							WHEN wsp.wartosc IS NULL THEN w.splacona
@@ -389,7 +389,7 @@ namespace SelroTro.MotoDB
 						sp.numer,	
 						sp.netto sumaNetto ,
 						sp.vat sumaVat,
-						round((coalesce(sp.netto, 0) + coalesce(sp.vat, 0)) * coalesce(sp.kurs,0),2)  as sumaBrutto,	
+						round((coalesce(sp.netto, 0) + coalesce(sp.vat, 0)) * coalesce(sp.kurs,1),2)  as sumaBrutto,	
 						w.splacona_kwota_pln sumaBruttoSplacona,
 						CASE 
 							WHEN wsp.wartosc IS NULL THEN w.splacona
@@ -492,7 +492,7 @@ namespace SelroTro.MotoDB
 						sp.numer,	
 						sp.netto sumaNetto ,
 						sp.vat sumaVat,
-						round((coalesce(sp.netto, 0) + coalesce(sp.vat, 0)) * coalesce(sp.kurs,0),2)  as sumaBrutto,	
+						round((coalesce(sp.netto, 0) + coalesce(sp.vat, 0)) * coalesce(sp.kurs,1),2)  as sumaBrutto,	
 						w.splacona_kwota_pln sumaBruttoSplacona,						
 						sp.uwagi,
 						(select count(1) from pozycja where doksp_id = sp.doksp_id and status <> 'S' and status = 'K') ilePopzycji	
@@ -666,7 +666,7 @@ namespace SelroTro.MotoDB
 						sp.numer,	
 						sp.netto sumaNetto ,
 						sp.vat sumaVat,
-						round((coalesce(sp.netto, 0) + coalesce(sp.vat, 0)) * coalesce(sp.kurs,0),2)  as sumaBrutto,	
+						round((coalesce(sp.netto, 0) + coalesce(sp.vat, 0)) * coalesce(sp.kurs,1),2)  as sumaBrutto,	
 						w.splacona_kwota_pln sumaBruttoSplacona,						
 						sp.uwagi,
 						(select count(1) from pozycja where doksp_id = sp.doksp_id and status <> 'S') ilePopzycji	

@@ -107,6 +107,16 @@ namespace MotoDB.Tests.OnlineKsef
         }
 
         [Fact]
+        public void A_correction_without_an_exchange_rate_shows_net_plus_vat_as_gross()
+        {
+            Seed();
+            Db.Exec("update dokument_sp set kurs = null where doksp_id = 97105");
+            var sv = new SVSerwis();
+            Assert.Equal(-12.3m, Assert.Single(sv.ZwrocKorekty(Od, Do, 97100, 0, 10, null, null, out _)).SumaBrutto);
+            Assert.Equal(-12.3m, sv.ZwrocNaglowekKorekty(97105).SumaBrutto);
+        }
+
+        [Fact]
         public void Corrections_of_another_branch_are_counted_as_listed()
         {
             Seed();
