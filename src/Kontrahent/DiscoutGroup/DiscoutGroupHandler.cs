@@ -147,7 +147,7 @@ namespace SelroTro.MotoDB.Kontrahent.DiscoutGroup
                         }
                     }
                 }
-                else
+                else if (discouts.Count > 0)
                 {
                     string query;
                     DynamicParameters dp;
@@ -160,7 +160,7 @@ namespace SelroTro.MotoDB.Kontrahent.DiscoutGroup
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 

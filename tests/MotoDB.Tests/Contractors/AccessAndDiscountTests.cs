@@ -74,6 +74,15 @@ namespace MotoDB.Tests.Contractors
             Assert.True(h.GetAllContractorDiscouts(91301).Single(x => x.DiscoutPosition.SubGroupId == 2).SpecialRate);
             Assert.True(h.SetValueForAllChildren(new DiscoutGroupPosition { DiscoutGroupId = 7 }, "3", true, 91301));
             Assert.All(h.GetAllContractorDiscouts(91301), x => Assert.Equal(3m, x.DiscoutPercentageValue));
+            // a save the database does not take is reported to the caller
+            Assert.ThrowsAny<System.Exception>(() => new DiscoutGroupHandler(new UnreachableDb()).SaveContractorPositions(new List<ContractorDiscout> { new ContractorDiscout { ContractorId = 91301, DiscoutPosition = p1, DiscoutPercentageValue = 5 } }));
+        }
+
+        class UnreachableDb : IConnectionHandler
+        {
+            public Devart.Data.PostgreSql.PgSqlConnection Open() => new Devart.Data.PostgreSql.PgSqlConnection("Host=127.0.0.1;Port=1;Database=motodb;User Id=motodb;Password=motodb");
+            public void Close() { }
+            public void Dispose() { }
         }
 
         [Fact]
