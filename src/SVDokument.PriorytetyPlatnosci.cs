@@ -88,9 +88,10 @@ namespace SelroTro.MotoDB
 
         /// <summary>
         /// Walks one link of the chain. The target code picks the bridge query: 'A', 'F'/'G',
-        /// '?'/'N'. The codes 'Z', 'R' and 'Y' end the walk. The method returns only after pozzr_id
-        /// is 0, so it always returns 0. That means the while body runs at most once per call, and
-        /// deeper links are followed by recursion. If pozzr_id is 0 on entry, nothing is added.
+        /// '?'/'N'. The codes 'Z', 'R' and 'Y', and any code without a bridge query (e.g. an empty
+        /// one), end the walk. The method returns only after pozzr_id is 0, so it always returns 0.
+        /// That means the while body runs at most once per call, and deeper links are followed by
+        /// recursion. If pozzr_id is 0 on entry, nothing is added.
         /// </summary>
         private int ZwrocDokumentyDoceloweDlaPoz(int poz_id, String docelowo, int pozzr_id, String rodzaj_dok, int art_id, ref List<String> lista, PgSqlConnection conn)
         {
@@ -133,7 +134,7 @@ namespace SelroTro.MotoDB
                         @"select POZ_ID, 'B' rodzaj, '' numer_mag, '' numer_sp, art_id,doksp_id from POZYCJA where doksp_id  =(Select doksp_id from POZYCJA where poz_id  = " + poz_id + @")
 								and zrodlo = 'P' and art_id = " + art_id;
                 }
-                if (docelowo == "Z" || docelowo == "R" || docelowo == "Y")
+                if (docelowo == "Z" || docelowo == "R" || docelowo == "Y" || bridge == "")
                 {
                     pozzr_id = 0;
                 }

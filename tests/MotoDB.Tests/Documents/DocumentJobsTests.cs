@@ -512,6 +512,9 @@ namespace MotoDB.Tests.Documents
             Sql("delete from pozycja_zrodlo where poz_id = :p0; insert into pozycja_zrodlo(poz_id, pz_id, ilosc) values (:p0, :p1, 1)", pfa, pz);
             var docs = sv.ZwrocDokumentyDoceloweDlaPZ(95151);
             Assert.StartsWith("T95/Z/95152|", docs.Single());
+            // A line with no target code has no bridge: the walk ends at its own document.
+            Sql("update pozycja set docelowo = null where poz_id = :p0", pfa);
+            Assert.StartsWith("T95/Z/95152|", sv.ZwrocDokumentyDoceloweDlaPZ(95151).Single());
         }
 
         [Fact]
