@@ -524,10 +524,10 @@ namespace SelroTro.MotoDB
                         {
                             var firstDelivery = pozyczjeDostawDlaArt.FirstOrDefault();
                             // If the oldest delivery holds the whole shortfall, one source is
-                            // written for the full entry quantity.
+                            // written for the shortfall.
                             if (firstDelivery.Amount >= position.Amount - sumaZrodel) // Pierwsza dostawa pokrywa pozycje
                             {
-                                this.ZapiszZrodloSprzedazy(position.PositionId, firstDelivery.PositionId, firstDelivery.Date, position.Amount, 0, position.ArtId, conn);
+                                this.ZapiszZrodloSprzedazy(position.PositionId, firstDelivery.PositionId, firstDelivery.Date, position.Amount - sumaZrodel, 0, position.ArtId, conn);
                             }
                             else // Suma nastepnych dostaw (wedlug daty) pokrywa pozycje
                             {

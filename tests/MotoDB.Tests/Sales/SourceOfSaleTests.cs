@@ -95,6 +95,19 @@ namespace MotoDB.Tests.Sales
         }
 
         [Fact]
+        public void ALineWithPartialSourcesTakesOnlyItsShortfallFromTheOldestReceipt()
+        {
+            Fixture();
+            Exec(@"delete from pozycja where doksp_id = 92290; insert into pozycja(poz_id, doksp_id, art_id, ilosc, status, nr_magazynu_poz) values (92290, 92290, 92001, 4, 'O', 92);
+                   insert into pozycja_zrodlo(poz_id, pz_id, ilosc) values (92290, 92202, 1), (92290, 92202, 1);
+                   update pozycja set data_modyfikacji = '2024-01-02' where poz_id = 92201; update pozycja set data_modyfikacji = '2024-01-03' where poz_id = 92202");
+            // Sources of 1 and 1 leave 2 of the 4 to cover: the oldest receipt gives 2 and keeps 8.
+            Assert.Empty(new SVPozycje().SprawdzPrzypisanieZrodla(92290));
+            Assert.Equal("92201:2.000", Scalar<string>("select pz_id || ':' || ilosc from pozycja_zrodlo where poz_id = 92290 and pz_id = 92201"));
+            Assert.Equal(8m, Scalar<decimal>("select ilosc_na_stanie from pozycja where poz_id = 92201"));
+        }
+
+        [Fact]
         public void ASaleBeyondTheOldestReceiptTakesFromTheNextOnlyWhatItStillNeeds()
         {
             Fixture();
