@@ -75,12 +75,12 @@ namespace SelroTro.MotoDB.Utilities
                                             
                                             left outer join pozycja_zrodlo pzr
                                                 on pzr.poz_id = p.poz_id
-                                            and pzr.pozzr_id IS NULL
 
                                             where 
                                                 p.art_id = (select art_id from pozycja where poz_id = :entryId)
                                                 and p.nr_magazynu_poz = :depotId
                                                 and p.poz_id_pz is null
+                                                and pzr.pozzr_id IS NULL
                                                 and p.status <> :cancelledEntry";
 
       var goodsReceiptTypes = new List<DocumentType>() { DocumentType.Mieszany, DocumentType.BrakTransCiagla_Wyrzut, DocumentType.BrakTransCiagla_Produkcja, DocumentType.FakturaWnetrzna, DocumentType.Wydania};

@@ -14,11 +14,12 @@ namespace MotoDB.Tests.CashPrintsMisc
         {
             Db.Exec(@"delete from artykul where art_id in (@a,@a+1); insert into artykul(art_id,prefiks,indeks,rodzaj) values (@a,'CPM','E1','T'),(@a+1,'CPM','E2','Z');
                 delete from pozycja where poz_id between @a and @a+9; delete from dokument_mag where dokmag_id in (@a,@a+1); delete from wydanie_wz_poz_term_skan where poz_id between @a and @a+9;
+                delete from pozycja_zrodlo where poz_id between @a and @a+9; insert into pozycja_zrodlo(poz_id,pz_id,ilosc) values (@a+6,@a+3,3);
                 delete from s_lokalizacja where lokalizacja_id=@a; insert into s_lokalizacja(lokalizacja_id,nr_magazynu,komis) values (@a,@m,'T');
                 insert into dokument_mag(dokmag_id,rodzaj) values (@a,'('),(@a+1,'P');
                 insert into pozycja(poz_id,art_id,nr_magazynu_poz,status,ilosc,dokmag_id,ilosc_na_stanie,ilosc_na_stanie_blokada) values
-                    (@a,@a,@m,'O',5,null,0,0),(@a+3,@a,@m,'O',4,@a,4,0),(@a+4,@a,@m,'O',2,@a+1,2,1),(@a+5,@a+1,@m,'O',9,null,0,0);
-                insert into wydanie_wz_poz_term_skan(poz_id,ilosc,lokalizacja_id) values (@a,5,@a),(@a+5,9,@a);", new { a = A, m = Mag });
+                    (@a,@a,@m,'O',5,null,0,0),(@a+3,@a,@m,'O',4,@a,4,0),(@a+4,@a,@m,'O',2,@a+1,2,1),(@a+5,@a+1,@m,'O',9,null,0,0),(@a+6,@a,@m,'O',3,null,0,0);
+                insert into wydanie_wz_poz_term_skan(poz_id,ilosc,lokalizacja_id) values (@a,5,@a),(@a+5,9,@a),(@a+6,3,@a);", new { a = A, m = Mag });
             using (var sw = FeatureSwitch.Temporarily<EntryCheckerFeature>())
             using (var conn = SVDBManager.OpenConnection())
             {
@@ -26,7 +27,8 @@ namespace MotoDB.Tests.CashPrintsMisc
                 sw.Deactivate();
                 Assert.True(ch.CanRelease(A + 5, Mag));
                 sw.Activate();
-                // Scanned from a consignment location: issue documents count too, 4 + (2 - 1) covers 5.
+                // Scanned from a consignment location: issue documents count too, 4 + (2 - 1) covers 5
+                // (the other entry's scan of 3 is left out: that entry already has its source).
                 Assert.True(ch.CanRelease(A, Mag));
                 // From a regular location only the other receipts count: 1 does not cover 5.
                 Db.Exec("update s_lokalizacja set komis='N' where lokalizacja_id=@a", new { a = A });
