@@ -103,8 +103,6 @@ namespace SelroTro.MotoDB
             PgSqlCommand comm = new PgSqlCommand("select round(p.cena*d.kurs,2) as cena, p.kontr_id, p.art_id" +
                                                    " from pozycja p, dokument_mag d where p.dokmag_id=d.dokmag_id and p.poz_id=" + reg_id.ToString(), conn);
             PgSqlDataReader prd = comm.ExecuteReader();
-            // The reader is closed here only on the empty path; on the normal path it stays open
-            // when the method returns.
             if (!prd.HasRows)
             {
                 prd.Close();
@@ -122,6 +120,7 @@ namespace SelroTro.MotoDB
             {
                 dost_id = (int)prd.GetDecimal(1);
             }
+            prd.Close();
             return cena;
         }
 
