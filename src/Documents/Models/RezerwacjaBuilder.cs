@@ -61,7 +61,7 @@ namespace SelroTro.MotoDB.Documents.Models
       {
         try
         {
-          RezerwujArtykul(dokumentMagazynuId, pozycja, waluta.NumerWaluty, kontrahentId, filia);
+          RezerwujArtykul(dokumentMagazynuId, pozycja, waluta.NumerWaluty, kontrahentId, filia, waluta.Kurs);
         }
         catch (System.Exception ex)
         {
@@ -96,7 +96,7 @@ namespace SelroTro.MotoDB.Documents.Models
 
     }
 
-    private void RezerwujArtykul(int id, PozycjaRezerwacjiDto pozycja, int numerWaluty, int kontrahentId, FiliaDto filia)
+    private void RezerwujArtykul(int id, PozycjaRezerwacjiDto pozycja, int numerWaluty, int kontrahentId, FiliaDto filia, decimal kurs)
     {
       // Zero is treated as an unknown article number.
       var artykulId = _articleRepository.ZwrocNumerArtykulu(pozycja.NumerCyvedor);
@@ -113,7 +113,7 @@ namespace SelroTro.MotoDB.Documents.Models
         KontrahentId = kontrahentId,
         Ilosc = pozycja.Ilosc,
         CenaNetto = pozycja.CenaNetto,
-        CenaNettoWalutaDomyslna = pozycja.CenaNetto,
+        CenaNettoWalutaDomyslna = pozycja.CenaNetto * kurs,
         RezerwacjaId = id,
         NrMagazynu = filia.MagazynGlownyNr,
         NrWalutyRezerwacji = numerWaluty,

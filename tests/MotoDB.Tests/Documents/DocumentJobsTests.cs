@@ -499,6 +499,33 @@ namespace MotoDB.Tests.Documents
         }
 
         [Fact]
+        public void ReservationInForeignCurrencyGetsItsPriceInTheDefaultCurrency()
+        {
+            var repo = new ReservationRepository();
+            var builder = new SelroTro.MotoDB.Documents.Models.RezerwacjaBuilder(new SelroTro.Ogolne.Abstractions.Uzytkownik.SimpleCurrentUserProvider(1), repo, repo, repo);
+            builder.AddItem(new SelroTro.Ogolne.Dto.Magazyn.PozycjaRezerwacjiDto { CenaNetto = 10, Ilosc = 1 });
+            builder.Build(95, new SelroTro.Ogolne.Dto.Slowniki.FiliaDto { FiliaId = 95, MagazynGlownyNr = 95 }, new SelroTro.Ogolne.Dto.Slowniki.WalutaDto { NumerWaluty = 95, Kurs = 4.5m });
+            Assert.Equal(10m, repo.Reserved.CenaNetto);
+            Assert.Equal(45m, repo.Reserved.CenaNettoWalutaDomyslna);
+        }
+
+        /// <summary>Takes the reservation that the builder hands on, for any article.</summary>
+        class ReservationRepository : SelroTro.Ogolne.Abstractions.Articles.IArticleRepository, SelroTro.Ogolne.Abstractions.Sprzedaz.IRezerwacjaRepozytorium, SelroTro.Ogolne.Abstractions.Blokady.IBlokadyManager
+        {
+            public SelroTro.Ogolne.Abstractions.Sprzedaz.Parameters.RezerwacjaArtykuluNaMagazynieParams Reserved;
+            public int ZwrocNumerArtykulu(SelroTro.Ogolne.ValueObjects.Artykuly.NumerCyvedor numerCyvedor) => 1;
+            public decimal QueryBasePrice(int articleId) => 0;
+            public SelroTro.Ogolne.Dto.Artykuly.NumerCyvedorDto ZwrocPrefiksIndeks(int artId) => null;
+            public int UtworzNowaRezerwacje(int filia_id, int kontr_id, bool drukowanie_uwag, int uzyt_id, decimal kurs, int nr_waluty, int nr_magazynu, int id_tabeli_kursu, char docelowo) => 1;
+            public SelroTro.Ogolne.Abstractions.Sprzedaz.Results.RezerwacjaArtykuluNaMagazynieResult RezerwacjaArtykuluNaMagazynie(SelroTro.Ogolne.Abstractions.Sprzedaz.Parameters.RezerwacjaArtykuluNaMagazynieParams param)
+            {
+                Reserved = param;
+                return new SelroTro.Ogolne.Abstractions.Sprzedaz.Results.RezerwacjaArtykuluNaMagazynieResult();
+            }
+            public void ZwolnijDokumentMagDoEdycjiBezLogowania(int dok_id) { }
+        }
+
+        [Fact]
         public void ReceiptIsFollowedToSalesDocumentsItFed()
         {
             var sv = new SVDokument();
