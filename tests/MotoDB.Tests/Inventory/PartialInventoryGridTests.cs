@@ -80,6 +80,9 @@ namespace MotoDB.Tests.Inventory
             Assert.Equal(SelroTro.Ogolne.Models.Inventory.LocalisationStatus.Finished, statuses[1].LocalisationStatus());
             Assert.Equal(941, s.GetSingleLocalisationStatus(94001).WarehouseId);
 
+            var rows = new PartialInventoryLocalisationHandler().GetPositions(new() { new SelroTro.Ogolne.Models.Inventory.InventoryPartial { LocalisationId = 94001 } });
+            Assert.Equal(SelroTro.Ogolne.Models.Inventory.LocalisationStatus.Active, rows.Single().Status);
+
             s.RemoveBFinisedLocalization();
             Assert.Equal(0, Db.Scalar<int>("select count(*) from remanent_cz_lokalizacje where lokalizacja_id = 94002"));
             var none = s.GetWarehouseLocalisationsStatuses(941).Single(x => x.LocalisationId == 94002);

@@ -23,7 +23,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
         private string Select()
         {
             return @"SELECT rlok_id as Id, lokalizacja_id as LocalizationId, uzyt_id  as UserId
-                    , status as Status, data as CreatedDate
+                    , ascii(status) as Status, data as CreatedDate
                     FROM remanent_cz_lokalizacje ";
         }
 
@@ -76,7 +76,7 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
             var QueryForPositions = Select() + " WHERE lokalizacja_id IN :localisationID";
 
             using (var conn = new SVDBManager().GetConnectionPostG())
-                return conn.Query<InventoryLocalisation>(QueryForPositions, new { localisationID }).ToList();
+                return conn.Query<InventoryLocalisation>(QueryForPositions, new { localisationID = localisationID.Select(p => p.LocalisationId) }).ToList();
         }
 
         /// <summary>
