@@ -148,6 +148,18 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void ClosingAMinusWithTwoEqualLinesOfOneArticle_TakesBothFromTheLocation()
+        {
+            var s = Started();
+            Counted(s);
+            s.FinishLocalInventory(94011, 94011, true);
+            int minus = Db.Scalar<int>("select dokument_id from remanent_cz_dokumenty_powiazanie where lokalizacja_id = 94011 and rodzaj_dokumentu = 'M'");
+            Db.Exec("insert into pozycja (dokmag_id, art_id, ilosc, status, nr_magazynu_poz) select dokmag_id, art_id, ilosc, status, nr_magazynu_poz from pozycja where dokmag_id = :minus", new { minus });
+            s.ClosePartialInventory(new ClosePartialInventoryDTO { DocumentType = GenerateDocumentType.MinusZewnetrzny, DocumentId = minus, BranchId = 942, UserId = 94011 });
+            Assert.Equal(3m, Db.Scalar<decimal>("select stan_calkowity from mag_lokalizacja where lokalizacja_id = 94011 and art_id = 94011"));
+        }
+
+        [Fact]
         public void ClosingThePlus_ReceivesTheSurplusIntoStockAndTheLocation()
         {
             var s = Started();

@@ -261,16 +261,15 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
         /// <returns></returns>
         private LocalisationQtyDTO[] GetLocalisationWarehouseData_dokument_mag(int docId)
         {
-            // The WHERE on dmag turns the left joins into inner ones. GROUP BY merges positions
-            // that share quantity, location and article, so two equal lines for the same article
-            // count once.
+            // The WHERE on dmag turns the left joins into inner ones. GROUP BY gives one row per
+            // position of the document, so two equal lines for the same article both count.
             const string query = @"SELECT poz.ilosc as Qty, mlok.lokalizacja_id as LocalisationId, poz.art_id as ArticleId
 		                    FROM mag_lokalizacja mlok 
 		                    LEFT JOIN remanent_cz_dokumenty_powiazanie rem ON rem.lokalizacja_id = mlok.lokalizacja_id
 		                    LEFT JOIN dokument_mag dmag ON dmag.dokmag_id = rem.dokument_id
 		                    LEFT JOIN pozycja poz ON poz.dokmag_id = rem.dokument_id
 		                    WHERE dmag.dokmag_id = :docId
-                            GROUP BY poz.ilosc, mlok.lokalizacja_id, poz.art_id";
+                            GROUP BY poz.poz_id, poz.ilosc, mlok.lokalizacja_id, poz.art_id";
 
             try
             {
