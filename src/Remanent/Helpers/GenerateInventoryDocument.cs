@@ -193,7 +193,7 @@ namespace SelroTro.MotoDB.Remanent.Helpers
                 foreach (var kvp in dictionary)
                 {
                     // This throws when the article has no row in magazyn for the warehouse. The
-                    // positions written so far stay, and the document is not summed.
+                    // caller then rolls back the document with the positions written so far.
                     var tempPosition = GetPositionInformation(kvp, conn, rem, docId);
                     GeneratePositionsBasedOnTempRemanent(tempPosition, conn);
                 }
