@@ -502,7 +502,7 @@ WHERE p.poz_id = :pozId", new { pozId = poz_id });
 						}
 
 						decimal cenaSkorygowana = decimal.Parse(pozycjaTablica[2], nfi) * kurs;
-						if (decimal.Parse(pozycjaTablica[6]) != 0)
+						if (decimal.Parse(pozycjaTablica[6], nfi) != 0)
 						{
 							//zabezpieczenia na udzielone rabaty.
 							dozwolonyRabatCenaInicjalna.Add(new int[] { pozid, int.Parse(pozycjaTablica[1]) }, new decimal[] { decimal.Parse(pozycjaTablica[6], nfi), cenaSkorygowana });

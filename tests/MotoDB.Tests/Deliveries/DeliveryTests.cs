@@ -152,6 +152,23 @@ namespace MotoDB.Tests.Deliveries
         }
     
         [Fact]
+        public void FactoryDeliveryReadsADotMarkupUnderACommaCulture()
+        {
+            Branch(); Article(98501);
+            SelroTro.Ogolne.CLOgolne.AktualnieWybranaFilia = Filia;
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("pl-PL");
+            try
+            {
+                // the line's margin and markup fields carry 2.5
+                int pzd = new SVDostawa().PrzyjmijPzDMotoFactory(new[] { Line(98501, 2.5m, 10m) + "|" }, Kontr, DateTime.Today, 1, 1m, Plat, DateTime.Today, "", 'N', Uzyt, "FV/985/M", 1, 25m, 0, 'N', Filia, 'P', true, out _);
+                Assert.True(pzd > 0, Err("PrzyjmijPzDMotoFactory"));
+                Assert.Equal(98501, Scalar<int>("select art_id from pozycja where doksp_id = :pzd", new { pzd }));
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+    
+        [Fact]
         public void RegenerationPairIsAddedLinkedAndDeletedTogether()
         {
             Branch(); Article(98501); Article(98502);
