@@ -327,7 +327,7 @@ namespace SelroTro.MotoDB
 			// The entry is "artId|quantity" and passes on what this call covered: the old shortage
 			// less what is left. With 5 less 2 that is 3. When the row is deleted, the left part
 			// is zero or negative, so the whole old quantity is passed.
-			artykuly.Add(artId.ToString() + "|" + (iloscPozBrakow - roznicaIlosci).ToString());
+			artykuly.Add(artId.ToString() + "|" + (iloscPozBrakow - Math.Max(roznicaIlosci, 0)).ToString());
 
 			var sbd = new SVDostawa();
 			sbd.AnalizujDokumentyOczekujace(artykuly, uzytId, magId, 1, filiaId ,conn);

@@ -66,6 +66,28 @@ namespace MotoDB.Tests.Warehouse
         }
 
         [Fact]
+        public void DeliveryPutAway_ShortageDeliveryOverTheShortageFreesOnlyTheShortageForWaitingOrders()
+        {
+            Prepare();
+            Db.Exec(@"update magazyn set stan_calkowity = 2, stan_wz = 2 where mag_id = 96071; insert into s_stawka_vat (nr_stawki_vat, procent_vat, oznaczenie) values (96, 23, '23%') on conflict do nothing;
+                delete from pozycja where dokmag_id in (select dokmag_id from dokument_mag where kontr_id = 96071 and rodzaj = 'X'); delete from dokument_mag where kontr_id = 96071 and rodzaj = 'X';
+                update s_filia set num_id = 96071 where filia_id = 96; delete from dokumenty_numeracja where num_id = 96071;
+                insert into dokumenty_numeracja (rodzaj, format, zerowanie, numer, num_id) values ('X', 'X96 {NR}', 'N', 0, 96071)");
+            Db.Exec("insert into dokument_sp (doksp_id, numer, rodzaj, status, kontr_id, filia_id) values (96071, 'PZQ/96071', 'Q', 'P', 96071, 96)");
+            Db.Exec(@"insert into dokument_mag (dokmag_id, numer, rodzaj, status, kontr_id, filia_id, nr_magazynu, nr_waluty, kurs) values (96074, 'BR/96074', 'C', 'O', 96071, 96, 964, 1, 1), (96075, 'O/96075', 'O', 'O', 96071, 96, 964, 1, 1)");
+            Db.Exec(@"insert into pozycja (poz_id, doksp_id, dokmag_id, art_id, ilosc, ilosc_w_dostawie, cena, nr_stawki_vat, status, docelowo, nr_magazynu_poz, sztywna_cena, rabat_procentowy, znacznik, uzyt_id, data_modyfikacji) values
+                (96071, 96071, null, 96071, 5, 0, 10, 96, 'O', 'W', 964, 'N', 0, 0, 96071, now()),
+                (96073, null, 96074, 96071, 2, 0, 10, 96, 'O', 'Z', 964, 'N', 0, 0, 96071, now()),
+                (96074, null, 96075, 96071, 5, 0, 20, 96, 'O', 'W', 964, 'N', 0, 0, 96071, now())");
+            Db.Exec("insert into pozycja_zrodlo (poz_id, pz_id, data_pz, ilosc) values (96073, 96071, now(), 2)");
+
+            // 5 arrive against a shortage of 2: the shortage line goes and its 2 pieces, not all 5, serve the waiting order
+            Assert.True(new SVMagazyn().ZapiszSkanPozycjiDostawy(96071, 96071, 5, 96071, 96071, 96071, 964), Db.Scalar<string>("select opis from log_bledow order by data desc limit 1"));
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from pozycja where poz_id = 96073"));
+            Assert.Equal("3", Db.Scalar<string>("select trim_scale(ilosc)::text from pozycja where poz_id = 96074"));
+        }
+
+        [Fact]
         public void DeliveryPutAway_ListsDeliveryWithoutContractor()
         {
             Prepare();
