@@ -154,6 +154,7 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
             catch (Exception err)
             {
                 _log.ZapiszBlad("CreateNew", $"Tworzenie nowych pozycji dla tabeli grupa_artykul, podano liste id", err);
+                throw new Exceptions.DbOperationException(err.Message);
             }
         }
 
@@ -168,7 +169,9 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
             RemovePositions(p.Select(x => x.ArticleID).ToArray());
 
             // Inserts in batches of 200 rows, each as one multi-row INSERT on a fresh connection;
-            // a failed batch is logged and the loop moves on to the next.
+            // a failed batch is logged and the loop moves on to the next, then the last error is
+            // thrown to the caller.
+            Exception blad = null;
             for (int i = 0; i < p.Count; i += 200)
             {
 
@@ -184,8 +187,10 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
                 catch (Exception err)
                 {
                     _log.ZapiszBlad("CreateNew", $"Tworzenie nowych pozycji dla tabeli grupa_artykul, podano liste id", err);
+                    blad = err;
                 }
             }
+            if (blad != null) throw new Exceptions.DbOperationException(blad.Message);
         }
 
         public string CreateInsertCommand(List<GrupaArtykulDTO> p, out Dapper.DynamicParameters dp)
