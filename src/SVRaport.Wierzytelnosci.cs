@@ -282,7 +282,7 @@ namespace SelroTro.MotoDB
                 }
                 else if (opcjaSplacenia == MotoCls.WierzytelnosciAgregacja.OpcjeSplacenia.SPLACONE_I_CZEsCIOWO)
                 {
-                    listWhere.Add("splacona_wart = 'C'");
+                    listWhere.Add("splacona_wart in ('T', 'C')");
                 }
                 else
                 {

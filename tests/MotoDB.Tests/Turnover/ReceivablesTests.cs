@@ -46,6 +46,7 @@ namespace MotoDB.Tests.Turnover
             var open = Report(Opcja.NIESPLACONE, Agr.DOKUMENTOW);
             Assert.Equal("DOC98071", open.Rows.Cast<DataRow>().Single()["numer"]);
             Assert.Equal(new[] { "DOC98071" }, Report(Opcja.SPLACONE_I_CZEsCIOWO, Agr.DOKUMENTOW).Rows.Cast<DataRow>().Select(r => r["numer"]));
+            Assert.Equal(new[] { "DOC98072" }, Report(Opcja.SPLACONE_I_CZEsCIOWO, Agr.DOKUMENTOW, K + 1).Rows.Cast<DataRow>().Select(r => r["numer"]));
             Assert.Empty(Report(Opcja.NIESPLACONE, Agr.DOKUMENTOW, K + 1).Rows.Cast<DataRow>());
             // Paid in cash through the till: the payment method becomes cash, or "Mieszane" when only part of it.
             Exec("insert into kasa_pozycja(doksp_id, wartosc) values (98071, 10)");
