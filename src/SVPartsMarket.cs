@@ -362,6 +362,7 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
             {
                 PgSqlTransaction transaction = polaczenie.BeginTransaction();
                 SVLog log = new SVLog();
+                bool zablokowany = false;
                 try
                 {
                     SVDokument svDokument = new SVDokument();
@@ -440,9 +441,10 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
                     CLKontrahent kontrahent = null;
                     kontrahent = svKontrahent.UtworzObjKontrahent(reader, polaczenie);
                     reader.Close();
-                    // The customer is locked for editing while invoicing. It is released only on
-                    // the success path.
-                    svSprzedaz.ZablokujKontrahentaDoEdycji(kontr_id, uzyt_id);
+                    // The customer is locked for editing while invoicing. The lock is taken on its own
+                    // connection, so a rollback does not undo it; a lock taken here is released on
+                    // failure as well.
+                    zablokowany = svSprzedaz.ZablokujKontrahentaDoEdycji(kontr_id, uzyt_id) == "";
 
                     int doksp_id = 0;
                     doksp_sel.Parameters[":kid"].Value = kontr_id;
@@ -601,6 +603,10 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
                 catch (Exception ex)
                 {
                     transaction.Rollback();
+                    if (zablokowany)
+                    {
+                        new SVSprzedaz().ZwolnijKontrahentaDoEdycji(kontr_id);
+                    }
                     log.ZapiszBlad("ZafakturujZeskanowaneMuPa", "", ex);
                     return false;
                 }

@@ -138,6 +138,7 @@ namespace MotoDB.Tests.OnlineKsef
                 Assert.Equal("Nowe", shop.Orders["g97701"]);
             }
             Assert.Null(Db.Scalar<int?>("select doksp_id from pozycja where poz_id = 97701"));
+            Assert.Null(Db.Scalar<int?>("select edycja_id from kontrahent where kontr_id = 97700"));
         }
     }
 }
