@@ -55,16 +55,18 @@ namespace SelroTro.MotoDB
 		}
 
 		/// <summary>
-		/// Counts invoices (rodzaj 'F') for the same filter as the list queries so the caller can
-		/// page. It runs on the caller's open connection. The date range is inclusive of dataDo:
-		/// the upper bound is the next midnight, used with "&lt;".
+		/// Counts invoices (rodzaj 'F', or the given rodzaj: 'K' for ZwrocFakturyBinding) for the
+		/// same filter as the list queries so the caller can page. It runs on the caller's open
+		/// connection. The date range is inclusive of dataDo: the upper bound is the next
+		/// midnight, used with "&lt;".
 		/// </summary>
 		public int ZwrocIloscFa(
 			PgSqlConnection polaczenie,
 			int kontrId,
 			DateTime dataOd,
 			DateTime dataDo,
-			StatusSplacenia statusSplacenia)
+			StatusSplacenia statusSplacenia,
+			string rodzajDokumentu = "F")
 		{
 			string warunkiSplacenia;
 			string rodzaj = "";
@@ -117,13 +119,14 @@ namespace SelroTro.MotoDB
 						FROM wierzytelnosc_splata ws WHERE WS.STATUS <> 'S' GROUP BY wierz_id) wsp on wsp.wierz_id = w.wierz_id
 					WHERE
 						w.typ in ('P','W','F') and
-						sp.kontr_id = :kontrId 	and sp.rodzaj = 'F'					
+						sp.kontr_id = :kontrId 	and sp.rodzaj = :rodzajDokumentu					
 						and sp.data_wystawienia >= :dataOd and sp.data_wystawienia < :dataDo 
 						" + terminPlatnosciWarunek + @" 
 						" + terminPlatnosciWarunekNiesplacone + @" 
 						) dane where @rodzaj".Replace("@rodzaj", warunkiSplacenia), polaczenie))
 			{
 				command.Parameters.Add("kontrId", kontrId);
+				command.Parameters.Add("rodzajDokumentu", rodzajDokumentu);
 				command.Parameters.Add("dataOd", dataOd.Date);
 				// Example: dataDo = 2024-03-10 15:30 becomes < 2024-03-11 00:00, so the whole last
 				// day is included.
@@ -341,9 +344,8 @@ namespace SelroTro.MotoDB
 			
 			/// <summary>
 			/// Same as ZwrocFaktury but for correction documents (rodzaj 'K'), counting only
-			/// positions with status 'K'. The total comes from ZwrocIloscKorekt, which ignores the
-			/// payment status filter and requires a linked document, so it
-			/// can differ from the paged rows.
+			/// positions with status 'K'. The total comes from ZwrocIloscFa for rodzaj 'K', with
+			/// the same payment status filter as the paged rows.
 			/// </summary>
 			public List<FakturaNaglowekDto> ZwrocFakturyBinding(DateTime dataOd, DateTime dataDo, int kontrId, StatusSplacenia statusSplacenia, int offsetStrony, int limit, string sortNazwaKolumny, string sortKierunek, out int iloscFaktur)
 		{
@@ -421,7 +423,7 @@ namespace SelroTro.MotoDB
 			var resultData = new List<FakturaNaglowekDto>();
 			using (var connection = GetConnectionPostG())
 			{
-				iloscFaktur = ZwrocIloscKorekt(connection, kontrId, dataOd, dataDo);
+				iloscFaktur = ZwrocIloscFa(connection, kontrId, dataOd, dataDo, statusSplacenia, "K");
 				using (var command = new PgSqlCommand(sql, connection))
 				{
 					command.Parameters.Add("kontrId", kontrId);

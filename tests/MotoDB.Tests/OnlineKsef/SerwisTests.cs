@@ -127,6 +127,17 @@ namespace MotoDB.Tests.OnlineKsef
             Assert.Equal(list.Count, n);
         }
     
+        [Theory]
+        [InlineData(S.ESplacone, 0)]
+        [InlineData(S.ENiesplacone, 1)]
+        public void Corrections_shaped_as_invoices_are_counted_with_the_payment_filter(S status, int ile)
+        {
+            Seed();
+            var list = new SVSerwis().ZwrocFakturyBinding(Od, Do, 97100, status, 0, 10, "id", "ASC", out int n);
+            Assert.Equal(ile, list.Count);
+            Assert.Equal(ile, n);
+        }
+
         [Fact]
         public void Goods_issues_not_yet_invoiced()
         {
