@@ -267,9 +267,8 @@ namespace SelroTro.MotoDB.Kontrahent.DiscoutGroup
             try
             {
                 decimal val;
-                // Text that fails to parse leaves the value at 0, so the group and its subgroups
-                // are set to a 0 rate.
-                decimal.TryParse(value, out val);
+                // Text that fails to parse throws, so the rates stay as they are and false is returned.
+                val = decimal.Parse(value);
 
                 if (forAllSubgroups)
                 {

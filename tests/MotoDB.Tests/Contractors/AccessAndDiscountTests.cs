@@ -74,6 +74,9 @@ namespace MotoDB.Tests.Contractors
             Assert.True(h.GetAllContractorDiscouts(91301).Single(x => x.DiscoutPosition.SubGroupId == 2).SpecialRate);
             Assert.True(h.SetValueForAllChildren(new DiscoutGroupPosition { DiscoutGroupId = 7 }, "3", true, 91301));
             Assert.All(h.GetAllContractorDiscouts(91301), x => Assert.Equal(3m, x.DiscoutPercentageValue));
+            // text that is not a number leaves the rates as they are
+            Assert.False(h.SetValueForAllChildren(new DiscoutGroupPosition { DiscoutGroupId = 7 }, "", true, 91301));
+            Assert.All(h.GetAllContractorDiscouts(91301), x => Assert.Equal(3m, x.DiscoutPercentageValue));
             // a save the database does not take is reported to the caller
             Assert.ThrowsAny<System.Exception>(() => new DiscoutGroupHandler(new UnreachableDb()).SaveContractorPositions(new List<ContractorDiscout> { new ContractorDiscout { ContractorId = 91301, DiscoutPosition = p1, DiscoutPercentageValue = 5 } }));
         }
