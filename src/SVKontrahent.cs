@@ -2140,6 +2140,7 @@ namespace SelroTro.MotoDB
                 filia_id = (int)odr.GetDecimal(2);
                 art_id = (int)odr.GetDecimal(3);
                 cena_old = odr.GetDecimal(4);
+                odr.Close();
 
                 PgSqlTransaction transakcja_uz = conn.BeginTransaction();
 
