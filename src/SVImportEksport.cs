@@ -414,7 +414,7 @@ namespace SelroTro.MotoDB
                                 if (typy[i - 1] == "int")
                                     parameters.Add(new PgSqlParameter(pola[i - 1], zest[i].ToInt()));
                                 else if (typy[i - 1] == "decimal")
-                                    parameters.Add(new PgSqlParameter(pola[i - 1], decimal.Parse(zest[i], provider)));
+                                    parameters.Add(new PgSqlParameter(pola[i - 1], decimal.Parse(zest[i].Replace(',', '.'), provider)));
                                 else
                                 {
                                     string zserwerNazwa = zest[i];

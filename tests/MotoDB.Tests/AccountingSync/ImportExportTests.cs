@@ -128,6 +128,14 @@ namespace MotoDB.Tests.AccountingSync
         }
 
         [Fact]
+        public void AktualizacjaKontrahentow_DecimalWithCommaIsUpdated()
+        {
+            Base();
+            Assert.Empty(new SVImportEksport().AktualizacjaKontrahentow(new[] { "skonto" }, new[] { "decimal" }, new[] { "KONTR913|2,5" }, 1, "skrot"));
+            Assert.Equal(2.5m, Scalar<decimal>("select skonto from kontrahent where kontr_id = 913001"));
+        }
+
+        [Fact]
         public void ZwrocZastepniki_FullListAndTodaysChanges()
         {
             Base();
