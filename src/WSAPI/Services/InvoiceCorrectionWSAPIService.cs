@@ -35,17 +35,17 @@ namespace SelroTro.MotoDB.WSAPI.Services
 
                     try
                     {
-                        // Entries are loaded only when no log row exists; otherwise the header is
-                        // still added and marked DONE with no entries.
+                        // Only a correction with no log row is loaded and returned; one that another
+                        // request has logged in between is left to it.
                         if (_log.GetDownloadStatusInfo(item.ID).Status == DownloadStatus.NONE)
                         {
                             _log.LockToDownload(item.ID, IP, ContractorId, DownloadStatus.INPROGRESS);
                             InvoiceCorrectionEntryDto[] korektaEntries = _repo.GetInvoiceCorrectionEntries(item.ID);
                             corrections.AddRange(korektaEntries);
-                        }
 
-                        result.Add(corrections);
-                        _log.LockToDownload(item.ID, IP, ContractorId, DownloadStatus.DONE);
+                            result.Add(corrections);
+                            _log.LockToDownload(item.ID, IP, ContractorId, DownloadStatus.DONE);
+                        }
                     }
                     catch (Exception ex)
                     {

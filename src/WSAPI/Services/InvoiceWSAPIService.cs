@@ -31,17 +31,18 @@ namespace SelroTro.MotoDB.WSAPI.Services
 
                     try
                     {
-                        // Entries are fetched only when no log row exists; the INPROGRESS row is
+                        // Only an invoice with no log row is fetched and returned; one that another
+                        // request has logged in between is left to it. The INPROGRESS row is
                         // written before the fetch, so a failed fetch is undone in the catch.
                         if (_log.GetDownloadStatusInfo(item.ID).Status == DownloadStatus.NONE)
                         {
                             _log.LockToDownload(item.ID, IP, ContractorId, DownloadStatus.INPROGRESS);
                             InvoiceEntryDto[] invoiceEntries = _repo.GetInvoiceEntries(item.ID);
                             iw.AddRange(invoiceEntries);
-                        }
 
-                        result.Add(iw);
-                        _log.LockToDownload(item.ID, IP, ContractorId, DownloadStatus.DONE);
+                            result.Add(iw);
+                            _log.LockToDownload(item.ID, IP, ContractorId, DownloadStatus.DONE);
+                        }
                     }
                     catch (Exception ex)
                     {

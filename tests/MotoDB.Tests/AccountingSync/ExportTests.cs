@@ -201,5 +201,29 @@ namespace MotoDB.Tests.AccountingSync
             Assert.Equal("W", Scalar<string>("select status_pob from dokument_mag_pobrane where dokmag_id = 913703"));
             Assert.Empty(new GoodsIssueWSAPIService().GetGoodsIssue(913001, "127.0.0.1"));
         }
+
+        [Fact]
+        public void WsApi_DocumentMarkedByAnotherRequestIsLeftToIt()
+        {
+            Base();
+            var d = new DateTime(2003, 3, 13);
+            SalesDoc(913720, "F", "FV 20/W", d); SalesDoc(913721, "F", "FV 21/W", d);
+            SalesDoc(913722, "K", "KOR 22/W", d); SalesDoc(913723, "K", "KOR 23/W", d);
+            Exec("update pozycja set status = 'K' where poz_id in (913722, 913723)");
+            // another request marks the other document of a pair in progress while this one downloads the first
+            Exec(@"create or replace function t913_zajety() returns trigger language plpgsql as $$ begin
+                       insert into dokument_sp_pobrane (doksp_id, status_pob) select new.doksp_id # 1, 'Z' where new.doksp_id between 913720 and 913723
+                           and not exists (select 1 from dokument_sp_pobrane where doksp_id = new.doksp_id # 1);
+                       return null; end $$;
+                   drop trigger if exists t913_zajety on dokument_sp_pobrane;
+                   create trigger t913_zajety after insert on dokument_sp_pobrane for each row execute function t913_zajety()");
+            try
+            {
+                Assert.Single(Assert.Single(new InvoiceWSAPIService().GetInvoice(913001, "127.0.0.1")).Entries);
+                Assert.Single(Assert.Single(new InvoiceCorrectionWSAPIService().GetInvoiceCorrection(913001, "127.0.0.1")).Entries);
+                Assert.Equal(2, Scalar<int>("select count(*) from dokument_sp_pobrane where doksp_id between 913720 and 913723 and status_pob = 'Z'"));
+            }
+            finally { Exec("drop trigger t913_zajety on dokument_sp_pobrane; drop function t913_zajety()"); }
+        }
     }
 }
