@@ -366,8 +366,8 @@ namespace SelroTro.MotoDB.Prints.Wz
                             wzPosition.Lp = lp;
                             wzPosition.PositionId = reader.GetInt(reader.GetOrdinal("poz_id"));
 
-                            string name = (!string.IsNullOrEmpty(reader.GetString(reader.GetOrdinal("ZMIENIONA_NAZWA"))))
-                                ? reader.GetString(reader.GetOrdinal("ZMIENIONA_NAZWA"))
+                            string name = (!string.IsNullOrEmpty(reader.GetValue(reader.GetOrdinal("ZMIENIONA_NAZWA")).ToString()))
+                                ? reader.GetValue(reader.GetOrdinal("ZMIENIONA_NAZWA")).ToString()
                                 : reader.GetString(reader.GetOrdinal("NAZWA"));
                             string index = reader.GetString(reader.GetOrdinal("indeks"));
                             string prefiks = reader.GetString(reader.GetOrdinal("prefiks"));
@@ -375,15 +375,15 @@ namespace SelroTro.MotoDB.Prints.Wz
                             wzPosition.Index = index;
                             wzPosition.Prefiks = prefiks;
                             wzPosition.PrefiksIndeks = prefiks + index;
-                            wzPosition.PKWiU = reader.GetString(reader.GetOrdinal("PKWIU"));
-                            wzPosition.NrStorage = reader.GetString(reader.GetOrdinal("LOKALIZACJA"));
+                            wzPosition.PKWiU = reader.GetValue(reader.GetOrdinal("PKWIU")).ToString();
+                            wzPosition.NrStorage = reader.GetValue(reader.GetOrdinal("LOKALIZACJA")).ToString();
                             wzPosition.Amount = reader.GetInt(reader.GetOrdinal("ILOSC"));
                             wzPosition.UnitMeasure = reader.GetString(reader.GetOrdinal("jm_oznaczenie"));
                             wzPosition.NZW = reader.GetString(reader.GetOrdinal("NIEZWRACALNY"));
-                            wzPosition.Delivery = reader.GetString(reader.GetOrdinal("dostawa"));
+                            wzPosition.Delivery = reader.GetValue(reader.GetOrdinal("dostawa")).ToString();
                             // Bit 0x40 of the position's znacznik sets the Expect flag to "T".
                             wzPosition.Expect = (reader.GetInt(reader.GetOrdinal("znacznik")) & 0x00000040) == 0x00000040 ? "T" : "";
-                            wzPosition.DutyTariff = reader.GetString(reader.GetOrdinal("taryfa_celna"));
+                            wzPosition.DutyTariff = reader.GetValue(reader.GetOrdinal("taryfa_celna")).ToString();
                             wzPosition.VatRate = reader.GetDecimal(reader.GetOrdinal("procent_vat"));
                             wzPosition.VatRateMark = reader.GetString(reader.GetOrdinal("StawkaVat"));
                             // The position is added to the list before its prices are filled in;
