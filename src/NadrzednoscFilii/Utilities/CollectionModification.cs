@@ -197,12 +197,14 @@ namespace SelroTro.MotoDB.NadrzednoscFilii.Utilities
 
         /// <summary>
         /// Merges response lines whose first field is the original index, so lines split across
-        /// branches come back as one line in their old slot. qty must cover every index and every
-        /// position of Z/D lines, or the writes go out of range.
+        /// branches come back as one line in their old slot. qty must cover every index, or the
+        /// writes go out of range. A Z/D line keeps its own position when no merged line takes that
+        /// slot; otherwise it follows the merged lines.
         /// </summary>
         public static List<string> FixResultPosition(List<string> response, int qty) 
         {
             string[] result = new string[qty];
+            List<Tuple<int, string>> comments = new List<Tuple<int, string>>();
                 
             for(int i = 0; i < response.Count; i++)
             {
@@ -212,7 +214,7 @@ namespace SelroTro.MotoDB.NadrzednoscFilii.Utilities
                 if(tmp[0] ==  "Z" || tmp[0] == "D")
                 {
                     // Wpisanie komentarza do przedmiotu
-                    result[i] = response[i];
+                    comments.Add(new Tuple<int, string>(i, response[i]));
                     continue;
                 }
                 int idx = int.Parse(tmp[0]);
@@ -233,7 +235,14 @@ namespace SelroTro.MotoDB.NadrzednoscFilii.Utilities
                 result[idx] = $"{tmp[1]}|{tmp[2]}|{tmp[3]}|{ilosc_zdawcza}|{dostepnosc}|{tmp[6]}|{tmp[7]}";
             }
 
-            return result.ToList();
+            List<string> rest = new List<string>();
+            foreach (Tuple<int, string> comment in comments)
+            {
+                if (comment.Item1 < qty && result[comment.Item1] == null) result[comment.Item1] = comment.Item2;
+                else rest.Add(comment.Item2);
+            }
+
+            return result.Concat(rest).ToList();
         }
 
         /// <summary>

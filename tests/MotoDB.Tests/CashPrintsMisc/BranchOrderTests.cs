@@ -93,6 +93,14 @@ namespace MotoDB.Tests.CashPrintsMisc
         }
 
         [Fact]
+        public void MergedReplyKeepsZdLinesApartFromTheOrdersLines()
+        {
+            var reply = new List<string> { "0|50|50|0|5|0|0|1", "Z|5.0000|0|50.00|50.00|23", "0|50|50|0|2|0|0|1", "1|20|20|0|1|0|0|1" };
+            Assert.Equal(new[] { "50|50|0|7|0|0|1", "20|20|0|1|0|0|1", "Z|5.0000|0|50.00|50.00|23" }, CollectionModification.FixResultPosition(reply, 2));
+            Assert.Equal(new[] { "Z|5", "Z|4", "Z|5" }, CollectionModification.FixResultPosition(new List<string> { "Z|5", "Z|4", "Z|5" }, 2));
+        }
+
+        [Fact]
         public void ParentBranchStockIsCountedPerArticle()
         {
             Seed();
