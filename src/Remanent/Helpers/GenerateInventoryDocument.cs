@@ -85,7 +85,10 @@ namespace SelroTro.MotoDB.Remanent.Helpers
                 // Each scanned article costs one lookup, so a location with many articles makes
                 // many calls.
                 var regeneratedId = SVArtykul.ZwrocArtykulRegenerowanyId(articleId);
-                result.Add(articleId, item.Value);
+                decimal resultQty;
+                // An article already added as the regenerated entry of an earlier article keeps
+                // that quantity and gets its own scanned quantity on top.
+                result[articleId] = (result.TryGetValue(articleId, out resultQty) ? resultQty : 0m) + item.Value;
                 if (regeneratedId.HasValue)
                 {
                     decimal snapshotQty;
@@ -95,10 +98,9 @@ namespace SelroTro.MotoDB.Remanent.Helpers
                     var surplus = item.Value - (snapshotItems.TryGetValue(articleId, out snapshotQty) ? snapshotQty : 0m);
                     if (surplus > 0)
                     {
-                        // Dictionary.Add throws ArgumentException if the regenerated id is already
-                        // a key, either because it was scanned itself or because it was added for
-                        // an earlier article.
-                        result.Add(regeneratedId.Value, surplus);
+                        // If the regenerated id is already a key, because it was scanned itself or
+                        // added for an earlier article, the surplus is added to its quantity.
+                        result[regeneratedId.Value] = (result.TryGetValue(regeneratedId.Value, out resultQty) ? resultQty : 0m) + surplus;
                     }
                 }
             }

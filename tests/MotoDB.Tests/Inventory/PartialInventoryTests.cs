@@ -105,6 +105,17 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void ScannedRegeneratedCounterpart_TakesTheCoreOfTheSurplusToo()
+        {
+            var s = Started();
+            Db.Exec("update artykul set regeneracja_id = 94012 where art_id = 94011");
+            s.AddPositionToLocalisationPartialInventory(94011, 94011, 6, 94011);   // one over, so one core more
+            s.AddPositionToLocalisationPartialInventory(94011, 94012, 2, 94011);   // as listed
+            Assert.True(s.GeneratePartialRemanentDocument(94011, 94011));
+            Assert.Equal("94011:1,94012:1", Db.Scalar<string>("select string_agg(p.art_id || ':' || round(p.ilosc), ',' order by p.art_id) from pozycja p join dokument_sp d on d.doksp_id = p.doksp_id where d.filia_id = 942 and d.rodzaj = 'N'"));
+        }
+
+        [Fact]
         public void NothingCounted_GeneratesNoDocument()
         {
             var s = Started();
