@@ -187,6 +187,19 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void ClosingAPlusWithTwoLinesOfOneArticle_PlacesBothInTheLocation()
+        {
+            var s = Started();
+            Counted(s);
+            s.FinishLocalInventory(94011, 94011, true);
+            int plus = Db.Scalar<int>("select dokument_id from remanent_cz_dokumenty_powiazanie where lokalizacja_id = 94011 and rodzaj_dokumentu = 'P'");
+            Db.Exec("insert into pozycja (doksp_id, art_id, ilosc, status, nr_magazynu_poz) select doksp_id, art_id, ilosc, status, nr_magazynu_poz from pozycja where doksp_id = :plus", new { plus });
+            string numer = Db.Scalar<string>("select numer from dokument_sp where doksp_id = :plus", new { plus });
+            s.ClosePartialInventory(new ClosePartialInventoryDTO { DocumentType = GenerateDocumentType.Pz, DocumentId = plus, DocumentName = numer, BranchId = 942, SummaryOption = 1, Station = "ST", UserId = 94011 });
+            Assert.Equal("94012:4,94013:4", Db.Scalar<string>("select string_agg(art_id || ':' || round(stan_calkowity), ',' order by art_id) from mag_lokalizacja where lokalizacja_id = 94011 and art_id in (94012, 94013)"));
+        }
+
+        [Fact]
         public void ClosingAPlusOfOnlyUnlistedArticles_PlacesThemInTheLocation()
         {
             var s = Started();

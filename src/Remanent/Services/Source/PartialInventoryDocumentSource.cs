@@ -146,9 +146,10 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
             var articles = GetNumberOfArticlesDictionary(documentId);
             var positions = GetLocalisationWarehouseData_dokument_sp(documentId);
 
-            // Missing articles are inserted when the count of positions differs from the number of
-            // distinct articles, also when no article of the document is in the location yet.
-            if (positions.Count() != articles.Count)
+            // Missing articles are inserted when the count of distinct articles of the positions
+            // differs from the number of distinct articles, also when no article of the document
+            // is in the location yet.
+            if (positions.Select(p => p.ArticleId).Distinct().Count() != articles.Count)
             {
                 // Articles on the document that have no returned position.
                 var notInLocalisation = articles.Where(w => !positions.Any(a => a.ArticleId == w.Key)); //select not in, in cs
@@ -211,15 +212,16 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
         /// <returns></returns>
         private Dictionary<int, decimal> GetNumberOfArticlesDictionary(int documentId)
         {
-            // ToDictionary throws when an article appears on more than one position of the
-            // document.
+            // An article on more than one position of the document gets the sum of their
+            // quantities.
             const string query = @"SELECT art_id as Key, ilosc as Value FROM pozycja WHERE doksp_id = :docId;";
 
             using (var conn = new SVDBManager().GetConnectionPostG())
             {
                 return conn
                     .Query<KeyValuePair<int, decimal>>(query, new { docId = documentId })
-                    .ToDictionary(k => k.Key, v => v.Value);
+                    .GroupBy(k => k.Key)
+                    .ToDictionary(k => k.Key, v => v.Sum(s => s.Value));
             }
         }
 
