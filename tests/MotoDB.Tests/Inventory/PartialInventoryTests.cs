@@ -247,6 +247,8 @@ namespace MotoDB.Tests.Inventory
             s.AddPositionToLocalisationPartialInventory(94011, 94014, 1, 94011);
             Assert.False(s.GeneratePartialRemanentDocument(94011, 94011));
             Assert.Equal(0, Db.Scalar<int>("select count(*) from dokument_sp where filia_id = 942") + Db.Scalar<int>("select count(*) from dokument_mag where filia_id = 942"));
+            // no link to a rolled-back document is kept for the location
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from remanent_cz_dokumenty_powiazanie where lokalizacja_id = 94011"));
             Assert.Equal(0m, Db.Scalar<decimal>("select stan_rezerwacji from magazyn where art_id = 94011"));
         }
     }

@@ -59,6 +59,8 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
                     catch (Exception ex)
                     {
                         transaction.Rollback();
+                        // The rolled-back documents are not kept in the list, so no link is saved for them.
+                        rem.GeneratedDoc.Clear();
                         new SVLog().ZapiszBlad(nameof(this.GeneratePartialRemanentDocument), "Metoda generująca dokument remanentowy,", ex);
                     }
                 }
