@@ -105,6 +105,17 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void ScannedRegeneratedCounterpart_TakesTheCoreOfTheSurplusToo()
+        {
+            var s = Started();
+            Db.Exec("update artykul set regeneracja_id = 94012 where art_id = 94011");
+            s.AddPositionToLocalisationPartialInventory(94011, 94011, 6, 94011);   // one over, so one core more
+            s.AddPositionToLocalisationPartialInventory(94011, 94012, 2, 94011);   // as listed
+            Assert.True(s.GeneratePartialRemanentDocument(94011, 94011));
+            Assert.Equal("94011:1,94012:1", Db.Scalar<string>("select string_agg(p.art_id || ':' || round(p.ilosc), ',' order by p.art_id) from pozycja p join dokument_sp d on d.doksp_id = p.doksp_id where d.filia_id = 942 and d.rodzaj = 'N'"));
+        }
+
+        [Fact]
         public void NothingCounted_GeneratesNoDocument()
         {
             var s = Started();
@@ -176,6 +187,19 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void ClosingAPlusWithTwoLinesOfOneArticle_PlacesBothInTheLocation()
+        {
+            var s = Started();
+            Counted(s);
+            s.FinishLocalInventory(94011, 94011, true);
+            int plus = Db.Scalar<int>("select dokument_id from remanent_cz_dokumenty_powiazanie where lokalizacja_id = 94011 and rodzaj_dokumentu = 'P'");
+            Db.Exec("insert into pozycja (doksp_id, art_id, ilosc, status, nr_magazynu_poz) select doksp_id, art_id, ilosc, status, nr_magazynu_poz from pozycja where doksp_id = :plus", new { plus });
+            string numer = Db.Scalar<string>("select numer from dokument_sp where doksp_id = :plus", new { plus });
+            s.ClosePartialInventory(new ClosePartialInventoryDTO { DocumentType = GenerateDocumentType.Pz, DocumentId = plus, DocumentName = numer, BranchId = 942, SummaryOption = 1, Station = "ST", UserId = 94011 });
+            Assert.Equal("94012:4,94013:4", Db.Scalar<string>("select string_agg(art_id || ':' || round(stan_calkowity), ',' order by art_id) from mag_lokalizacja where lokalizacja_id = 94011 and art_id in (94012, 94013)"));
+        }
+
+        [Fact]
         public void ClosingAPlusOfOnlyUnlistedArticles_PlacesThemInTheLocation()
         {
             var s = Started();
@@ -223,6 +247,8 @@ namespace MotoDB.Tests.Inventory
             s.AddPositionToLocalisationPartialInventory(94011, 94014, 1, 94011);
             Assert.False(s.GeneratePartialRemanentDocument(94011, 94011));
             Assert.Equal(0, Db.Scalar<int>("select count(*) from dokument_sp where filia_id = 942") + Db.Scalar<int>("select count(*) from dokument_mag where filia_id = 942"));
+            // no link to a rolled-back document is kept for the location
+            Assert.Equal(0, Db.Scalar<int>("select count(*) from remanent_cz_dokumenty_powiazanie where lokalizacja_id = 94011"));
             Assert.Equal(0m, Db.Scalar<decimal>("select stan_rezerwacji from magazyn where art_id = 94011"));
         }
     }
