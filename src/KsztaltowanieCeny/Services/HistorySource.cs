@@ -441,12 +441,12 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
         }
 
         /// <summary>
-        /// Numbers come from the next id of the history table. On an empty table MAX gives NULL, so
-        /// 1 is used.
+        /// Numbers come from the id sequence of the history table, so each call gets its own
+        /// number, even when two batches are saved at the same time.
         /// </summary>
         private string GenerateNumber(DocumentType docType, decimal? priceModifier = null)
         {
-            var Query = @"SELECT MAX(id) + 1 FROM ksztaltowanie_ceny_historia";
+            var Query = @"SELECT nextval('ksztaltowanie_ceny_historia_id_seq')::int";
 
             try
             {

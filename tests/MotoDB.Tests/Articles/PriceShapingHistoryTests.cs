@@ -72,6 +72,25 @@ namespace MotoDB.Tests.Articles
         }
 
         [Fact]
+        public void TwoBatchesSavedAtTheSameTimeGetDifferentChangeIds()
+        {
+            Setup();
+            System.Threading.Tasks.Task[] saves;
+            using (var c = SelroTro.MotoDB.SVDBManager.OpenConnection())
+            using (var t = c.BeginTransaction())
+            {
+                // Holds both inserts back until each save has taken its number.
+                Dapper.SqlMapper.Execute(c, "lock table ksztaltowanie_ceny_historia in exclusive mode", transaction: t);
+                saves = new[] { "H1", "H2" }.Select(i => System.Threading.Tasks.Task.Run(() => new HistorySource().CreateNew(new[] {
+                    new HistoriaDTO { date_time = DateTime.Now, prefix = "T96", index = i, new_value = 40m, user_id = User } }))).ToArray();
+                for (int n = 0; n < 200 && Db.Scalar<long>("select count(*) from pg_stat_activity where datname = current_database() and wait_event_type = 'Lock'") < 2; n++)
+                    System.Threading.Thread.Sleep(50);
+            }
+            System.Threading.Tasks.Task.WaitAll(saves);
+            Assert.Equal(2, Db.Scalar<long>("select count(distinct change_id) from (select change_id from ksztaltowanie_ceny_historia where user_id = :u and new_value = 40 order by id desc limit 2) x", new { u = User }));
+        }
+
+        [Fact]
         public void ArticleTreePositionsAreAssignedEditedAndRemoved()
         {
             Db.Article(96201, "T96", "G1");
