@@ -274,10 +274,11 @@ namespace SelroTro.MotoDB {
 
 		public DataTable ZwrocTabelePrefiks() {
 			DataSet ExtDataSet = new DataSet();
-			Devart.Data.PostgreSql.PgSqlConnection db = GetConnectionPostG();
-			Devart.Data.PostgreSql.PgSqlDataAdapter da;
-			da = new Devart.Data.PostgreSql.PgSqlDataAdapter("select * from s_prefiks order by prefiks", db);
-			da.Fill(ExtDataSet);
+			using (Devart.Data.PostgreSql.PgSqlConnection db = GetConnectionPostG()) {
+				Devart.Data.PostgreSql.PgSqlDataAdapter da;
+				da = new Devart.Data.PostgreSql.PgSqlDataAdapter("select * from s_prefiks order by prefiks", db);
+				da.Fill(ExtDataSet);
+			}
 			return ExtDataSet.Tables[0];
 		}
 
@@ -391,10 +392,11 @@ namespace SelroTro.MotoDB {
 
 		public DataTable ZwrocTabeleRotacja() {
 			DataSet ExtDataSet = new DataSet();
-			Devart.Data.PostgreSql.PgSqlConnection db = GetConnectionPostG();
-			Devart.Data.PostgreSql.PgSqlDataAdapter da;
-			da = new Devart.Data.PostgreSql.PgSqlDataAdapter("select * from rotacja order by nazwa_rotacji", db);
-			da.Fill(ExtDataSet);
+			using (Devart.Data.PostgreSql.PgSqlConnection db = GetConnectionPostG()) {
+				Devart.Data.PostgreSql.PgSqlDataAdapter da;
+				da = new Devart.Data.PostgreSql.PgSqlDataAdapter("select * from rotacja order by nazwa_rotacji", db);
+				da.Fill(ExtDataSet);
+			}
 			return ExtDataSet.Tables[0];
 		}
 

@@ -85,6 +85,20 @@ namespace MotoDB.Tests.Articles
             Assert.Equal(7m, Db.Scalar<decimal>("select wartosc_domyslna from rotacja where rot_id = :rot", new { rot }));
             Assert.True(sv.UsunRotacje(rot));
         }
+
+        [Fact]
+        public void LoadingThePrefixAndRotationTablesReleasesTheirConnections()
+        {
+            var sv = new SVArtykul();
+            foreach (var q in new[] { "select * from s_prefiks order by prefiks", "select * from rotacja order by nazwa_rotacji" })
+            {
+                const string open = "select count(*) from pg_stat_activity where datname = current_database() and pid <> pg_backend_pid() and query = :q";
+                Npgsql.NpgsqlConnection.ClearAllPools(); // so that returned connections are reused, not rotated
+                long before = Db.Scalar<long>(open, new { q });
+                for (int i = 0; i < 5; i++) (q.Contains("s_prefiks") ? sv.ZwrocTabelePrefiks() : sv.ZwrocTabeleRotacja()).Dispose();
+                Assert.True(Db.Scalar<long>(open, new { q }) - before < 2, q);
+            }
+        }
         [Fact]
         public void ExtraNumbersSubstitutesAndSupplierSymbolsAreKept()
         {
