@@ -509,7 +509,7 @@ namespace SelroTro.MotoDB
                                 // rate.
                                 decimal poz_dok_plus2 = decimal.Parse(pole[2], nfi) * kurs;
 
-                                if (decimal.Parse(pole[6].ToString()) != 0)
+                                if (decimal.Parse(pole[6].ToString(), nfi) != 0)
                                 {
                                     lista_spiec.Add(new int[] { poz_id, int.Parse(pole[1]) }, new decimal[] { decimal.Parse(pole[6], nfi), poz_dok_plus2 });
                                 }

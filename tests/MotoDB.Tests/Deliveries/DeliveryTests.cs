@@ -169,6 +169,21 @@ namespace MotoDB.Tests.Deliveries
         }
     
         [Fact]
+        public void NewDeliveryReadsADotQuantityUnderACommaCulture()
+        {
+            Branch(); Article(98501);
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("pl-PL");
+            try
+            {
+                int id = NewPzD(out _, Line(98501, 2.5m, 10m));
+                Assert.True(id > 0, Err("UtworzNowePzD"));
+                Assert.Equal("2.5", Scalar<string>("select trim_scale(ilosc)::text from pozycja where doksp_id = :id", new { id }));
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+    
+        [Fact]
         public void RegenerationPairIsAddedLinkedAndDeletedTogether()
         {
             Branch(); Article(98501); Article(98502);
