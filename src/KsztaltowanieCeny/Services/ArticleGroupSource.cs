@@ -134,21 +134,23 @@ namespace SelroTro.MotoDB.KsztaltowanieCeny.Services
         /// <param name="p">obiekt wymagany do stworzeia nowej pozycji</param>
         public void CreateNew(GrupaArtykulDTO p)
         {
-            // Old assignments for the article are deleted first, so after a successful insert each
-            // article keeps only the new row.
-            RemovePositions(new[] { p.ArticleID });
-
             var sql = "INSERT INTO grupa_artykul (data, article_id) VALUES (:json, :artid)";
 
             try
             {
                 using (var conn = new SVDBManager().GetConnectionPostG())
+                using (var tr = conn.BeginTransaction())
                 {
+                    // Old assignments for the article are deleted first, in the same transaction,
+                    // so after a successful insert each article keeps only the new row, and after
+                    // a failed one it keeps its old rows.
+                    conn.Execute("DELETE FROM grupa_artykul where article_id = :artid", new { artid = p.ArticleID }, tr);
                     conn.Execute(sql, new
                     {
                         json = Converters.ConverToJson(p),
                         artid = p.ArticleID
-                    });
+                    }, tr);
+                    tr.Commit();
                 }
             }
             catch (Exception err)
