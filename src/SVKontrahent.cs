@@ -2190,7 +2190,7 @@ namespace SelroTro.MotoDB
                         lista.Add("kontr_id=" + kontr_id_new.ToString() + "|"  + kontr_id_old.ToString());
                     }
 
-                    if (cena_old != cena_jedn)
+                    if (przelicz_cene && cena_old != cena_jedn)
                     {
                         lista.Add("cena=" + cena_jedn.ToString() + "|" + cena_old.ToString());
                     }

@@ -179,8 +179,13 @@ namespace MotoDB.Tests.Contractors
             int from = Db.Scalar<int>("insert into dokument_mag (kontr_id, rodzaj, status, filia_id, nr_magazynu) values (91014, 'O', 'Z', 91014, 1) returning dokmag_id");
             int to = Db.Scalar<int>("insert into dokument_mag (kontr_id, rodzaj, status, filia_id, nr_magazynu) values (91015, 'O', 'Z', 91014, 1) returning dokmag_id");
             int poz = Db.Scalar<int>("insert into pozycja (dokmag_id, art_id, ilosc, cena) values (:from, 7, 1, 12) returning poz_id", new { from });
+            Db.Exec("insert into h_tabele(nr_tabeli, nazwa, h_nazwa) select 91014, 'POZYCJA', 'h_zmiany' where not exists (select 1 from h_tabele where nazwa = 'POZYCJA')");
             Assert.Equal(0m, new SVKontrahent().ZmienKontrahentaOczek(poz, 91015, 1, 1, false));
             Assert.Equal("12.00", Db.Scalar<string>("select cena::numeric(12,2)::text from pozycja where poz_id = :poz and dokmag_id = :to", new { poz, to }));
+            // the price was not recalculated, so the history (written on a thread of its own) has the contractor change and no price change
+            string zmiany = null;
+            for (int i = 0; i < 50 && zmiany == null; i++, System.Threading.Thread.Sleep(100)) zmiany = Db.Scalar<string>("select string_agg(z.nazwa_pola, ',') from historia h join h_tabele t on t.nr_tabeli = h.nr_tabeli and t.nazwa = 'POZYCJA' join h_zmiany z on z.hist_id = h.hist_id where h.klucz = :poz", new { poz });
+            Assert.Equal("kontr_id", zmiany);
             Db.Exec("delete from pozycja where poz_id = :poz; delete from dokument_mag where kontr_id in (91014, 91015)", new { poz });
         }
     }
