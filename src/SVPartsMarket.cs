@@ -442,8 +442,8 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
                     kontrahent = svKontrahent.UtworzObjKontrahent(reader, polaczenie);
                     reader.Close();
                     // The customer is locked for editing while invoicing. The lock is taken on its own
-                    // connection, so a rollback does not undo it; a lock taken here is released on
-                    // failure as well.
+                    // connection, so a rollback does not undo it; only a lock taken here is released,
+                    // on success and on failure.
                     zablokowany = svSprzedaz.ZablokujKontrahentaDoEdycji(kontr_id, uzyt_id) == "";
 
                     int doksp_id = 0;
@@ -596,7 +596,10 @@ select p.poz_id, a.prefiks, a.indeks, a.nazwa, ms.ilosc, d.numer, d.data_wystawi
                         }
                     }
 
-                    svSprzedaz.ZwolnijKontrahentaDoEdycji(kontr_id);
+                    if (zablokowany)
+                    {
+                        svSprzedaz.ZwolnijKontrahentaDoEdycji(kontr_id);
+                    }
                     transaction.Commit();
                     return true;
                 }

@@ -120,9 +120,12 @@ namespace MotoDB.Tests.OnlineKsef
             using (var shop = new Stubs.ShopApi.ShopApiStandIn(System.Configuration.ConfigurationManager.AppSettings["xpAdresSerwera"], "sklep97", "haslo97"))
             {
                 shop.Orders["g97701"] = "Nowe";
+                // another user has the customer open for editing; invoicing leaves that lock to them
+                Db.Exec("delete from uzytkownik where uzyt_id = 97708; insert into uzytkownik(uzyt_id, nazwisko_imie) values (97708, 'Edytor 97'); update kontrahent set edycja_id = 97708 where kontr_id = 97700");
                 Assert.True(new SVPartsMarket().ZafakturujZeskanowaneMuPa(97700, 7, 1, 1));
                 Assert.Equal("Przygotowane", shop.Orders["g97701"]);
             }
+            Assert.Equal(97708, Db.Scalar<int?>("select edycja_id from kontrahent where kontr_id = 97700"));
             int doksp = Db.Scalar<int>("select doksp_id from pozycja where poz_id = 97701");
             Assert.Equal("F|97700", Db.Scalar<string>("select rodzaj || '|' || kontr_id from dokument_sp where doksp_id = @doksp", new { doksp }));
         }
