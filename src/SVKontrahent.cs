@@ -3888,7 +3888,7 @@ namespace SelroTro.MotoDB
 
         public List<string> GetContractorsToExport(DateTime dayDate)
         {
-            string sql = @"SELECT fiks FROM kontrahent WHERE DATE(data_zalozenia) BETWEEN :dayDate AND :dayDateEnd";
+            string sql = @"SELECT fiks FROM kontrahent WHERE DATE(data_zalozenia) >= :dayDate AND DATE(data_zalozenia) < :dayDateEnd";
 
             using (var connection = GetConnectionPostG())
             {

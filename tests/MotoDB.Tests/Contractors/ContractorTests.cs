@@ -171,6 +171,16 @@ namespace MotoDB.Tests.Contractors
         }
 
         [Fact]
+        public void DailyExportListsOnlyTheContractorsCreatedThatDay()
+        {
+            Db.Contractor(91016, "T91016", "data_zalozenia = '2011-03-04 23:30'");
+            Db.Contractor(91017, "T91017", "data_zalozenia = '2011-03-05 08:00'");
+            var fiks = new SVKontrahent().GetContractorsToExport(new DateTime(2011, 3, 4));
+            Assert.Contains("F91016", fiks);
+            Assert.DoesNotContain("F91017", fiks);
+        }
+
+        [Fact]
         public void WaitingLineMovesToTheWaitingDocumentOfAnotherContractor()
         {
             Db.Contractor(91014, "T91014");
