@@ -190,8 +190,8 @@ namespace SelroTro.MotoDB
                         // pipe-delimited line.
                         string prefiks = dr.GetValue(dr.GetOrdinal("PREFIKS")).ToString().Replace('|', ' ');
                         // The retail price of the article is converted into the requested
-                        // currency, and its PLN value is exported.
-                        decimal cena = RetailPrice.From(new ArticleExchangeParams(nr_waluty, podstawowa_cena_zbytu, prefiks), exchangeRates, waluta).ValueInPLN;
+                        // currency, and that value is exported.
+                        decimal cena = RetailPrice.From(new ArticleExchangeParams(nr_waluty, podstawowa_cena_zbytu, prefiks), exchangeRates, waluta).Value;
 
                         // Line format: article id|price|stock|NR_CYVEDOR. Numbers use the current
                         // culture's decimal separator.

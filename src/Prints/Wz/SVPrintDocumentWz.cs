@@ -201,26 +201,26 @@ namespace SelroTro.MotoDB.Prints.Wz
                         if (reader.Read())
                         {
                             // The contractor, user and warehouse-release data come from outer
-                            // joins, so typed reads of those columns rely on the joined rows being
-                            // present.
-                            int kontrId = reader.GetInt(reader.GetOrdinal("kontr_id"));
+                            // joins and may be null, as may the document's own optional columns;
+                            // those are read untyped, so a missing value prints as empty (id 0).
+                            int kontrId = reader.IsDBNull(reader.GetOrdinal("kontr_id")) ? 0 : reader.GetInt(reader.GetOrdinal("kontr_id"));
                             DateTime issueDate = reader.GetDateTime(reader.GetOrdinal("data_wprowadzenia"));
                             DateTime issueDocumentDate = reader.GetDateTime(reader.GetOrdinal("DATA_WYSTAWIENIA"));
                             string numer = reader.GetString(reader.GetOrdinal("numer"));
-                            var nrAkcz = reader.GetString(reader.GetOrdinal("nr_fakt_dostawcy"));
+                            var nrAkcz = reader.GetValue(reader.GetOrdinal("nr_fakt_dostawcy")).ToString();
                             var nrMagazynu = reader.GetString(reader.GetOrdinal("nr_magazynu"));
-                            string nazwaKont = reader.GetString(reader.GetOrdinal("nazwa"));
-                            string kodKont = reader.GetString(reader.GetOrdinal("kod"));
-                            string miejscowoscKont = reader.GetString(reader.GetOrdinal("miejscowosc"));
-                            string ulica_nr = reader.GetString(reader.GetOrdinal("ulica_nr"));
-                            string nip = reader.GetString(reader.GetOrdinal("nip"));
-                            string nrFiks = reader.GetString(reader.GetOrdinal("fiks"));
-                            string nazwaUzytkownia = reader.GetString(reader.GetOrdinal("NAZWISKO_IMIE"));
-                            string kontraSkrot = reader.GetString(reader.GetOrdinal("skrot"));
-                            string trasa = reader.GetString(reader.GetOrdinal("trasa_kod"));
-                            string kodSP = reader.GetString(reader.GetOrdinal("kod_sp"));
-                            string kodMagaz = reader.GetString(reader.GetOrdinal("kod_mag"));
-                            var numerDokumentuPow = reader.GetString(reader.GetOrdinal("NR_DOK_POWIAZANEGO"));
+                            string nazwaKont = reader.GetValue(reader.GetOrdinal("nazwa")).ToString();
+                            string kodKont = reader.GetValue(reader.GetOrdinal("kod")).ToString();
+                            string miejscowoscKont = reader.GetValue(reader.GetOrdinal("miejscowosc")).ToString();
+                            string ulica_nr = reader.GetValue(reader.GetOrdinal("ulica_nr")).ToString();
+                            string nip = reader.GetValue(reader.GetOrdinal("nip")).ToString();
+                            string nrFiks = reader.GetValue(reader.GetOrdinal("fiks")).ToString();
+                            string nazwaUzytkownia = reader.GetValue(reader.GetOrdinal("NAZWISKO_IMIE")).ToString();
+                            string kontraSkrot = reader.GetValue(reader.GetOrdinal("skrot")).ToString();
+                            string trasa = reader.GetValue(reader.GetOrdinal("trasa_kod")).ToString();
+                            string kodSP = reader.GetValue(reader.GetOrdinal("kod_sp")).ToString();
+                            string kodMagaz = reader.GetValue(reader.GetOrdinal("kod_mag")).ToString();
+                            var numerDokumentuPow = reader.GetValue(reader.GetOrdinal("NR_DOK_POWIAZANEGO")).ToString();
                             // Price conversion mode "G" counts as non-invoice pricing; it is
                             // negated when passed to the position calculation.
                             bool isOdRonta = reader.GetValue(reader.GetOrdinal("sposob_przelicz")).ToString() == "G" ? true : false;
@@ -237,14 +237,14 @@ namespace SelroTro.MotoDB.Prints.Wz
                                 comment += Environment.NewLine + "Odbiór Osobisty";
                             }
                             decimal kurs = reader.GetDecimal(reader.GetOrdinal("kurs"));
-                            bool inanoterRecipientAdress = reader.GetString(reader.GetOrdinal("ADRES_DOSTAWY_NA_WZ")) == "T";
+                            bool inanoterRecipientAdress = reader.GetValue(reader.GetOrdinal("ADRES_DOSTAWY_NA_WZ")).ToString() == "T";
                             object reciepientCity = reader.GetValue(reader.GetOrdinal("D_MIEJSCOWOSC"));
                             object reciepientCode = reader.GetValue(reader.GetOrdinal("D_KOD"));
                             object reciepientCityCity = reader.GetValue(reader.GetOrdinal("D_MIEJSCOWOSC"));
                             object reciepientStreetNr = reader.GetValue(reader.GetOrdinal("D_ULICA_NR"));
 
                             string statusWydrukowania = reader.GetString(reader.GetOrdinal("stan_wydrukowania"));
-                            string rodzajWydrukuWz = reader.GetString(reader.GetOrdinal("rodzaj_wydruku_wz"));
+                            string rodzajWydrukuWz = reader.GetValue(reader.GetOrdinal("rodzaj_wydruku_wz")).ToString();
                             
 
                             string barCode = string.Empty;

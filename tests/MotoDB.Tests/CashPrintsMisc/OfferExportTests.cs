@@ -34,6 +34,9 @@ namespace MotoDB.Tests.CashPrintsMisc
             Assert.Equal(new[] { "99971|40.00|7.0000|CY1" }, sv.DajOferteCenyStan("QOF", new[] { "CPO", "CPN" }, Id, true, false));
             Assert.Equal(2, sv.DajOferteCenyStan("qof", new[] { "CPO", "CPN" }, Id, false, false).Length);
             Assert.Null(sv.DajOferteCenyStan("Q-F", new string[0], Id, false, false));
+            // With an export rate of 4 for the requested currency, 40.00 PLN is offered as 10.00.
+            var exported = new SVGenerowanieOferty(new Dictionary<decimal, decimal> { { Id + 1, 4m } }, new Dictionary<decimal, decimal> { { Id, 4m } }, new Dictionary<string, decimal>());
+            Assert.Equal(new[] { "99971|10.00|7.0000|CY1" }, exported.DajOferteCenyStan("QOF", new[] { "CPO" }, Id, true, false));
             var stany = sv.ZwrocStanyNaFiliach(new[] { "CPO" }, false, false);
             Assert.Contains("|C71", stany[0]);
             Assert.EndsWith("|7.0000", stany.Single(l => l.StartsWith("99971|")));

@@ -73,6 +73,11 @@ namespace MotoDB.Tests.CashPrintsMisc
             Assert.Equal("22.14,12.30,34.44", string.Join(",", wz.Positions.Select(p => p.BruttoValue)));
             Assert.Equal("34.44 CPX", wz.TotalAmount);
             Assert.Null(new SVPrintDocumentWz().GetDocumentData(Id + 5));
+
+            // A WZ with no contractor, user, warehouse release row or supplier invoice number still prints.
+            Db.Exec("update dokument_mag set kontr_id=null,uzyt_id=null,nr_fakt_dostawcy=null,nr_dok_powiazanego=null,trasa_odbior=null where dokmag_id=@id; delete from magazyn_wydanie where dokmag_id=@id", new { id = Id });
+            wz = new SVPrintDocumentWz().GetDocumentData(Id);
+            Assert.Equal("WZ CPM|||0|", $"{wz.Numer}|{wz.BarCode}|{wz.Route}|{wz.Receiver.Id}|{wz.Receiver.Name}");
         }
 
         [Fact]
