@@ -567,7 +567,8 @@ namespace SelroTro.MotoDB
             using (PgSqlConnection conn = GetConnectionPostG())
             {
                 decimal[] tst;
-                return ZaladujSnapshotRyn("", "", rs_id, 1, 0, 0, false, 0, "", DateTime.MinValue, false, true, "", out tst, true, conn)[0];
+                String[] wiersz = ZaladujSnapshotRyn("", "", rs_id, 1, 0, 0, false, 0, "", DateTime.MinValue, false, true, "", out tst, true, conn);
+                return wiersz.Length > 0 ? wiersz[0] : "";
             }
         }
 

@@ -60,6 +60,15 @@ namespace MotoDB.Tests.Inventory
         }
 
         [Fact]
+        public void Scans_AreListedForTheRequestedLocationsOnly()
+        {
+            Prepare();
+            Db.Exec("insert into remanent_cz_skan (art_id, lokalizacja_id, uzyt_id, ilosc) values (94001, 94001, 94001, 3), (94002, 94002, 94002, 1)");
+            var scans = new PartialInventoryScanHandler().GetPositions(new() { new SelroTro.Ogolne.Models.Inventory.InventoryPartial { LocalisationId = 94001 } });
+            Assert.Equal("P-01:94001:3", string.Join(",", scans.Select(x => x.Name + ":" + x.ArticleId + ":" + x.Quantity.ToString("0"))));
+        }
+
+        [Fact]
         public void Grid_ListsAnArticleStoredInTwoLocationsOnce()
         {
             Prepare();

@@ -179,6 +179,8 @@ namespace MotoDB.Tests.Inventory
             r.AktualizujArtykulRemanentRyn(94021, 943, 8, "", 94021, false);
             Assert.Empty(r.PrzygotujDaneDoMigawkiRyn(943, Filtr, true, 94021, 943, 0, false, false, false, false, out _));
             Assert.Equal("1:N,2:T", Db.Scalar<string>("select string_agg(mig_id || ':' || ostatni, ',' order by mig_id) from remanent_snapshot where art_id = 94021"));
+            // the first count's row is no longer in the snapshot
+            Assert.Equal("", r.OdswiezArtykulZMigawkiRyn(Db.Scalar<int>("select rs_id from remanent_snapshot where art_id = 94021 and ostatni = 'N'")));
             // the reservation of the first count's shortage is given back
             Assert.Equal(0m, Db.Scalar<decimal>("select stan_rezerwacji from magazyn where art_id = 94021"));
             Assert.Equal("94021", Assert.Single(r.ZaladujSnapshotTylkoRozniceRyn("1=1", 943, "", DateTime.MinValue)).Split('|')[0]);

@@ -80,11 +80,12 @@ namespace SelroTro.MotoDB.Remanent.Services.Source
                         FROM remanent_cz_skan as scan, artykul a, s_lokalizacja l, uzytkownik u
                         where scan.art_id = a.art_id
                         and u.uzyt_id = scan.uzyt_id
-                        and scan.lokalizacja_id = l.lokalizacja_id";
+                        and scan.lokalizacja_id = l.lokalizacja_id
+                        and scan.lokalizacja_id IN :localisationID";
 
             using (_conn = this.SetConnectionString())
             {
-                return _conn.Query<InventoryPartialScan>(sql).ToList();
+                return _conn.Query<InventoryPartialScan>(sql, new { localisationID = invetoryPartial.Select(p => p.LocalisationId) }).ToList();
             }
         }
 
