@@ -23,14 +23,14 @@ namespace SelroTro.MotoDB
 			{
 				// Three sets of not fully scanned goods items ('T') still open ('O') on this issue
 				// document: ones with no sales document, ones whose sales document has status 'Z',
-				// and ones whose sales document is of kind 'M'. union all keeps duplicates, so a
-				// row matching two branches is processed twice.
+				// and ones whose sales document is of kind 'M'. The last union drops the duplicate
+				// of a row matching both of the last two branches, so it is processed once.
 				var cmdPobierzPozycje = new PgSqlCommand(@"select p.*, d.filia_id, d.nr_magazynu from pozycja p, dokument_mag d, artykul a
 														where p.ilosc_zeskanowana < p.ilosc and p.status='O' and p.doksp_id is null and p.dokmag_id=:dmid and p.dokmag_id=d.dokmag_id and p.art_id=a.art_id and a.rodzaj='T'
 														union all
 													select p.*, d.filia_id, p.nr_magazynu_poz as nr_magazynu from pozycja p, dokument_sp d, artykul a
 															where coalesce(ilosc_zeskanowana, 0)<ilosc and p.status='O' and p.doksp_id=d.doksp_id and d.status='Z' and p.dokmag_id=:dmid	and p.art_id=a.art_id and a.rodzaj='T'
-union all
+union
 select p.*, d.filia_id, p.nr_magazynu_poz as nr_magazynu from pozycja p, dokument_sp d, artykul a
 															where coalesce(ilosc_zeskanowana, 0) < ilosc and p.status = 'O' and p.doksp_id = d.doksp_id and d.rodzaj = 'M' and p.dokmag_id =:dmid and p.art_id = a.art_id and a.rodzaj = 'T'", polaczenie);
 				cmdPobierzPozycje.Parameters.Add("dmid", dokmag_id);
